@@ -1,0 +1,10 @@
+namespace Talratix.Droid.Interfaces
+{
+    /// <summary>
+    /// Exposes a typed view model.
+    /// </summary>
+    internal interface IViewModel<T>
+    {
+        T GetViewModel();
+    }
+}

@@ -1,0 +1,20 @@
+using System.Timers;
+using Android.Content;
+using Android.Runtime;
+using Android.Util;
+using Android.Views;
+using Android.Widget;
+using Talratix.Droid.Adapters;
+using Talratix.Droid.Widgets;
+using GalaSoft.MvvmLight.Helpers;
+
+namespace Talratix.Droid.Views
+{
+    /// <summary>
+    /// Adds nothing to ReviewsView; only the separate type differs.
+    /// </summary>
+    sealed class MyReviewsView : ReviewsView
+    {
+        public MyReviewsView(Context context, IAttributeSet attrs) : base(context, attrs) { }
+    }
+}

@@ -1,0 +1,12 @@
+namespace Talratix.Model
+{
+	/// <summary>
+	/// Kinds of showroom entries.
+	/// </summary>
+	internal enum ShowroomItemType
+	{
+		App,
+		Device,
+		MakerWanted
+	}
+}

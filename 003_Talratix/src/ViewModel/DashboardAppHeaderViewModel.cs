@@ -1,0 +1,19 @@
+using Talratix.Cloud;
+using Talratix.Model;
+using Talratix.Config;
+using GalaSoft.MvvmLight.Command;
+
+namespace Talratix.ViewModel
+{
+    internal class DashboardAppHeaderViewModel : BaseViewModel, IListHeader
+    {
+
+        /// <summary>
+        /// Header row with no state of its own.
+        /// </summary>
+        public DashboardAppHeaderViewModel()
+        { }
+
+    }
+
+}

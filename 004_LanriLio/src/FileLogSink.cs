@@ -1,0 +1,19 @@
+using System;
+
+/// <summary>
+/// Error type whose name and level come from ResourceStrings; it passes false to the base.
+/// </summary>
+internal class FileLogSink : ProtocolError
+{
+    readonly String _Name = ResourceStrings.Lookup(29104);
+
+    public override string Name
+    {
+        get { return _Name; }
+    }
+
+    public FileLogSink(String value) : base(value, false)
+    {
+        Level = ResourceStrings.Lookup(7493);
+    }
+}

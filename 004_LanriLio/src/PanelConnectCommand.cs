@@ -1,0 +1,41 @@
+using System;
+using Newtonsoft.Json.Linq;
+using LanriLio;
+using LanriLio.Droid;
+
+/// <summary>
+/// Connects to a panel with optional settings, read from the same key the connect reply uses for
+/// info.
+/// </summary>
+sealed class PanelConnectCommand : PanelCommandBase
+{
+    public const string CommandName = "hwPanelConnectCommand";
+
+    public JObject Options;
+
+    protected override Type IsFrozen { get; } = typeof(PanelConnectResponse);
+
+    public PanelConnectCommand(string src, string dst)
+        : base(src, dst, ResourceStrings.Lookup(6871))
+    { }
+
+    public PanelConnectCommand(Message message)
+        : base(message)
+    {
+        // The options are kept only when they form a JSON object. Other types are ignored.
+        if (message.Data[Constants.Responses_HwPanelConnectResponse_Fields_Info] is JToken infoToken && infoToken.Type == JTokenType.Object)
+            Options = (JObject)message.Data[Constants.Responses_HwPanelConnectResponse_Fields_Info];
+    }
+
+    protected override JObject ToJson()
+    {
+        var message = base.ToJson();
+        var data = (JObject)message[Constants.Field_Data];
+
+        // The options field is omitted when there are no options.
+        if (Options != null)
+            data[Constants.Responses_HwPanelConnectResponse_Fields_Info] = Options;
+
+        return message;
+    }
+}
