@@ -111,7 +111,7 @@ namespace Talratix.Droid {
 			}
 		}
 		
-		public class Layout {
+		public partial class Layout {
 			
 			// aapt resource value: 0x7f030000
 			public const int abc_action_bar_title_item = 2130903040;
@@ -1141,7 +1141,7 @@ namespace Talratix.Droid {
 			}
 		}
 		
-		public class Menu {
+		public partial class Menu {
 			
 			// aapt resource value: 0x7f100000
 			public const int action_item_list_menu = 2131755008;
