@@ -1,0 +1,10 @@
+namespace Talratix
+{
+    /// <summary>
+    /// Where the device-definition editor shows its preview.
+    /// </summary>
+    internal enum DdePreviewTarget
+    {
+        SoftPanel,
+    }
+}
