@@ -1,0 +1,79 @@
+// Stand-in for smaller Android host areas: Android.Provider settings, Android.Service.Notification, display
+// metrics and points, and the resource id update hook of Android.Runtime.
+using System;
+using System.Collections.Generic;
+using Android.App;
+using Android.Content;
+using Android.OS;
+
+namespace Android.Provider
+{
+    public static class Settings
+    {
+        public const string ActionLocationSourceSettings = "android.settings.LOCATION_SOURCE_SETTINGS";
+        public const string ActionApplicationDetailsSettings = "android.settings.APPLICATION_DETAILS_SETTINGS";
+        public const string ActionBluetoothSettings = "android.settings.BLUETOOTH_SETTINGS";
+        public const string ActionWifiSettings = "android.settings.WIFI_SETTINGS";
+        public const string ActionSettings = "android.settings.SETTINGS";
+        public const string ActionNotificationListenerSettings = "android.settings.ACTION_NOTIFICATION_LISTENER_SETTINGS";
+        static readonly Dictionary<string, string> Values = new();
+        public static class System
+        {
+            public static string GetString(ContentResolver resolver, string name) { lock (Values) return Values.TryGetValue(name, out var v) ? v : null; }
+            public static bool PutString(ContentResolver resolver, string name, string value) { lock (Values) Values[name] = value; return true; }
+        }
+        public static class Secure
+        {
+            public const string AndroidId = "android_id";
+            public static string GetString(ContentResolver resolver, string name) => System.GetString(resolver, name);
+        }
+    }
+}
+
+namespace Android.Service.Notification
+{
+    public class StatusBarNotification : Java.Lang.Object, IParcelable
+    {
+        public StatusBarNotification(string packageName, int id, Android.App.Notification notification) { PackageName = packageName; Id = id; Notification = notification; }
+        public string PackageName { get; }
+        public int Id { get; }
+        public Android.App.Notification Notification { get; }
+        public long PostTime { get; set; }
+    }
+    public abstract class NotificationListenerService : Android.App.Service
+    {
+        public virtual void OnListenerConnected() { }
+        public virtual void OnListenerDisconnected() { }
+        public virtual void OnNotificationPosted(StatusBarNotification sbn) { }
+        public virtual void OnNotificationRemoved(StatusBarNotification sbn) { }
+        public override IBinder OnBind(Intent intent) => null;
+    }
+}
+
+namespace Android.Util
+{
+    public class DisplayMetrics : Java.Lang.Object
+    {
+        public int WidthPixels { get; set; } = 1080;
+        public int HeightPixels { get; set; } = 1920;
+        public float Density { get; set; } = 2.625f;
+        public float ScaledDensity { get; set; } = 2.625f;
+        public int DensityDpi { get; set; } = 420;
+        public float Xdpi { get; set; } = 420;
+        public float Ydpi { get; set; } = 420;
+    }
+}
+
+namespace Android.Graphics
+{
+    public class Point : Java.Lang.Object { public Point() { } public Point(int x, int y) { X = x; Y = y; } public int X { get; set; } public int Y { get; set; } }
+}
+
+namespace Android.Runtime
+{
+    public static class ResourceIdManager
+    {
+        /// <summary>Resource ids are fixed here: nothing to update.</summary>
+        public static void UpdateIdValues() { }
+    }
+}

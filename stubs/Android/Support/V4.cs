@@ -1,0 +1,39 @@
+// Stand-in for the Android support library v4 (Android.Support.V4.App/Content): compat helpers hand on to the
+// host's own calls.
+using System;
+using Android.App;
+using Android.Content;
+
+namespace Android.Support.V4.Content
+{
+    public static class ContextCompat
+    {
+        public static void StartForegroundService(Context context, Intent intent) => context.StartForegroundService(intent);
+        public static int CheckSelfPermission(Context context, string permission) => context.CheckSelfPermission(permission);
+        public static Android.Graphics.Color GetColor(Context context, int id) => context.Resources.GetColor(id);
+        public static Android.Graphics.Drawables.Drawable GetDrawable(Context context, int id) => context.Resources.GetDrawable(id);
+    }
+}
+
+namespace Android.Support.V4.App
+{
+    public class NotificationCompat
+    {
+        public const int PriorityDefault = 0, PriorityHigh = 1, PriorityLow = -1, PriorityMin = -2, PriorityMax = 2;
+        public class Builder : Java.Lang.Object
+        {
+            readonly Notification _n = new();
+            public Builder(Context context, string channelId) { _n.ChannelId = channelId; }
+            public Builder(Context context) { }
+            public Builder SetSmallIcon(int icon) { _n.SmallIcon = icon; return this; }
+            public Builder SetColor(int argb) { _n.Color = argb; return this; }
+            public Builder SetContentTitle(string title) { _n.Title = title; return this; }
+            public Builder SetContentText(string text) { _n.Text = text; return this; }
+            public Builder SetOngoing(bool ongoing) { _n.Ongoing = ongoing; return this; }
+            public Builder SetAutoCancel(bool autoCancel) { _n.AutoCancel = autoCancel; return this; }
+            public Builder SetContentIntent(PendingIntent intent) { _n.ContentIntent = intent; return this; }
+            public Builder SetPriority(int priority) => this;
+            public Notification Build() => _n;
+        }
+    }
+}
