@@ -1,10 +1,6 @@
-using Android.Storage;
 using Talratix.Cloud;
 using Talratix.Manager;
-using Talratix.ProtocolEditor;
-using Talratix.Protocols.Generic;
 using Talratix.SwaggerV2.Client;
-using Talratix.WebSocket;
 using Newtonsoft.Json.Linq;
 using Serilog;
 using System;

@@ -1,4 +1,3 @@
-using Talratix.Common.Protocol;
 using Talratix.Cloud;
 using Talratix.SwaggerV2.Api;
 using Talratix.SwaggerV2.Client;

@@ -10,7 +10,7 @@ using System.Linq;
 using Serilog;
 
 using Talratix.Model;
-using Constants = Talratix.Model.Constants;
+using Constants = Talratix.Constants;
 using Newtonsoft.Json.Linq;
 
 namespace Talratix

@@ -140,12 +140,12 @@ namespace Talratix
 			Session.UserEmail = email;
 		}
 		/// <summary>
-		/// Storage is written before the in-memory session, and the email goes only to the session;
-		/// the stored email comes from ActionEmailChange.
+		/// Storage is written before the in-memory session; AutoLoginAsync reads all of it back.
 		/// </summary>
 		public void ActionLoginOk(string username, string email, string authToken, long sessionId, string sessionPfx, string sessionCrtChain)
 		{
 			AppContext.LocalStorage.PutString("ACCESS_TOKEN", authToken);
+			AppContext.LocalStorage.PutString("USER_EMAIL", email);
 			AppContext.LocalStorage.PutLong("SESSION_ID", sessionId);
 			// The PFX text is stored as UTF-8 bytes, so a reader must decode with UTF-8 to get the
 			// same string back.

@@ -1,6 +1,5 @@
 using Android.App;
 using Android.Content;
-using Talratix.Broker;
 using Talratix.Cloud;
 using Talratix.Manager;
 using Nito.AsyncEx;
@@ -9,7 +8,7 @@ using System;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
-using VideoUpload;
+using static Talratix.VideoUpload;
 
 namespace Talratix
 {
@@ -90,6 +89,12 @@ namespace Talratix
       {
         throw new Exception("InitManager: Could not prepare bridge start");
       }
+
+      // The REST client: restored from the stored session, or fresh for the login screens.
+      if (AppContext.LocalAccountExists)
+        await AutoLoginAsync();
+      else
+        CreateNewClient();
     }
 
     public async Task AutoLoginAsync()

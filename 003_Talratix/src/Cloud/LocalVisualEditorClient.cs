@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Threading;
 using System.Threading.Tasks;
-using Talratix.Error;
 using Talratix.Model;
 using Newtonsoft.Json.Linq;
 
