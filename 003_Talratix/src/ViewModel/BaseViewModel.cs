@@ -11,6 +11,6 @@ namespace Talratix.ViewModel
         /// </summary>
         public DataModelLocal DataModel => AppContext.LocalDataModel;
 
-        public Talratix.Cloud.DataModel CloudCache => AppContext.DataModel;
+        public Talratix.DataModel CloudCache => AppContext.DataModel;
     }
 }

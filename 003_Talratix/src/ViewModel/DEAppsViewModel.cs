@@ -13,19 +13,6 @@ namespace Talratix.ViewModel
 {
     delegate void AccessRemovedEventHandler(object sender, AccessRemovedEventArgs e);
 
-    class AccessRemovedEventArgs : EventArgs
-    {
-        public string Title;
-        public string Message;
-    }
-
-    interface IRunApp
-    {
-        Task<AsyncResult> StopAppAsync(CancellationToken ctoken);
-        bool ShouldShowEmptyLinksDialog();
-        bool ShouldShowConnectingDevicesDialog();
-    }
-
     class AppDetailViewModel : ConnectedViewModel, DataModel.IDataCollectionChangedHandler<HomeApp>, IRunApp
     {
         /// <summary>

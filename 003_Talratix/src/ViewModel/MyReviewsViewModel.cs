@@ -86,7 +86,7 @@ namespace Talratix.ViewModel
             var filterType = SortItemViewModel.ReviewType.None;
             switch (type)
             {
-                case ReviewType.DAPP:
+                case ReviewType.APP:
                     filterType = SortItemViewModel.ReviewType.DApp;
                     break;
                 case ReviewType.DEVICE:

@@ -15,8 +15,6 @@ using System.Collections.ObjectModel;
 
 namespace Talratix.ViewModel.AppInterface.ControlPanel
 {
-    internal delegate void ControlPanelRefreshEventHandler(ControlPanelViewModel sender);
-
     internal class ControlPanelViewModel : ConnectedViewModel,
         IDataCollectionChangedHandler<HomeApp>, IControlPanelProvider
     {

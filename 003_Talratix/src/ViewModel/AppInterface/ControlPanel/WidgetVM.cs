@@ -177,12 +177,12 @@ namespace Talratix.ViewModel.AppInterface.ControlPanel
         }
 
         /// <summary>
-        /// Returns null for MRS targets and when the action's link name matches no device link of
+        /// Returns null for app-variable targets and when the action's link name matches no device link of
         /// the app; otherwise the first matching link picks the device by name and owner.
         /// </summary>
         protected HomeDevice GetDevice()
         {
-            if (Action.Target.TargetType == ActionTarget.TargetKind.MRS_TARGET)
+            if (Action.Target.TargetType == ActionTarget.Type.AppVar)
             {
                 return null;
             }

@@ -114,7 +114,7 @@ namespace Talratix.ViewModel.AppInterface.Editor
             foreach (MapperRule map in EditableMapperDef.Mappings)
             {
                 ActionTarget target = map.Action.Target;
-                if (target.TargetType == ActionTarget.TargetTypes.App)
+                if (target.TargetType == ActionTarget.Type.AppVar)
                 {
                     if (appSection == null)
                     {
@@ -186,7 +186,7 @@ namespace Talratix.ViewModel.AppInterface.Editor
         private void HandleNewRow(MapperRule rowDef)
         {
             ActionTarget target = rowDef.Action.Target;
-            if (target.TargetType == ActionTarget.TargetTypes.App)
+            if (target.TargetType == ActionTarget.Type.AppVar)
             {
                 if (appSection == null)
                 {
