@@ -80,7 +80,7 @@ namespace Talratix.Droid
 
             if (!dead)
             {
-                var msg = Message.Obtain(null, 2);
+                var msg = Android.OS.Message.Obtain(null, 2);
                 msg.ReplyTo = Client;
 
                 try
@@ -164,7 +164,7 @@ namespace Talratix.Droid
 
                 // What 3 carries a routed request from the "UI" source. The handler below uses the
                 // same code for incoming bridge requests.
-                var m = Message.Obtain(null, 3);
+                var m = Android.OS.Message.Obtain(null, 3);
                 m.Data = b;
 
                 try
@@ -195,7 +195,7 @@ namespace Talratix.Droid
             /// Only what 3 is turned into a "bridge" event. Every other code goes to the base
             /// handler.
             /// </summary>
-            public override void HandleMessage(Message message)
+            public override void HandleMessage(Android.OS.Message message)
             {
                 if (message.What == 3)
                 {
@@ -232,7 +232,7 @@ namespace Talratix.Droid
                     {
                         Connection.IsBound = true;
                         Connection.Service = new Messenger(service);
-                        var msg1 = Message.Obtain(null, 1);
+                        var msg1 = Android.OS.Message.Obtain(null, 1);
                         msg1.ReplyTo = Connection.Client;
 
                         // The link counts as connected only after registration (what 1) is sent.

@@ -125,13 +125,13 @@ namespace Talratix.Droid.Fragments.DeviceDiscovery
 
         private void BluetoothSettingsClicked()
         {
-            var settings = new Intent(Settings.ActionBluetoothSettings);
+            var settings = new Intent(Android.Provider.Settings.ActionBluetoothSettings);
             StartActivity(settings);
         }
 
         private void NetworkSettingsClicked()
         {
-            var settings = new Intent(Settings.ActionWifiSettings);
+            var settings = new Intent(Android.Provider.Settings.ActionWifiSettings);
             StartActivity(settings);
         }
     }

@@ -83,7 +83,7 @@ namespace Talratix.Droid.Fragments.DeviceDiscovery
             // Opens the system prompt for this package only, built as a "package:" URI from the
             // app's own package name.
             var i = new Intent();
-            i.SetAction(Settings.ActionRequestIgnoreBatteryOptimizations);
+            i.SetAction(Android.Provider.Settings.ActionRequestIgnoreBatteryOptimizations);
             i.SetData(Android.Net.Uri.Parse("package:" + Context.PackageName));
             StartActivity(i);
         }

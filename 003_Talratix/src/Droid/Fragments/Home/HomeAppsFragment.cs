@@ -99,14 +99,14 @@ namespace Talratix.Droid.Fragments.Home
         {
             if (!await _viewModel.InitAsync(CancellationToken))
             {
-                SetError(_viewModel.ErrorSummary, errorIconId: 2131231595);
+                SetError(_viewModel.ErrorSummary, retryButtonTextResource: 2131231595);
                 return false;
             }
 
             // Update app usage info even if no apps were loaded
             if (!await _viewModel.StartObservingAsync(CancellationToken))
             {
-                SetError(_viewModel.ErrorSummary, errorIconId: 2131231595);
+                SetError(_viewModel.ErrorSummary, retryButtonTextResource: 2131231595);
                 return false;
             }
 

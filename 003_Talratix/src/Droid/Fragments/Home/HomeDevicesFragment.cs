@@ -101,13 +101,13 @@ namespace Talratix.Droid.Fragments.Home
         {
             if (!await _viewModel.InitAsync(CancellationToken))
             {
-                SetError(_viewModel.ErrorSummary, errorIconId: 2131231595);
+                SetError(_viewModel.ErrorSummary, retryButtonTextResource: 2131231595);
                 return false;
             }
 
             if (!await _viewModel.StartObservingAsync(CancellationToken))
             {
-                SetError(_viewModel.ErrorSummary, errorIconId: 2131231595);
+                SetError(_viewModel.ErrorSummary, retryButtonTextResource: 2131231595);
                 return false;
             }
 

@@ -102,7 +102,7 @@ namespace Talratix.Droid.Fragments.Login
 
         private async Task BeginLoadingAsync()
         {
-            await InitializeFragmentViewModelAsync(_viewModel, retryAction: null);
+            await InitializeFragmentViewModelAsync(_viewModel, retryButtonEventHandler: null);
 
             // View is read once into a local because the fragment's view may be destroyed while
             // loading was awaited.

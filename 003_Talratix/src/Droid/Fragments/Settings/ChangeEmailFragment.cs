@@ -75,7 +75,7 @@ namespace Talratix.Droid.Fragments.Settings
 
         private async Task BeginLoadingAsync()
         {
-            var success = await InitializeFragmentViewModelAsync(_viewModel, retryAction: null);
+            var success = await InitializeFragmentViewModelAsync(_viewModel, retryButtonEventHandler: null);
 
             var localView = View;
             if (localView != null && success)

@@ -53,7 +53,7 @@ namespace Talratix.Droid.Fragments.Settings
 
         private async System.Threading.Tasks.Task BeginLoadingAsync()
         {
-            var success = await InitializeFragmentViewModelAsync(_viewModel, retryAction: null);
+            var success = await InitializeFragmentViewModelAsync(_viewModel, retryButtonEventHandler: null);
 
             var localView = View;
             // The view is built only when loading succeeded and the view still exists.

@@ -136,7 +136,7 @@ namespace Talratix.Droid.Fragments.Showroom
 
         private async Task BeginLoadingAsync()
         {
-            await InitializeFragmentViewModelAsync(_viewModel, withBridgeCheck: false);
+            await InitializeFragmentViewModelAsync(_viewModel);
 
             // Unlike the other showroom fragments, this neither checks the initialization result
             // nor checks View for null, so the view is built even if loading failed.

@@ -324,7 +324,7 @@ namespace Talratix.Droid.Fragments.Common.Abstract
             return viewModels.TrueForAll(IsViewModelInitialized);
         }
 
-        public Snackbar BuildSnackbar(string message, int duration, string actionText = null, View.IOnClickListener listener = null)
+        public Snackbar BuildSnackbar(string message, int duration = Snackbar.LengthLong, string actionText = null, View.IOnClickListener listener = null)
         {
             // The instance overload needs the host coordinator; otherwise use the static overload
             // with an explicit host.

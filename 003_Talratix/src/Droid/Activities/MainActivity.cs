@@ -1,0 +1,199 @@
+using Android.App;
+using Android.OS;
+using Android.Support.Design.Widget;
+using Android.Support.V7.App;
+using Android.Views;
+using Android.Widget;
+
+using Talratix.Droid.Fragments.Common.Abstract;
+using Talratix.Droid.Fragments.Home;
+using Talratix.Droid.Fragments.Settings;
+using Talratix.Droid.Fragments.Showroom;
+using Talratix.Droid.Fragments.Studio;
+using Talratix.Droid.Interfaces;
+
+using Toolbar = Android.Support.V7.Widget.Toolbar;
+
+namespace Talratix.Droid.Activities
+{
+    /// <summary>
+    /// The launcher activity: hosts the section roots behind the bottom navigation, the action bar
+    /// and the full-screen fragments launched from them. Starting and stopping it starts and stops
+    /// the UI bridge.
+    /// </summary>
+    [Activity(MainLauncher = true)]
+    internal class MainActivity : AppCompatActivity, IFragmentController, IActionBarController, IBottomNavController, ICoordinatorBasedActivity
+    {
+        private CoordinatorLayout _baseLayout;
+        private Toolbar _toolbar;
+        private FrameLayout _statusContainer;
+        private BottomNavigationView _bottomNavigation;
+
+        protected override void OnCreate(Bundle savedInstanceState)
+        {
+            base.OnCreate(savedInstanceState);
+            SetContentView(Resource.Layout.main_activity_layout);
+
+            _baseLayout = FindViewById<CoordinatorLayout>(Resource.Id.main_coordinator_layout);
+            _toolbar = FindViewById<Toolbar>(Resource.Id.toolbar);
+            _statusContainer = FindViewById<FrameLayout>(Resource.Id.status_container);
+            _bottomNavigation = FindViewById<BottomNavigationView>(Resource.Id.bottom_navigation);
+
+            SetSupportActionBar(_toolbar);
+            _bottomNavigation.InflateMenu(Resource.Menu.bottom_navigation_main);
+            _bottomNavigation.NavigationItemSelected += (sender, args) => LaunchFragment(SectionRoot(args.Item.ItemId));
+
+            // A recreated activity gets its fragments back from the fragment manager.
+            if (savedInstanceState == null)
+            {
+                LaunchFragment(SectionRoot(Resource.Id.navHome));
+            }
+        }
+
+        protected override void OnStart()
+        {
+            base.OnStart();
+            Application.InitManager?.OnStart();
+        }
+
+        protected override void OnStop()
+        {
+            Application.InitManager?.OnStop();
+            base.OnStop();
+        }
+
+        private static BaseSectionRootFragment SectionRoot(int navBarId)
+        {
+            switch (navBarId)
+            {
+                case Resource.Id.navigationShowRoom:
+                    return ShowroomFragment.NewInstance(ShowroomFragment.ListTargetApps, null);
+                case Resource.Id.nav_studio:
+                    return StudioFragment.NewInstance(StudioFragment.StudioTab.DApps);
+                case Resource.Id.nav_settings:
+                    return new SettingsFragment();
+                default:
+                    return HomeFragment.NewInstance(HomeFragment.HomeTab.DApps);
+            }
+        }
+
+        #region IFragmentController
+
+        public void LaunchFragment(BaseFullScreenFragment fragment, string tag = null)
+        {
+            SupportFragmentManager.BeginTransaction()
+                .Replace(Resource.Id.fragment_container, fragment, tag)
+                .AddToBackStack(tag)
+                .Commit();
+        }
+
+        public void LaunchFragment(BaseSectionRootFragment fragment, bool addToBackstack = false)
+        {
+            // A section switch starts from an empty back stack.
+            if (!addToBackstack)
+            {
+                SupportFragmentManager.PopBackStackImmediate(null, (int) PopBackStackFlags.Inclusive);
+            }
+
+            var transaction = SupportFragmentManager.BeginTransaction()
+                .Replace(Resource.Id.fragment_container, fragment, fragment.BackstackTag);
+
+            if (addToBackstack)
+            {
+                transaction.AddToBackStack(fragment.BackstackTag);
+            }
+
+            transaction.Commit();
+
+            if (fragment.NavBarId != 0)
+            {
+                _bottomNavigation.Menu.FindItem(fragment.NavBarId)?.SetChecked(true);
+            }
+        }
+
+        public void PopBackStack()
+        {
+            SupportFragmentManager.PopBackStack();
+        }
+
+        public void PopBackStackHierarchical(BaseSectionRootFragment ancestorFragment, PopBackStackFlags flags = PopBackStackFlags.None)
+        {
+            // A root shown without a back stack entry is what remains once the stack is empty.
+            if (!SupportFragmentManager.PopBackStackImmediate(ancestorFragment.BackstackTag, (int) flags))
+            {
+                LaunchFragment(ancestorFragment);
+            }
+        }
+
+        public void PopBackStackHierarchical(string tag, PopBackStackFlags flags = PopBackStackFlags.None)
+        {
+            SupportFragmentManager.PopBackStack(tag, (int) flags);
+        }
+
+        #endregion
+
+        #region IActionBarController
+
+        public void SetTitle(string title)
+        {
+            SupportActionBar.Title = title;
+        }
+
+        public void SetHomeAsUpEnabled(bool enabled)
+        {
+            SupportActionBar.SetDisplayHomeAsUpEnabled(enabled);
+        }
+
+        public void SetHomeAsUpIcon(int iconId)
+        {
+            SupportActionBar.SetHomeAsUpIndicator(iconId);
+        }
+
+        public void SetStatusViewEnabled(bool enabled)
+        {
+            _statusContainer.Visibility = enabled ? ViewStates.Visible : ViewStates.Gone;
+        }
+
+        public void SetStatusView(View view)
+        {
+            _statusContainer.RemoveAllViews();
+
+            if (view != null)
+            {
+                _statusContainer.AddView(view);
+            }
+        }
+
+        public void SetScrollFlags(int scrollFlags)
+        {
+            if (_toolbar.LayoutParameters is AppBarLayout.LayoutParams layoutParams)
+            {
+                layoutParams.ScrollFlags = scrollFlags;
+            }
+        }
+
+        public void SetActionBarVisible(bool actionBarVisible)
+        {
+            if (actionBarVisible)
+            {
+                SupportActionBar.Show();
+            }
+            else
+            {
+                SupportActionBar.Hide();
+            }
+        }
+
+        #endregion
+
+        public void SetBottomNavigationBarVisibility(bool visibility)
+        {
+            _bottomNavigation.Visibility = visibility ? ViewStates.Visible : ViewStates.Gone;
+        }
+
+        public CoordinatorLayout GetBaseLayout()
+        {
+            return _baseLayout;
+        }
+    }
+}
