@@ -2,7 +2,6 @@ using System;
 using System.Threading;
 using System.Threading.Tasks;
 using Talratix.Cloud;
-using Talratix.Cloud.Response;
 using Talratix.Model;
 using Newtonsoft.Json.Linq;
 using Serilog;

@@ -287,7 +287,7 @@ namespace Talratix.ViewModel
 			return Task.FromResult( true );
 		}
 
-		public async Task<bool> RefreshActivitiesAsync( CancellationToken cancellationToken, bool invalidate )
+		public async Task<bool> RefreshActivitiesAsync( CancellationToken cancellationToken, bool invalidate = false )
 		{
 			using ( await ActivityRefreshLock.LockAsync() )
 			{
@@ -345,7 +345,7 @@ namespace Talratix.ViewModel
 			return true;
 		}
 
-		public async Task<bool> RefreshAlertsAsync( CancellationToken cancellationToken, bool invalidate )
+		public async Task<bool> RefreshAlertsAsync( CancellationToken cancellationToken, bool invalidate = false )
 		{
 			using ( await ActivityRefreshLock.LockAsync() )
 			{

@@ -6,9 +6,7 @@ using Talratix.Cloud;
 using Talratix.Model;
 using Talratix.SwaggerV2.Client;
 using Talratix.SwaggerV2.Model;
-using Task = System.Threading.Tasks.Task;
-using Talratix.View;
-using Talratix.View.Presenter;
+using System.Threading.Tasks;
 using GalaSoft.MvvmLight.Views;
 
 namespace Talratix.ViewModel

@@ -5,12 +5,9 @@ using Talratix.Model;
 using Talratix.SwaggerV2.Client;
 using Talratix.SwaggerV2.Model;
 using Newtonsoft.Json.Linq;
-using Task = System.Threading.Tasks.Task;
-using Variable = Talratix.Model.SoftPanelData.Variable;
+using System.Threading.Tasks;
 using Nito.AsyncEx;
 using System.ComponentModel;
-using Talratix.View;
-using Talratix.View.Presenter;
 
 namespace Talratix.ViewModel
 {

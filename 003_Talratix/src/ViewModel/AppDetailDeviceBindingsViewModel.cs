@@ -3,11 +3,11 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using Talratix.Cloud;
 using Talratix.Model;
-using Talratix.Model.SoftPanelData;
+using static Talratix.Model.SoftPanelData;
 using Talratix.SwaggerV2.Client;
 using Talratix.SwaggerV2.Model;
 using Nito.AsyncEx;
-using Task = System.Threading.Tasks.Task;
+using System.Threading.Tasks;
 
 namespace Talratix.ViewModel
 {

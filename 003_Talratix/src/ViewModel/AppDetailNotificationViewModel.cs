@@ -5,7 +5,7 @@ using Talratix.Model;
 using Talratix.SwaggerV2.Client;
 using Talratix.SwaggerV2.Model;
 using Nito.AsyncEx;
-using Task = System.Threading.Tasks.Task;
+using System.Threading.Tasks;
 
 namespace Talratix.ViewModel
 {

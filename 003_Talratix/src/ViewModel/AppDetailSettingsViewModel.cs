@@ -1,7 +1,6 @@
 using Talratix;
 using Talratix.Cloud;
 using Talratix.Model;
-using Talratix.Platform;
 using Talratix.SwaggerV2.Client;
 using Nito.AsyncEx;
 using System;

@@ -1,9 +1,7 @@
 using Talratix;
 using Talratix.Cloud;
-using Talratix.Cloud.Rest;
 using Talratix.Message;
 using Talratix.Model;
-using Talratix.Platform;
 using Nito.AsyncEx;
 using System;
 using System.Collections.Generic;

@@ -1,6 +1,5 @@
 using Talratix.Cloud;
 using Talratix.Model;
-using Talratix.Platform;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

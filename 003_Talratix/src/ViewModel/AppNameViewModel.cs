@@ -1,5 +1,4 @@
 using Talratix.Model;
-using Talratix.Platform;
 using System;
 using System.Collections.Generic;
 using System.Threading;

@@ -1,6 +1,5 @@
 using Talratix.Model;
 using Newtonsoft.Json;
-using PCLStorage;
 using System;
 using System.Collections.Generic;
 using System.Linq;

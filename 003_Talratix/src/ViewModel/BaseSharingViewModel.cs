@@ -1,5 +1,3 @@
-using Talratix.Cloud.Apis;
-using Talratix.Cloud.DataStructs;
 using Talratix.Model;
 using Nito.AsyncEx.Synchronous;
 using Nito.AsyncEx;

@@ -1,6 +1,5 @@
 using System.Threading;
 using System.Threading.Tasks;
-using ObbeVo.I18N;
 using Talratix.Model;
 
 namespace Talratix.ViewModel

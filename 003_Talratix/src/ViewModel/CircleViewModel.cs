@@ -1,5 +1,4 @@
 using Talratix.Model;
-using Talratix.Native;
 
 namespace Talratix.ViewModel
 {

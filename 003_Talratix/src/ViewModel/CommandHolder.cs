@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using Talratix.Cloud;
 using Talratix.Message;
-using Talratix.DataModel;
+using static Talratix.DataModel;
 using Talratix.Model;
 using Serilog;
 

@@ -2,7 +2,6 @@ using System;
 using System.Threading;
 using System.Threading.Tasks;
 using Talratix.Cloud;
-using Talratix.Config;
 using Talratix.Message;
 using Talratix.Model;
 using GalaSoft.MvvmLight;

@@ -19,7 +19,7 @@ namespace Talratix.ViewModel
 
     /// <summary>
     /// Tracks one app while it starts up and raises OnAppStartingTransition when the cached status
-    /// leaves NotRunning after having been NotRunning.
+    /// leaves Starting after having been Starting.
     /// </summary>
     class ConnectingDevicesViewModel : ConnectedViewModel, DataModel.IDataCollectionChangedHandler<HomeApp>
     {
@@ -40,7 +40,7 @@ namespace Talratix.ViewModel
             CancellationToken ctoken)
         {
             // Observing starts before the start request is sent, so no status change is missed.
-            // The flag is cleared so that only a NotRunning status seen after this point arms the
+            // The flag is cleared so that only a Starting status seen after this point arms the
             // transition.
             await StartObservingAsync(ctoken);
             receivedStarting = false;
@@ -66,17 +66,17 @@ namespace Talratix.ViewModel
         }
 
         /// <summary>
-        /// The first update that shows NotRunning arms the flag. A later update with any other
+        /// The first update that shows Starting arms the flag. A later update with any other
         /// status then fires the event once and stops observing.
         /// </summary>
         private void UpdateStatus()
         {
             var app = CloudCache.GetHomeApp(AppVm.AppName, AppVm.OwnerUsername);
-            if (app.Status == AppStatus.NotRunning)
+            if (app.Status == AppStatus.Starting)
             {
                 receivedStarting = true;
             }
-            if (receivedStarting && app.Status != AppStatus.NotRunning)
+            if (receivedStarting && app.Status != AppStatus.Starting)
             {
                 OnAppStartingTransition?.Invoke(this, new AppStartingTransitionEventArgs { Status = app.Status });
                 Extensions.FireAndForget(StopObservingAsync(AppContext.LogoutToken));

@@ -205,7 +205,7 @@ namespace Talratix.ViewModel
             set { enableStopButton = value; OnPropertyChanged("EnableStopButton"); }
         }
 
-        public bool ShowStartButton => Status == AppStatus.NotExist || Status == AppStatus.Stopped;
+        public bool ShowStartButton => Status == AppStatus.Starting || Status == AppStatus.Stopped;
         public bool ShowStopButton => Status == AppStatus.Started || Status == AppStatus.Stopping;
         public string Name => homeApp.DisplayName;
         public string ShortDescription => homeApp?.ShortDescription;

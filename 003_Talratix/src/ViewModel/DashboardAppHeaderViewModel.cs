@@ -1,6 +1,5 @@
 using Talratix.Cloud;
 using Talratix.Model;
-using Talratix.Config;
 using GalaSoft.MvvmLight.Command;
 
 namespace Talratix.ViewModel

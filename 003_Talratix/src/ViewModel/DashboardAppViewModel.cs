@@ -2,7 +2,6 @@ using System;
 using System.Collections.ObjectModel;
 using Talratix.Cloud;
 using Talratix.Model;
-using Talratix.Config;
 using GalaSoft.MvvmLight.Command;
 using System.Threading.Tasks;
 using System.Threading;

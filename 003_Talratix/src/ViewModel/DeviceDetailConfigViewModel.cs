@@ -1,6 +1,6 @@
 using Talratix.Model;
 using Talratix.Message;
-using DataModel;
+using static Talratix.DataModel;
 using System.Collections.Generic;
 using System;
 using Talratix.Cloud;

@@ -1,7 +1,7 @@
 using Talratix.Model;
 using Talratix.Cloud;
 using Talratix.Message;
-using DataModel;
+using static Talratix.DataModel;
 using System;
 using System.Threading;
 using System.Collections.Generic;

@@ -1,5 +1,5 @@
 using Talratix.Model;
-using DataModel;
+using static Talratix.DataModel;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using Talratix.Cloud;

@@ -5,7 +5,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
 using Talratix.Cloud;
-using Talratix.DataModel;
+using static Talratix.DataModel;
 using Talratix.Message;
 using Talratix.Model;
 

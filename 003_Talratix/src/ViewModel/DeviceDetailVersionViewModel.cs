@@ -5,7 +5,7 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Talratix.Cloud;
-using Talratix.DataModel;
+using static Talratix.DataModel;
 using Talratix.Message;
 using Talratix.Model;
 

@@ -3,7 +3,7 @@ using Talratix.Cloud;
 using Talratix.Droid;
 using Talratix.Message;
 using Talratix.Model;
-using DataModel;
+using static Talratix.DataModel;
 using Nito.AsyncEx;
 using Serilog;
 using System;

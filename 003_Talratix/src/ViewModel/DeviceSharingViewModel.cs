@@ -1,7 +1,7 @@
 using Talratix.Cloud;
 using Talratix.Message;
 using Talratix.Model;
-using DataModel;
+using static Talratix.DataModel;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using System.Threading;

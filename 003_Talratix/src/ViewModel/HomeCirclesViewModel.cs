@@ -1,6 +1,6 @@
 using GalaSoft.MvvmLight.Command;
 using Talratix.Cloud;
-using Talratix.DataModel;
+using static Talratix.DataModel;
 using Talratix.Message;
 using Talratix.Model;
 using System.Threading;

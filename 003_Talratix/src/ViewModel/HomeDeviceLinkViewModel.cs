@@ -4,7 +4,6 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using ObbeVo.I18N;
 using Talratix.Model;
 
 namespace Talratix.ViewModel

@@ -1,5 +1,5 @@
 using Talratix.Cloud;
-using Talratix.DataModel;
+using static Talratix.DataModel;
 using Talratix.Droid;
 using Talratix.Model;
 using GalaSoft.MvvmLight;

@@ -1,6 +1,5 @@
 using Talratix.Cloud;
 using Talratix.Model;
-using Talratix.ViewModel.AppInterface.ControlPanel.MessageVM;
 using Talratix.ViewModel.AppInterface.Editor;
 using Newtonsoft.Json.Linq;
 using System;

@@ -1,4 +1,4 @@
-using DataModel;
+using static Talratix.DataModel;
 using Talratix;
 using Talratix.Cloud;
 using Talratix.Message;

@@ -6,9 +6,7 @@ using System.Threading.Tasks;
 using Talratix.Cloud;
 using Talratix.Message;
 using Talratix.Model;
-using SharedUtils;
 using static Talratix.DataModel;
-using static Talratix.ViewModel.ViewAppDeviceViewModel;
 
 namespace Talratix.ViewModel
 {

@@ -1,4 +1,3 @@
-using DalsaRia;
 using Talratix.Cloud;
 using Talratix.Model;
 using System;

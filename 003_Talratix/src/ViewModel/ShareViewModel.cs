@@ -1,4 +1,3 @@
-using DalsaRia;
 using Talratix.Model;
 using System;
 

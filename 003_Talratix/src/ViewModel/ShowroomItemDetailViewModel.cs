@@ -2,7 +2,6 @@ using System;
 using System.Collections.ObjectModel;
 using System.Threading;
 using System.Threading.Tasks;
-using Talratix.API3;
 using Talratix.Cloud;
 using Talratix.Message;
 using Talratix.Model;

@@ -15,7 +15,6 @@ namespace Talratix.ViewModel
     using System.Linq;
     using System.Threading;
     using System.Threading.Tasks;
-    using API3;
     using Cloud;
     using Model;
 

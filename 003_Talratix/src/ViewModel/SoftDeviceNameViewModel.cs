@@ -7,7 +7,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using AppContext = Talratix.ViewModel.AppContext;
 using Talratix.Model;
-using DataModel;
+using static Talratix.DataModel;
 
 namespace Talratix.ViewModel
 {

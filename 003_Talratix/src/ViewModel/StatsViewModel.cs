@@ -1,5 +1,5 @@
 using Talratix.Cloud;
-using Talratix.DataModel;
+using static Talratix.DataModel;
 using Talratix.Message;
 using Talratix.Model;
 using Talratix.Droid;

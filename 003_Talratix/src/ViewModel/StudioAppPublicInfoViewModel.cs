@@ -5,7 +5,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Talratix.Cloud;
 using Talratix.Model;
-using DataModel;
+using static Talratix.DataModel;
 
 
 namespace Talratix.ViewModel

@@ -1,6 +1,6 @@
 using Talratix.Cloud;
 using Talratix.Model;
-using Talratix.Util;
+using static Talratix.Util;
 using Serilog;
 using System;
 using System.Collections.Generic;

@@ -361,7 +361,7 @@ namespace Talratix.ViewModel
             // and call again with force set to true.
             if (forceRequired)
                 return StudioResponseStatus.ForceRequired;
-            return result.Succeeded ? StudioResponseStatus.Ok : StudioResponseStatus.Error;
+            return result.Succeeded ? StudioResponseStatus.Success : StudioResponseStatus.Error;
         }
 
         public async Task<bool> DeleteDefAsync(CancellationToken ctoken)

@@ -1,4 +1,3 @@
-using DalsaRia;
 using Talratix.Model;
 using System;
 using System.Collections.Generic;

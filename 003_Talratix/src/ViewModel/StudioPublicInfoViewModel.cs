@@ -5,7 +5,6 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using ObbeVo.I18N;
 using Talratix.Cloud;
 using Talratix.Model;
 using Xamarin.Essentials;

@@ -1,7 +1,6 @@
 using System;
 using Serilog;
 using Talratix.Model;
-using I18NPortable;
 
 namespace Talratix.ViewModel
 {

@@ -1,4 +1,3 @@
-using I18NPortable;
 using Talratix.Model;
 
 namespace Talratix.ViewModel

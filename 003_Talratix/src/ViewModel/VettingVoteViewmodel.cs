@@ -1,5 +1,4 @@
 using System.ComponentModel;
-using I18NPortable;
 
 namespace Talratix.ViewModel
 {

@@ -4,8 +4,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Talratix.Cloud;
 using Talratix.Model;
-using DataModel;
-using Talratix.Utils;
+using static Talratix.DataModel;
 using GalaSoft.MvvmLight.Views;
 using Newtonsoft.Json;
 using Serilog;
@@ -212,7 +211,7 @@ namespace Talratix.ViewModel.AppInterface.ControlPanel
             foreach(var mapperRule in mapper.MapperTable)
             {
                 // Mapper rules with no widget or an invalid widget kind put nothing on the panel.
-                if(mapperRule.Widget != null && mapperRule.Widget.WidgetType != InterfaceElement.WidgetKind.Invalid)
+                if(mapperRule.Widget != null && mapperRule.Widget.WidgetType != InterfaceElement.WidgetKind.None)
                 {
                     pageElements[mapperRule.Widget.PageNumber].Add(mapperRule.Widget);
                 }

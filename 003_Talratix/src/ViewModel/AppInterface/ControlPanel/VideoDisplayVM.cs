@@ -1,5 +1,4 @@
 using Talratix.Cloud;
-using Talratix.Cloud.Utilities;
 using Talratix.Model;
 using RtspClientSharp;
 using System;

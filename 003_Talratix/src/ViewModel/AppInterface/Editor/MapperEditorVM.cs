@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;
 using Talratix.Model;
-using Talratix.ViewModel.AppInterface.Mapper;
 
 namespace Talratix.ViewModel.AppInterface.Editor
 {

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using GalaSoft.MvvmLight.Command;
 using Talratix.Model;
-using Talratix.Util;
+using static Talratix.Util;
 using Style = Talratix.Model.ProgressBarElementProperties.Style;
 
 namespace Talratix.ViewModel.AppInterface.Editor

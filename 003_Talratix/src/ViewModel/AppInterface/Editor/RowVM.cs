@@ -1,5 +1,4 @@
 using Talratix.Model;
-using Talratix.Utilities;
 using Talratix.ViewModel.AppInterface.ControlPanel;
 using GalaSoft.MvvmLight.Command;
 using GalaSoft.MvvmLight.Messaging;

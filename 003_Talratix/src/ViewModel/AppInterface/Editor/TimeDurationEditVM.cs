@@ -1,7 +1,6 @@
 using System;
 using Talratix.Model;
-using Talratix.Model.InterfaceElement;
-using static Talratix.Model.InterfaceElement.InterfaceElement;
+using static Talratix.Model.InterfaceElement;
 
 namespace Talratix.ViewModel.AppInterface.Editor
 {

@@ -2,8 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Talratix.Model;
-using Talratix.Model.InterfaceElement;
-using static Talratix.Model.InterfaceElement.InterfaceElement;
+using static Talratix.Model.InterfaceElement;
 using static Talratix.Model.ToggleButtonElementProperties;
 
 namespace Talratix.ViewModel.AppInterface.Editor

@@ -1,8 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Talratix.Model;
-using Talratix.Model.InterfaceElement;
-using static Talratix.Model.InterfaceElement.InterfaceElement;
+using static Talratix.Model.InterfaceElement;
 
 namespace Talratix.ViewModel.AppInterface.Editor
 {

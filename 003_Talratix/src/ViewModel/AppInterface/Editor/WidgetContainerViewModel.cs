@@ -1,5 +1,4 @@
 using Talratix.Model;
-using Talratix.Resx;
 using GalaSoft.MvvmLight.Command;
 using System;
 using System.ComponentModel;

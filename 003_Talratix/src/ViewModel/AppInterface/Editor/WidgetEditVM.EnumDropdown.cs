@@ -1,7 +1,6 @@
 using System;
 using System.Collections.ObjectModel;
 using Talratix.Model;
-using Talratix.Model.Logging;
 using Talratix.ViewModel;
 
 namespace Talratix.ViewModel.AppInterface.Editor

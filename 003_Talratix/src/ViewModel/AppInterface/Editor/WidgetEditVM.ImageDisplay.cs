@@ -1,8 +1,6 @@
 using Talratix.Model;
 using Talratix.ViewModel;
-using Talratix.Model.Logging;
 using System.Net.Http;
-using Talratix.Model.Utility.SystemInfo;
 using Nito.AsyncEx;
 using System.Runtime.CompilerServices;
 using Nito.AsyncEx.Synchronous;

@@ -1,5 +1,4 @@
 using Talratix.Model;
-using Talratix.Resx;
 using System;
 using System.Collections.Generic;
 using static Talratix.Model.InterfaceElement;

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Talratix.Model;
-using Talratix.Model.MapperMessageProperties;
+using static Talratix.Model.MapperMessageProperties;
 using JetBrains.Annotations;
 using System.Linq;
 
