@@ -73,7 +73,6 @@ namespace Talratix.SwaggerV2.Client
             if (response == null)
                 response = read ? await Cache.CachedGetAsync(RestClient, request, cancellationToken, invalidate)
                                 : await RestClient.ExecuteTaskAsync(request, cancellationToken);
-            cancellationToken.ThrowIfCancellationRequested();
 
             int status = (int)response.StatusCode;
             if (status >= 400)
