@@ -14,6 +14,8 @@ namespace Talratix.ViewModel.AppInterface
 		double Min { get; }
 		double Interval { get; }
 		InterfaceElement.OrientationType Orientation { get; }
+		bool IsHorizontal { get; }
+		bool IsVertical { get; }
 		string PrimaryColor { get; }
 		double Value { get; set; }
 

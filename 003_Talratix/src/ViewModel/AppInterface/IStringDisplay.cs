@@ -9,6 +9,9 @@ namespace Talratix.ViewModel.AppInterface
 	   : IWidget
 	{
 		string DisplayValue { get; }
+		string Prefix { get; }
+		string Postfix { get; }
+		new string Value { get; }
 		string TextColor { get; }
 		int TextSize { get; }
 		InterfaceElement.TextWeightType TextWeight { get; }

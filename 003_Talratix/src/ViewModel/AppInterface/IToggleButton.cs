@@ -10,6 +10,12 @@ namespace Talratix.ViewModel.AppInterface
 		: IWidget
 	{
 		string Content { get; }
+		string OnLabel { get; }
+		string OffLabel { get; }
+		int TextSize { get; }
+		InterfaceElement.TextWeightType TextWeight { get; }
+		int SecondaryTextSize { get; }
+		InterfaceElement.TextWeightType SecondaryTextWeight { get; }
 		string PrimaryColor { get; }
 		string SecondaryColor { get; }
 		string TextColor { get; }

@@ -4,10 +4,6 @@ using Newtonsoft.Json.Linq;
 
 namespace Talratix.ViewModel.AppInterface.ControlPanel
 {
-    internal interface IJoystick2D : IWidget
-    {
-    }
-
     /// <summary>
     /// Sends the joystick position as an x/y JSON object. Incoming values are ignored.
     /// </summary>

@@ -3,17 +3,6 @@ using JetBrains.Annotations;
 
 namespace Talratix.ViewModel.AppInterface.ControlPanel
 {
-    internal interface IProgressBar : IWidget
-    {
-        double Max { get; }
-        double Min { get; }
-
-        double Value { get; set; }
-        int LineWeight { get; }
-        string PrimaryColor { get; }
-        ProgressBarElementProperties.Style WidgetStyle { get; }
-    }
-
     /// <summary>
     /// View model for a progress bar bound to a numeric value. The bar range comes from the
     /// action's value constraint, and its look comes from the element properties.

@@ -3,19 +3,6 @@ using JetBrains.Annotations;
 
 namespace Talratix.ViewModel.AppInterface.ControlPanel
 {
-    internal interface ISlider : IWidget
-    {
-        double Max { get; }
-        double Min { get; }
-        double Interval { get; }
-
-        InterfaceElement.OrientationType Orientation { get; }
-        bool IsHorizontal { get; }
-        bool IsVertical { get; }
-        string PrimaryColor { get; }
-        new double Value { get; set; }
-    }
-
     /// <summary>
     /// Slider view model bound to a numeric value. Range and step come from the action's value
     /// constraint.

@@ -3,12 +3,6 @@ using JetBrains.Annotations;
 
 namespace Talratix.ViewModel.AppInterface.ControlPanel
 {
-    internal interface IStaticLine : IPageElement
-    {
-        int LineWeight { get; }
-        string PrimaryColor { get; }
-    }
-
     /// <summary>
     /// Static line shape. Its thickness replaces one dimension of its box, depending on
     /// orientation.

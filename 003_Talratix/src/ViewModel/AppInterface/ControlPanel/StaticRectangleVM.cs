@@ -3,12 +3,6 @@ using JetBrains.Annotations;
 
 namespace Talratix.ViewModel.AppInterface.ControlPanel
 {
-    internal interface IStaticRectangle : IPageElement
-    {
-        int LineWeight { get; }
-        string PrimaryColor { get; }
-    }
-
     /// <summary>
     /// Static rectangle shape. It only exposes stroke weight and colour from its element
     /// properties.

@@ -3,16 +3,6 @@ using Talratix.Model;
 
 namespace Talratix.ViewModel.AppInterface.ControlPanel
 {
-    internal interface IStaticText : IPageElement
-    {
-        string Text { get; }
-        string TextColor { get; }
-        int TextSize { get; }
-        InterfaceElement.TextWeightType TextWeight { get; }
-        InterfaceElement.VertTextAlignment VerticalTextAlignment { get; }
-        InterfaceElement.HorizTextAlignment HorizontalTextAlignment { get; }
-    }
-
     /// <summary>
     /// Read-only text shape. All of its values come from StaticTextElementProperties.
     /// </summary>

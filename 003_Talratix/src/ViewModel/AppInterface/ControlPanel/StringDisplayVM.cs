@@ -3,19 +3,6 @@ using JetBrains.Annotations;
 
 namespace Talratix.ViewModel.AppInterface.ControlPanel
 {
-    internal interface IStringDisplay : IWidget
-    {
-        string Prefix { get; }
-        string Postfix { get; }
-        new string Value { get; }
-        string DisplayValue { get; }
-        string TextColor { get; }
-        int TextSize { get; }
-        InterfaceElement.TextWeightType TextWeight { get; }
-        InterfaceElement.VertTextAlignment VerticalTextAlignment { get; }
-        InterfaceElement.HorizTextAlignment HorizontalTextAlignment { get; }
-    }
-
     /// <summary>
     /// Read-only string display that wraps the bound value with a prefix and a postfix.
     /// </summary>

@@ -4,11 +4,6 @@ using JetBrains.Annotations;
 
 namespace Talratix.ViewModel.AppInterface.ControlPanel
 {
-    internal interface ITextInput : IWidget
-    {
-        new string Value { get; set; }
-    }
-
     /// <summary>
     /// Text entry widget. Most styling setters write straight into the element properties, so edits
     /// persist on the model.

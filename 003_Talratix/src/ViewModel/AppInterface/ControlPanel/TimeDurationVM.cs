@@ -5,21 +5,6 @@ using System.Collections.ObjectModel;
 
 namespace Talratix.ViewModel.AppInterface.ControlPanel
 {
-    internal interface ITimeDuration : IWidget
-    {
-        long MaxDuration { get; }
-        ObservableCollection<int> Hours { get; }
-        ObservableCollection<int> Minutes { get; }
-        ObservableCollection<int> Seconds { get; }
-
-        TimeSpan Value { get; set; }
-        string StringValue { get; }
-        int CurrentHour { get; set; }
-        int CurrentMinute { get; set; }
-        int CurrentSecond { get; set; }
-        int TextSize { get; }
-    }
-
     /// <summary>
     /// Duration picker for hours, minutes and seconds below one day. The value is exchanged as
     /// whole seconds.

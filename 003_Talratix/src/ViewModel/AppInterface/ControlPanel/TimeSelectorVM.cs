@@ -5,20 +5,6 @@ using System.Collections.ObjectModel;
 
 namespace Talratix.ViewModel.AppInterface.ControlPanel
 {
-    internal interface ITimeSelector : IWidget
-    {
-        ObservableCollection<int> Hours { get; }
-        ObservableCollection<int> Minutes { get; }
-        ObservableCollection<string> Periods { get; }
-
-        new DateTime Value { get; set; }
-        string StringValue { get; }
-        int CurrentHour { get; set; }
-        int CurrentMinute { get; set; }
-        string CurrentPeriod { get; set; }
-        int TextSize { get; }
-    }
-
     /// <summary>
     /// 12-hour clock picker. The value is exchanged as seconds since midnight.
     /// </summary>

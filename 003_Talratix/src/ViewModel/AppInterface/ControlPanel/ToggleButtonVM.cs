@@ -4,28 +4,6 @@ using JetBrains.Annotations;
 
 namespace Talratix.ViewModel.AppInterface.ControlPanel
 {
-    internal interface IToggleButton : IWidget
-    {
-        string OnLabel { get; }
-        string OffLabel { get; }
-        string Content { get; set; }
-
-        new bool Value { get; set; }
-        string PrimaryColor { get; }
-        string TextColor { get; }
-        int TextSize { get; }
-        InterfaceElement.TextWeightType TextWeight { get; }
-        string SecondaryColor { get; }
-        string SecondaryTextColor { get; }
-        int SecondaryTextSize { get; }
-        InterfaceElement.TextWeightType SecondaryTextWeight { get; }
-        ToggleButtonElementProperties.Style Style { get; }
-        int ContentTextSize { get; set; }
-        InterfaceElement.TextWeightType ContentTextWeight { get; set; }
-        InterfaceElement.VertTextAlignment VerticalTextAlignment { get; }
-        InterfaceElement.HorizTextAlignment HorizontalTextAlignment { get; }
-    }
-
     /// <summary>
     /// Toggle button that swaps its label, size, weight and alignment with its on/off state.
     /// </summary>

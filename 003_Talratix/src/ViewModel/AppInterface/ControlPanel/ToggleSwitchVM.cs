@@ -4,12 +4,6 @@ using JetBrains.Annotations;
 
 namespace Talratix.ViewModel.AppInterface.ControlPanel
 {
-    internal interface IToggleSwitch : IWidget
-    {
-        new bool Value { get; set; }
-        string PrimaryColor { get; }
-    }
-
     /// <summary>
     /// Two-state switch that exchanges its value through the enum mapping.
     /// </summary>
