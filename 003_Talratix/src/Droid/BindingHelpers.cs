@@ -229,6 +229,24 @@ namespace Talratix.Droid
             ApplyIconUrl(context, icon, iconUrl, bitmapTransforms, fallbackResourceId);
         }
 
+        /// <summary>
+        /// Instance form of ApplyIconUrl for callers that hold a context rather than pass one.
+        /// </summary>
+        internal class ImageBindingAdapter
+        {
+            private readonly Android.Content.Context _context;
+
+            public ImageBindingAdapter(Android.Content.Context context)
+            {
+                _context = context;
+            }
+
+            public void ApplyIconUrl(ImageView icon, string iconUrl)
+            {
+                BindingHelpers.ApplyIconUrl(_context, icon, iconUrl);
+            }
+        }
+
         public static void DetatchAndClear(this IList<Binding> bindings)
         {
             // Detaching first stops each binding updating its target; clearing then keeps the same

@@ -19,7 +19,7 @@ namespace Talratix.Droid.Common
 
         public bool IsRunning => HasMessages(Doit);
 
-        public override void HandleMessage(Message msg)
+        public override void HandleMessage(Android.OS.Message msg)
         {
             // The Stopped check drops a tick that was already taken off the queue when Stop ran.
             if (msg.What != Doit || Stopped) return;

@@ -9,7 +9,6 @@ using Android.Widget;
 using Android.Support.Design.Widget;
 using Android.Support.V7.App;
 using Talratix.Model;
-using Talratix.ProxyHelper;
 using Talratix.ViewModel;
 using Talratix.Droid.Fragments.Common.Abstract;
 using Talratix.Droid.Fragments.Home;

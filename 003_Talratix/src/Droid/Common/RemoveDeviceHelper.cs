@@ -1,6 +1,6 @@
 using Android.Content;
 using Talratix.ViewModel;
-using I18N = Talratix.Resources.I18N;
+using I18N = Talratix.I18N;
 using System.Threading;
 using System.Threading.Tasks;
 using Android.Support.V7.App;

@@ -7,7 +7,7 @@ using Android.App;
 using Android.Net;
 using Android.Text.Method;
 using Android.Views;
-using I18N = Talratix.Resources.I18N;
+using I18N = Talratix.I18N;
 using Support = Android.Support.V7.Widget;
 
 namespace Talratix.Droid.Common

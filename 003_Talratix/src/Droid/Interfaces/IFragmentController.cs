@@ -9,7 +9,7 @@ namespace Talratix.Droid.Interfaces
 	/// </summary>
 	internal interface IFragmentController
 	{
-		void LaunchFragment(BaseFullScreenFragment fragment, string tag);
+		void LaunchFragment(BaseFullScreenFragment fragment, string tag = null);
 		/// <summary>
 		/// By default a section root is not added to the back stack.
 		/// </summary>

@@ -353,7 +353,7 @@ namespace Talratix.Droid.Utils
             return containerView.Width / objectView.Width;
         }
 
-        public static ISpanned FromHtml(string text, FromHtmlOptions flags)
+        public static ISpanned FromHtml(string text, FromHtmlOptions flags = FromHtmlOptions.ModeLegacy)
         {
             // The flags overload exists only from API 24. Older versions ignore flags and use the
             // legacy call.

@@ -16,15 +16,11 @@ namespace Talratix.Droid.Views
   using Fragments.Common.Abstract;
   using Fragments.Common.Operations.Abstract;
   using Fragments.DeviceDetail;
-  using Fragments.SearchAndFilter;
   using Fragments.Showroom;
   using Fragments.Showroom.Dialogs;
-  using Fragments.Showroom.Views;
   using GalaSoft.MvvmLight.Helpers;
   using Interfaces;
   using Model;
-  using Service;
-  using Tooltip;
   using ViewModel;
 
   internal abstract partial class BaseShowroomItemCardView : FrameLayout, IBoundView

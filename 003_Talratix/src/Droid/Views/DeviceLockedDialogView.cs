@@ -10,7 +10,6 @@ namespace Talratix.Droid.Views
   using GalaSoft.MvvmLight.Helpers;
   using Interfaces;
   using Model;
-  using Service;
   using ViewModel;
 
 

@@ -13,7 +13,6 @@ using Android.Widget;
 using Com.Bumptech.Glide.Load;
 using Com.Bumptech.Glide.Load.Resource.Bitmap;
 using Talratix.Droid.Common;
-using Talratix.Droid.Common.Adapters;
 using Talratix.Droid.Fragments.AppDetail;
 using Talratix.Droid.Fragments.Common;
 using Talratix.Droid.Fragments.Common.Abstract;

@@ -16,13 +16,11 @@ using Android.OS;
 using Talratix.ViewModel;
 using Talratix.Model;
 using Talratix.Droid.Common;
-using Talratix.Droid.Fragments.Home.Dialog;
 using Talratix.Droid.Fragments.Dialog;
 using Talratix.Droid.Fragments.Home.Operations;
 using Talratix.Droid.Fragments.Common.Operations.Abstract;
 using Talratix.Droid.Fragments.DeviceDetail;
 using Talratix.Droid.Fragments.Common.Abstract;
-using DLog = Talratix.Common.Log;
 using static Talratix.Droid.BindingHelpers;
 using static Talratix.Droid.Extensions;
 

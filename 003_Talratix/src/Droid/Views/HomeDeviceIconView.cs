@@ -8,7 +8,6 @@ using Android.Widget;
 using Talratix.Droid.Common;
 using Talratix.ViewModel;
 using Talratix.Model;
-using DLog = Talratix.Common.Log;
 using static Talratix.Droid.Extensions;
 
 namespace Talratix.Droid.Views

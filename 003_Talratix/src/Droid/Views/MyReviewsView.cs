@@ -4,8 +4,6 @@ using Android.Runtime;
 using Android.Util;
 using Android.Views;
 using Android.Widget;
-using Talratix.Droid.Adapters;
-using Talratix.Droid.Widgets;
 using GalaSoft.MvvmLight.Helpers;
 
 namespace Talratix.Droid.Views

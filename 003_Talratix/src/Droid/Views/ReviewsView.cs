@@ -17,7 +17,6 @@ using Android.Support.Design.Widget;
 using Android.Support.V4.App;
 using Android.Support.V7.App;
 using Android.Support.V7.Widget;
-using Talratix.Droid.Common.Util;
 using Talratix.Droid.Fragments.Common.Abstract;
 using Talratix.Droid.Interfaces;
 using Talratix.ViewModel;

@@ -10,7 +10,6 @@ using Talratix.Droid.Fragments.Common;
 using Talratix.Droid.Fragments.Common.Operations.Abstract;
 using Talratix.Droid.Fragments.Showroom;
 using Talratix.Droid.Interfaces;
-using Talratix.Shared.Services;
 using Talratix.ViewModel;
 using GalaSoft.MvvmLight.Helpers;
 using Serilog;

@@ -5,7 +5,6 @@ using Android.Util;
 using Android.Views;
 using Android.Widget;
 using Talratix.Droid.Fragments.Dialog;
-using Multimedia;
 using Talratix.Droid.Fragments.Showroom;
 using Talratix.Droid.Interfaces;
 using GalaSoft.MvvmLight.Helpers;

@@ -7,8 +7,6 @@ using Talratix.Droid.Common;
 using Talratix.Droid.Fragments.Dialog;
 using Talratix.Droid.Fragments.Showroom;
 using Talratix.Droid.Fragments.Showroom.Dialogs;
-using Talratix.Layout;
-using Talratix.Utilities;
 using Talratix.ViewModel;
 using GalaSoft.MvvmLight.Ioc;
 
