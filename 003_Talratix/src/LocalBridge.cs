@@ -5,8 +5,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using Android.Content;
 using Talratix.Cloud;
-using Talratix.Protocols.Generic;
-using Talratix.WebSocket;
 using Newtonsoft.Json.Linq;
 using Nito.AsyncEx;
 using Nito.AsyncEx.Synchronous;

@@ -9,6 +9,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Talratix.Message;
 using Talratix.Model;
+using Talratix.Droid.Common;
 using Newtonsoft.Json.Linq;
 using Nito.AsyncEx;
 using Serilog;
