@@ -1,5 +1,6 @@
 using System;
 using Newtonsoft.Json.Linq;
+using LanriLio;
 using LanriLio.Droid;
 
 /// <summary>

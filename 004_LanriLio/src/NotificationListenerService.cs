@@ -4,6 +4,7 @@ using Android.OS;
 using Android.Service.Notification;
 using Android.Support.V4.Content;
 
+using LanriLio;
 using LanriLio.Util;
 
 [Service(Permission = "android.permission.BIND_NOTIFICATION_LISTENER_SERVICE", Process = ":bridgeService")]

@@ -2,15 +2,11 @@ using System;
 using LanriLio;
 
 /// <summary>
-/// Base of the proxy commands: each names its response class in ResponseType and carries the id
+/// Base of the proxy commands: each carries the id
 /// of the proxy it is about (IsFrozen), which its response reports back.
 /// </summary>
 internal abstract class ProxyCommandBase : Request2
 {
-    protected abstract Type ResponseType { get; }
-
-    internal override Type ResponseClass => ResponseType;
-
     public new string IsFrozen => (string)Data[ResourceStrings.Lookup(6197)];
 
     protected ProxyCommandBase(Message message) : base(message) { }

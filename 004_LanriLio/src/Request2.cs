@@ -17,7 +17,7 @@ public class Request2 : Message
     /// <summary>The response class for this request; Response2 when not overridden.</summary>
     protected virtual Type IsFrozen => null;
 
-    internal virtual Type ResponseClass => IsFrozen;
+    protected virtual Type ResponseType => IsFrozen;
 
     public string RequestId
     {
@@ -39,7 +39,7 @@ public class Request2 : Message
 
     public Response2 CreateResponse()
     {
-        Type type = ResponseClass;
+        Type type = ResponseType;
         if (type == null)
             return new Response2(this);
         return (Response2)Activator.CreateInstance(type, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, new object[] { this }, null);

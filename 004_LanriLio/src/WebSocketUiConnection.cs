@@ -12,7 +12,7 @@ using LanriLio.Util;
 /// </summary>
 class WebSocketUiConnection : WebSocketBehavior, IUiConnection
 {
-    private static readonly Logger Log = Logger.GetInstance("CXKS", "UiConnection");
+    private static readonly LanriLio.Util.Logger Log = LanriLio.Util.Logger.GetInstance("CXKS", "UiConnection");
 
     private IUiTransport _uiTransport;
     private CacheHost _connectionManager;

@@ -1,9 +1,12 @@
+namespace LanriLio
+{
 /// <summary>
 /// Names shared across the bridge service: message fields, bundle keys and the Android action and
 /// extra names of its services and receivers.
 /// </summary>
 internal static class Constants
 {
+    public const string TAG = "LanriLio";
     public const string LOG_TAG_BASE = "LanriLio";
     public const string BUNDLE_REQUEST = "request";
     public const string ERROR_OSSERVICE_QUERY_FAILED = "osServiceQueryFailed";
@@ -36,4 +39,5 @@ internal static class Constants
         public const string ACTION_NLS_NOTIFY = "LanriLio.NLS_NOTIFY";
         public const string EXTRA_NLS_NOTIFICATION = "notification";
     }
+}
 }
