@@ -1,5 +1,6 @@
 using Talratix.Cloud;
 using Talratix.Model;
+using static Talratix.ViewModel.AppInterface.Message.MessageVM;
 using Talratix.ViewModel.AppInterface.Editor;
 using Newtonsoft.Json.Linq;
 using System;

@@ -1,6 +1,5 @@
 #nullable enable
 
-using DrawableToolbox;
 
 namespace Talratix.ViewModel
 {

@@ -62,6 +62,22 @@ namespace Talratix.ViewModel
 
         protected override bool ShouldShowDefInfo => true;
 
+        /// <summary>
+        /// A new review goes to the studio item chosen in the filter.
+        /// </summary>
+        protected override Post InternalCreatePost(List<Attachment> attachments, string message, string title = null, string category = null)
+        {
+            return new Post
+            {
+                Message = message,
+                Type = PostViewModel.REVIEW,
+                Title = title,
+                Attachments = attachments,
+                TargetType = SelectedFilter?.Type == SortItemViewModel.ReviewType.DApp ? PostViewModel.TARGET_TYPE_APP : PostViewModel.TARGET_TYPE_SOFT_DEVICE,
+                TargetName = SelectedFilter?.Text,
+            };
+        }
+
         protected async override Task<PostList> InternalFetchPostsAsync(int? from, CancellationToken ctoken, bool invalidate = false)
         {
             var res = await DataBroker.GetStudioReviewsAsync(DefaultErrorHandler, ctoken, invalidate);

@@ -5,7 +5,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using AppContext = Talratix.ViewModel.AppContext;
+using AppContext = Talratix.AppContext;
 using Talratix.Model;
 using static Talratix.DataModel;
 

@@ -13,6 +13,7 @@ namespace Talratix.ViewModel
 	internal class StudioAppItemViewModel : ShowroomItemViewModel, IListItem, IDeleteAppInterface
 	{
 		HomeApp model { get; }
+		protected override ShowroomItem ItemModel => ShowroomApp.GetPreview(model);
 		readonly long lastUpdatedAt;
 
 		public override string CoverImageUri => model.CoverImageUri;

@@ -50,6 +50,8 @@ namespace Talratix.ViewModel
     /// </summary>
     class StudioAppPublicInfoViewModel : StudioPublicInfoViewModel, IDataCollectionChangedHandler<HomeApp>
     {
+        public override System.Collections.ObjectModel.ObservableCollection<Attachment> SelectedTextFiles { get; } = new System.Collections.ObjectModel.ObservableCollection<Attachment>();
+
         const int NAME_MAX_LEN = 24;
 
         string name;

@@ -18,6 +18,8 @@ namespace Talratix.ViewModel
     /// </summary>
     internal class StudioAppPublicInfoViewModel2 : StudioPublicInfoViewModel
     {
+        public override System.Collections.ObjectModel.ObservableCollection<Attachment> SelectedTextFiles { get; } = new System.Collections.ObjectModel.ObservableCollection<Attachment>();
+
 
         private string name;
         public string Name

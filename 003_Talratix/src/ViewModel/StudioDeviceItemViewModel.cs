@@ -10,6 +10,7 @@ namespace Talratix.ViewModel
 	internal class StudioDeviceItemViewModel : ShowroomItemViewModel, IListItem
 	{
 		public StudioSoftDevice model { get; }
+		protected override ShowroomItem ItemModel => ShowroomDevice.GetPreview(model, null);
 		
 		public override string CoverImageUri => model.CoverImageUri;
 		public override string IconUri => model.IconUri;

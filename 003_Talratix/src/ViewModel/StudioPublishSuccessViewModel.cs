@@ -1,5 +1,4 @@
 using Talratix.Model;
-using static Talratix.Model.SoftDeviceDefinition;
 using Newtonsoft.Json.Linq;
 using System.Threading;
 using System.Threading.Tasks;

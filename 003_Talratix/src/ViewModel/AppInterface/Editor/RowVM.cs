@@ -1,5 +1,6 @@
 using Talratix.Model;
 using Talratix.ViewModel.AppInterface.ControlPanel;
+using Talratix.ViewModel.AppInterface.Message;
 using GalaSoft.MvvmLight.Command;
 using GalaSoft.MvvmLight.Messaging;
 using System;
