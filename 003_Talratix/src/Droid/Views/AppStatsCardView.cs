@@ -29,6 +29,26 @@ namespace Talratix.Droid.Views
         }
 
         /// <summary>
+        /// Shows the counts; the per-app rows are listed only when stats are given.
+        /// </summary>
+        public void SetData(long publishedAppCount, long pendingApplicationsCount, ObservableCollection<StudioAppStatsViewModel> stats = null)
+        {
+            FindViewById<TextView>(Resource.Id.published_txt).Text = publishedAppCount.ToString();
+            FindViewById<TextView>(Resource.Id.pending).Text = pendingApplicationsCount.ToString();
+
+            var list = FindViewById<Android.Support.V7.Widget.RecyclerView>(Resource.Id.stats_details_list);
+            if (stats == null)
+            {
+                list.Visibility = ViewStates.Gone;
+                return;
+            }
+
+            list.SetLayoutManager(new Android.Support.V7.Widget.LinearLayoutManager(Context));
+            list.SetAdapter(new ObservableRecyclerAdapter<StudioAppStatsViewModel, CachingViewHolder>(stats, BindViewHolder)
+                .SetViewHolderFactory((parent, viewType) => new CachingViewHolder(LayoutInflater.FromContext(Context).Inflate(Resource.Layout.app_stats_card_detail_item, parent, false))));
+        }
+
+        /// <summary>
         /// One app row: name, icon and add count.
         /// </summary>
         private void BindViewHolder(CachingViewHolder holder, StudioAppStatsViewModel vm, int position)

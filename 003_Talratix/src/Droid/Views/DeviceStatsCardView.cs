@@ -29,6 +29,28 @@ namespace Talratix.Droid.Views
         }
 
         /// <summary>
+        /// Shows the counts; the per-device rows are listed only when stats are given.
+        /// </summary>
+        public void SetData(long publishedDeviceCount, long wantedFulfilledCount, long pendingDeviceAppsCount, long appsPublishedForDeviceCount, ObservableCollection<StudioDeviceStatsViewModel> stats = null)
+        {
+            FindViewById<TextView>(Resource.Id.published_txt).Text = publishedDeviceCount.ToString();
+            FindViewById<TextView>(Resource.Id.maker_wanted_txt).Text = wantedFulfilledCount.ToString();
+            FindViewById<TextView>(Resource.Id.pending).Text = pendingDeviceAppsCount.ToString();
+            FindViewById<TextView>(Resource.Id.apps_published_txt).Text = appsPublishedForDeviceCount.ToString();
+
+            var list = FindViewById<Android.Support.V7.Widget.RecyclerView>(Resource.Id.stats_details_list);
+            if (stats == null)
+            {
+                list.Visibility = ViewStates.Gone;
+                return;
+            }
+
+            list.SetLayoutManager(new Android.Support.V7.Widget.LinearLayoutManager(Context));
+            list.SetAdapter(new ObservableRecyclerAdapter<StudioDeviceStatsViewModel, CachingViewHolder>(stats, BindViewHolder)
+                .SetViewHolderFactory((parent, viewType) => new CachingViewHolder(LayoutInflater.FromContext(Context).Inflate(Resource.Layout.stats_card_detail_item, parent, false))));
+        }
+
+        /// <summary>
         /// One device row: name, icon, add count and app count.
         /// </summary>
         private void BindViewHolder(CachingViewHolder holder, StudioDeviceStatsViewModel vm, int position)

@@ -20,7 +20,7 @@ using SupportAlertDialogBuilder = Android.Support.V7.App.AlertDialog.Builder;
 
 namespace Talratix.Droid.Views
 {
-	class HomeConnectivityBridgeCardView : BaseHomeCardView
+	partial class HomeConnectivityBridgeCardView : BaseHomeCardView
 	{
 		public enum ApplyAction
 		{

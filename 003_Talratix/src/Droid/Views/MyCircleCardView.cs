@@ -29,7 +29,7 @@ namespace Talratix.Droid.Views
     /// and are set outside the code shown here.
     /// </summary>
     [Android.Runtime.Preserve(AllMembers = true)]
-    class MyCircleCardView : BaseHomeCardView, IOperationExecutor
+    partial class MyCircleCardView : BaseHomeCardView, IOperationExecutor
     {
         private CoordinatorLayout _coordinatorLayout;
 
