@@ -4,7 +4,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.ComponentModel;
 
-using Android.Databinding;
 using Newtonsoft.Json.Linq;
 
 using Talratix.Model;

@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 
-using Android.Databinding;
 using Newtonsoft.Json.Linq;
 
 using Talratix.Model;

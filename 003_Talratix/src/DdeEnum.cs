@@ -4,7 +4,6 @@ using System.Linq;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 
-using Android.Databinding;
 using Newtonsoft.Json.Linq;
 
 using Talratix.Model;

@@ -1,4 +1,3 @@
-using Android.Databinding;
 
 namespace Talratix
 {

@@ -5,7 +5,6 @@ using System.Collections.ObjectModel;
 using System.Threading;
 using System.Threading.Tasks;
 
-using Android.Databinding;
 using Newtonsoft.Json.Linq;
 
 using Talratix.Cloud;

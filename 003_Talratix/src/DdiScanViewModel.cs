@@ -11,8 +11,7 @@ using Xamarin.Essentials;
 using Newtonsoft.Json.Linq;
 using Talratix.Cloud;
 using Talratix.ViewModel;
-using Talratix.Util;
-using Talratix.Activity;
+using static Talratix.Util;
 using Talratix.Model;
 using DataBroker = Talratix.Cloud.DataBroker;
 

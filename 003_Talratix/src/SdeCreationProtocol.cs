@@ -1,4 +1,3 @@
-using Talratix.Model.Wifi;
 
 namespace Talratix
 {

@@ -1,4 +1,5 @@
 using System;
+using Talratix.Droid.Common;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;

@@ -13,7 +13,6 @@ using Talratix.SwaggerV2.Client;
 using Talratix.SwaggerV2.Model;
 using Newtonsoft.Json.Linq;
 using Xamarin.Essentials;
-using Platform = Xamarin.Essentials.Platform;
 using Util = Talratix.Util;
 using System.Text;
 using System.Text.RegularExpressions;

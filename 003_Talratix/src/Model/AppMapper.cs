@@ -1,9 +1,5 @@
-using Talratix.HomeMapper.UI;
-using Talratix.Interop;
 using Talratix.ViewModel;
-using Talratix.ViewModel.AgentInterface;
 using Talratix.ViewModel.AppInterface.Editor;
-using Talratix.ViewModel.ControlPanel.Editor;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Serilog;

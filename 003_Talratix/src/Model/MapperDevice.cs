@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Talratix.Mapper;
 
 namespace Talratix.Model
 {

@@ -3,7 +3,6 @@ using System.Reflection;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
-using DrawableToolbox;
 
 using Android.Graphics;
 

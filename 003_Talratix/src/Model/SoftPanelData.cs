@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Talratix.Mapper;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Serilog;
