@@ -72,8 +72,8 @@ class BridgeHost
         this.listeners = new RouteTable();
         this.listener = new SocketServer2(port);
         this.listener.ClientConnected += OnClientConnected;
-        this.listener.RouteRequested += OnRouteRequested;
-        this.listener.MethodRequested += OnMethodRequested;
+        this.listener.DataReceived += OnRouteRequested;
+        this.listener.SlotReceived += OnMethodRequested;
     }
 
 
@@ -181,8 +181,8 @@ class BridgeHost
         {
             if (!this.listeners.HasMethod(e.Value))
             {
-                e.Handled = false;
-                var socket = e.Socket as Socket;
+                e.Continue = false;
+                var socket = e.Sender as Socket;
                 this.CloseWithStatus(ref socket, 404);
             }
         }
@@ -198,8 +198,8 @@ class BridgeHost
             var listenerFunc = this.listeners.FindHandler(e.Value.Item1, e.Value.Item2);
             if (listenerFunc == null)
             {
-                e.Handled = false;
-                var socket = e.Socket as Socket;
+                e.Continue = false;
+                var socket = e.Sender as Socket;
                 this.CloseWithStatus(ref socket, 404);
             }
         }
@@ -214,7 +214,7 @@ class BridgeHost
         try
         {
             var request = e.Value;
-            var socket = e.Socket as Socket;
+            var socket = e.Sender as Socket;
             // Request bodies are not accepted; any request declaring content is closed with 400.
             if (request.ContentLength > 0)
             {

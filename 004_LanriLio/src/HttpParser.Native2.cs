@@ -69,14 +69,14 @@ partial class HttpParser
     {
         public ParseCallback MessageBegin;
         public DataCallback Url;
+        public DataCallback Status;
         public DataCallback HeaderField;
         public DataCallback HeaderValue;
-        public DataCallback HeadersComplete;
-        public ParseCallback Body;
-        public DataCallback MessageComplete;
+        public ParseCallback HeadersComplete;
+        public DataCallback Body;
+        public ParseCallback MessageComplete;
         public ParseCallback ChunkHeader;
         public ParseCallback ChunkComplete;
-        public ParseCallback Status;
     }
 
     public enum MessageKind

@@ -17,7 +17,7 @@ class ResourceHost : BridgeHost
         var rand = "/" + Guid.NewGuid().ToString();
         this.AddRoute(SlotIndex.Slot3, rand, async e =>
         {
-            var socket = e.Socket as Socket;
+            var socket = e.Sender as Socket;
             await events(e);
             // The 200 is sent only after the caller's handler finishes, and the socket is closed
             // afterwards.

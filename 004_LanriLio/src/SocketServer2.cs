@@ -137,9 +137,9 @@ class SocketServer2
             var task = Task.Run(() =>
             {
                 var parser = new HttpParser(currSocket, HttpParser.MessageKind.Kind0);
-                parser.MessageReceived += OnClientConnected;
-                parser.SlotReceived += OnSlotReceived;
-                parser.DataReceived += OnDataReceived;
+                parser.MessageComplete += OnClientConnected;
+                parser.MessageBegin += OnSlotReceived;
+                parser.RequestLineComplete += OnDataReceived;
 
                 byte[] buffer = new byte[1024];
                 int recv = 0;
@@ -270,7 +270,7 @@ class SocketServer2
     void OnClientConnected(object sender, HttpParser.EventArgs2<HttpMessage> e)
     {
         HttpMessage message = e.Value;
-        Socket socket = e.Source as Socket;
+        Socket socket = e.Sender as Socket;
         message.RemoteEndPoint = socket.LocalEndPoint as IPEndPoint;
         message.LocalEndPoint = socket.RemoteEndPoint as IPEndPoint;
         message.Uri = new Uri("http://" + message.RemoteEndPoint.Address + ":" + message.RemoteEndPoint.Port + message.RawText);

@@ -1,0 +1,35 @@
+using System;
+using System.Net.Http;
+using System.Xml.Linq;
+
+/// <summary>
+/// One page (an entry of a device description document) found by LAN discovery; ResourceCache
+/// keeps one per page id, with its parent page when it is nested.
+/// </summary>
+internal class CatalogClient
+{
+    private readonly HttpClient http;
+
+    public string Id { get; }
+
+    public Uri Location { get; set; }
+
+    public RemoteDocument Document { get; set; }
+
+    public XElement Element { get; }
+
+    public CatalogClient Parent { get; }
+
+    public string LastUpdated { get; }
+
+    public CatalogClient(HttpClient http, string id, Uri location, RemoteDocument document, XElement element, CatalogClient parent, string lastUpdated)
+    {
+        this.http = http;
+        Id = id;
+        Location = location;
+        Document = document;
+        Element = element;
+        Parent = parent;
+        LastUpdated = lastUpdated;
+    }
+}
