@@ -678,7 +678,7 @@ namespace Talratix.ViewModel
 				return new AsyncResult<string>(null, true, "");
 			}
 
-			var result = await DataBroker.GetAccountInfoAsync(DefaultErrorHandler, ctoken, forceRefresh: false);
+			var result = await DataBroker.GetAccountInfoAsync(DefaultErrorHandler, ctoken, invalidate: false);
 			if (result.Succeeded)
 			{
 				var revisedPhone = false;

@@ -189,8 +189,8 @@ namespace Talratix.ViewModel
                         DeviceLockedViewModel vm = DeviceLockedViewModel.Build(name, asyncEx, async () =>
                         {
                             var summary = "";
-                            var unlockResult = await dataBroker.OpenDeviceAsync(name, ownerName, unlock: true, 
-                            error: args => 
+                            var unlockResult = await dataBroker.OpenDeviceAsync(name, ownerName, forceLock: true, 
+                            onError: args => 
                             {
                                 Util.LogEx(args.Ex);
                                 var errorInfo = Util.ExtractError(args.Ex, defaultErrorSummary);
@@ -198,7 +198,7 @@ namespace Talratix.ViewModel
                                 // Errors are logged and their summary is returned in the
                                 // AsyncResult rather than shown here.
                                 return true;
-                            }, cancellationToken: cancellationToken);
+                            }, ctoken: cancellationToken);
                             // We do not wait for the pagelockedev to arrive, so that we reload the inner view
                             (AppContext.LocalDataModel.GetDevicePageState(name, ownerName))["IsLocked"] = false;
                             DeviceLockChangedMessage.Send(name, false);
@@ -208,14 +208,14 @@ namespace Talratix.ViewModel
                         async () => 
                         {
                             var summary = "";
-                            var lockResult =  await dataBroker.OpenDeviceAsync(name, ownerName, unlock: false, 
-                            error: args =>
+                            var lockResult =  await dataBroker.OpenDeviceAsync(name, ownerName, forceLock: false, 
+                            onError: args =>
                             {
                                 Util.LogEx(args.Ex);
                                 var errorInfo = Util.ExtractError(args.Ex, defaultErrorSummary);
                                 summary = errorInfo.Item1;
                                 return true;
-                            }, cancellationToken: cancellationToken);
+                            }, ctoken: cancellationToken);
                             // We do not wait for the pagelockedev to arrive, so that we reload the inner view
                             (AppContext.LocalDataModel.GetDevicePageState(name, ownerName))["IsLocked"] = false;
                             DeviceLockChangedMessage.Send(name, false);

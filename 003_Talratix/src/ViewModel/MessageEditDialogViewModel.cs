@@ -311,10 +311,10 @@ namespace Talratix.ViewModel
                 attachments: GetAttachments(),
                 message: Message,
                 title: messageShouldHaveTitle ? MessageTitle : null,
-                isDeviceReview: IsDeviceReview,
+                isHardwareReview: IsDeviceReview,
                 category: ShowCategorySelection ? SelectedCategory.Name : null,
                 ctoken: ctoken,
-                errHandler: DefaultErrorHandler);
+                errorHandler: DefaultErrorHandler);
         }
 
         public async Task<bool> UpdatePostAsync(PostViewModel post, CancellationToken ctoken)
@@ -327,7 +327,7 @@ namespace Talratix.ViewModel
                 attachments: GetAttachments(),
                 targetType: SelectTargetType ? (IsDeviceReview ? "device" : "softDevice") : null,
                 ctoken: ctoken,
-                errHandler: DefaultErrorHandler);
+                errorHandler: DefaultErrorHandler);
         }
 
         public async Task<bool> SendFeedbackAsync(SettingsViewModel settings, CancellationToken ctoken, List<Attachment> logs = null)

@@ -106,7 +106,7 @@ namespace Talratix.ViewModel
         /// </summary>
         protected async override Task<bool> InitInternalAsync(CancellationToken cancellationToken)
 		{
-			DataResult<UserPublicInfo> result = await DataBroker.UsersGetUserPublicInfoAsync(AppContext.CurrentUserUsername, otherTimeout: true, onError: ErrorHandler, ctoken: cancellationToken);
+			DataResult<UserPublicInfo> result = await DataBroker.UsersGetUserPublicInfoAsync(AppContext.CurrentUserUsername, count: null, onError: ErrorHandler, ctoken: cancellationToken);
             if (result.Succeeded)
 			{
 				publicInfo = result.Data;

@@ -116,7 +116,7 @@ namespace Talratix.ViewModel
         {
             // The number 6 and the tag are passed through to the broker as given.
             var deviceDetail = await DataBroker.GetDeviceDetailAsync(
-                DefaultErrorHandler, SoftDeviceName, 6, ReleaseStatus, tag: fetchTag, cancellationToken: cancellationToken);
+                DefaultErrorHandler, SoftDeviceName, 6, ReleaseStatus, tag: fetchTag, ctoken: cancellationToken);
             if (!deviceDetail.Succeeded)
                 return false;
 

@@ -93,7 +93,7 @@ namespace Talratix.ViewModel
             {
                 // After a successful change, the bookmark state is read back from the user data
                 // instead of being flipped locally. This call may be served from cache.
-                var result2 = await DataBroker.GetUserMiscAsync(DefaultErrorHandler, ctoken, ignoreCache: false).ConfigureAwait(false);
+                var result2 = await DataBroker.GetUserMiscAsync(DefaultErrorHandler, ctoken, invalidate: false).ConfigureAwait(false);
                 if (result2.Succeeded)
                 {
                     IsBookmarked = result2.Data.IsShowroomItemBookmarked(Title);

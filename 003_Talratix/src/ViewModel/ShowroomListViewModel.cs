@@ -267,7 +267,7 @@ namespace Talratix.ViewModel
             if (this.listModel == null)
             {
                 var result = await this.DataBroker.GetListAsync(DefaultErrorHandler, this.ListName, this.CurrentSortOrder, 20, this.SearchQuery,
-                        ForName, ForVersion, null, null, cancellationToken, ignoreCache: this.AlwaysInvalidateCache).ConfigureAwait(false);
+                        ForName, ForVersion, null, null, cancellationToken, invalidate: this.AlwaysInvalidateCache).ConfigureAwait(false);
                 if (!result.Succeeded)
                     return false;
 
@@ -355,7 +355,7 @@ namespace Talratix.ViewModel
 
                 var result = await this.DataBroker.GetListAsync(DefaultErrorHandler, this.ListName, this.CurrentSortOrder, 20, this.SearchQuery,
                                                                 this.ForName, this.ForVersion, category, this.ItemCache.Count, ctoken,
-                                                                ignoreCache: this.AlwaysInvalidateCache).ConfigureAwait(false);
+                                                                invalidate: this.AlwaysInvalidateCache).ConfigureAwait(false);
 
                 int? retVal = 0;
                 if (result.Succeeded)

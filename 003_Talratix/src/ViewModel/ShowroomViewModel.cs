@@ -223,7 +223,7 @@ namespace Talratix.ViewModel
             // The list is cleared before the request, so a failed feed fetch leaves it empty
             // rather than showing stale lists.
             ShowroomItemsLists.Clear();
-            DataResult<ShowroomFeed> res = await DataBroker.GetFeedAsync(DefaultErrorHandler, 20, cancellationToken: cancellationToken, invalidate: invalidate);
+            DataResult<ShowroomFeed> res = await DataBroker.GetFeedAsync(DefaultErrorHandler, 20, sort: null, tag: null, ctoken: cancellationToken, invalidate: invalidate);
 
             if (!res.Succeeded)
             {
@@ -278,7 +278,7 @@ namespace Talratix.ViewModel
             // shown and SearchHasNoResults becomes true.
             foreach (var list in serviceRes.Lists)
             {
-                var vm = new ShowroomListViewModel(list: list, isSearchResults: true, searchQuery: SearchQuery, defalutHandler: DefaultErrorHandler);
+                var vm = new ShowroomListViewModel(model: list, showPreview: false, shouldLoadIncrementally: true, forName: null, forVersion: null, searchQuery: SearchQuery, errorHandler: DefaultErrorHandler);
                 taskList.Add(vm.InitAsync(cancellationToken));
                 listVmList.Add(vm);
             }

@@ -201,7 +201,7 @@ namespace Talratix.ViewModel
                     Name,
                     DefaultErrorHandler,
                     ctoken, 
-                    force: force);
+                    invalidate: force);
                 if (!result.Succeeded)
                 {
                     return false;
@@ -420,7 +420,7 @@ namespace Talratix.ViewModel
             }
 
             AsyncResult<Tuple<bool, bool>> properName = 
-                await publishVM.CheckStudioAppNameAsync(isPublishing: true, ctoken);
+                await publishVM.CheckStudioAppNameAsync(forPublish: true, ctoken);
 
             // Item1 of the name check decides whether the name is acceptable; a failed check or a
             // false Item1 both fail validation.

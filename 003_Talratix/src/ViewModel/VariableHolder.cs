@@ -98,7 +98,7 @@ namespace Talratix.ViewModel
             VariableDef = def;
         }
 
-        public abstract void ParseObject(Object newValue, long timestamp);
+        public abstract void ParseObject(Object newValue, long timestamp = 0);
 
         public abstract bool IsModified();
 

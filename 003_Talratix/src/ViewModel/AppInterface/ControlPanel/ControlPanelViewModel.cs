@@ -141,7 +141,7 @@ namespace Talratix.ViewModel.AppInterface.ControlPanel
                 homeApp = CloudCache.GetHomeApp(AppName, Username);
 
                 var result = await DataBroker.GetHomeAppDetailAsync(AppName, Username, onError: DefaultErrorHandler,
-                    cancellationToken: ctoken, forceRefresh: force);
+                    ctoken: ctoken, invalidate: force);
                 if (!result.Succeeded)
                 {
                     return false;

@@ -143,7 +143,7 @@ namespace Talratix.ViewModel.AppInterface.ControlPanel
                 if (Action.IsCommand)
                 {
                     // Commands carry no value, so whatever the widget passed is ignored.
-                    Mapper.HandleUIEventAsync(MappingId, null).FireAndForget();
+                    Mapper.HandleUIEventAsync(MappingId, null, AppContext.LogoutToken).FireAndForget();
                     return;
                 }
 
@@ -168,7 +168,7 @@ namespace Talratix.ViewModel.AppInterface.ControlPanel
 
                 //We will send to the mapper only, it will make future decisions
                 //on passing the command to the DApp and updating the widgets
-                Mapper.HandleUIEventAsync(MappingId, newValue).FireAndForget();
+                Mapper.HandleUIEventAsync(MappingId, newValue, AppContext.LogoutToken).FireAndForget();
             }
             catch( AsyncMessageHandlerErrorException ex)
             {
