@@ -15,7 +15,7 @@ internal abstract class ActionProtocol : ProtocolBase
 	#region Overrides of ProtocolBase
 
 	/// <inheritdoc />
-	public override string ProtocolId => "gatt-client";
+	public override string ProtocolId => LanriLio.Bridge.ProtocolIds.BluetoothGatt;
 
 	/// <inheritdoc />
 	public override string Version => "0.4";

@@ -14,7 +14,7 @@ using Java.Util.Concurrent;
 using LanriLio.Util;
 
 sealed class DeviceBridgeProtocol : ProtocolBase {
-	public override string ProtocolId => ResourceStrings.Get(4133);
+	public override string ProtocolId => ProtocolIds.LAN;
 
 	public override string Version => ResourceStrings.Get(19346);
 

@@ -96,7 +96,7 @@ abstract class ProtocolDevice : DeviceBase
 
 abstract class ProtocolHost2 : ProtocolBase
 {
-    public sealed override string ProtocolId => BluetoothProtocol.Id;
+    public sealed override string ProtocolId => LanriLio.Bridge.ProtocolIds.BluetoothSpp;
 
     public override string Version => "0.1.2";
 

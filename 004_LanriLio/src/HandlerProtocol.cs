@@ -11,7 +11,7 @@ internal class HandlerProtocol : BridgeProtocol
 {
 	private const string TAG = "DroidAppProtocol";
 
-	public override string ProtocolId => "Android";
+	public override string ProtocolId => LanriLio.Bridge.ProtocolIds.App;
 
 	/// <summary>An internal thread that handles "backgrounded acitivty" that we would otherwise try to handle
 	/// in the UI thread.</summary>

@@ -58,7 +58,7 @@ internal sealed class HueProtocol : ProtocolBase
     public override bool SupportsPairing => true;
     public override bool SupportsUnpairing => false;
 
-    public override string ProtocolId => ResourceStrings.Lookup(4519);
+    public override string ProtocolId => LanriLio.Bridge.ProtocolIds.Hue;
     public override string Version => ResourceStrings.Lookup(19346);
 
     public override bool ShouldPeriodicallyScan => true;

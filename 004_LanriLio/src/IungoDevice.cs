@@ -19,7 +19,7 @@ class HwIdAction : TargetedActionCommand
 
 abstract class PanelProtocol : ProtocolBase
 {
-  public override string ProtocolId => "Iungo";
+  public override string ProtocolId => LanriLio.Bridge.ProtocolIds.BuiltIn;
 
   public override string Version => "1.0.0";
 
