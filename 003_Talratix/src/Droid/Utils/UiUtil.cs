@@ -326,6 +326,11 @@ namespace Talratix.Droid.Utils
             return 0;
         }
 
+        public static void ShowSoftKeyboard(Context context, View view)
+        {
+            (context?.GetSystemService(Context.InputMethodService) as InputMethodManager)?.ShowSoftInput(view, ShowFlags.Implicit);
+        }
+
         public static void HideSoftKeyboard(Context context, Android.OS.IBinder windowToken)
         {
             (context?.GetSystemService(Context.InputMethodService) as InputMethodManager)?.HideSoftInputFromWindow(windowToken, HideSoftInputFlags.None);

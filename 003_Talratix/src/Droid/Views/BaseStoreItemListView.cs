@@ -208,7 +208,33 @@ namespace Talratix.Droid.Views
             recyclerView.AddOnScrollListener(new NewUserMessageScrollListener(dataSource));
         }
 
+        /// <summary>
+        /// The list adapter every store list uses: its rows take the card layout that
+        /// GetItemViewType picks.
+        /// </summary>
+        protected ObservableRecyclerAdapter<ShowroomItemViewModel, CachingViewHolder> CreateStoreItemAdapter(System.Collections.ObjectModel.ObservableCollection<ShowroomItemViewModel> items)
+        {
+            return new StoreItemAdapter(this, items);
+        }
+
         #region Inner classes
+
+        private class StoreItemAdapter : ObservableRecyclerAdapter<ShowroomItemViewModel, CachingViewHolder>
+        {
+            private readonly BaseStoreItemListView _listView;
+
+            public StoreItemAdapter(BaseStoreItemListView listView, System.Collections.ObjectModel.ObservableCollection<ShowroomItemViewModel> items)
+                : base(items, listView.StoreItemBindViewHolder)
+            {
+                _listView = listView;
+                SetViewHolderFactory(listView.CreateStoreItemViewHolder);
+            }
+
+            public override int GetItemViewType(int position)
+            {
+                return _listView.GetItemViewType(position, GetItem(position));
+            }
+        }
 
         /// <summary>
         /// Shows first-time hints chosen by the list's ItemType once the user starts dragging.

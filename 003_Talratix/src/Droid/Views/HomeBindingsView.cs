@@ -245,6 +245,32 @@ namespace Talratix.Droid.Views
         }
 
         /// <summary>
+        /// Lists the app's device slots; the fragment hosts the selection dialog and discovery.
+        /// </summary>
+        public void SetBindings(AppDetailDevicesFragment parent, System.Collections.ObjectModel.ObservableCollection<HomeDeviceLinkViewModel> bindings)
+        {
+            _parent = parent;
+            _bindingList.SetAdapter(new BindingsAdapter(this, bindings));
+        }
+
+        private class BindingsAdapter : ObservableRecyclerAdapter<HomeDeviceLinkViewModel, CachingViewHolder>
+        {
+            private readonly HomeBindingsView _view;
+
+            public BindingsAdapter(HomeBindingsView view, System.Collections.ObjectModel.ObservableCollection<HomeDeviceLinkViewModel> bindings)
+                : base(bindings, view.BindViewHolder)
+            {
+                _view = view;
+                SetViewHolderFactory(view.CreateBindingHolder);
+            }
+
+            public override int GetItemViewType(int position)
+            {
+                return _view.GetBindingViewType(position);
+            }
+        }
+
+        /// <summary>
         /// Inflates the header or plain cell; any other view type throws
         /// ArgumentOutOfRangeException.
         /// </summary>

@@ -30,6 +30,12 @@ namespace Talratix.Droid.Views
             _bindingList.SetLayoutManager(new LinearLayoutManager(Context));
         }
 
+        public void SetBindings(System.Collections.Generic.List<ShowroomDeviceLinkViewModel> bindings)
+        {
+            _bindingList.SetAdapter(new ObservableRecyclerAdapter<ShowroomDeviceLinkViewModel, CachingViewHolder>(bindings, BindViewHolder)
+                .SetViewHolderFactory((parent, viewType) => new CachingViewHolder(LayoutInflater.FromContext(Context).Inflate(Resource.Layout.showroom_binding_info_item, parent, false))));
+        }
+
         /// <summary>
         /// Only the definition label gets a click handler; name, icon and description are
         /// display-only.

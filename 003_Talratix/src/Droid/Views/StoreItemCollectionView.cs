@@ -60,6 +60,41 @@ namespace Talratix.Droid.Views
             _removeFilterButton = FindViewById<ImageButton>(Resource.Id.ibtn_remove_filter);
         }
 
+        Binding _itemCountBinding;
+
+        /// <summary>
+        /// Shows the list with its header, paging, sort/filter button and the empty state (with
+        /// the given text) while the list has no items.
+        /// </summary>
+        public void SetStoreItemListAdapter(ShowroomListViewModel dataSource, Fragments.Common.Abstract.BaseFragment hostFragment, string emptyStateText = null)
+        {
+            HostFragment = hostFragment;
+            _dataSource = dataSource;
+            _adapter = CreateStoreItemAdapter(dataSource.ItemList);
+            _storeItemsRecyclerView.SetAdapter(_adapter);
+            if (dataSource.LoadIncrementally)
+            {
+                AddEndlessScrollListener(dataSource, _storeItemsRecyclerView);
+            }
+
+            _emptyState.SetText(emptyStateText);
+            _itemCountBinding?.Detach();
+            _itemCountBinding = this.SetBinding(() => _dataSource.ItemList.Count).WhenSourceChanges(() =>
+            {
+                _emptyState.Visibility = BindingHelpers.VisibleIfZero(_dataSource.ItemList.Count);
+                _contentLayout.Visibility = BindingHelpers.VisibleIfNotZero(_dataSource.ItemList.Count);
+            });
+
+            _floatingActionButton.Visibility = BindingHelpers.ConvertBoolToViewState(dataSource.SortSupported || dataSource.FilterSupported);
+            _floatingActionButton.Click -= OrderListClick;
+            _floatingActionButton.Click += OrderListClick;
+            _changeFilterButton.Click -= OrderListClick;
+            _changeFilterButton.Click += OrderListClick;
+            _removeFilterButton.Click -= RemoveFilterClick;
+            _removeFilterButton.Click += RemoveFilterClick;
+            OnListFilteredResult(dataSource.SelectedCategory);
+        }
+
         /// <summary>
         /// async void as a SwipeRefreshLayout callback; re-applying the current category and sort
         /// order reloads the list.

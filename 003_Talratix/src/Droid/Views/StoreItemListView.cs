@@ -32,5 +32,21 @@ namespace Talratix.Droid.Views
         {
             LayoutInflater.FromContext(Context).Inflate(Resource.Layout.view_store_device_list_simple, this);
         }
+
+        /// <summary>
+        /// Lists the items in one column, or in a grid when columnCount is above 1; with endless
+        /// scrolling the next page loads near the end.
+        /// </summary>
+        public void SetStoreItemListAdapter(ShowroomListViewModel dataSource, Fragments.Common.Abstract.BaseFragment hostFragment, bool endlessScrolling = true, int columnCount = 1)
+        {
+            HostFragment = hostFragment;
+            var recyclerView = FindViewById<RecyclerView>(Resource.Id.store_device_list_recycler_view);
+            recyclerView.SetLayoutManager(columnCount > 1 ? new GridLayoutManager(Context, columnCount) : new LinearLayoutManager(Context));
+            recyclerView.SetAdapter(CreateStoreItemAdapter(dataSource.ItemList));
+            if (endlessScrolling)
+            {
+                AddEndlessScrollListener(dataSource, recyclerView);
+            }
+        }
     }
 }

@@ -44,6 +44,18 @@ namespace Talratix.Droid.Views
         }
 
         /// <summary>
+        /// One row per list, each a horizontal list of at most mxWidth items.
+        /// </summary>
+        public void SetListAdapter(System.Collections.ObjectModel.ObservableCollection<ShowroomListViewModel> lists, BaseFragment hostFragment, int mxWidth = DefaultNumberOfPreviews)
+        {
+            _hostFragment = hostFragment;
+            _cancellationToken = hostFragment.CancellationToken;
+            _numPreviews = mxWidth;
+            SetAdapter(new ObservableRecyclerAdapter<ShowroomListViewModel, CachingViewHolder>(lists, ListsBindViewHolder)
+                .SetViewHolderFactory((parent, viewType) => new CachingViewHolder(new StoreItemListView(Context, null))));
+        }
+
+        /// <summary>
         /// Swaps in a StoreItemListView when the recycled holder's view is of another type, then
         /// rebinds it to this list.
         /// </summary>
