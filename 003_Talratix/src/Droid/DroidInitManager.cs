@@ -4,9 +4,8 @@ using Android.App;
 using Talratix.Cloud;
 using Talratix.Droid.Manager;
 using Talratix.Droid.Common.Video;
-using Talratix.Utilities;
 using Serilog;
-using AsyncConnection = Talratix.Cloud.AsyncConnection;
+using AsyncConnection = Talratix.AsyncConnection;
 
 namespace Talratix.Droid
 {

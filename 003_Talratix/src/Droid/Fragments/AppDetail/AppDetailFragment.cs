@@ -11,7 +11,6 @@ using Android.Support.V4.App;
 using Android.Support.V4.View;
 using Android.Support.V7.Widget;
 using Android.Views;
-using TalratixCore.Logging;
 using Talratix.Droid.Common;
 using Talratix.Droid.Fragments.AppDetail.ControlPanel;
 using Talratix.Droid.Fragments.Common;

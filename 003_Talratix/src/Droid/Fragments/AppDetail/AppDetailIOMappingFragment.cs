@@ -5,7 +5,7 @@ using Android.Views;
 using Android.Widget;
 using Talratix.Droid.Fragments.Common;
 using Talratix.Droid.Fragments.Common.Abstract;
-using Talratix.Model.InterfaceElement;
+using static Talratix.Model.InterfaceElement;
 
 using Talratix.ViewModel;
 using Talratix.ViewModel.AppInterface.Editor;

@@ -11,17 +11,14 @@ using Android.Util;
 using Android.Views;
 using Android.Widget;
 using Talratix.Model;
-using Talratix.Utils;
 using Talratix.ViewModel;
 using Talratix.Droid.Common;
 using Talratix.Droid.Fragments.Common.Abstract;
 using Talratix.Droid.Utils;
-using Talratix.ViewModel.Abstractions;
 using GalaSoft.MvvmLight.Helpers;
 using Square.OkHttp3;
 
 using Net = System.Net;
-using AWSHandler = Talratix.Utils.AWS;
 using Serilog;
 using static Talratix.ViewModel.ActivityProvider;
 using Com.Bumptech.Glide.Load;

@@ -1,7 +1,6 @@
 using Android.OS;
 using Android.Views;
 using Talratix.Droid.Fragments.Common.Abstract;
-using Talratix.Model.Proxy;
 using Talratix.ViewModel;
 using GalaSoft.MvvmLight.Helpers;
 

@@ -11,7 +11,7 @@ using Android.Util;
 using Android.Views;
 using Android.Views.Animations;
 using Android.Widget;
-using Talratix.Droid.Extensions;
+using static Talratix.Droid.Extensions;
 using Talratix.Droid.Fragments.Common;
 using Talratix.Droid.Fragments.Common.Abstract;
 using Talratix.Droid.Fragments.Common.Operations.Abstract;

@@ -5,7 +5,6 @@ using Android.Widget;
 using Talratix.Droid.Common;
 using Talratix.Droid.Fragments.Common.Abstract;
 using Talratix.Droid.Fragments.Dialog;
-using Talratix.Droid.SupportFragments;
 using Talratix.ViewModel;
 using GalaSoft.MvvmLight.Helpers;
 using System;

@@ -2,12 +2,11 @@ using System.Collections.Immutable;
 using System.Linq;
 using Android.OS;
 using Android.Views;
-using Talratix.Droid.Extensions;
+using static Talratix.Droid.Extensions;
 using Talratix.Droid.Fragments.Common.Abstract;
 using Talratix.Droid.Fragments.Common.Operations.Abstract;
 using Talratix.Droid.Fragments.DeviceDiscovery.Operations;
 using Talratix.Droid.Views;
-using Talratix.Localization;
 using Talratix.ViewModel;
 using static Talratix.Localization.I18N;
 

@@ -4,7 +4,7 @@ using Android.OS;
 using Android.Text;
 using Android.Views;
 using Android.Widget;
-using Talratix.Droid.Extensions;
+using static Talratix.Droid.Extensions;
 using Talratix.Droid.Fragments.Common.Abstract;
 using Talratix.Droid.Fragments.Home;
 using Talratix.Droid.Utils;

@@ -6,7 +6,6 @@ using Android.Widget;
 using Talratix.Droid.Common;
 using Talratix.Droid.Fragments.Common.Abstract;
 using Talratix.Droid.Fragments.Home;
-using Extensions = Talratix.Droid.Common.Extensions;
 
 namespace Talratix.Droid.Fragments.DeviceDiscovery
 {

@@ -8,7 +8,6 @@ using Talratix.Droid.Fragments.Common.Abstract;
 using Talratix.Droid.Fragments.Common.Operations.Abstract;
 using Talratix.Droid.Fragments.DeviceDiscovery.Operations;
 using Talratix.Droid.Fragments.Home;
-using Talratix.Localization;
 
 namespace Talratix.Droid.Fragments.DeviceDiscovery
 {

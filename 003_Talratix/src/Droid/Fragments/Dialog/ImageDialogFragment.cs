@@ -1,7 +1,7 @@
 using Android.Webkit;
 using Android.Views;
 using Android.Widget;
-using Talratix.Droid.Extensions;
+using static Talratix.Droid.Extensions;
 using Talratix.Droid.Fragments.Dialog.Abstract;
 
 namespace Talratix.Droid.Fragments.Dialog

@@ -8,7 +8,6 @@ using Talratix.ViewModel;
 using Serilog;
 using System.Threading.Tasks;
 using System.Collections.Generic;
-using Talratix.Web;
 
 namespace Talratix.Droid.Fragments.Dialog
 {

@@ -3,7 +3,6 @@ using Android.OS;
 using Android.Support.V7.Widget;
 using Android.Views;
 using Android.Widget;
-using Talratix.DataModel.Common.Entities;
 using Talratix.ViewModel;
 using Talratix.Droid.Common;
 using Talratix.Droid.Fragments.Common.Abstract;

@@ -19,8 +19,6 @@ using Android.Runtime;
 using Android.Support.Design.Widget;
 using Android.Support.V7.Widget;
 using Talratix.Droid.Activities;
-using Talratix.Droid.Adapters;
-using Talratix.Droid.Dialogs;
 using Talratix.Droid.Views;
 using Java.Lang;
 

@@ -1,6 +1,5 @@
 using Android.OS;
 using Android.Views;
-using Talratix.Droid.Adapters;
 using Talratix.Droid.Common;
 using Talratix.Droid.Fragments.Common;
 using Talratix.Droid.Fragments.Common.Abstract;

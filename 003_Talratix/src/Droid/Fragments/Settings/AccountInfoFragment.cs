@@ -7,7 +7,6 @@ using Android.Views;
 using Android.Widget;
 
 using ApplicationMultiplatformLibrary.Utils;
-using Talratix.Resources;
 using Talratix.ViewModel;
 using Talratix.Droid.Common;
 using Talratix.Droid.Fragments.Common;
@@ -16,7 +15,7 @@ using Talratix.Droid.Fragments.Dialog;
 using Talratix.Droid.Utils;
 using GalaSoft.MvvmLight.Helpers;
 
-using Extensions = Talratix.Droid.Common.Extensions;
+using Extensions = Talratix.Extensions;
 
 namespace Talratix.Droid.Fragments.Settings
 {

@@ -13,16 +13,13 @@ using Android.Support.Design.Widget;
 using Android.Views;
 using Android.Widget;
 
-using Talratix.Resources;
 using Talratix.ViewModel;
 using Talratix.Droid.Common;
 using Talratix.Droid.Common.Logging;
 using Talratix.Droid.Fragments.Common.Abstract;
-using Talratix.Droid.Fragments.Common.IntentOptions;
 using Talratix.Droid.Utils;
 
-using Extensions = Talratix.Droid.Common.Extensions;
-using DI = Talratix.Dependency.DependencyInjector;
+using Extensions = Talratix.Extensions;
 using Uri = Android.Net.Uri;
 
 namespace Talratix.Droid.Fragments.Settings

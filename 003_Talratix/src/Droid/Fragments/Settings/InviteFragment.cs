@@ -7,7 +7,6 @@ using Android.Views;
 
 using Talratix.Droid.Common;
 using Talratix.Droid.Fragments.Common.Abstract;
-using Talratix.Helpers;
 using Talratix.ViewModel;
 
 namespace Talratix.Droid.Fragments.Settings

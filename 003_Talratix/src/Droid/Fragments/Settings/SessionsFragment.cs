@@ -13,12 +13,11 @@ using Talratix.Droid.Common;
 using Talratix.Droid.Fragments.Common.Abstract;
 using Talratix.Droid.Utils;
 using Talratix.Model;
-using Talratix.Resources;
 using Talratix.ViewModel;
 using GalaSoft.MvvmLight.Helpers;
 using Java.Lang;
 using Object = Java.Lang.Object;
-using Extensions = Talratix.Droid.Common.Extensions;
+using Extensions = Talratix.Extensions;
 
 namespace Talratix.Droid.Fragments.Settings
 {

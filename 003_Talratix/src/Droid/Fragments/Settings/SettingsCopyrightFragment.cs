@@ -5,7 +5,6 @@ using Android.Support.Design.Widget;
 using Android.Views;
 using Android.Widget;
 using Talratix.Droid.Fragments.Common.Abstract;
-using Talratix.Utils.Abstract;
 
 namespace Talratix.Droid.Fragments.Settings
 {

@@ -10,7 +10,6 @@ using Talratix.Droid.Activities;
 using Talratix.Droid.Common;
 using Talratix.Droid.Fragments.Common.Abstract;
 using System;
-using Talratix.Impl;
 
 namespace Talratix.Droid.Fragments.Settings
 {

@@ -8,7 +8,6 @@ using Android.Views;
 
 using Talratix.Droid.Common;
 using Talratix.Droid.Fragments.Common.Abstract;
-using Talratix.Helpers;
 using Talratix.ViewModel;
 
 using GalaSoft.MvvmLight.Helpers;

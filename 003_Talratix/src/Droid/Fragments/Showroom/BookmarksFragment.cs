@@ -5,9 +5,7 @@ using Android.OS;
 using Android.Support.V7.App;
 using Android.Views;
 using Ixvatix.I18n;
-using Talratix.Api.Utils;
 using Talratix.Droid.Fragments.Common.Abstract;
-using Talratix.Utils;
 using Talratix.ViewModel;
 
 namespace Talratix.Droid.Fragments.Showroom

@@ -5,7 +5,7 @@ using Android.OS;
 using Android.Support.V7.App;
 using Android.Views;
 using Talratix.Droid.Common;
-using Talratix.Droid.Extensions;
+using static Talratix.Droid.Extensions;
 using Talratix.Droid.Fragments.Common.Abstract;
 using Talratix.Droid.Fragments.Common.Operations;
 using Talratix.Droid.Fragments.Common.Operations.Abstract;

@@ -7,7 +7,6 @@ using Android.Views;
 using Android.Widget;
 using Talratix.Droid.Fragments.Common.Abstract;
 using Talratix.Model;
-using Talratix.Logging;
 using Talratix.ViewModel;
 using GalaSoft.MvvmLight.Helpers;
 using System;

@@ -2,9 +2,7 @@ using System;
 using Android.Content;
 using Android.OS;
 using Ixvatix.I18n;
-using Talratix.Api.Utils;
 using Talratix.Droid.Fragments.Common.Abstract;
-using Talratix.Utils;
 using Talratix.ViewModel;
 
 namespace Talratix.Droid.Fragments.Showroom

@@ -1,9 +1,6 @@
 using Android.OS;
-using Talratix.Api.Client.Threads;
-using Talratix.Api.Utils;
 using Talratix.Droid.Fragments.Common.Abstract;
 using Talratix.ViewModel;
-using Talratix.Utils;
 
 namespace Talratix.Droid.Fragments.Showroom
 {

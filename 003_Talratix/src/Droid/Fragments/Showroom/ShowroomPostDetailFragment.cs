@@ -7,12 +7,10 @@ using Android.Support.V7.App;
 using Android.Views;
 using Android.Widget;
 using Ixvatix.I18n;
-using Talratix.Api.Utils;
 using Talratix.Droid.Common;
 using Talratix.Droid.Fragments.Common.Abstract;
 using Talratix.Droid.Utils;
 using Talratix.Droid.Views;
-using Talratix.Utils;
 using Talratix.ViewModel;
 
 namespace Talratix.Droid.Fragments.Showroom

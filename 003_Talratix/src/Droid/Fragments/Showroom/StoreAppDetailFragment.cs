@@ -13,7 +13,6 @@ using Talratix.Droid.Fragments.Common.Abstract;
 using Talratix.Droid.Fragments.Dialog;
 using Talratix.Droid.Fragments.Showroom.Dialogs;
 using Talratix.Droid.Fragments.Showroom.Operations;
-using Talratix.Droid.Notifications.NewUser;
 using Talratix.Droid.Views;
 using Talratix.ViewModel;
 

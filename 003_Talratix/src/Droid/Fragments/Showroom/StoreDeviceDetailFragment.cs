@@ -10,7 +10,6 @@ using Android.Runtime;
 using Android.Support.V4.App;
 using Android.Views;
 using Android.Widget;
-using Talratix.Common;
 using Talratix.Droid.Common;
 using Talratix.Droid.Fragments.Common.Abstract;
 using Talratix.Droid.Fragments.Common.Operations.Abstract;

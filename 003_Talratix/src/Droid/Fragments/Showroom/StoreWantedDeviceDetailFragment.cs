@@ -8,14 +8,11 @@ using Android.Views;
 using Android.Widget;
 using Talratix.Droid.Common;
 using Talratix.Droid.Fragments.Showroom.Dialogs;
-using Talratix.Droid.Services.NumService;
 using Talratix.Droid.Utils;
 using Talratix.Droid.Views;
-using Talratix.Droid.Views.Abstract;
 using Talratix.ViewModel;
 using Android.Graphics;
 using Android.Graphics.Drawables;
-using Talratix.CrossPlatform;
 using GalaSoft.MvvmLight.Helpers;
 
 namespace Talratix.Droid.Fragments.Showroom

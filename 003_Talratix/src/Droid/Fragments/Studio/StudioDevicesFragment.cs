@@ -7,7 +7,7 @@ using Android.Views;
 using Talratix.Droid.Common;
 using Talratix.Droid.Fragments.Common.Abstract;
 using Talratix.Droid.Views;
-using Talratix.Extensions;
+using static Talratix.Extensions;
 using Talratix.ViewModel;
 using GalaSoft.MvvmLight.Helpers;
 using View = Android.Views.View;

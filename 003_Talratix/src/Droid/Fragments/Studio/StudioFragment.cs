@@ -11,14 +11,13 @@ using Talratix.Droid.Common;
 using Talratix.Droid.Fragments.Common.Abstract;
 using Talratix.Droid.Fragments.Settings;
 using Talratix.Droid.Utils;
-using Talratix.Extensions;
-using Talratix.Util;
+using static Talratix.Extensions;
+using static Talratix.Util;
 using Talratix.ViewModel;
 using GalaSoft.MvvmLight.Helpers;
 using Java.Lang;
 using static Android.Widget.TextView;
 using static Android.Support.Design.Widget.TabLayout;
-using Debug = Talratix.Util.Debug;
 using View = Android.Views.View;
 
 namespace Talratix.Droid.Fragments.Studio

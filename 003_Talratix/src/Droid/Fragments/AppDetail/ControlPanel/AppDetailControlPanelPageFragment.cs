@@ -24,7 +24,7 @@ using Talratix.Droid.Fragments.AppDetail.ControlPanel.Views.VideoDisplay;
 using Talratix.Droid.Fragments.Common.Abstract;
 using Talratix.Droid.Utils;
 using Talratix.Model;
-using Talratix.Model.InterfaceElement;
+using static Talratix.Model.InterfaceElement;
 using Talratix.ViewModel;
 using Talratix.ViewModel.AppInterface;
 using Talratix.ViewModel.AppInterface.ControlPanel;

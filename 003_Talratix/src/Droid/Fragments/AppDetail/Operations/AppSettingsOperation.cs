@@ -3,7 +3,6 @@ using Android.Content;
 using Android.Views;
 using Talratix.Droid.Fragments.Common.Operations.Abstract;
 using Talratix.Droid.Interfaces;
-using Talratix.Droid.Resources;
 using Talratix.ViewModel;
 using GalaSoft.MvvmLight.Helpers;
 

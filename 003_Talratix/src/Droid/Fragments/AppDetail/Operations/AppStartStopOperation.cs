@@ -6,7 +6,6 @@ using Android.Widget;
 using Talratix.Droid.Common;
 using Talratix.Droid.Fragments.Common.Operations.Abstract;
 using Talratix.Droid.Interfaces;
-using Talratix.Droid.Resources;
 using Talratix.Model;
 using Talratix.ViewModel;
 using GalaSoft.MvvmLight.Helpers;

@@ -6,7 +6,6 @@ using Android.Graphics.Drawables;
 using Android.Views;
 using Talratix.Droid.Fragments.Common.Operations.Abstract;
 using Talratix.Droid.Interfaces;
-using Talratix.Droid.Resources;
 using Talratix.ViewModel;
 using static Talratix.Extensions;
 

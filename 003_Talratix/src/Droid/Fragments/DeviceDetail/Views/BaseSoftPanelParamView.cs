@@ -8,7 +8,6 @@ using Android.Views;
 using Android.Widget;
 using Talratix.Droid.Annotations;
 using Talratix.Droid.Common;
-using Talratix.Droid.Common.Abstract;
 using Talratix.Droid.Fragments.Common.Abstract;
 using Talratix.Model;
 using Talratix.ViewModel;

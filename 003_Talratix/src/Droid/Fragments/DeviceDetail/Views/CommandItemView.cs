@@ -8,10 +8,8 @@ using Android.Support.V7.Widget;
 using Android.Views;
 using Android.Widget;
 using Talratix.Droid.Common;
-using Talratix.Droid.Common.Abstract;
 using Talratix.Droid.Fragments.Common.Abstract;
 using Talratix.Model;
-using Talratix.Resources;
 using Talratix.ViewModel;
 using GalaSoft.MvvmLight.Helpers;
 

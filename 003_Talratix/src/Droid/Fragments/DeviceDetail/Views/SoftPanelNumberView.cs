@@ -3,7 +3,7 @@ using Android.Runtime;
 using Android.Util;
 using Android.Views;
 using Android.Widget;
-using Talratix.Droid.Extensions;
+using static Talratix.Droid.Extensions;
 using Talratix.ViewModel;
 using Talratix.Model;
 using Talratix.Droid.Views;

@@ -4,7 +4,6 @@ using Android.Views;
 
 using Talratix.Droid.Fragments.Common.Operations.Abstract;
 
-using TalratixAndroid;
 
 using Talratix.ViewModel;
 

@@ -11,7 +11,7 @@ using Talratix.Droid.Interfaces;
 using Talratix.ViewModel;
 using GalaSoft.MvvmLight.Helpers;
 using Extensions = Talratix.Extensions;
-using I18N = Talratix.Common.I18N;
+using I18N = Talratix.I18N;
 
 namespace Talratix.Droid.Fragments.Showroom.Operations
 {

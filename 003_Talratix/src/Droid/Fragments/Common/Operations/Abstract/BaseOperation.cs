@@ -5,7 +5,6 @@ using Android.Views;
 using Talratix.Droid.Common;
 using GalaSoft.MvvmLight.Helpers;
 
-using Extensions = Talratix.Droid.Common.Extensions;
 
 namespace Talratix.Droid.Fragments.Common.Operations.Abstract
 {

@@ -4,7 +4,6 @@ using Android.Support.V7.Widget;
 using Android.Views;
 using Talratix.Droid.Common;
 using Talratix.Droid.Interfaces;
-using Extensions = Talratix.Droid.Common.Extensions;
 
 namespace Talratix.Droid.Fragments.Common.Operations.Abstract
 {
