@@ -13,7 +13,6 @@ namespace Talratix.Droid.Fragments.DeviceDiscovery
     using Common.Abstract;
     using GalaSoft.MvvmLight.Helpers;
     using Showroom;
-    using Squad.Common.UI;
     using Utils;
     using ViewModel;
 
@@ -163,7 +162,7 @@ namespace Talratix.Droid.Fragments.DeviceDiscovery
 
         private void SearchClicked(object sender, EventArgs e)
         {
-            var fragment = ShowroomFragment.NewInstance("Devices");
+            var fragment = ShowroomFragment.NewInstance("Devices", null);
             FragmentController.LaunchFragment(fragment);
         }
 

@@ -10,7 +10,6 @@ namespace Talratix.Droid.Fragments.DeviceDiscovery
     using Android.Widget;
     using Common.Abstract;
     using GalaSoft.MvvmLight.Helpers;
-    using Squad.Common.UI;
     using Utils;
     using ViewModel;
 

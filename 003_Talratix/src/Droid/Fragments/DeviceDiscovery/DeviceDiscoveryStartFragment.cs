@@ -9,7 +9,6 @@ namespace Talratix.Droid.Fragments.DeviceDiscovery
     using Android.Views;
     using Cloud.DataBroker;
     using Common.Abstract;
-    using Squad.Common.UI;
     using Utils;
 
     internal class DeviceDiscoveryStartFragment : BaseSectionRootFragment

@@ -9,6 +9,7 @@ using GalaSoft.MvvmLight.Helpers;
 using GalaSoft.MvvmLight.Views;
 using System;
 using System.ComponentModel;
+using Talratix.Droid.Adapters;
 using Talratix.Droid.Views;
 using Object = Java.Lang.Object;
 

@@ -2,6 +2,7 @@ using Android.OS;
 using Android.Support.V4.Widget;
 using Android.Views;
 using Android.Widget;
+using Talratix.Droid.Adapters;
 using Talratix.Droid.Common;
 using Talratix.Droid.Fragments.Common;
 using Talratix.Droid.Fragments.Common.Abstract;

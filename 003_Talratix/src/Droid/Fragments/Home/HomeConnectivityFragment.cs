@@ -19,6 +19,7 @@ using Android.Runtime;
 using Android.Support.Design.Widget;
 using Android.Support.V7.Widget;
 using Talratix.Droid.Activities;
+using Talratix.Droid.Adapters;
 using Talratix.Droid.Views;
 using Java.Lang;
 

@@ -1,5 +1,6 @@
 using Android.OS;
 using Android.Views;
+using Talratix.Droid.Adapters;
 using Talratix.Droid.Common;
 using Talratix.Droid.Fragments.Common;
 using Talratix.Droid.Fragments.Common.Abstract;
