@@ -79,14 +79,14 @@ class DeviceAdvertisement
 		// make sure required fields are present
 		foreach (string field in requiredFields)
 		{
-			if (!response.Properties.ContainsKey(field))
+			if (!response.Txt.HasKey(field))
 			{
 				throw new ArgumentException(ResourceStrings.Get(12098) + field + ResourceStrings.Get(12124));
 			}
 
 			// A value that is not a string, or is an empty string, is treated the same as an empty
 			// value.
-			string value = response.Properties.GetValue(field) as string;
+			string value = response.Txt.GetValue(field) as string;
 			if (value == null || value.Length == 0)
 			{
 				throw new ArgumentException(ResourceStrings.Get(12156) + value + ResourceStrings.Get(12140) + field + ResourceStrings.Get(12124));
@@ -97,9 +97,9 @@ class DeviceAdvertisement
 		ProtocolVariant variant = null;
 		// The variant key is optional. When it is absent, variant stays null. When it is present
 		// but not a known variant, the advertisement is rejected.
-		if (response.Properties.ContainsKey(ResourceStrings.Get(8340)))
+		if (response.Txt.HasKey(ResourceStrings.Get(8340)))
 		{
-			string typeAsString = response.Properties.GetValue(ResourceStrings.Get(8340)) as string;
+			string typeAsString = response.Txt.GetValue(ResourceStrings.Get(8340)) as string;
 			variant = ProtocolVariant.TryFind(typeAsString);
 			if (variant == null)
 			{
@@ -109,7 +109,7 @@ class DeviceAdvertisement
 
 		// The version key is in RequiredFields, so the loop above has already ensured that it is
 		// present and non-empty. Only its format is checked here.
-		string versionAsString = response.Properties.GetValue(ResourceStrings.Get(8320)) as string;
+		string versionAsString = response.Txt.GetValue(ResourceStrings.Get(8320)) as string;
 		Version version;
 		if (versionAsString == null || !Version.TryParse(versionAsString, out version))
 		{
@@ -117,9 +117,9 @@ class DeviceAdvertisement
 		}
 
 		string portAsString = null;
-		if (response.Properties.ContainsKey(ResourceStrings.Get(8332)))
+		if (response.Txt.HasKey(ResourceStrings.Get(8332)))
 		{
-			portAsString = response.Properties.GetValue(ResourceStrings.Get(8332)) as string;
+			portAsString = response.Txt.GetValue(ResourceStrings.Get(8332)) as string;
 
 			int port;
 			// The parsed number is not kept. The port is stored as the original string once it is
@@ -131,9 +131,9 @@ class DeviceAdvertisement
 		}
 
 		string pathAsString = null;
-		if (response.Properties.ContainsKey(ResourceStrings.Get(8376)))
+		if (response.Txt.HasKey(ResourceStrings.Get(8376)))
 		{
-			pathAsString = response.Properties.GetValue(ResourceStrings.Get(8376)) as string;
+			pathAsString = response.Txt.GetValue(ResourceStrings.Get(8376)) as string;
 
 			if (pathAsString == null || pathAsString.Length == 0)
 			{
@@ -157,13 +157,13 @@ class DeviceAdvertisement
 		// The instance is created only after every check has passed, so a partly filled
 		// advertisement is never returned.
 		DeviceAdvertisement device = new DeviceAdvertisement();
-		device.DeviceId = response.Id;
+		device.DeviceId = response.Host;
 		device.HostName = response.ServiceName;
-		device.DeviceName = response.Properties.GetValue(ResourceStrings.Get(8392)) as string;
-		device.ManufacturerName = response.Properties.GetValue(ResourceStrings.Get(8396)) as string;
+		device.DeviceName = response.Txt.GetValue(ResourceStrings.Get(8392)) as string;
+		device.ManufacturerName = response.Txt.GetValue(ResourceStrings.Get(8396)) as string;
 		device.SpecVersion = version;
 		device.Variant = variant;
-		device.HardwareId = response.Properties.GetValue(ResourceStrings.Get(11886)) as string;
+		device.HardwareId = response.Txt.GetValue(ResourceStrings.Get(11886)) as string;
 		device.Address = response.Endpoint;
 		device.ModelName = portAsString;
 		device.PairingState = pathAsString;

@@ -196,18 +196,18 @@ internal class ZeroconfDiscovery : IServiceBrowser
                                 // absent from the record.
                                 if (config.Value.Value == null)
                                 {
-                                    deviceArgs.TXT.Remove(config.Key);
+                                    deviceArgs.Txt.Remove(config.Key);
                                 }
                                 else
                                 {
                                     try
                                     {
                                         var configValue = config.Value.GetString(StrictEncoding);
-                                        deviceArgs.TXT.Set(config.Key, configValue);
+                                        deviceArgs.Txt.Set(config.Key, configValue);
                                     }
                                     catch (DecoderFallbackException)
                                     {
-                                        deviceArgs.TXT.Set(
+                                        deviceArgs.Txt.Set(
                                             config.Key, config.Value.Value.ToArray());
                                     }
                                 }
