@@ -181,6 +181,7 @@ namespace Android.Content
         public const string ActionSend = "android.intent.action.SEND";
         public const string ActionBootCompleted = "android.intent.action.BOOT_COMPLETED";
         public const string ActionBatteryLow = "android.intent.action.BATTERY_LOW";
+        public const string ActionBatteryChanged = "android.intent.action.BATTERY_CHANGED";
         public const string ActionBatteryOkay = "android.intent.action.BATTERY_OKAY";
         public const string ActionShutdown = "android.intent.action.ACTION_SHUTDOWN";
         public const string ActionMyPackageReplaced = "android.intent.action.MY_PACKAGE_REPLACED";

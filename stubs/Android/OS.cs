@@ -186,7 +186,17 @@ namespace Android.OS
         public Looper Looper { get; private set; }
         public bool Quit() { Looper?.Quit(); return true; }
         public bool QuitSafely() => Quit();
+        public void Join() => Looper?.Thread.Join();
     }
+
+    public class BatteryManager : Java.Lang.Object
+    {
+        public const string ExtraStatus = "status";
+        public const string ExtraLevel = "level";
+        public const string ExtraScale = "scale";
+        public const string ExtraPlugged = "plugged";
+    }
+    public enum BatteryStatus { Unknown = 1, Charging = 2, Discharging = 3, NotCharging = 4, Full = 5 }
 
     public class Message : Java.Lang.Object, IParcelable
     {

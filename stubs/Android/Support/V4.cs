@@ -15,6 +15,26 @@ namespace Android.Support.V4.Content
     }
 }
 
+namespace Android.Support.V4.Content
+{
+    /// <summary>Broadcasts within the process: registered receivers get them on the main looper.</summary>
+    public class LocalBroadcastManager : Java.Lang.Object
+    {
+        static readonly LocalBroadcastManager Instance = new();
+        readonly System.Collections.Generic.List<(BroadcastReceiver r, IntentFilter f)> _receivers = new();
+        public static LocalBroadcastManager GetInstance(Context context) => Instance;
+        public void RegisterReceiver(BroadcastReceiver receiver, IntentFilter filter) { lock (_receivers) _receivers.Add((receiver, filter)); }
+        public void UnregisterReceiver(BroadcastReceiver receiver) { lock (_receivers) _receivers.RemoveAll(x => x.r == receiver); }
+        public bool SendBroadcast(Intent intent)
+        {
+            System.Collections.Generic.List<BroadcastReceiver> t;
+            lock (_receivers) t = _receivers.FindAll(x => x.f.HasAction(intent.Action)).ConvertAll(x => x.r);
+            foreach (var r in t) new Android.OS.Handler(Android.OS.Looper.MainLooper).Post(() => r.OnReceive(Application.Context, intent));
+            return t.Count > 0;
+        }
+    }
+}
+
 namespace Android.Support.V4.App
 {
     public class NotificationCompat
