@@ -357,7 +357,6 @@ namespace Android.App
             }
         }
 
-        internal static void StartActivity(Context from, Intent intent, int requestCode, Bundle options) => ActivityStarter?.Invoke(from, intent, requestCode, options);
-        internal static Action<Context, Intent, int, Bundle> ActivityStarter;
+        internal static void StartActivity(Context from, Intent intent, int requestCode, Bundle options) => ActivityHost.Start(from, intent, requestCode, options);
     }
 }

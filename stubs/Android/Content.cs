@@ -138,6 +138,11 @@ namespace Android.Content
         public virtual Android.Content.Res.Resources.Theme Theme { get; } = new Android.Content.Res.Resources.Theme();
         public string GetString(int resId) => Resources.GetString(resId);
         public string GetString(int resId, params Java.Lang.Object[] args) => Resources.GetString(resId, args);
+        public Android.Content.Res.TypedArray ObtainStyledAttributes(Android.Util.IAttributeSet set, int[] attrs) => new Android.Content.Res.TypedArray(set, attrs);
+        public Android.Content.Res.TypedArray ObtainStyledAttributes(Android.Util.IAttributeSet set, int[] attrs, int defStyleAttr, int defStyleRes) => new Android.Content.Res.TypedArray(set, attrs);
+        public Android.Content.Res.TypedArray ObtainStyledAttributes(int[] attrs) => new Android.Content.Res.TypedArray(null, attrs);
+        public Android.Content.Res.TypedArray ObtainStyledAttributes(int resid, int[] attrs) => new Android.Content.Res.TypedArray(null, attrs);
+        public virtual Android.Content.Res.AssetManager Assets { get; } = new Android.Content.Res.AssetManager();
         public virtual int CheckSelfPermission(string permission) => (int)Android.Content.PM.Permission.Granted;
         public virtual ISharedPreferences GetSharedPreferences(string name, FileCreationMode mode)
         {
@@ -168,7 +173,7 @@ namespace Android.Content
         public ContextWrapper(IntPtr handle, JniHandleOwnership transfer) : base(handle, transfer) { }
         public Context BaseContext { get; protected set; }
         protected virtual void AttachBaseContext(Context @base) { BaseContext = @base; }
-        public override Java.Lang.Object GetSystemService(string name) => Host.SystemService(name);
+        public override Java.Lang.Object GetSystemService(string name) => name == LayoutInflaterService ? new Android.Views.LayoutInflater(this) : Host.SystemService(name);
     }
 
     public class ContentResolver : Java.Lang.Object { }

@@ -153,6 +153,17 @@ namespace Java.Lang
     public class IllegalArgumentException : RuntimeException { public IllegalArgumentException() { } public IllegalArgumentException(string message) : base(message) { } }
     public class InterruptedException : Exception { public InterruptedException() { } }
 
+    public class ClassLoader : Object { }
+
+    public static class Math
+    {
+        public static int Max(int a, int b) => System.Math.Max(a, b);
+        public static long Max(long a, long b) => System.Math.Max(a, b);
+        public static double Max(double a, double b) => System.Math.Max(a, b);
+        public static int Min(int a, int b) => System.Math.Min(a, b);
+        public static double Min(double a, double b) => System.Math.Min(a, b);
+    }
+
     public abstract class Enum : Object
     {
         protected Enum(IntPtr handle, JniHandleOwnership transfer) : base(handle, transfer) { }

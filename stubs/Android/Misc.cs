@@ -77,3 +77,72 @@ namespace Android.Runtime
         public static void UpdateIdValues() { }
     }
 }
+
+namespace Android.Telephony
+{
+    /// <summary>The host has no SIM: country codes are empty unless the host (or a test) sets them.</summary>
+    public class TelephonyManager : Java.Lang.Object
+    {
+        public string SimCountryIso { get; set; } = "";
+        public string NetworkCountryIso { get; set; } = "";
+    }
+}
+
+namespace Android.Animation
+{
+    public abstract class Animator : Java.Lang.Object
+    {
+        public virtual void Start() { }
+        public virtual void Cancel() { }
+        public virtual void End() { }
+    }
+}
+
+namespace Android.Text.Util
+{
+    [Flags] public enum MatchOptions { WebUrls = 1, EmailAddresses = 2, PhoneNumbers = 4, MapAddresses = 8, All = 15 }
+    public static class Linkify
+    {
+        public static bool AddLinks(Android.Widget.TextView text, MatchOptions mask) => false;
+    }
+}
+
+namespace Android.Databinding
+{
+    public static class DataBindingUtil { }
+}
+
+namespace Android.Support.Design.Internal
+{
+    public class BottomNavigationMenuView : Android.Views.ViewGroup { public BottomNavigationMenuView(Context c) : base(c) { } }
+}
+
+namespace Android.Support.Transitions
+{
+    public static class TransitionManager
+    {
+        /// <summary>Nothing is animated: the change just applies.</summary>
+        public static void BeginDelayedTransition(Android.Views.ViewGroup sceneRoot) { }
+    }
+}
+
+namespace HockeyApp.Android.Metrics
+{
+    /// <summary>Keeps the registration; no usage data leaves this machine.</summary>
+    public static class MetricsManager
+    {
+        public static string AppId { get; private set; }
+        public static void Register(global::Android.App.Application application, string appId) => AppId = appId;
+    }
+}
+
+namespace Xamarin.Essentials
+{
+    /// <summary>The Android part of Xamarin.Essentials' Platform that the netstandard package lacks.</summary>
+    public static class Platform
+    {
+        public static global::Android.App.Activity CurrentActivity => global::Android.App.ActivityHost.Current;
+        public static void Init(global::Android.App.Activity activity, global::Android.OS.Bundle bundle) { }
+        public static void OnRequestPermissionsResult(int requestCode, string[] permissions, global::Android.Content.PM.Permission[] grantResults) { }
+    }
+}

@@ -41,6 +41,12 @@ namespace Android.Content.Res
         public class NotFoundException : Java.Lang.RuntimeException { public NotFoundException(string m) : base(m) { } }
     }
 
+    public class AssetManager : Java.Lang.Object
+    {
+        public System.IO.Stream Open(string fileName) => throw new Java.IO.IOException(fileName);
+        public string[] List(string path) => new string[0];
+    }
+
     public class Configuration : Java.Lang.Object
     {
         public Java.Util.Locale Locale { get; set; } = Java.Util.Locale.Default;
