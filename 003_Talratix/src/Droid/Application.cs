@@ -62,11 +62,9 @@ namespace Talratix.Droid
             AppContext.Initialize(this, InitManager);
             AndroidLogger.InitializeLogging(ApplicationContext);
 
-            // Started before _handler is created. Any Dispatch that happens before the next line
-            // would find _handler null.
-            InitManager.InitializeAsync(InitManager.LogoutToken).FireAndForget();
-
             _handler = new Handler(MainLooper);
+
+            InitManager.InitializeAsync(InitManager.LogoutToken).FireAndForget();
 
             Log.Information("Application OnCreate ending");
         }
