@@ -78,7 +78,7 @@ namespace Talratix.Droid.Fragments.Home
             // handling applies.
             if(_emailViewModel.IsValidAndNotEmpty  && item.ItemId == Resource.Id.menuNext)
             {
-                FragmentController.LaunchFragment(MyCircleShareFragment.NewInstance(_emailInput.Text), null);
+                FragmentController.LaunchFragment(MyCircleShareFragment.NewInstance(_emailInput.Text, null), null);
                 return true;
             }
             return base.OnOptionsItemSelected(item);

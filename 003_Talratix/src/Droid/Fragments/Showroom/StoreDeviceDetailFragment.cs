@@ -155,7 +155,7 @@ namespace Talratix.Droid.Fragments.Showroom
 						this,
 						string.Empty,
 						I18N.String(I18N.DefEAVersionsNoHtml),
-						I18N.String(I18N.ShwOkPrimaryButton))
+						I18N.String(I18N.ShwOkPrimaryButton), null, null, VoteAlreadyVotedKey)
 					.Show(FragmentManager, VoteAlreadyVotedKey);
 			};
 
