@@ -15,6 +15,7 @@ namespace Talratix
         string GetDeviceMakeAndModel();
         string GetUserAgent();
         string GetUniqueSystemId();
+        string GetCountryCode();
         void Dispatch(DispatchedFunc func);
         IAppTimer CreateTimer();
         string String(object key);

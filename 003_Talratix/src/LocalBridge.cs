@@ -384,7 +384,7 @@ namespace Talratix
         {
             // Only connection-status changes are handled, and only while a client is attached;
             // events after TearDown are ignored.
-            if (e.PropertyName == nameof(SwitcherConnectionStatusMonitor.IsBridgeConnected) && pipeClient != null)
+            if (e.PropertyName == nameof(UISwitcher.IsBridgeConnected) && pipeClient != null)
             {
                 var connected = pipeClient.Connection.IsBridgeConnected;
                 // Observers are notified before the event is set or TearDown runs, so they may

@@ -186,7 +186,7 @@ namespace Talratix.Model
         /// <summary>
         /// Every service starts with no stored values; variables come only from the definitions.
         /// </summary>
-        public SoftPanelData(AppWarmStartValuesDef def)
+        public SoftPanelData(BaseSoftPanelDef def)
         {
             softPanelDef = def;
 
