@@ -176,7 +176,26 @@ namespace Android.Content
         public override Java.Lang.Object GetSystemService(string name) => name == LayoutInflaterService ? new Android.Views.LayoutInflater(this) : Host.SystemService(name);
     }
 
-    public class ContentResolver : Java.Lang.Object { }
+    /// <summary>Content is read from files: a file URI (or path) names a file on this machine.</summary>
+    public class ContentResolver : Java.Lang.Object
+    {
+        static string PathOf(Android.Net.Uri uri) => uri.Scheme == "file" || uri.Scheme == null ? uri.Path : null;
+        public ParcelFileDescriptor OpenFileDescriptor(Android.Net.Uri uri, string mode)
+        {
+            var p = PathOf(uri);
+            if (p == null || !System.IO.File.Exists(p)) throw new Java.IO.FileNotFoundException(uri.ToString());
+            return new ParcelFileDescriptor(p);
+        }
+        public System.IO.Stream OpenInputStream(Android.Net.Uri uri) { var p = PathOf(uri); return p != null && System.IO.File.Exists(p) ? System.IO.File.OpenRead(p) : throw new Java.IO.FileNotFoundException(uri.ToString()); }
+        public string GetType(Android.Net.Uri uri) => null;
+        /// <summary>A file's display name and size, as the openable columns give them.</summary>
+        public Android.Database.ICursor Query(Android.Net.Uri uri, string[] projection, string selection, string[] selectionArgs, string sortOrder)
+        {
+            var p = PathOf(uri);
+            if (p == null || !System.IO.File.Exists(p)) return null;
+            return new Android.Database.RowCursor(new Dictionary<string, object> { [Android.Provider.OpenableColumns.DisplayName] = System.IO.Path.GetFileName(p), [Android.Provider.OpenableColumns.Size] = new System.IO.FileInfo(p).Length });
+        }
+    }
 
     /// <summary>What an intent carries: action, target component, data, extras, flags.</summary>
     public class Intent : Java.Lang.Object, IParcelable
@@ -208,6 +227,8 @@ namespace Android.Content
         public const string ExtraSubject = "android.intent.extra.SUBJECT";
         public const string ExtraEmail = "android.intent.extra.EMAIL";
         public const string ExtraStream = "android.intent.extra.STREAM";
+        public const string ExtraAllowMultiple = "android.intent.extra.ALLOW_MULTIPLE";
+        public const string ExtraMimeTypes = "android.intent.extra.MIME_TYPES";
 
         readonly List<string> _categories = new();
         public Intent() { }

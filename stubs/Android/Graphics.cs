@@ -49,8 +49,12 @@ namespace Android.Graphics.Drawables
         public virtual int IntrinsicWidth => -1;
         public virtual int IntrinsicHeight => -1;
         public Drawable Mutate() => this;
-        public void SetBounds(int l, int t, int r, int b) { }
+        public void SetBounds(int l, int t, int r, int b) => Bounds = new Rect(l, t, r, b);
         public void SetColorFilter(Color color, PorterDuff.Mode mode) { }
+        public virtual void SetColorFilter(ColorFilter filter) => ColorFilter = filter;
+        public ColorFilter ColorFilter { get; private set; }
+        public Rect Bounds { get; set; } = new Rect();
+        public void InvalidateSelf() { }
         public void SetTint(int color) { }
         public virtual void Draw(Canvas canvas) { }
         public virtual void SetAlpha(int alpha) => Alpha = alpha;
@@ -150,7 +154,8 @@ namespace Android.Graphics
     public class RectF : Java.Lang.Object { public RectF() { } public RectF(float l, float t, float r, float b) { Left = l; Top = t; Right = r; Bottom = b; } public float Left { get; set; } public float Top { get; set; } public float Right { get; set; } public float Bottom { get; set; } public float Width() => Right - Left; public float Height() => Bottom - Top; public float CenterX() => (Left + Right) / 2; public float CenterY() => (Top + Bottom) / 2; public void Set(float l, float t, float r, float b) { Left = l; Top = t; Right = r; Bottom = b; } }
     public class PointF : Java.Lang.Object { public PointF() { } public PointF(float x, float y) { X = x; Y = y; } public float X { get; set; } public float Y { get; set; } }
     public class Matrix : Java.Lang.Object { public void PostRotate(float d) { } public void SetRotate(float d) { } }
-    public class PorterDuffColorFilter : Java.Lang.Object { public PorterDuffColorFilter(Color c, PorterDuff.Mode m) { } }
+    public class ColorFilter : Java.Lang.Object { }
+    public class PorterDuffColorFilter : ColorFilter { public PorterDuffColorFilter(Color c, PorterDuff.Mode m) { } }
 }
 
 namespace Android.Graphics.Drawables

@@ -189,10 +189,16 @@ namespace Java.Lang
     }
 }
 
+namespace Java.Lang.Annotation
+{
+    public interface IAnnotation : IJavaObject { }
+}
+
 namespace Java.IO
 {
     public class FileDescriptor : Java.Lang.Object { }
     public class IOException : Java.Lang.Exception { public IOException() { } public IOException(string message) : base(message) { } }
+    public class FileNotFoundException : IOException { public FileNotFoundException(string message) : base(message) { } }
     public interface ICloseable : IJavaObject { void Close(); }
     public interface ISerializable : IJavaObject { }
     public class File : Java.Lang.Object
@@ -250,6 +256,6 @@ namespace Java.Util
 
 namespace Java.Util.Concurrent
 {
-    public interface IFuture : IJavaObject { }
+    public interface IFuture : IJavaObject { bool Cancel(bool mayInterruptIfRunning); bool IsDone { get; } bool IsCancelled { get; } }
     public enum TimeUnit { Nanoseconds, Microseconds, Milliseconds, Seconds, Minutes, Hours, Days }
 }

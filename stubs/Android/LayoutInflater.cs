@@ -34,6 +34,7 @@ namespace Android.Views
         public LayoutInflater(Context context) { Context = context; }
         public Context Context { get; }
         public static LayoutInflater From(Context context) => new LayoutInflater(context ?? Android.App.Application.Context);
+        public static LayoutInflater FromContext(Context context) => From(context);
         public LayoutInflater CloneInContext(Context c) => new LayoutInflater(c);
 
         public View Inflate(int resource, ViewGroup root) => Inflate(resource, root, root != null);

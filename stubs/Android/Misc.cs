@@ -2,6 +2,7 @@
 // metrics and points, and the resource id update hook of Android.Runtime.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Android.App;
 using Android.Content;
 using Android.OS;
@@ -144,5 +145,53 @@ namespace Xamarin.Essentials
         public static global::Android.App.Activity CurrentActivity => global::Android.App.ActivityHost.Current;
         public static void Init(global::Android.App.Activity activity, global::Android.OS.Bundle bundle) { }
         public static void OnRequestPermissionsResult(int requestCode, string[] permissions, global::Android.Content.PM.Permission[] grantResults) { }
+    }
+}
+
+namespace Android.Provider
+{
+    public static class OpenableColumns { public const string DisplayName = "_display_name"; public const string Size = "_size"; }
+    public static class CallLog { public static class Calls { public const string Number = "number"; public const string Date = "date"; public const string Type = "type"; } }
+}
+
+namespace Android.Database
+{
+    public interface ICursor : Android.Runtime.IJavaObject, IDisposable
+    {
+        bool MoveToFirst();
+        bool MoveToNext();
+        int Count { get; }
+        int GetColumnIndex(string name);
+        string GetString(int column);
+        long GetLong(int column);
+        int GetInt(int column);
+        void Close();
+    }
+    /// <summary>A cursor over rows of named values.</summary>
+    public sealed class RowCursor : Java.Lang.Object, ICursor
+    {
+        readonly List<Dictionary<string, object>> _rows; readonly List<string> _cols; int _pos = -1;
+        public RowCursor(params Dictionary<string, object>[] rows) { _rows = rows.ToList(); _cols = rows.SelectMany(r => r.Keys).Distinct().ToList(); }
+        public bool MoveToFirst() { _pos = 0; return _rows.Count > 0; }
+        public bool MoveToNext() => ++_pos < _rows.Count;
+        public int Count => _rows.Count;
+        public int GetColumnIndex(string name) => _cols.IndexOf(name);
+        object Cell(int c) => _rows[_pos].TryGetValue(_cols[c], out var v) ? v : null;
+        public string GetString(int column) => Cell(column)?.ToString();
+        public long GetLong(int column) => Convert.ToInt64(Cell(column) ?? 0L);
+        public int GetInt(int column) => Convert.ToInt32(Cell(column) ?? 0);
+        public void Close() { }
+    }
+}
+
+namespace Android.OS
+{
+    public class ParcelFileDescriptor : Java.Lang.Object, IDisposable
+    {
+        internal ParcelFileDescriptor(string path) { Path = path; }
+        public string Path { get; }
+        public Java.IO.FileDescriptor FileDescriptor { get; } = new Java.IO.FileDescriptor();
+        public long StatSize => new System.IO.FileInfo(Path).Length;
+        public void Close() { }
     }
 }

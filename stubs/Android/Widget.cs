@@ -136,6 +136,8 @@ namespace Android.Widget
         public void SetText(char[] text, int start, int len) => Text = new string(text, start, len);
         public IEditable EditableText => new Editable(Text);
         public string Hint { get; set; }
+        public void SetHint(string hint) => Hint = hint;
+        public MatchOptionsMask AutoLinkMask { get; set; }
         public Java.Lang.ICharSequence HintFormatted { get => new Java.Lang.String(Hint ?? ""); set => Hint = value?.ToString(); }
         public void SetHint(int resId) => Hint = Context.GetString(resId);
         public int CurrentTextColor { get; private set; }
@@ -201,6 +203,13 @@ namespace Android.Widget
         public interface IOnEditorActionListener : IJavaObject { bool OnEditorAction(TextView v, Android.Views.InputMethods.ImeAction actionId, KeyEvent e); }
         public enum BufferType { Normal, Spannable, Editable }
         public class EditorActionEventArgs : EventArgs { public EditorActionEventArgs(bool handled, Android.Views.InputMethods.ImeAction actionId, KeyEvent e) { Handled = handled; ActionId = actionId; Event = e; } public bool Handled { get; set; } public Android.Views.InputMethods.ImeAction ActionId { get; } public KeyEvent Event { get; } }
+    }
+    [Flags] public enum MatchOptionsMask { None = 0, WebUrls = 1, EmailAddresses = 2, PhoneNumbers = 4, MapAddresses = 8, All = 15 }
+    public class AbsoluteLayout : ViewGroup
+    {
+        public AbsoluteLayout(Context c) : base(c) { }
+        public AbsoluteLayout(Context c, IAttributeSet a) : base(c, a) { }
+        public new class LayoutParams : ViewGroup.LayoutParams { public LayoutParams(int w, int h, int x, int y) : base(w, h) { X = x; Y = y; } public int X { get; set; } public int Y { get; set; } }
     }
     [Flags] public enum PaintFlags { UnderlineText = 8, StrikeThruText = 16, AntiAlias = 1 }
 

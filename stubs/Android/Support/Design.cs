@@ -46,6 +46,7 @@ namespace Android.Support.Design.Widget
         public AppBarLayout(Context c) : base(c) { }
         public AppBarLayout(Context c, IAttributeSet a) : base(c, a) { }
         public bool Expanded { get; private set; } = true;
+        public int TotalScrollRange { get; set; }
         public void SetExpanded(bool expanded) => Expanded = expanded;
         public void SetExpanded(bool expanded, bool animate) => Expanded = expanded;
         public event EventHandler<OffsetChangedEventArgs> OffsetChanged;

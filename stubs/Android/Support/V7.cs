@@ -229,7 +229,7 @@ namespace Android.Support.V7.Widget
         {
             protected ViewHolder(View itemView) { ItemView = itemView ?? throw new Java.Lang.IllegalArgumentException("itemView may not be null"); }
             protected ViewHolder(IntPtr h, JniHandleOwnership t) : base(h, t) { }
-            public View ItemView { get; }
+            public View ItemView { get; set; }
             internal int Position = -1; internal RecyclerView Owner;
             public int AdapterPosition => Position;
             public int LayoutPosition => Position;
