@@ -112,7 +112,7 @@ namespace Talratix.Droid.Views
         /// </summary>
         public void SetUserProfile(UserProfileArgs userProfileArgs, UserProfileReferralType referralType = UserProfileReferralType.User)
         {
-            Show();
+            this.Show();
             _referralType = referralType;
             _nameText.Text = userProfileArgs.DisplayName;
             // The icon is only enlarged here and never shrunk back. A reused view that had a large
