@@ -10,7 +10,7 @@ namespace Talratix
 	{
 		public override string DisplayName => String(ProtocolNameAppAndroid);
 		public override string Description => String(ProtocolDescAppAndroid);
-		public override string HelpTopic => TopicAndroidDriver;
+		public override string HelpTopic => TopicAndroidDriver.ToString();
 		public override bool ShowDiscoveryDebugLog => true;
 		public override bool SupportsTemplate => true;
 

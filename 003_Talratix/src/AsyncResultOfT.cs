@@ -7,6 +7,11 @@ namespace Talratix
     {
         public T Data { get; }
 
+        public AsyncResult(T data) : base(Status.Success)
+        {
+            Data = data;
+        }
+
         public AsyncResult(T data, Status status, string info = "") : base(status, info)
         {
             Data = data;

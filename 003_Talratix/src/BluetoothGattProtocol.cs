@@ -18,7 +18,7 @@ namespace Talratix
 				? String(ProtocolDescWindowsBluetoothGATT) 
 				: String(ProtocolDescBluetoothGATT);
 
-		public override string HelpTopic => TopicBluetoothGatt;
+		public override string HelpTopic => TopicBluetoothGatt.ToString();
 		public override bool AllowUserSelectSoftDevice => true;
 
 		private readonly EditorConfig editor;

@@ -18,7 +18,7 @@ namespace Talratix
 				? String(ProtocolDescWindowsBluetoothSPP) 
 				: String(ProtocolDescBluetoothSPP);
 
-		public override string HelpTopic => TopicBluetoothSpp;
+		public override string HelpTopic => TopicBluetoothSpp.ToString();
 		/// <summary>
 		/// Marked false, so device identity is not taken as known for SPP connections.
 		/// </summary>

@@ -9,7 +9,7 @@ namespace Talratix
 	{
 		public override string DisplayName => String(ProtocolNameBuiltIn);
 		public override string Description => String(ProtocolDescBuiltIn);
-		public override string HelpTopic => TopicBuiltIn;
+		public override string HelpTopic => TopicBuiltIn.ToString();
 		public override bool Hidden => true;
 		public override bool AllowOwnershipTransfer => false;
 

@@ -11,7 +11,7 @@ namespace Talratix
         /// </summary>
         public override string DisplayName => I18N.String(I18N.ProtocolNameConnector);
         public override string Description => I18N.String(I18N.ProtocolDescConnector);
-        public override string HelpTopic => (string)I18N.TopicConnector;
+        public override string HelpTopic => I18N.TopicConnector.ToString();
         public override bool EnforceUniqueSignature => true;
         public override EditorConfig Editor => editor;
         public override ProtocolInstructionConfig Instructions => instructions;

@@ -192,7 +192,7 @@ namespace Talratix
                 names.Add(elem.Name);
             }
 
-            return Util.UniqueToken(names, "name");
+            return Util.UniqueToken(names, "name", "");
         }
 
         public void SetAsConfigLeaf()

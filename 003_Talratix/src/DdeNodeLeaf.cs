@@ -988,7 +988,7 @@ internal class DdeNodeLeaf : DdeNode, IValidatedParent
     }
 
     void ConfigureTypes() {
-        TypeValues = VarType.GetTypeValues(Context, Target);
+        TypeValues = VariableConfig.GetTypeValues(Context, Target);
         // Every new or retargeted leaf starts read-write, so CurrentAccess has a flag to report
         // until JSON or the user changes it.
         IsReadWrite = true;
@@ -1497,7 +1497,7 @@ internal class DdeNodeLeaf : DdeNode, IValidatedParent
 
         var json = BaseToJson();
 
-        json["type"] = new JValue(VarType.ToSchemaType(CurrentType));
+        json["type"] = new JValue(VariableConfig.ToSchemaType(CurrentType));
 
         // Unit
         // Limited checking of string value for whitespace/empty but should handle the most common cases: Null/empty/whitespace

@@ -52,7 +52,7 @@ namespace Talratix
                 OnPropertyChanged(nameof(AddStatusValue));
                 OnPropertyChanged(nameof(CannotAdd));
                 OnPropertyChanged(nameof(CannotAddText));
-                OnPropertyChanged(nameof(IsNameValid));
+                OnPropertyChanged("IsNameValid");
             }
         }
 
@@ -128,7 +128,7 @@ namespace Talratix
                 State.AddedDeviceName = this.Name.Value;
                 State.AddedSoftDeviceName = State.SelectedSoftDeviceName;
                 // The dashboard target follows where the flow was started from.
-                DashboardMessage.Send(State.Source == DdiState.SourceType.ThingsList ? DashboardMessage.TargetPage.List : DashboardMessage.TargetPage.Bridge, true);
+                DashboardMessage.Send(State.Source == DdiScanSource.HomeDevices ? DashboardMessage.TargetPage.Devices : DashboardMessage.TargetPage.Connectivity, true);
             }
 
             return res;

@@ -224,14 +224,14 @@ namespace Talratix
 
         public void AddDebugMessage(EventMessage msg)
         {
-            var holder = DeviceDetailUtil.FromPvarsUpdateEvent(msg, filterOutLongValues: true);
+            var holder = DeviceDetailUtil.FromPvarsUpdateEvent(msg, true);
 
             if (holder != null)
                 DebugEventList.Add(holder);
 
             // Keeps the log at most EVENT_SCROLLBACK_LIMIT entries by dropping the oldest after
             // each add.
-            if (DebugEventList.Count > DataModel.EVENT_SCROLLBACK_LIMIT)
+            if (DebugEventList.Count > Talratix.DataModel.EVENT_SCROLLBACK_LIMIT)
                 DebugEventList.RemoveAt(0);
         }
 

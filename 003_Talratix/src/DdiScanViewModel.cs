@@ -228,7 +228,7 @@ namespace Talratix
 
         protected override async Task<bool> InitInternalAsync(CancellationToken cancellationToken)
         {
-            return await RefreshInternalAsync(cancellationToken: cancellationToken);
+            return await RefreshInternalAsync(cancellationToken: cancellationToken, force: false);
         }
 
         protected override async Task<bool> StartObservingInternalAsync(CancellationToken cancellationToken)
@@ -461,9 +461,7 @@ namespace Talratix
 
             var target = State.Target;
             var result = AppContext.DataModel.CanScan(
-                isDirectlyAccessible: null, 
-                protocolId: target.ProtocolId,
-                isProtocolActive: null);
+                protocolId: target.ProtocolId);
             if (result != ScanAvailability.Available)
             {
                 ScanInterrupted?.Invoke(ScanUtil.Map(result));

@@ -233,7 +233,7 @@ namespace Talratix {
 					return true;
 				}
 				return onError(err);
-			}, fetchSoftDeviceName, 0, fetchReleaseStatus, null, ctoken, cancelOnNetworkChanges: false);
+			}, fetchSoftDeviceName, 0, fetchReleaseStatus, null, ctoken);
 			// Retries once in production. On failure, the status is set back to experimental so a
 			// later call starts where this one did.
 			if (fetchReleaseStatus == "experimental" && notFound) {
@@ -255,7 +255,7 @@ namespace Talratix {
 				// bridge and config. Otherwise the wizard goes to Progress or Debug.
 				if (!Talratix.ApiVersion.IsSupportedSoftDeviceApiVersion(ApiVersion))
 					InitialStep = DdiStep.ApiMismatch;
-				else if (m.CanScan(detail.ProtocolId) != DeviceScanCapability.Yes)
+				else if (m.CanScan(detail.ProtocolId) != ScanAvailability.Available)
 					InitialStep = DdiStep.ConnectionInfo;
 				else if (!autoDiscoverable && detail.HasConfig) {
 					InitialStep = DdiStep.SelectBridge;
@@ -279,7 +279,7 @@ namespace Talratix {
 		/// connection info steps still win over it.
 		/// </summary>
 		async Task<bool> InitTargetForStudioAsync(bool alwaysSelectBridge, DataBroker broker, DataBroker.OnErrorHandler onError, CancellationToken ctoken) {
-			DataResult<StudioSoftDeviceDetail> res = await broker.GetStudioSoftDeviceDetailAsync(fetchSoftDeviceName, onError, ctoken, cancelOnNetworkChanges: false);
+			DataResult<StudioSoftDeviceDetail> res = await broker.GetStudioSoftDeviceDetailAsync(fetchSoftDeviceName, onError, ctoken);
 			if (res.Succeeded) {
 				StudioSoftDeviceDetail detail = res.Data;
 				ApiVersion = detail.ApiVersion;
@@ -288,7 +288,7 @@ namespace Talratix {
 				AllowScanOnAllBridges = autoDiscoverable;
 				if (!Talratix.ApiVersion.IsSupportedSoftDeviceApiVersion(ApiVersion))
 					InitialStep = DdiStep.ApiMismatch;
-				else if (m.CanScan(detail.ProtocolId) != DeviceScanCapability.Yes)
+				else if (m.CanScan(detail.ProtocolId) != ScanAvailability.Available)
 					InitialStep = DdiStep.ConnectionInfo;
 				else if (!detail.Attrs.AutoDiscoverable && detail.HasConfig) {
 					InitialStep = DdiStep.SelectBridge;

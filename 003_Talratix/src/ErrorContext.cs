@@ -14,6 +14,11 @@ namespace Talratix
             Details = details;
         }
 
+        public void Set(string summary, System.Exception ex)
+        {
+            Set(summary, ex?.ToString());
+        }
+
         public void Clear()
         {
             Summary = null;

@@ -40,7 +40,7 @@ namespace Talratix {
                 dict.Add(key, value);
         }
 
-        public static string StringOrDefault(this JToken obj, string key, string defaultValue)
+        public static string StringOrDefault(this JToken obj, string key, string defaultValue = null)
         {
             // IsNullOrEmpty covers both a missing key and an empty or null JSON value; any other
             // value is converted, and a type mismatch throws from the cast.
@@ -105,7 +105,7 @@ namespace Talratix {
             }
         }
 
-        public static bool BoolOrDefault(this JToken obj, string key, bool defaultValue)
+        public static bool BoolOrDefault(this JToken obj, string key, bool defaultValue = false)
         {
             if (obj[key].IsNullOrEmpty()) {
                 return defaultValue;

@@ -11,7 +11,7 @@ namespace Talratix
         /// </summary>
         public override string DisplayName => I18N.String(I18N.ProtocolNameHue);
         public override string Description => I18N.String(I18N.ProtocolDescHue);
-        public override string HelpTopic => (string)I18N.TopicPhilipsHue;
+        public override string HelpTopic => I18N.TopicPhilipsHue.ToString();
         public override bool SupportsPairing => true;
         public override bool AutomaticUnpairing => true;
         public override bool SupportsDisable => true;

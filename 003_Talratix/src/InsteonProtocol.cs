@@ -10,7 +10,7 @@ namespace Talratix
         /// </summary>
         public override string DisplayName => I18N.String(I18N.ProtocolNameInsteon);
         public override string Description => I18N.String(I18N.ProtocolDescInsteon);
-        public override string HelpTopic => (string)I18N.TopicInsteon;
+        public override string HelpTopic => I18N.TopicInsteon.ToString();
         public override bool SupportsPairing => true;
         public override bool InteractiveUnpairing => true;
         public override bool UsesCOM => true;

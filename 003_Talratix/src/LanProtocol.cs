@@ -9,7 +9,7 @@ namespace Talratix
 	{
 		public override string DisplayName => String(ProtocolNameLAN);
 		public override string Description => String(ProtocolDescLAN);
-		public override string HelpTopic => TopicLan;
+		public override string HelpTopic => TopicLan.ToString();
 		public override bool AllowUserSelectSoftDevice => true;
 		public override bool ShowDiscoveryDebugLog => true;
 		public override bool SupportsTemplate => true;

@@ -6,6 +6,7 @@ using Talratix.Cloud;
 using Talratix.Droid;
 using Talratix.Droid.Fragments.Common.Abstract;
 using Talratix.Droid.Interfaces;
+using Talratix.Droid.NewUserMessages;
 
 namespace Talratix
 {

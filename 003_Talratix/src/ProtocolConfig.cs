@@ -60,7 +60,7 @@ namespace Talratix
         public readonly string Id;
         public virtual string DisplayName => null;
         public virtual string Description => null;
-        public virtual string HelpTopic => (string)I18N.TopicDeviceDef;
+        public virtual string HelpTopic => I18N.TopicDeviceDef.ToString();
         public virtual bool SupportsPairing => false;
         public virtual bool SuspendsWhilePairing => false;
         public virtual bool InteractiveUnpairing => false;

@@ -7,7 +7,7 @@ namespace Talratix
     {
         public override string DisplayName => I18N.String(I18N.ProtocolNameZWave);
         public override string Description => I18N.String(I18N.ProtocolDescZWave);
-        public override string HelpTopic => (string)I18N.TopicZwave;
+        public override string HelpTopic => I18N.TopicZwave.ToString();
         public override bool SupportsPairing => true;
         public override bool InteractiveUnpairing => true;
         public override bool UsesCOM => true;

@@ -154,7 +154,7 @@ namespace Talratix.Model
             if (actionItem.ContainsKey("expiresAt"))
             {
                 // A null expiresAt becomes 0, as does an absent key.
-                ExpiresAt = ((long?)actionItem["expiresAt"]).LongOrZero();
+                ExpiresAt = ((long?)actionItem["expiresAt"]) ?? 0;
             }
             if (actionItem.ContainsKey("sender"))
             {
@@ -174,7 +174,7 @@ namespace Talratix.Model
             }
             if (actionItem.ContainsKey("postTimestamp"))
             {
-                PostTimestamp = ((long?)actionItem["postTimestamp"]).LongOrZero();
+                PostTimestamp = ((long?)actionItem["postTimestamp"]) ?? 0;
             }
             if (actionItem.ContainsKey("params"))
             {
@@ -327,7 +327,7 @@ namespace Talratix.Model
             // Sender, Owner and AcceptToken stay null, and ExpiresAt stays 0.
             return new ActionItem
             {
-                Timestamp = DateTime.Now.ConvertToCloudTime(),
+                Timestamp = Util.ConvertToCloudTime(DateTime.Now),
                 Receiver = new UserHolder(username),
                 TargetName = dAppName,
                 Params = new JObject

@@ -30,7 +30,7 @@ namespace Talratix.Model {
           var pvarName = pvar.Key;
           // A pVar whose type the factory does not produce a definition for is skipped entirely,
           // so it appears in neither Pvars nor SortedElements.
-          var pvarDef = VarDefFactory.CreateVariableDef(pvar.Value[TalratixSoftPanel.TYPE].ToObject<string>(), (JObject)pvar.Value, pvar.Key, Name);
+          var pvarDef = VarDefFactory.CreateVariableDef(pvar.Value["type"].ToObject<string>(), (JObject)pvar.Value, pvar.Key, Name);
           if (pvarDef != null) {
             Pvars.Add(pvarName, pvarDef);
             SortedElements.Add(pvarDef);

@@ -1,5 +1,6 @@
 namespace Talratix.Model {
   using System;
+  using AppContext = Talratix.AppContext;
   using System.Collections.Generic;
   using Newtonsoft.Json.Linq;
   using Serilog;
@@ -261,6 +262,10 @@ namespace Talratix.Model {
     public const string HEALTH_ERROR = "error";
     public const string HEALTH_FATAL = "fatal";
     public const string HEALTH_CONNECTING = "connecting";
+
+    public const string AttrEncryptedKey = "encrypted";
+    public const string AttrFailedKey = "failed";
+    public const string AttrPartialKey = "partial";
 
     private const string NameKey = "name";
     private const string ProtocolIdKey = "protocolId";

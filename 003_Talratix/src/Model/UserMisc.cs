@@ -112,7 +112,7 @@ namespace Talratix.Model
         public void SetLikeShowroomItem(string name, bool like, ShowroomItemType itemType)
         {
             // Any item type other than APP is stored under devices.
-            if (itemType == ShowroomItemType.APP)
+            if (itemType == ShowroomItemType.App)
             {
                 if (!apps.ContainsKey(name))
                 {
@@ -146,7 +146,7 @@ namespace Talratix.Model
         /// </summary>
         public void SetBookmarkShowroomItem(string name, bool bookmark, ShowroomItemType itemType)
         {
-            if (itemType == ShowroomItemType.APP)
+            if (itemType == ShowroomItemType.App)
             {
                 if (!apps.ContainsKey(name))
                 {
