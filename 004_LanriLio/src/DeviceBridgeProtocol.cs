@@ -26,7 +26,7 @@ sealed class DeviceBridgeProtocol : ProtocolBase {
 
 	JObject config;
 	private AsyncLock asyncLock = new AsyncLock();
-	private ConcurrentDictionary<ax, DeviceClient> devicesByHwId = new ConcurrentDictionary<ax, DeviceClient>();
+	private ConcurrentDictionary<SortedJsonObject, DeviceClient> devicesByHwId = new ConcurrentDictionary<SortedJsonObject, DeviceClient>();
 	private ConcurrentDictionary<string, DeviceClient> devicesById = new ConcurrentDictionary<string, DeviceClient>();
 	public NetworkHttpClient Transport;
 	private IServiceBrowserFactory browserFactory;
@@ -290,7 +290,7 @@ sealed class DeviceBridgeProtocol : ProtocolBase {
 		}
 	}
 
-	public override Task<DeviceBase> AddDevice(string deviceId, ax hwId) {
+	public override Task<DeviceBase> AddDevice(string deviceId, SortedJsonObject hwId) {
 		if (hwId != null) {
 			// Devices with a hardware id are keyed by it, and all others by device id. GetOrAdd
 			// may run the factory more than once under contention, but only one instance is stored

@@ -11,6 +11,7 @@ using System.Runtime.ExceptionServices;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
+using static DeviceMapLoader;
 
 internal abstract class StoreBase : DeviceBase
 {
@@ -92,7 +93,7 @@ internal abstract class StoreBase : DeviceBase
 
     /// <summary>
     /// With initialize false, this only flushes subscriptions. With true, it rebuilds the field map
-    /// from DeviceKey and Model, and any load failure becomes a non-retryable configuration error.
+    /// from DeviceFrameHistory and Model, and any load failure becomes a non-retryable configuration error.
     /// </summary>
     protected override async Task ConfigureAsync(bool initialize)
     {
@@ -103,7 +104,7 @@ internal abstract class StoreBase : DeviceBase
         }
         try
         {
-            _State = new DeviceMapLoader(DeviceKey, Model);
+            _State = new DeviceMapLoader(DeviceFrameHistory, Model);
         }
         catch (Exception innerException)
         {

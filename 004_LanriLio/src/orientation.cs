@@ -107,6 +107,7 @@ internal static class AngleConvertor
 }
 
 
+#if SENSORLISTENER_REPEAT // held out: repeat of SensorListener.cs, the copy that is used
 internal class SensorListener : Java.Lang.Object, ISensorEventListener
 {
 	public event EventHandler<Tuple<Sensor, SensorStatus>> OnSensorAccuracyChanged;
@@ -124,3 +125,4 @@ internal class SensorListener : Java.Lang.Object, ISensorEventListener
 		OnSensorValueChanged?.Invoke(this, e);
 	}
 }
+#endif
