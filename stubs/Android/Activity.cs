@@ -341,7 +341,6 @@ namespace Android.App
         /// <summary>The user picks a list item (raised by the host or a test).</summary>
         public void SelectItem(int which) { ItemHandler?.Invoke(this, new DialogClickEventArgs(which)); Dismiss(); }
     }
-    public enum DialogButtonType { Positive = -1, Negative = -2, Neutral = -3 }
 
     public class ProgressDialog : AlertDialog
     {
@@ -376,7 +375,7 @@ namespace Android
     {
         public static class Id { public const int Content = 0x01020002, Home = 0x0102002c, Text1 = 0x01020014, Text2 = 0x01020015, Icon = 0x01020006, Title = 0x01020016, Message = 0x0102000b, Button1 = 0x01020019, Button2 = 0x0102001a, Button3 = 0x0102001b, List = 0x0102000a, Empty = 0x01020004, Summary = 0x01020010, Checkbox = 0x01020001, Edit = 0x01020003, Progress = 0x0102000d, Input = 0x01020009; }
         public static class Layout { public const int SimpleListItem1 = 0x01090003, SimpleSpinnerItem = 0x01090008, SimpleSpinnerDropDownItem = 0x01090009, SimpleListItem2 = 0x01090004, SimpleDropDownItem1Line = 0x0109000a, SelectDialogItem = 0x01090011; }
-        public static class Attribute { public const int StateChecked = 0x010100a0, StatePressed = 0x010100a7, StateEnabled = 0x0101009e, StateSelected = 0x010100a1, StateFocused = 0x0101009c, SelectableItemBackground = 0x0101030e, ActionBarSize = 0x010102eb, ColorPrimary = 0x01010433, ColorAccent = 0x01010435, TextColorPrimary = 0x01010036, TextColorSecondary = 0x01010038, State_checked = StateChecked; }
+        public static class Attribute { public const int StateChecked = 0x010100a0, StatePressed = 0x010100a7, StateEnabled = 0x0101009e, StateSelected = 0x010100a1, StateFocused = 0x0101009c, SelectableItemBackground = 0x0101030e, ActionBarSize = 0x010102eb, ColorPrimary = 0x01010433, Text = 0x0101014f, ColorAccent = 0x01010435, TextColorPrimary = 0x01010036, TextColorSecondary = 0x01010038, State_checked = StateChecked; }
         public static class Color { public const int White = 0x0106000b, Black = 0x0106000c, Transparent = 0x0106000d, DarkerGray = 0x01060000; }
         public static class Drawable { public const int IcMenuDelete = 0x0108003c, IcDialogAlert = 0x01080027, IcMenuSearch = 0x01080042, IcDialogInfo = 0x01080028; }
         public static class Style { public const int ThemeDeviceDefaultLightDialog = 0x0103012f, ThemeHoloLightDialog = 0x0103006f, ThemeTranslucentNoTitleBar = 0x0103000f, TextAppearanceMedium = 0x01030042, TextAppearanceSmall = 0x01030044, TextAppearanceLarge = 0x01030040; }

@@ -35,6 +35,7 @@ namespace Android.Content
     public interface IDialogInterfaceOnClickListener : IJavaObject { void OnClick(IDialogInterface dialog, int which); }
     public interface IDialogInterfaceOnDismissListener : IJavaObject { void OnDismiss(IDialogInterface dialog); }
     public interface IDialogInterfaceOnCancelListener : IJavaObject { void OnCancel(IDialogInterface dialog); }
+    public enum DialogButtonType { Positive = -1, Negative = -2, Neutral = -3 }
     public class DialogClickEventArgs : EventArgs { public DialogClickEventArgs(int which) { Which = which; } public int Which { get; } }
 
     public interface ISharedPreferences : IJavaObject
@@ -137,6 +138,9 @@ namespace Android.Content
         public virtual Looper MainLooper => Looper.MainLooper;
         public virtual Android.Content.Res.Resources.Theme Theme { get; } = new Android.Content.Res.Resources.Theme();
         public string GetString(int resId) => Resources.GetString(resId);
+        public Android.Graphics.Drawables.Drawable GetDrawable(int id) => Resources.GetDrawable(id);
+        public Android.Graphics.Color GetColor(int id) => Resources.GetColor(id);
+        public Android.Content.Res.ColorStateList GetColorStateList(int id) => Android.Content.Res.ColorStateList.ValueOf(Resources.GetColor(id));
         public string GetString(int resId, params Java.Lang.Object[] args) => Resources.GetString(resId, args);
         public Android.Content.Res.TypedArray ObtainStyledAttributes(Android.Util.IAttributeSet set, int[] attrs) => new Android.Content.Res.TypedArray(set, attrs);
         public Android.Content.Res.TypedArray ObtainStyledAttributes(Android.Util.IAttributeSet set, int[] attrs, int defStyleAttr, int defStyleRes) => new Android.Content.Res.TypedArray(set, attrs);
@@ -353,6 +357,7 @@ namespace Android.Content.PM
         public long LongVersionCode => VersionCode;
         public long FirstInstallTime { get; set; }
         public long LastUpdateTime { get; set; }
+        public ApplicationInfo ApplicationInfo { get; set; } = new ApplicationInfo();
     }
 
     public class PackageManager : Java.Lang.Object
@@ -368,5 +373,7 @@ namespace Android.Content.PM
         public virtual Intent GetLaunchIntentForPackage(string packageName) => new Intent(Intent.ActionMain).SetPackage(packageName);
     }
 
-    public class ResolveInfo : Java.Lang.Object { }
+    public class ResolveInfo : Java.Lang.Object { public ActivityInfo ActivityInfo { get; set; } = new ActivityInfo(); }
+    public class ApplicationInfo : Java.Lang.Object { public bool Enabled { get; set; } = true; public string PackageName { get; set; } public string Name { get; set; } }
+    public class ActivityInfo : Java.Lang.Object { public ApplicationInfo ApplicationInfo { get; set; } = new ApplicationInfo(); public string Name { get; set; } public string PackageName { get; set; } }
 }

@@ -26,6 +26,17 @@ namespace Android.Views
         readonly XElement _e;
         public AttributeSet(XElement e) { _e = e; }
         public string Get(string name) => LayoutInflater.Attr(_e, name);
+        public string GetAttributeValue(string ns, string name) => _e.Attribute(XName.Get(name, ns ?? ""))?.Value ?? Get(name);
+        public int GetAttributeIntValue(string ns, string name, int def) => int.TryParse(GetAttributeValue(ns, name), out var v) ? v : def;
+        public bool GetAttributeBooleanValue(string ns, string name, bool def) => bool.TryParse(GetAttributeValue(ns, name), out var v) ? v : def;
+        public int GetAttributeResourceValue(string ns, string name, int def)
+        {
+            var v = GetAttributeValue(ns, name);
+            if (v == null || !v.StartsWith("@")) return def;
+            var i = v.IndexOf('/'); if (i < 0) return def;
+            var id = ResourceMap.Id(v.Substring(1, i - 1).TrimStart('+'), v.Substring(i + 1));
+            return id == 0 ? def : id;
+        }
     }
 
     public class LayoutInflater : Java.Lang.Object

@@ -240,8 +240,18 @@ namespace Android.OS
         public bool Post(IRunnable r) { Schedule(r.Run, 0); return true; }
         public bool PostDelayed(Action action, long delayMillis) { Schedule(action, delayMillis); return true; }
         public bool PostDelayed(IRunnable r, long delayMillis) { Schedule(r.Run, delayMillis); return true; }
-        public bool SendMessage(Message msg) { msg.Target = this; Schedule(() => DispatchMessage(msg), 0); return true; }
-        public bool SendMessageDelayed(Message msg, long delayMillis) { msg.Target = this; Schedule(() => DispatchMessage(msg), delayMillis); return true; }
+        public bool SendMessage(Message msg) => SendMessageDelayed(msg, 0);
+        public bool SendMessageDelayed(Message msg, long delayMillis)
+        {
+            msg.Target = this;
+            lock (_gate) _pendingWhat[msg.What] = _pendingWhat.TryGetValue(msg.What, out var n) ? n + 1 : 1;
+            Schedule(() =>
+            {
+                lock (_gate) { if (!_pendingWhat.TryGetValue(msg.What, out var n) || n == 0) return; if (n == 1) _pendingWhat.Remove(msg.What); else _pendingWhat[msg.What] = n - 1; }
+                DispatchMessage(msg);
+            }, delayMillis);
+            return true;
+        }
         public bool SendEmptyMessage(int what) => SendMessage(new Message { What = what });
         public bool SendEmptyMessageDelayed(int what, long delayMillis) => SendMessageDelayed(new Message { What = what }, delayMillis);
         public Message ObtainMessage(int what) => Message.Obtain(this, what);
@@ -249,7 +259,9 @@ namespace Android.OS
         public void RemoveCallbacksAndMessages(Java.Lang.Object token) { lock (_gate) _generation++; }
         public void RemoveCallbacks(Action action) { }
         public void RemoveCallbacks(IRunnable r) { }
-        public void RemoveMessages(int what) { }
+        readonly Dictionary<int, int> _pendingWhat = new();
+        public void RemoveMessages(int what) { lock (_gate) _pendingWhat.Remove(what); }
+        public bool HasMessages(int what) { lock (_gate) return _pendingWhat.TryGetValue(what, out var n) && n > 0; }
     }
 
     /// <summary>Hands messages to its handler; its Binder stands for the remote side.</summary>
@@ -271,6 +283,7 @@ namespace Android.OS
 
     public class PowerManager : Java.Lang.Object
     {
+        public static PowerManager FromContext(Android.Content.Context context) => (PowerManager)context.GetSystemService(Android.Content.Context.PowerService);
         public bool IsInteractive { get; set; } = true;
         public bool IsIgnoringBatteryOptimizations(string packageName) => true;
         public WakeLock NewWakeLock(WakeLockFlags flags, string tag) => new WakeLock();
@@ -313,7 +326,13 @@ namespace Android.Util
 {
     public sealed class Size : Java.Lang.Object { public Size(int w, int h) { Width = w; Height = h; } public int Width { get; } public int Height { get; } }
     public sealed class SizeF : Java.Lang.Object { public SizeF(float w, float h) { Width = w; Height = h; } public float Width { get; } public float Height { get; } }
-    public interface IAttributeSet : IJavaObject { }
+    public interface IAttributeSet : IJavaObject
+    {
+        string GetAttributeValue(string ns, string name);
+        int GetAttributeIntValue(string ns, string name, int defaultValue);
+        bool GetAttributeBooleanValue(string ns, string name, bool defaultValue);
+        int GetAttributeResourceValue(string ns, string name, int defaultValue);
+    }
 
     public class AndroidException : Java.Lang.Exception { public AndroidException(string m) : base(m) { } }
 

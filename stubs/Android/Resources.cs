@@ -37,7 +37,7 @@ namespace Android.Content.Res
         public XDocument GetLayout(int id) => ResourceMap.Xml("Layout", "layout", id);
         public XDocument GetMenu(int id) => ResourceMap.Xml("Menu", "menu", id);
 
-        public class Theme : Java.Lang.Object { }
+        public class Theme : Java.Lang.Object { public bool ResolveAttribute(int resid, Android.Util.TypedValue outValue, bool resolveRefs) => false; }
         public class NotFoundException : Java.Lang.RuntimeException { public NotFoundException(string m) : base(m) { } }
     }
 

@@ -12,7 +12,24 @@ namespace Android.Text
     public enum SpanTypes { ExclusiveExclusive = 33, InclusiveExclusive = 17, ExclusiveInclusive = 34, InclusiveInclusive = 18 }
 
     public interface ISpanned : Java.Lang.ICharSequence { }
-    public interface ISpannable : ISpanned { void SetSpan(Java.Lang.Object what, int start, int end, SpanTypes flags); }
+    public interface ISpannable : ISpanned
+    {
+        void SetSpan(Java.Lang.Object what, int start, int end, SpanTypes flags);
+        Java.Lang.Object[] GetSpans(int start, int end, Java.Lang.Class type);
+        int GetSpanStart(Java.Lang.Object span);
+        int GetSpanEnd(Java.Lang.Object span);
+        Java.Lang.ICharSequence SubSequenceFormatted(int start, int end);
+    }
+
+    /// <summary>Text layout: one line per text line, one character per horizontal unit.</summary>
+    public class Layout : Java.Lang.Object
+    {
+        readonly string[] _lines;
+        public Layout(string text) { _lines = (text ?? "").Split('\n'); }
+        public int LineCount => _lines.Length;
+        public int GetLineForVertical(int vertical) => System.Math.Max(0, System.Math.Min(_lines.Length - 1, vertical / 20));
+        public int GetOffsetForHorizontal(int line, float horiz) { int off = 0; for (int i = 0; i < line; i++) off += _lines[i].Length + 1; return off + System.Math.Max(0, System.Math.Min(_lines[line].Length, (int)(horiz / 10))); }
+    }
     public interface IEditable : ISpannable { IEditable Append(string text); void Clear(); }
     public interface ITextWatcher : IJavaObject { void AfterTextChanged(IEditable s); void BeforeTextChanged(Java.Lang.ICharSequence s, int start, int count, int after); void OnTextChanged(Java.Lang.ICharSequence s, int start, int before, int count); }
     public interface IInputFilter : IJavaObject { Java.Lang.ICharSequence FilterFormatted(Java.Lang.ICharSequence source, int start, int end, ISpanned dest, int dstart, int dend); }
@@ -24,6 +41,10 @@ namespace Android.Text
         public SpannableString(Java.Lang.ICharSequence s) : this(s?.ToString()) { }
         public readonly List<(Java.Lang.Object span, int start, int end)> Spans = new();
         public void SetSpan(Java.Lang.Object what, int start, int end, SpanTypes flags) => Spans.Add((what, start, end));
+        public Java.Lang.Object[] GetSpans(int start, int end, Java.Lang.Class type) => Spans.FindAll(s => s.start < end && s.end > start && (type == null || type.IsAssignableFrom(s.span.Class))).ConvertAll(s => s.span).ToArray();
+        public int GetSpanStart(Java.Lang.Object span) => Spans.Find(s => s.span == span).span == null ? -1 : Spans.Find(s => s.span == span).start;
+        public int GetSpanEnd(Java.Lang.Object span) => Spans.Find(s => s.span == span).span == null ? -1 : Spans.Find(s => s.span == span).end;
+        public Java.Lang.ICharSequence SubSequenceFormatted(int start, int end) => new SpannableString(S.Substring(start, end - start));
         public int Length() => S.Length;
         public char CharAt(int i) => S[i];
         public IEnumerator<char> GetEnumerator() => S.GetEnumerator();

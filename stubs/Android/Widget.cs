@@ -137,7 +137,10 @@ namespace Android.Widget
         public IEditable EditableText => new Editable(Text);
         public string Hint { get; set; }
         public void SetHint(string hint) => Hint = hint;
-        public MatchOptionsMask AutoLinkMask { get; set; }
+        public Android.Text.Util.MatchOptions AutoLinkMask { get; set; }
+        public int TotalPaddingLeft => PaddingLeft;
+        public int TotalPaddingTop => PaddingTop;
+        public Android.Text.Layout Layout => new Android.Text.Layout(Text);
         public Java.Lang.ICharSequence HintFormatted { get => new Java.Lang.String(Hint ?? ""); set => Hint = value?.ToString(); }
         public void SetHint(int resId) => Hint = Context.GetString(resId);
         public int CurrentTextColor { get; private set; }
@@ -204,7 +207,6 @@ namespace Android.Widget
         public enum BufferType { Normal, Spannable, Editable }
         public class EditorActionEventArgs : EventArgs { public EditorActionEventArgs(bool handled, Android.Views.InputMethods.ImeAction actionId, KeyEvent e) { Handled = handled; ActionId = actionId; Event = e; } public bool Handled { get; set; } public Android.Views.InputMethods.ImeAction ActionId { get; } public KeyEvent Event { get; } }
     }
-    [Flags] public enum MatchOptionsMask { None = 0, WebUrls = 1, EmailAddresses = 2, PhoneNumbers = 4, MapAddresses = 8, All = 15 }
     public class AbsoluteLayout : ViewGroup
     {
         public AbsoluteLayout(Context c) : base(c) { }
@@ -311,7 +313,6 @@ namespace Android.Widget
         public class CheckedChangeEventArgs : EventArgs { public CheckedChangeEventArgs(int id) { CheckedId = id; } public int CheckedId { get; } }
     }
 
-    public enum ImageViewScaleType { Center, CenterCrop, CenterInside, FitCenter, FitEnd, FitStart, FitXy, Matrix }
 
     public class ImageView : View
     {
@@ -328,8 +329,15 @@ namespace Android.Widget
         public void SetImageBitmap(Bitmap b) { ImageBitmap = b; Drawable = b == null ? null : new BitmapDrawable(b); }
         public void SetImageURI(Android.Net.Uri uri) { ImageUri = uri; }
         public Android.Net.Uri ImageUri { get; private set; }
-        public void SetScaleType(ImageViewScaleType t) => ScaleType = t;
-        public ImageViewScaleType ScaleType { get; set; }
+        ScaleType _scaleType = ScaleType.FitCenter;
+        public void SetScaleType(ScaleType t) => _scaleType = t;
+        public ScaleType GetScaleType() => _scaleType;
+        public sealed class ScaleType : Java.Lang.Object
+        {
+            readonly string _n; ScaleType(string n) { _n = n; }
+            public static readonly ScaleType Center = new("CENTER"), CenterCrop = new("CENTER_CROP"), CenterInside = new("CENTER_INSIDE"), FitCenter = new("FIT_CENTER"), FitEnd = new("FIT_END"), FitStart = new("FIT_START"), FitXy = new("FIT_XY"), Matrix = new("MATRIX");
+            public override string ToString() => _n;
+        }
         public void SetColorFilter(Color c) { }
         public void SetColorFilter(Color c, PorterDuff.Mode m) { }
         public void ClearColorFilter() { }
@@ -519,6 +527,7 @@ namespace Android.Widget
     {
         public GridView(Context c) : base(c) { }
         public GridView(Context c, IAttributeSet a) : base(c, a) { }
+        public GridView(Context c, IAttributeSet a, int s) : base(c, a) { }
         public int NumColumns { get; set; }
         public void SetNumColumns(int n) => NumColumns = n;
     }

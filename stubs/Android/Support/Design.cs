@@ -25,6 +25,7 @@ namespace Android.Support.Design.Widget
             public LayoutParams(ViewGroup.LayoutParams source) : base(source) { }
             public Behavior Behavior { get; set; }
             public GravityFlags Gravity { get; set; }
+            public int AnchorGravity { get; set; }
             public int AnchorId { get; set; }
         }
         public abstract class Behavior : Java.Lang.Object

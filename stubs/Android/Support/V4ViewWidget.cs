@@ -85,6 +85,7 @@ namespace Android.Support.V4.View
 
     public static class ViewCompat
     {
+        public const int ScrollAxisNone = 0, ScrollAxisHorizontal = 1, ScrollAxisVertical = 2;
         public static void SetElevation(Android.Views.View v, float e) => v.Elevation = e;
         public static bool IsAttachedToWindow(Android.Views.View v) => v.IsAttachedToWindow;
         public static void SetNestedScrollingEnabled(Android.Views.View v, bool b) { }
