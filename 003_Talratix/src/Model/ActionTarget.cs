@@ -39,6 +39,12 @@ namespace Talratix.Model
         public PreClearResetObservableCollection<ActionCommandArgument> CommandArgs { get; set; }
 
         /// <summary>
+        /// The name of what is targeted: the app variable, the pVar or the command.
+        /// </summary>
+        [JsonIgnore]
+        public string Name => TargetType == Type.AppVar ? AppVarName : TargetType == Type.DevicePVar ? PVarName : CommandName;
+
+        /// <summary>
         /// Two targets are equal when they name the same variable or command; arguments are not compared.
         /// </summary>
         public override bool Equals(object obj)

@@ -120,7 +120,7 @@ namespace Talratix.ViewModel
 			{
 				// A null or empty name means all properties changed, so it is treated like a PVars
 				// change.
-				if (string.IsNullOrEmpty(args.PropertyName) || args.PropertyName == nameof(SoftPanelData.PVars))
+				if (string.IsNullOrEmpty(args.PropertyName) || args.PropertyName == nameof(PVars))
 					PVars.Merge(sender as SoftPanelData);
 			}
 		}

@@ -30,7 +30,7 @@ namespace Talratix.ViewModel
 				{
 					// No lock maps to null; otherwise true means an exclusive lock and false any
 					// other lock type.
-					IsLocked = App.GetLockType() is Lock.LockType.NO_LOCK ? (bool?)null : App.GetLockType() == Lock.LockType.EXCLUSIVE;
+					IsLocked = App.GetLockType() is Lock.LockType.NONE ? (bool?)null : App.GetLockType() == Lock.LockType.EXCLUSIVE;
 				}
 				// An empty property name tells bindings that every property changed.
 				OnPropertyChanged(string.Empty);

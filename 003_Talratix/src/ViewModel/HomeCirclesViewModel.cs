@@ -45,7 +45,7 @@ namespace Talratix.ViewModel
 
         protected override async Task<bool> InitInternalAsync(CancellationToken cancellationToken)
         {
-            return await RefreshInternalAsync(cancellationToken);
+            return await RefreshInternalAsync(cancellationToken, false);
         }
 
         protected override async Task<bool> RefreshInternalAsync(CancellationToken cancellationToken, bool force)

@@ -35,7 +35,7 @@ namespace Talratix.ViewModel
             // The profile request starts before the refresh so the two can overlap; it is awaited
             // only after the device list is built.
             var appProfileRequest = DataBroker.GetAppProfileAsync(DefaultErrorHandler, cancellationToken);
-            var refreshResult = await RefreshInternalAsync(cancellationToken);
+            var refreshResult = await RefreshInternalAsync(cancellationToken, false);
             var profile = await appProfileRequest;
             if (refreshResult && profile.Succeeded && profile.Data != null)
             {

@@ -438,7 +438,7 @@ namespace Talratix.ViewModel
         /// </summary>
         internal async Task<Tuple<bool, string>> ForceRemoveDeviceAsync(ControllerManagedDevice device, CancellationToken ctoken)
         {
-            BridgeResult<bool> unpairResult = await UnpairDeviceAsync(device.HwId, ctoken);
+            BridgeResult<bool> unpairResult = await UnpairDeviceAsync((JObject)device.HwId, ctoken);
             if (!unpairResult.Succeeded)
             {
                 // only special case is zwave. Controller managed device may not exist in the server yet, but we still can remove it

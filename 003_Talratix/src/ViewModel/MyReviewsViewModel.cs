@@ -56,7 +56,7 @@ namespace Talratix.ViewModel
 
         public override string PostListType => TYPE_USER_REVIEWS;
 
-        public MyReviewsViewModel() : base(FeedId.None)
+        public MyReviewsViewModel() : base(0)
         {
         }
 

@@ -601,7 +601,7 @@ namespace Talratix.ViewModel
 
         public async Task<bool> DeletePostAsync(CancellationToken ctoken)
         {
-            DataResult<Post> res = await DataBroker.DeletePostAsync(PostDeletedErrorHandler,
+            var res = await DataBroker.DeletePostAsync(PostDeletedErrorHandler,
                 Author.Username, postModel.Timestamp, ctoken);
 
             if (res.Succeeded)
@@ -649,7 +649,7 @@ namespace Talratix.ViewModel
             if(attachments != null) reqPostModel.Attachments = attachments;
             if (!String.IsNullOrEmpty(targetType)) reqPostModel.TargetType = targetType;
 
-            DataResult<Post> res = await DataBroker.UpdatePostAsync(errorHandler ?? DefaultErrorHandler,
+            var res = await DataBroker.UpdatePostAsync(errorHandler ?? DefaultErrorHandler,
                 Author.Username, reqPostModel.Timestamp, reqPostModel, ctoken);
 
             if (res.Succeeded)
@@ -783,7 +783,7 @@ namespace Talratix.ViewModel
         public async Task<bool> ReportContentAsync(ContentReportViewModel reportVm, 
             CancellationToken ctoken)
         {
-            DataResult<ContentReport> res = await DataBroker.ReportContentAsync(
+            var res = await DataBroker.ReportContentAsync(
                 DefaultErrorHandler, reportVm.ContentReport, ctoken);
 
             return res.Succeeded;

@@ -22,7 +22,7 @@ class ShowroomAppViewModel : ShowroomItemViewModel
 
     protected override ShowroomItem? ItemModel => AppModel;
 
-    public bool AuthorIsViewer => AuthorUsername == AppContext.CurrentUserUsername;
+    public bool AuthorIsViewer => AuthorUsername == Talratix.AppContext.CurrentUserUsername;
 
     public String AuthorIconUri => AppModel.Author.IconURI!;
 

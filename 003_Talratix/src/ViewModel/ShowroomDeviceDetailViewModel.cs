@@ -200,7 +200,7 @@ class ShowroomDeviceDetailViewModel : ShowroomItemDetailViewModel
         Attachments.AddRange(DeviceModel.Attachments);
 
         // Anonymous users skip vote and account checks but still get change notification.
-        if (!AppContext.UserLoggedIn)
+        if (!Talratix.AppContext.UserLoggedIn)
         {
             OnAllPropertiesChanged();
             return  true;

@@ -96,7 +96,7 @@ class ShowroomDeviceLinkViewModel : ConnectedViewModel
         bool allSucceeded = true;
         var linkViewModels = new List<ShowroomDeviceLinkViewModel>();
         
-        var dashboardDevices = AppContext.DataModel.GetHomeDeviceList() ?? [];
+        var dashboardDevices = Talratix.AppContext.DataModel.GetHomeDeviceList() ?? [];
         // One copy of the dashboard list is shared by every link view model built in this call.
         var bindingDevices = new List<HomeDevice>(dashboardDevices);
 

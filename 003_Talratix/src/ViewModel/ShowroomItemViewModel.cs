@@ -58,7 +58,7 @@ namespace Talratix.ViewModel
         /// </summary>
         protected override async Task<bool> InitInternalAsync(CancellationToken cancellationToken)
         {
-            if (!AppContext.UserLoggedIn)
+            if (!Talratix.AppContext.UserLoggedIn)
                 return true;
 
             if (this.UserMisc == null)

@@ -22,7 +22,7 @@ namespace Talratix.ViewModel
         {
             get
             {
-                var key = (string)null;
+                var key = (object)null;
 
                 switch (ReleaseStatus)
                 {

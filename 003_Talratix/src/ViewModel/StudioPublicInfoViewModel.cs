@@ -45,7 +45,7 @@ namespace Talratix.ViewModel
                 OnPropertyChanged(nameof(IsEditing));
                 // ManualCompatibilityCheck depends on IsEditing, so a change notification is
                 // raised for it too.
-                OnPropertyChanged(nameof(ManualCompatibilityCheck));
+                OnPropertyChanged("ManualCompatibilityCheck");
 
             }
         }

@@ -62,7 +62,7 @@ namespace Talratix.ViewModel.AppInterface.Editor
             foreach (MapperRule rule in rules)
             {
                 // Look for UI elements
-                if (rule.Widget != null && rule.Widget.WidgetType != WidgetType.None)
+                if (rule.Widget != null && rule.Widget.WidgetType != InterfaceElement.WidgetKind.None)
                 {
                     // Rules with no widget, or with WidgetType.None, are left out of the preview.
                     widgetsPerPage[rule.Widget.PageNumber].Add(rule);

@@ -160,7 +160,7 @@ namespace Talratix.ViewModel.AppInterface.Editor
             {
                 Items.Add(kvp.Value);
 
-                foreach (var item in kvp.Value.Items)
+                foreach (MapperSectionHeaderItem item in kvp.Value.Items)
                 {
                     Items.Add(item);
 

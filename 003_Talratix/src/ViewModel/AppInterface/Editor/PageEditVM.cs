@@ -151,7 +151,7 @@ namespace Talratix.ViewModel.AppInterface.Editor
 				var rule = sender as MapperRule;
 				if (rule != null)
 				{
-					if (rule.Widget == null || rule.Widget.WidgetType == Widget.Widgets.None)
+					if (rule.Widget == null || rule.Widget.WidgetType == InterfaceElement.WidgetKind.None)
 					{
 						RemoveWidget(rule);
 					}

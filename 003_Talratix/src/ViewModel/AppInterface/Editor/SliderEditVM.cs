@@ -20,8 +20,8 @@ namespace Talratix.ViewModel.AppInterface.Editor
         protected override double MinHeight => Orientation == InterfaceElement.OrientationType.Horizontal ? 15 : 30;
         protected override double MinWidth => Orientation == InterfaceElement.OrientationType.Horizontal ? 30 : 15;
 
-        public override string FriendlyTypeName => Talratix.WidgetInfo.Slider.DisplayName;
-        public override string Description => Talratix.WidgetInfo.Slider.Description;
+        public override string FriendlyTypeName => WidgetInfo.Slider.DisplayName;
+        public override string Description => WidgetInfo.Slider.Description;
 
         private SliderElementProperties CastElementProperties => (SliderElementProperties)element.ElementProperties;
 

@@ -13,8 +13,8 @@ namespace Talratix.ViewModel.AppInterface.Editor
         protected override double MinHeight => 10;
         protected override double MinWidth => 10;
 
-        public override string FriendlyTypeName => Talratix.WidgetInfo.StringDisplay.DisplayName;
-        public override string Description => Talratix.WidgetInfo.StringDisplay.Description;
+        public override string FriendlyTypeName => WidgetInfo.StringDisplay.DisplayName;
+        public override string Description => WidgetInfo.StringDisplay.Description;
 
         /// <summary>
         /// A null label is read as empty, so DisplayValue never has a missing part.
