@@ -54,8 +54,8 @@ sealed class DeviceBridgeProtocol : ProtocolBase {
 
 	internal void InitializeDevice(DeviceClient device) {
 		device.Transport = this.Transport;
-		device.ResourceHost = resourceHost;
-		device.BrowserFactory = this.BrowserFactory;
+		device.Channel = resourceHost;
+		device.Config = this.BrowserFactory;
 	}
 
 	internal async Task RegisterDeviceAsync(DeviceClient device, bool force = false) {
