@@ -29,7 +29,7 @@ namespace Talratix.Droid.Fragments.Common
 			circleList.SetLayoutManager(new LinearLayoutManager(Context));
 			_adapter = new ObservableRecyclerAdapter<CircleViewModel, CachingViewHolder>(ViewModel.AvailableShares, BindViewHolder)
 				.SetViewHolderFactory((parent, viewType) => new CachingViewHolder(
-					LayoutInflater.FromContext(Context).Inflate(Resource.Layout.my_circle_share_item, parent, false)));
+					LayoutInflater.FromContext(Context).Inflate(Resource.Layout.my_circles_item, parent, false)));
 			_adapter.ItemClick += CircleClicked;
 			circleList.SetAdapter(_adapter);
 		}

@@ -1,4 +1,6 @@
 using Android.OS;
+using Android.Views;
+using GalaSoft.MvvmLight.Helpers;
 using Talratix.ViewModel;
 
 namespace Talratix.Droid.Fragments.Home
@@ -26,6 +28,13 @@ namespace Talratix.Droid.Fragments.Home
             var appNames = Arguments.GetStringArray(AppNamesKey);
             // App names only; the device list argument is left null.
             ViewModel = new AppDeviceSelectorViewModel(null, appNames);
+        }
+
+        protected override ObservableRecyclerAdapter<SelectAppViewModel, CachingViewHolder> GetAdapter()
+        {
+            return new ObservableRecyclerAdapter<SelectAppViewModel, CachingViewHolder>(ViewModel.AppsList, BindViewHolder)
+                .SetViewHolderFactory((parent, viewType) => new CachingViewHolder(
+                    LayoutInflater.FromContext(Context).Inflate(Resource.Layout.my_circle_share_item, parent, false)));
         }
     }
 }

@@ -1,4 +1,6 @@
 using Android.OS;
+using Android.Views;
+using GalaSoft.MvvmLight.Helpers;
 using Talratix.Droid.Fragments.Common.Abstract;
 using Talratix.ViewModel;
 
@@ -27,6 +29,13 @@ namespace Talratix.Droid.Fragments.Home
             var deviceIds = Arguments.GetStringArray(deviceIdsKey);
             // Device ids only; the app name argument is left null, mirroring the apps variant.
             ViewModel = new AppDeviceSelectorViewModel(deviceIds, null);
+        }
+
+        protected override ObservableRecyclerAdapter<SelectDeviceViewModel, CachingViewHolder> GetAdapter()
+        {
+            return new ObservableRecyclerAdapter<SelectDeviceViewModel, CachingViewHolder>(ViewModel.DevicesList, BindViewHolder)
+                .SetViewHolderFactory((parent, viewType) => new CachingViewHolder(
+                    LayoutInflater.FromContext(Context).Inflate(Resource.Layout.my_circle_share_item, parent, false)));
         }
     }
 }

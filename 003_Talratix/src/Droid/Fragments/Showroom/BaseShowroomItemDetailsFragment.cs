@@ -27,7 +27,7 @@ namespace Talratix.Droid.Fragments.Showroom
     /// Details screen for one showroom item: media strip, bookmark and review entry points.
     /// Subclasses supply the flag dialog and may hide the author view.
     /// </summary>
-    internal abstract class BaseShowroomItemDetailsFragment : BaseShowroomChildFragment
+    internal abstract partial class BaseShowroomItemDetailsFragment : BaseShowroomChildFragment
     {
         private readonly ReentrancyGuard _bookmarkGuard = new ReentrancyGuard();
 

@@ -120,8 +120,7 @@ namespace Talratix.Droid.Fragments.Showroom
             // These handlers are added without being removed first, so each extra CreateView call
             // adds another handler.
             categoryText.Click += CategoryClicked;
-            // imageBorder 0 draws the category icon without a border.
-            BindingHelpers.ApplyIconUrl(v.FindViewById<ImageView>(Resource.Id.category_icon), Context, _viewModel.CategoryIcon, imageBorder:0);
+            BindingHelpers.ApplyIconUrl(v.FindViewById<ImageView>(Resource.Id.category_icon), Context, _viewModel.CategoryIcon);
 
             var appCountText = v.FindViewById<TextView>(Resource.Id.num_apps);
             appCountText.Text = _viewModel.NumAppsDisplayValue;
