@@ -43,6 +43,7 @@ namespace Android.Bluetooth
         public State State { get; set; } = State.Off;
         public bool IsEnabled => State == State.On;
         public bool IsDiscovering { get; private set; }
+        public bool IsOffloadedFilteringSupported { get; set; }
         public string Address { get; set; } = "00:00:00:00:00:00";
         public string Name { get; set; } = "host";
         public ICollection<BluetoothDevice> BondedDevices { get; } = new List<BluetoothDevice>();

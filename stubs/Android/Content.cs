@@ -23,6 +23,14 @@ namespace Android.Content
         public string ClassName { get; }
         internal Type Type { get; }
         public string FlattenToString() => PackageName + "/" + ClassName;
+        public static ComponentName UnflattenFromString(string s)
+        {
+            var i = s?.IndexOf('/') ?? -1;
+            if (i < 0) return null;
+            var cls = s.Substring(i + 1);
+            if (cls.StartsWith(".")) cls = s.Substring(0, i) + cls;
+            return new ComponentName(s.Substring(0, i), cls);
+        }
     }
 
     public interface IServiceConnection : IJavaObject
@@ -181,6 +189,16 @@ namespace Android.Content
     }
 
     /// <summary>Content is read from files: a file URI (or path) names a file on this machine.</summary>
+    public class ClipData : Java.Lang.Object
+    {
+        readonly List<Item> _items = new();
+        public ClipData(string label, string[] mimeTypes, Item item) { _items.Add(item); }
+        public int ItemCount => _items.Count;
+        public Item GetItemAt(int index) => _items[index];
+        public void AddItem(Item item) => _items.Add(item);
+        public class Item : Java.Lang.Object { public Item(Android.Net.Uri uri) { Uri = uri; } public Item(string text) { Text = text; } public Android.Net.Uri Uri { get; } public string Text { get; } }
+    }
+
     public class ContentResolver : Java.Lang.Object
     {
         static string PathOf(Android.Net.Uri uri) => uri.Scheme == "file" || uri.Scheme == null ? uri.Path : null;
@@ -250,6 +268,7 @@ namespace Android.Content
         public ActivityFlags Flags { get; set; }
         public Bundle Extras { get; private set; }
         public ICollection<string> Categories => _categories.Count == 0 ? null : _categories;
+        public ClipData ClipData { get; set; }
 
         Bundle E => Extras ??= new Bundle();
         public Intent SetAction(string action) { Action = action; return this; }
@@ -294,8 +313,15 @@ namespace Android.Content
         public IntentFilter() { }
         public IntentFilter(string action) { _actions.Add(action); }
         public void AddAction(string action) => _actions.Add(action);
-        public void AddCategory(string category) { }
-        public void AddDataScheme(string scheme) { }
+        public void AddCategory(string category) => Categories.Add(category);
+        public void AddDataScheme(string scheme) => DataSchemes.Add(scheme);
+        public void AddDataAuthority(string host, string port) => DataAuthorities.Add((host, port));
+        public void AddDataPath(string path, Android.OS.Pattern type) => DataPaths.Add((path, type));
+        public void AddDataSchemeSpecificPart(string ssp, Android.OS.Pattern type) => DataSchemeSpecificParts.Add((ssp, type));
+        public void AddDataType(string type) => DataTypes.Add(type);
+        public readonly List<string> Categories = new(), DataSchemes = new(), DataTypes = new();
+        public readonly List<(string host, string port)> DataAuthorities = new();
+        public readonly List<(string path, Android.OS.Pattern type)> DataPaths = new(), DataSchemeSpecificParts = new();
         public int Priority { get; set; }
         public bool HasAction(string action) => _actions.Contains(action);
         public int CountActions() => _actions.Count;
@@ -364,6 +390,7 @@ namespace Android.Content.PM
     {
         internal static readonly PackageManager Instance = new();
         public const string FeatureBluetoothLe = "android.hardware.bluetooth_le";
+        public const string FeatureBluetooth = "android.hardware.bluetooth";
         public const string FeatureCamera = "android.hardware.camera";
         public virtual PackageInfo GetPackageInfo(string packageName, PackageInfoFlags flags) => new PackageInfo { PackageName = packageName };
         public virtual PackageInfo GetPackageInfo(string packageName, int flags) => new PackageInfo { PackageName = packageName };

@@ -95,6 +95,7 @@ namespace Android.Graphics
         public static Bitmap CreateBitmap(Bitmap src, int x, int y, int w, int h) => new Bitmap { Width = w, Height = h, Data = src.Data };
         internal static Bitmap FromData(byte[] data) => new Bitmap { Data = data };
         public bool Compress(CompressFormat format, int quality, System.IO.Stream stream) { if (Data != null) stream.Write(Data, 0, Data.Length); return true; }
+        public System.Threading.Tasks.Task<bool> CompressAsync(CompressFormat format, int quality, System.IO.Stream stream) => System.Threading.Tasks.Task.FromResult(Compress(format, quality, stream));
         public void Recycle() { }
         public bool IsRecycled => false;
     }

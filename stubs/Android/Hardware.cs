@@ -12,6 +12,7 @@ namespace Android.Hardware
 {
     public enum SensorType { Accelerometer = 1, MagneticField = 2, Orientation = 3, Gyroscope = 4, Light = 5, Pressure = 6, Proximity = 8, Gravity = 9, LinearAcceleration = 10, RotationVector = 11, StepCounter = 19 }
     public enum SensorStatus { NoContact = -1, Unreliable = 0, AccuracyLow = 1, AccuracyMedium = 2, AccuracyHigh = 3 }
+    public enum Axis { X = 1, Y = 2, Z = 3, MinusX = 129, MinusY = 130, MinusZ = 131 }
     public enum SensorDelay { Fastest = 0, Game = 1, Ui = 2, Normal = 3 }
 
     public class Sensor : Java.Lang.Object
@@ -61,7 +62,6 @@ namespace Android.Hardware
             foreach (var x in t) { if (x.h != null) x.h.Post(() => x.l.OnSensorChanged(e)); else x.l.OnSensorChanged(e); }
         }
 
-        public const int AxisX = 1, AxisY = 2, AxisZ = 3, AxisMinusX = 129, AxisMinusY = 130, AxisMinusZ = 131;
 
         public static bool GetRotationMatrix(float[] R, float[] I, float[] gravity, float[] geomagnetic)
         {
@@ -100,8 +100,9 @@ namespace Android.Hardware
             else { R[0] = m[0]; R[1] = m[1]; R[2] = m[2]; R[3] = 0; R[4] = m[3]; R[5] = m[4]; R[6] = m[5]; R[7] = 0; R[8] = m[6]; R[9] = m[7]; R[10] = m[8]; R[11] = 0; R[12] = R[13] = R[14] = 0; R[15] = 1; }
         }
 
-        public static bool RemapCoordinateSystem(float[] inR, int X, int Y, float[] outR)
+        public static bool RemapCoordinateSystem(float[] inR, Axis axisX, Axis axisY, float[] outR)
         {
+            int X = (int)axisX, Y = (int)axisY;
             if ((X & 0x7C) != 0 || (Y & 0x7C) != 0) return false;
             if ((X & 0x3) == 0 || (Y & 0x3) == 0) return false;
             if ((X & 0x3) == (Y & 0x3)) return false;

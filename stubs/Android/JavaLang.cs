@@ -242,6 +242,11 @@ namespace Java.Util
         UUID(Guid g) { _g = g; }
         public static UUID FromString(string s) => new UUID(Guid.Parse(s));
         public static UUID RandomUUID() => new UUID(Guid.NewGuid());
+        public UUID(long mostSigBits, long leastSigBits) : this(FromBits(mostSigBits, leastSigBits)) { }
+        static Guid FromBits(long m, long l) => Guid.Parse((((ulong)m).ToString("x16") + ((ulong)l).ToString("x16")).Insert(20, "-").Insert(16, "-").Insert(12, "-").Insert(8, "-"));
+        string Hex => _g.ToString("N");
+        public long MostSignificantBits => (long)Convert.ToUInt64(Hex.Substring(0, 16), 16);
+        public long LeastSignificantBits => (long)Convert.ToUInt64(Hex.Substring(16), 16);
         public override string ToString() => _g.ToString();
         public override bool Equals(object obj) => obj is UUID u && u._g == _g;
         public override int GetHashCode() => _g.GetHashCode();
@@ -250,6 +255,9 @@ namespace Java.Util
     public class Locale : Java.Lang.Object
     {
         public static Locale Default => new Locale();
+        public string Country => System.Globalization.RegionInfo.CurrentRegion.TwoLetterISORegionName;
+        public string Language => System.Globalization.CultureInfo.CurrentCulture.TwoLetterISOLanguageName;
+        public static string[] GetISOCountries() => System.Globalization.CultureInfo.GetCultures(System.Globalization.CultureTypes.SpecificCultures).Select(c => { try { return new System.Globalization.RegionInfo(c.Name).TwoLetterISORegionName; } catch (ArgumentException) { return null; } }).Where(r => r != null && r.Length == 2).Distinct().OrderBy(r => r).ToArray();
         public override string ToString() => System.Globalization.CultureInfo.CurrentCulture.Name.Replace('-', '_');
     }
 }

@@ -17,6 +17,8 @@ namespace Android.Provider
         public const string ActionWifiSettings = "android.settings.WIFI_SETTINGS";
         public const string ActionSettings = "android.settings.SETTINGS";
         public const string ActionNotificationListenerSettings = "android.settings.ACTION_NOTIFICATION_LISTENER_SETTINGS";
+        public const string ActionRequestIgnoreBatteryOptimizations = "android.settings.REQUEST_IGNORE_BATTERY_OPTIMIZATIONS";
+        public const string ActionIgnoreBatteryOptimizationSettings = "android.settings.IGNORE_BATTERY_OPTIMIZATION_SETTINGS";
         static readonly Dictionary<string, string> Values = new();
         public static class System
         {
@@ -162,6 +164,7 @@ namespace Android.Database
         bool MoveToNext();
         int Count { get; }
         int GetColumnIndex(string name);
+        int GetColumnIndexOrThrow(string name);
         string GetString(int column);
         long GetLong(int column);
         int GetInt(int column);
@@ -181,6 +184,7 @@ namespace Android.Database
         public long GetLong(int column) => Convert.ToInt64(Cell(column) ?? 0L);
         public int GetInt(int column) => Convert.ToInt32(Cell(column) ?? 0);
         public void Close() { }
+        public int GetColumnIndexOrThrow(string name) { var i = GetColumnIndex(name); return i >= 0 ? i : throw new Java.Lang.IllegalArgumentException("column '" + name + "' does not exist"); }
     }
 }
 
@@ -193,5 +197,52 @@ namespace Android.OS
         public Java.IO.FileDescriptor FileDescriptor { get; } = new Java.IO.FileDescriptor();
         public long StatSize => new System.IO.FileInfo(Path).Length;
         public void Close() { }
+    }
+}
+
+namespace Android
+{
+    public static class Manifest
+    {
+        public static class Permission
+        {
+            public const string AccessFineLocation = "android.permission.ACCESS_FINE_LOCATION";
+            public const string AccessCoarseLocation = "android.permission.ACCESS_COARSE_LOCATION";
+            public const string Camera = "android.permission.CAMERA";
+            public const string ReadExternalStorage = "android.permission.READ_EXTERNAL_STORAGE";
+            public const string WriteExternalStorage = "android.permission.WRITE_EXTERNAL_STORAGE";
+            public const string Bluetooth = "android.permission.BLUETOOTH";
+            public const string BluetoothAdmin = "android.permission.BLUETOOTH_ADMIN";
+            public const string RecordAudio = "android.permission.RECORD_AUDIO";
+            public const string ReadPhoneState = "android.permission.READ_PHONE_STATE";
+        }
+    }
+}
+
+namespace Android.Provider
+{
+    public static class MediaStore
+    {
+        public static class Images
+        {
+            public static class Media
+            {
+                public static class InterfaceConsts { public const string Data = "_data"; public const string Id = "_id"; public const string DisplayName = "_display_name"; }
+            }
+        }
+    }
+}
+
+namespace Android.Media
+{
+    public enum Orientation { Undefined = 0, Normal = 1, Rotate90 = 6, Rotate180 = 3, Rotate270 = 8 }
+    /// <summary>No EXIF data is read here: attributes are their defaults.</summary>
+    public class ExifInterface : Java.Lang.Object
+    {
+        public const string TagOrientation = "Orientation";
+        public ExifInterface(string path) { }
+        public ExifInterface(System.IO.Stream stream) { }
+        public int GetAttributeInt(string tag, int defaultValue) => defaultValue;
+        public string GetAttribute(string tag) => null;
     }
 }

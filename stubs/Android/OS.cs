@@ -300,9 +300,25 @@ namespace Android.OS
         public static Java.IO.File GetExternalStoragePublicDirectory(string type) => new Java.IO.File(System.IO.Path.Combine(System.IO.Path.GetTempPath(), type));
     }
 
+    public enum ParcelableWriteFlags { None = 0, ReturnValue = 1 }
+    /// <summary>A parcel carries object references within this process.</summary>
+    public sealed class Parcel : Java.Lang.Object
+    {
+        readonly List<object> _items = new(); int _pos;
+        public static Parcel Obtain() => new Parcel();
+        public void SetDataPosition(int pos) => _pos = pos;
+        internal void Write(object o) => _items.Add(o);
+        internal object Read() => _items[_pos++];
+        public void Recycle() { _items.Clear(); _pos = 0; }
+    }
+    public interface IParcelableCreator : IJavaObject { Java.Lang.Object CreateFromParcel(Parcel source); }
+
     /// <summary>Hands a result to OnReceiveResult on its handler's thread.</summary>
     public class ResultReceiver : Java.Lang.Object, IParcelable
     {
+        public static IParcelableCreator Creator { get; } = new ReceiverCreator();
+        public void WriteToParcel(Parcel dest, ParcelableWriteFlags flags) => dest.Write(this);
+        sealed class ReceiverCreator : Java.Lang.Object, IParcelableCreator { public Java.Lang.Object CreateFromParcel(Parcel source) => (Java.Lang.Object)source.Read(); }
         readonly Handler _handler;
         public ResultReceiver(Handler handler) { _handler = handler; }
         protected virtual void OnReceiveResult(int resultCode, Bundle resultData) { }
@@ -310,6 +326,15 @@ namespace Android.OS
         {
             if (_handler != null) _handler.Post(() => OnReceiveResult(resultCode, resultData)); else OnReceiveResult(resultCode, resultData);
         }
+    }
+
+    public enum Pattern { Literal = 0, Prefix = 1, SimpleGlob = 2 }
+    public sealed class LocaleList : Java.Lang.Object
+    {
+        readonly Java.Util.Locale[] _l;
+        public LocaleList(params Java.Util.Locale[] locales) { _l = locales; }
+        public Java.Util.Locale Get(int i) => i < _l.Length ? _l[i] : null;
+        public int Size() => _l.Length;
     }
 
     public abstract class AsyncTask : Java.Lang.Object { }

@@ -50,6 +50,7 @@ namespace Android.Content.Res
     public class Configuration : Java.Lang.Object
     {
         public Java.Util.Locale Locale { get; set; } = Java.Util.Locale.Default;
+        public Android.OS.LocaleList Locales => new Android.OS.LocaleList(Locale);
         public Orientation Orientation { get; set; } = Orientation.Portrait;
         public int ScreenWidthDp { get; set; } = 411;
         public int ScreenHeightDp { get; set; } = 731;

@@ -7,7 +7,7 @@ using Android.Runtime;
 
 namespace Android.Text
 {
-    [Flags] public enum InputTypes { Null = 0, ClassText = 1, ClassNumber = 2, ClassPhone = 3, ClassDatetime = 4, NumberFlagSigned = 4096, NumberFlagDecimal = 8192, TextFlagCapSentences = 16384, TextFlagCapWords = 8192, TextFlagCapCharacters = 4096, TextFlagMultiLine = 131072, TextFlagNoSuggestions = 524288, TextVariationPassword = 128, TextVariationVisiblePassword = 144, TextVariationEmailAddress = 32, TextVariationUri = 16, TextVariationPersonName = 96, NumberVariationPassword = 16, TextFlagAutoCorrect = 32768 }
+    [Flags] public enum InputTypes { Null = 0, ClassText = 1, ClassNumber = 2, ClassPhone = 3, ClassDatetime = 4, NumberFlagSigned = 4096, NumberFlagDecimal = 8192, TextFlagCapSentences = 16384, TextFlagCapWords = 8192, TextFlagCapCharacters = 4096, TextFlagMultiLine = 131072, TextFlagNoSuggestions = 524288, TextVariationPassword = 128, TextVariationVisiblePassword = 144, TextVariationEmailAddress = 32, TextVariationUri = 16, TextVariationPersonName = 96, NumberVariationPassword = 16, TextFlagAutoCorrect = 32768, NumberVariationNormal = 0 }
     [Flags] public enum FromHtmlOptions { ModeLegacy = 0, ModeCompact = 63, OptionUseCssColors = 256 }
     public enum SpanTypes { ExclusiveExclusive = 33, InclusiveExclusive = 17, ExclusiveInclusive = 34, InclusiveInclusive = 18 }
 

@@ -57,7 +57,7 @@ namespace Android.Support.Design.Widget
             public LayoutParams(int w, int h) : base(w, h) { }
             public LayoutParams(ViewGroup.LayoutParams source) : base(source) { }
             public int ScrollFlags { get; set; }
-            public const int ScrollFlagScroll = 1, ScrollFlagExitUntilCollapsed = 2, ScrollFlagEnterAlways = 4, ScrollFlagEnterAlwaysCollapsed = 8, ScrollFlagSnap = 16;
+            public const int ScrollFlagNoScroll = 0, ScrollFlagScroll = 1, ScrollFlagExitUntilCollapsed = 2, ScrollFlagEnterAlways = 4, ScrollFlagEnterAlwaysCollapsed = 8, ScrollFlagSnap = 16;
         }
         public class Behavior : CoordinatorLayout.Behavior { public Behavior() { } public Behavior(Context c, IAttributeSet a) : base(c, a) { } }
         public class ScrollingViewBehavior : CoordinatorLayout.Behavior { public ScrollingViewBehavior() { } public ScrollingViewBehavior(Context c, IAttributeSet a) : base(c, a) { } }
