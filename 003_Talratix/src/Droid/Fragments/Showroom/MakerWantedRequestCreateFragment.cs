@@ -165,11 +165,11 @@ namespace Talratix.Droid.Fragments.Showroom
             }
         }
 
-        public override void OnActivityResult(int requestCode, [GeneratedEnum] Result resultCode, Intent data)
+        public override void OnActivityResult(int requestCode, int resultCode, Intent data)
         {
             // Only a successful image pick with data is handled here. Every other result,
             // including other request codes, goes to the base class.
-            if (data != null && requestCode == GetImagesRequestCode && resultCode == Result.Ok)
+            if (data != null && requestCode == GetImagesRequestCode && resultCode == (int)Result.Ok)
             {
                 var dialog = new FullscreenProgressDialog(Context, CancellationToken, null, I18N.String(I18N.UtilImageUploadingMessage));
                 // Shows an uploading dialog while AddImageAsync runs. The 500 passed here is used
