@@ -6,6 +6,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Android.Bluetooth;
 using Android.Bluetooth.LE;
+using ScanMode = Android.Bluetooth.LE.ScanMode;
 using Android.Content;
 using Android.Content.PM;
 using Android.OS;

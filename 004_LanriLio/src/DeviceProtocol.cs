@@ -91,7 +91,7 @@ abstract internal class DeviceProtocol : PanelDevice
     /// </summary>
     protected override async Task InitializeAsync()
     {
-        await SyncStateAsync(null);
+        await RefreshAsync(null);
     }
 
     /// <summary>
@@ -110,7 +110,7 @@ abstract internal class DeviceProtocol : PanelDevice
     {
         // Fire-and-forget: the emit task is not awaited, and its exceptions are observed so a
         // failed send does not surface as an unobserved task fault.
-        TaskExtensions2.ObserveExceptions(EmitAsync(new PanelPVarUpdateEvent(DeviceId)
+        TaskExtensions2.ObserveExceptions(DeliverMessage(new PanelPVarUpdateEvent(DeviceId)
         {
             PanelId = ResourceStrings.Lookup(25804),
             PVarName = ResourceStrings.Lookup(25616),
@@ -124,7 +124,7 @@ abstract internal class DeviceProtocol : PanelDevice
     /// </summary>
     protected void RequestMode()
     {
-        TaskExtensions2.ObserveExceptions(EmitAsync(new PanelPVarUpdateEvent(DeviceId)
+        TaskExtensions2.ObserveExceptions(DeliverMessage(new PanelPVarUpdateEvent(DeviceId)
         {
             PanelId = ResourceStrings.Lookup(25804),
             PVarName = ResourceStrings.Lookup(25832),
@@ -138,7 +138,7 @@ abstract internal class DeviceProtocol : PanelDevice
     /// </summary>
     protected void SendText(string value)
     {
-        TaskExtensions2.ObserveExceptions(EmitAsync(new PanelPVarUpdateEvent(DeviceId)
+        TaskExtensions2.ObserveExceptions(DeliverMessage(new PanelPVarUpdateEvent(DeviceId)
         {
             PanelId = ResourceStrings.Lookup(25804),
             PVarName = ResourceStrings.Lookup(25244),

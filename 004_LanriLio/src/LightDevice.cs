@@ -156,7 +156,7 @@ internal sealed class LightDevice : HueDevice
 
             // Only properties listed in the device definition for this command are returned. If
             // that definition is missing or is not an object, the result is an empty object.
-            var resultV2 = this.Parameters[ResourceStrings.Lookup(28935)]?[ResourceStrings.Lookup(23618)]?[ResourceStrings.Lookup(29867)]?[ResourceStrings.Lookup(6572)]?[ResourceStrings.Lookup(20120)];
+            var resultV2 = this.DeviceFrameHistory[ResourceStrings.Lookup(28935)]?[ResourceStrings.Lookup(23618)]?[ResourceStrings.Lookup(29867)]?[ResourceStrings.Lookup(6572)]?[ResourceStrings.Lookup(20120)];
             if (resultV2 != null && resultV2.Type == JTokenType.Object)
             {
                 foreach (var property in ((JObject)resultV2))
@@ -289,10 +289,10 @@ internal sealed class LightDevice : HueDevice
         if (configuration.PanelId4 == null || configuration.PanelId4 == ResourceStrings.Lookup(28935))
         {
             // With no names requested, every signal in the device definition is published.
-            if (configuration.PVarNames == null && this.Parameters[ResourceStrings.Lookup(28935)][ResourceStrings.Lookup(23208)].Type == JTokenType.Object)
+            if (configuration.PVarNames == null && this.DeviceFrameHistory[ResourceStrings.Lookup(28935)][ResourceStrings.Lookup(23208)].Type == JTokenType.Object)
             {
                 // Publish all signals
-                foreach (var property in (JObject)this.Parameters[ResourceStrings.Lookup(28935)][ResourceStrings.Lookup(23208)])
+                foreach (var property in (JObject)this.DeviceFrameHistory[ResourceStrings.Lookup(28935)][ResourceStrings.Lookup(23208)])
                 {
                     names.Add(property.Key);
                 }
@@ -304,7 +304,7 @@ internal sealed class LightDevice : HueDevice
                 {
                     // Every requested name is checked before anything is fetched or published, so
                     // one unknown name fails the whole refresh.
-                    if (this.Parameters[ResourceStrings.Lookup(28935)]?[ResourceStrings.Lookup(23208)]?[name] == null)
+                    if (this.DeviceFrameHistory[ResourceStrings.Lookup(28935)]?[ResourceStrings.Lookup(23208)]?[name] == null)
                     {
                         throw new LanriLioException(new NetworkError(ResourceStrings.Lookup(12078) + configuration.PanelId4 + ResourceStrings.Lookup(29803) + name + ResourceStrings.Lookup(12124), true));
                     }
@@ -356,7 +356,7 @@ internal sealed class LightDevice : HueDevice
                     }
                 }
 
-                await this.FireSignal(new PanelPVarUpdateEvent(this.DeviceId)
+                await this.DeliverMessage(new PanelPVarUpdateEvent(this.DeviceId)
                 {
                     PanelId = ResourceStrings.Lookup(28935),
                     PVarName = ResourceStrings.Lookup(6866),
@@ -404,7 +404,7 @@ internal sealed class LightDevice : HueDevice
                     }
                 }
 
-                await this.FireSignal(new PanelPVarUpdateEvent(this.DeviceId)
+                await this.DeliverMessage(new PanelPVarUpdateEvent(this.DeviceId)
                 {
                     PanelId = ResourceStrings.Lookup(28935),
                     PVarName = ResourceStrings.Lookup(30102),

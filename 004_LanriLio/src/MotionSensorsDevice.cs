@@ -211,7 +211,7 @@ internal class MotionSensorsDevice : PanelDevice {
     private async Task SendValueAsync(string service, string pvar, Func<JToken> getValue) {
         // This sends whatever getValue returns without any null check. It fits the "supported"
         // queries, which call static members and need no instance.
-        await ((DeviceBase)this).a(new PanelPVarUpdateEvent(DeviceId) {
+        await DeliverMessage(new PanelPVarUpdateEvent(DeviceId) {
             PanelId = service,
             PVarName = pvar,
             PVarValue = getValue()
@@ -225,7 +225,7 @@ internal class MotionSensorsDevice : PanelDevice {
         if (target == null) {
             throw new LanriLioException(new TimeoutError(ResourceStrings.Lookup(25605), true));
         }
-        await ((DeviceBase)this).a(new PanelPVarUpdateEvent(DeviceId) {
+        await DeliverMessage(new PanelPVarUpdateEvent(DeviceId) {
             PanelId = service,
             PVarName = pvar,
             PVarValue = getValue()
@@ -245,17 +245,17 @@ internal class MotionSensorsDevice : PanelDevice {
     protected override Task DisableSensorsAsync() {
         // Each sensor is checked for null before use because unsupported ones were never created.
         // The flag is only written when it is currently true.
-        if (orientationListener != null && orientationListener.a) {
-            orientationListener.a = false;
+        if (orientationListener != null && orientationListener.Enabled) {
+            orientationListener.Enabled = false;
         }
-        if (rotationListener != null && ((SwitchSensor)rotationListener).a) {
-            ((SwitchSensor)rotationListener).a = false;
+        if (rotationListener != null && ((SwitchSensor)rotationListener).Enabled) {
+            ((SwitchSensor)rotationListener).Enabled = false;
         }
-        if (accelerationSensor != null && ((SwitchSensor)accelerationSensor).a) {
-            ((SwitchSensor)accelerationSensor).a = false;
+        if (accelerationSensor != null && ((SwitchSensor)accelerationSensor).Enabled) {
+            ((SwitchSensor)accelerationSensor).Enabled = false;
         }
-        if (proximitySensor != null && proximitySensor.a) {
-            proximitySensor.a = false;
+        if (proximitySensor != null && proximitySensor.Enabled) {
+            proximitySensor.Enabled = false;
         }
 
         // Nothing here is awaited, so the method completes synchronously.
@@ -264,7 +264,7 @@ internal class MotionSensorsDevice : PanelDevice {
 
     protected override async Task StartAsync() {
         // The same handler is handed to every sensor created below.
-        Handler handler = ((DeviceContext)(object)a).bf;
+        Handler handler = ((DeviceContext)(object)Protocol).m_sensorHandler;
         // Each sensor object is created only when its support check passes. Every later access
         // therefore has to allow for the field still being null.
         if (SensorListener.IsSupported()) {
@@ -280,55 +280,55 @@ internal class MotionSensorsDevice : PanelDevice {
             // filter passes on reaches OnOrientationFiltered. Both subscriptions are needed for
             // any orientation value to be sent.
             orientationFilter.SamplesReceived += this.OnOrientationFiltered;
-            orientationListener.b += this.OnOrientationSamples;
-            orientationListener.a += this.OnOrientationAccuracyChanged;
+            orientationListener.ReadingChanged += this.OnOrientationSamples;
+            orientationListener.AccuracyChanged += this.OnOrientationAccuracyChanged;
         }
         if (RotationVectorListener.IsRotationVectorSupported()) {
             rotationListener = new RotationVectorListener();
-            rotationListener.j = handler;
+            rotationListener.CallbackHandler = handler;
             // This filter carries three values, matching samples[0..2] in OnRotationFiltered. Its
             // Tolerance of 10 equals RotationToleranceDefault.
             rotationFilter = new ChangeFilter(3) {
                 Tolerance = 10f
             };
             rotationFilter.SamplesReceived += this.OnRotationFiltered;
-            ((SwitchSensor)rotationListener).a += this.OnRotationSamples;
+            ((SwitchSensor)rotationListener).SensorChanged += this.OnRotationSamples;
         }
-        if (LinearAccelerationSensor.a()) {
+        if (LinearAccelerationSensor.IsAvailable()) {
             accelerationSensor = new LinearAccelerationSensor {
-                a = 5f,
-                b = 1f
+                UpperThreshold = 5f,
+                LowerThreshold = 1f
             };
-            accelerationSensor.j = handler;
-            ((SwitchSensor)accelerationSensor).a += this.OnAccelerationChanged;
+            accelerationSensor.CallbackHandler = handler;
+            ((SwitchSensor)accelerationSensor).SensorChanged += this.OnAccelerationChanged;
         }
-        if (SwitchSensor.a(SensorType.Proximity)) {
+        if (SwitchSensor.IsEnabled(SensorType.Proximity)) {
             proximitySensor = new SwitchSensor(SensorType.Proximity);
-            proximitySensor.j = handler;
-            proximitySensor.a += this.OnProximityChanged;
+            proximitySensor.CallbackHandler = handler;
+            proximitySensor.SensorChanged += this.OnProximityChanged;
         }
         // This runs after all supported sensors and their handlers are wired, so nothing started
         // by it can miss an event subscription.
-        await cz(null);
+        await RefreshAsync(null);
     }
 
     private void OnProximityChanged(object sender, float[] samples) {
         // The update task is not awaited, because this runs inside a sensor callback. Its
         // exceptions are handed to ObserveExceptions rather than thrown here.
-        TaskExtensions2.ObserveExceptions(base.a(new PanelPVarUpdateEvent(DeviceId) {
+        TaskExtensions2.ObserveExceptions(base.DeliverMessage(new PanelPVarUpdateEvent(DeviceId) {
             PanelId = ResourceStrings.Lookup(26044),
             PVarName = ResourceStrings.Lookup(26064),
-            PVarValue = (samples[0] >= proximitySensor.a.MaximumRange) ? ResourceStrings.Lookup(26050) : ResourceStrings.Lookup(26073)
+            PVarValue = (samples[0] >= proximitySensor.Sensor.MaximumRange) ? ResourceStrings.Lookup(26050) : ResourceStrings.Lookup(26073)
         }), true);
     }
 
     private void OnAccelerationChanged(object sender, float[] samples) {
-        TaskExtensions2.ObserveExceptions(base.a(new PanelPVarUpdateEvent(DeviceId) {
+        TaskExtensions2.ObserveExceptions(base.DeliverMessage(new PanelPVarUpdateEvent(DeviceId) {
             PanelId = ResourceStrings.Lookup(25858),
             PVarName = ResourceStrings.Lookup(25898),
             PVarValue = samples[0] != 0f
         }), true);
-        TaskExtensions2.ObserveExceptions(base.a(new PanelPVarUpdateEvent(DeviceId) {
+        TaskExtensions2.ObserveExceptions(base.DeliverMessage(new PanelPVarUpdateEvent(DeviceId) {
             PanelId = ResourceStrings.Lookup(25858),
             PVarName = ResourceStrings.Lookup(25938),
             PVarValue = samples[1] != 0f
@@ -341,7 +341,7 @@ internal class MotionSensorsDevice : PanelDevice {
             [ResourceStrings.Lookup(25879)] = (int)samples[1],
             [ResourceStrings.Lookup(25881)] = (int)samples[2]
         };
-        TaskExtensions2.ObserveExceptions(base.a(new PanelPVarUpdateEvent(DeviceId) {
+        TaskExtensions2.ObserveExceptions(base.DeliverMessage(new PanelPVarUpdateEvent(DeviceId) {
             PanelId = ResourceStrings.Lookup(26104),
             PVarName = ResourceStrings.Lookup(26087),
             PVarValue = rotation
@@ -349,7 +349,7 @@ internal class MotionSensorsDevice : PanelDevice {
     }
 
     private void OnOrientationFiltered(object sender, float[] samples) {
-        TaskExtensions2.ObserveExceptions(base.a(new PanelPVarUpdateEvent(DeviceId) {
+        TaskExtensions2.ObserveExceptions(base.DeliverMessage(new PanelPVarUpdateEvent(DeviceId) {
             PanelId = ResourceStrings.Lookup(26054),
             PVarName = ResourceStrings.Lookup(26096),
             PVarValue = (int)samples[0]
@@ -359,7 +359,7 @@ internal class MotionSensorsDevice : PanelDevice {
     private void OnOrientationAccuracyChanged(object sender, AccuracyChangedEventArgs args) {
         // The accuracy enum is sent as its integer value under the read-only IntegerPVar declared
         // for it.
-        TaskExtensions2.ObserveExceptions(base.a(new PanelPVarUpdateEvent(DeviceId) {
+        TaskExtensions2.ObserveExceptions(base.DeliverMessage(new PanelPVarUpdateEvent(DeviceId) {
             PanelId = ResourceStrings.Lookup(26054),
             PVarName = ResourceStrings.Lookup(25068),
             PVarValue = (int)args.Accuracy
@@ -369,7 +369,7 @@ internal class MotionSensorsDevice : PanelDevice {
     private Task RefreshProximitySupported() {
         // This is a static capability query. It needs no sensor instance, so it works even when
         // the sensor was never created.
-        return SendValueAsync(ResourceStrings.Lookup(26044), ResourceStrings.Lookup(26026), () => SwitchSensor.a(SensorType.Proximity));
+        return SendValueAsync(ResourceStrings.Lookup(26044), ResourceStrings.Lookup(26026), () => SwitchSensor.IsEnabled(SensorType.Proximity));
     }
 
     private Task RefreshProximityEnabled() {
@@ -377,7 +377,7 @@ internal class MotionSensorsDevice : PanelDevice {
     }
 
     private JToken GetProximityEnabled() {
-        return proximitySensor.a;
+        return proximitySensor.Enabled;
     }
 
     private Task SetProximityEnabled(JToken value) {
@@ -387,7 +387,7 @@ internal class MotionSensorsDevice : PanelDevice {
     private void ApplyProximityEnabled(JToken value) {
         // The bool conversion throws for a token that cannot be read as a boolean, and the
         // exception propagates to the caller of Set.
-        proximitySensor.a = (bool)value;
+        proximitySensor.Enabled = (bool)value;
     }
 
     private Task RefreshOrientationSupported() {
@@ -400,7 +400,7 @@ internal class MotionSensorsDevice : PanelDevice {
     }
 
     private JToken GetOrientationEnabled() {
-        return orientationListener.a;
+        return orientationListener.Enabled;
     }
 
     private Task SetOrientationEnabled(JToken value) {
@@ -408,7 +408,7 @@ internal class MotionSensorsDevice : PanelDevice {
     }
 
     private void ApplyOrientationEnabled(JToken value) {
-        orientationListener.a = (bool)value;
+        orientationListener.Enabled = (bool)value;
     }
 
     private Task RefreshOrientationTolerance() {
@@ -442,7 +442,7 @@ internal class MotionSensorsDevice : PanelDevice {
     }
 
     private JToken GetRotationEnabled() {
-        return ((SwitchSensor)rotationListener).a;
+        return ((SwitchSensor)rotationListener).Enabled;
     }
 
     private Task SetRotationEnabled(JToken value) {
@@ -450,7 +450,7 @@ internal class MotionSensorsDevice : PanelDevice {
     }
 
     private void ApplyRotationEnabled(JToken value) {
-        ((SwitchSensor)rotationListener).a = (bool)value;
+        ((SwitchSensor)rotationListener).Enabled = (bool)value;
     }
 
     private Task RefreshRotationTolerance() {
@@ -473,7 +473,7 @@ internal class MotionSensorsDevice : PanelDevice {
 
     private Task RefreshAccelerationSupported() {
         // This is a static support query that does not depend on accelerationSensor.
-        return SendValueAsync(ResourceStrings.Lookup(25858), ResourceStrings.Lookup(26026), () => LinearAccelerationSensor.a());
+        return SendValueAsync(ResourceStrings.Lookup(25858), ResourceStrings.Lookup(26026), () => LinearAccelerationSensor.IsAvailable());
     }
 
     private Task RefreshAccelerationEnabled() {
@@ -481,7 +481,7 @@ internal class MotionSensorsDevice : PanelDevice {
     }
 
     private JToken GetAccelerationEnabled() {
-        return ((SwitchSensor)accelerationSensor).a;
+        return ((SwitchSensor)accelerationSensor).Enabled;
     }
 
     private Task SetAccelerationEnabled(JToken value) {
@@ -489,7 +489,7 @@ internal class MotionSensorsDevice : PanelDevice {
     }
 
     private void ApplyAccelerationEnabled(JToken value) {
-        ((SwitchSensor)accelerationSensor).a = (bool)value;
+        ((SwitchSensor)accelerationSensor).Enabled = (bool)value;
     }
 
     private Task RefreshAccelerationThreshold() {
@@ -497,7 +497,7 @@ internal class MotionSensorsDevice : PanelDevice {
     }
 
     private JToken GetAccelerationThreshold() {
-        return accelerationSensor.a;
+        return accelerationSensor.UpperThreshold;
     }
 
     private Task SetAccelerationThreshold(JToken value) {
@@ -507,7 +507,7 @@ internal class MotionSensorsDevice : PanelDevice {
     private void ApplyAccelerationThreshold(JToken value) {
         // The double from the DoublePVar is narrowed to float. No check against the declared
         // Minimum of 0 is made here.
-        accelerationSensor.a = (float)value;
+        accelerationSensor.UpperThreshold = (float)value;
     }
 
     private Task RefreshAccelerationSecondThreshold() {
@@ -515,7 +515,7 @@ internal class MotionSensorsDevice : PanelDevice {
     }
 
     private JToken GetAccelerationSecondThreshold() {
-        return accelerationSensor.b;
+        return accelerationSensor.LowerThreshold;
     }
 
     private Task SetAccelerationSecondThreshold(JToken value) {
@@ -524,7 +524,7 @@ internal class MotionSensorsDevice : PanelDevice {
 
     private void ApplyAccelerationSecondThreshold(JToken value) {
         // This applies the same narrowing to the second threshold.
-        accelerationSensor.b = (float)value;
+        accelerationSensor.LowerThreshold = (float)value;
     }
 
     private void OnOrientationSamples(object sender, float[] samples) {

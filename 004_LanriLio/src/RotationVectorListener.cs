@@ -15,6 +15,8 @@ internal class RotationVectorListener : SwitchSensor
 {
     private IWindowManager windowManager => Android.App.Application.Context.GetSystemService(Context.WindowService).JavaCast<IWindowManager>();
 
+    public RotationVectorListener() : base(SensorType.RotationVector) { }
+
     public static bool IsRotationVectorSupported() => ((SensorManager)AppHost.AppContext.GetSystemService(ResourceStrings.Lookup(28956))).GetDefaultSensor(SensorType.RotationVector) != null;
 
     public override void OnSensorChanged(SensorEvent e)
