@@ -130,7 +130,7 @@ namespace Talratix.Droid.Fragments.Showroom
         {
             // A null stream means the image could not be read; a snackbar is shown and the
             // remaining images go on.
-            var stream = await UiUtil.TryGetImageStream(Context, uri, allowCompression: true);
+            var stream = await UiUtil.TryGetImageStream(Context, uri, compress: true);
 
             if (stream != null)
             {

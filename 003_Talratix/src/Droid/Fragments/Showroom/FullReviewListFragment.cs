@@ -191,7 +191,7 @@ namespace Talratix.Droid.Fragments.Showroom
                 myReviewsView.Hide();
             }
 
-            _reviewsView.SetReviews(_viewModel, CancellationToken, animate: true, showItemTitle: _showItemTitle);
+            _reviewsView.SetReviews(_viewModel, CancellationToken, showItemTitleAboveReview: _showItemTitle);
         }
 
         async Task UpdateWithSortOrderAsync(string sortOrder)
@@ -204,13 +204,13 @@ namespace Talratix.Droid.Fragments.Showroom
 
             // 500 is passed to the progress dialog along with the fetch task. A false result shows
             // the view model's error summary and leaves the old list in place.
-            if(!await progressDialog.Show(_viewModel.FetchPostsAsync(progressDialog.CancellationToken, forceRefresh: false), 500))
+            if(!await progressDialog.Show(_viewModel.FetchPostsAsync(progressDialog.CancellationToken, invalidate: false), 500))
             {
                 this.BuildSnackbar(_viewModel.ErrorSummary).Show();
             }
             else
             {
-                _reviewsView.SetReviews(_viewModel, CancellationToken, animate: true, showItemTitle: _showItemTitle);
+                _reviewsView.SetReviews(_viewModel, CancellationToken, showItemTitleAboveReview: _showItemTitle);
             }
         }
     }

@@ -145,10 +145,11 @@ namespace Talratix.Droid.Fragments.Showroom
 
             return await _listViewModel.CreatePostAsync(
                 attachments: attachments,
-                text: message,
+                message: message,
                 title: title,
-                isHardware: IsHardwareReview,
-                ct: ctoken);
+                isHardwareReview: IsHardwareReview,
+                category: null,
+                ctoken: ctoken);
         }
     }   
 }

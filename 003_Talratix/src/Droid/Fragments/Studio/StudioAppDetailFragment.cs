@@ -321,9 +321,8 @@ namespace Talratix.Droid.Fragments.Studio
 
 		private async Task AddImageAsync(Uri uri)
 		{
-			// The stream is cropped on the way in; null means the image could not be read and is
-			// reported without saving anything.
-			using (var stream = await UiUtil.TryGetImageStream(Context, uri, applyCrop: true))
+			// Null means the image could not be read and is reported without saving anything.
+			using (var stream = await UiUtil.TryGetImageStream(Context, uri))
 			{
 				if (stream != null)
 				{
