@@ -258,8 +258,8 @@ internal sealed class BleDeviceScanner : ActionProtocol
         this.Controller.DeviceStatusChanged += this.OnDeviceStatusChanged;
 
         // A key that is present but not a boolean throws on the cast.
-        if (cmd.Configuration?[ResourceStrings.Lookup(40765)] != null)
-            this.skipUnnamedDevices = (bool)cmd.Configuration[ResourceStrings.Lookup(40765)];
+        if (cmd.protocolConfig?[ResourceStrings.Lookup(40765)] != null)
+            this.skipUnnamedDevices = (bool)cmd.protocolConfig[ResourceStrings.Lookup(40765)];
 
         this.Store = await this.LoadSettingsAsync();
         await this.StartScanningAsync();
@@ -918,7 +918,7 @@ internal sealed class BleDeviceScanner : ActionProtocol
     /// </summary>
     private InvokeProtocolActionResponse DescribeDevice(TargetedAction action)
     {
-        var response = action.CreateResponse();
+        var response = action.CreateRequest();
 
         if (!this.ConfirmedDevices.TryGetValue(action.Command, out var session))
         {
@@ -964,7 +964,7 @@ internal sealed class BleDeviceScanner : ActionProtocol
         }
 
         info[ResourceStrings.Lookup(16956)] = services;
-        response.Result = info;
+        response.result = info;
         return response;
     }
 

@@ -82,7 +82,7 @@ sealed class DeviceBridgeProtocol : ProtocolBase {
 		}
 		var result = new JObject();
 		result[ResourceStrings.Get(19333)] = (JToken)device.CreateHardwareInfo();
-		response.Result = result;
+		response.result = result;
 		return Task.FromResult(response);
 	}
 
@@ -161,7 +161,7 @@ sealed class DeviceBridgeProtocol : ProtocolBase {
 	}
 
 	protected override async Task<ConfigureProtocolResponse> ConfigureAsyncLocked(ConfigureProtocolCommand cmd) {
-		this.config = cmd.Config;
+		this.config = cmd.protocolConfig;
 
 		Monitor.ServiceDiscovered += OnNetworksChanged;
 		Monitor.StartSearch();

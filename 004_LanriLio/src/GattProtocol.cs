@@ -145,7 +145,7 @@ abstract class ProtocolHost2 : ProtocolBase
 
         JObject ret = new JObject();
         ret["device"] = device.ToJson();
-        JSONResp.Data = ret;
+        JSONResp.result = ret;
 
         return JSONResp;
     }

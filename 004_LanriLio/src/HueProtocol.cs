@@ -89,7 +89,7 @@ internal sealed class HueProtocol : ProtocolBase
     {
         using (await this._instanceLock.LockAsync())
         {
-            JObject parameters = cmd.Parameters;
+            JObject parameters = cmd.protocolConfig;
             // A new connection manager is created on every configure. Its work delegate runs one
             // scan pass each time it fires.
             this._connectionManager = new ConnectionManager(new PeriodicTaskRunner.WorkDelegate(this.ScanOnceAsync), AppConstants.ReadTimeout);
