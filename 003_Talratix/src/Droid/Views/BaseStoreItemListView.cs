@@ -214,27 +214,10 @@ namespace Talratix.Droid.Views
         /// </summary>
         protected ObservableRecyclerAdapter<ShowroomItemViewModel, CachingViewHolder> CreateStoreItemAdapter(System.Collections.ObjectModel.ObservableCollection<ShowroomItemViewModel> items)
         {
-            return new StoreItemAdapter(this, items);
+            return new Adapters.ViewTypeRecyclerAdapter<ShowroomItemViewModel>(items, StoreItemBindViewHolder, CreateStoreItemViewHolder, GetItemViewType);
         }
 
         #region Inner classes
-
-        private class StoreItemAdapter : ObservableRecyclerAdapter<ShowroomItemViewModel, CachingViewHolder>
-        {
-            private readonly BaseStoreItemListView _listView;
-
-            public StoreItemAdapter(BaseStoreItemListView listView, System.Collections.ObjectModel.ObservableCollection<ShowroomItemViewModel> items)
-                : base(items, listView.StoreItemBindViewHolder)
-            {
-                _listView = listView;
-                SetViewHolderFactory(listView.CreateStoreItemViewHolder);
-            }
-
-            public override int GetItemViewType(int position)
-            {
-                return _listView.GetItemViewType(position, GetItem(position));
-            }
-        }
 
         /// <summary>
         /// Shows first-time hints chosen by the list's ItemType once the user starts dragging.

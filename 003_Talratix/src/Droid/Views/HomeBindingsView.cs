@@ -250,24 +250,7 @@ namespace Talratix.Droid.Views
         public void SetBindings(AppDetailDevicesFragment parent, System.Collections.ObjectModel.ObservableCollection<HomeDeviceLinkViewModel> bindings)
         {
             _parent = parent;
-            _bindingList.SetAdapter(new BindingsAdapter(this, bindings));
-        }
-
-        private class BindingsAdapter : ObservableRecyclerAdapter<HomeDeviceLinkViewModel, CachingViewHolder>
-        {
-            private readonly HomeBindingsView _view;
-
-            public BindingsAdapter(HomeBindingsView view, System.Collections.ObjectModel.ObservableCollection<HomeDeviceLinkViewModel> bindings)
-                : base(bindings, view.BindViewHolder)
-            {
-                _view = view;
-                SetViewHolderFactory(view.CreateBindingHolder);
-            }
-
-            public override int GetItemViewType(int position)
-            {
-                return _view.GetBindingViewType(position);
-            }
+            _bindingList.SetAdapter(new Adapters.ViewTypeRecyclerAdapter<HomeDeviceLinkViewModel>(bindings, BindViewHolder, CreateBindingHolder, (position, item) => GetBindingViewType(position)));
         }
 
         /// <summary>
