@@ -246,3 +246,29 @@ namespace Android.Media
         public string GetAttribute(string tag) => null;
     }
 }
+
+// Namespaces the app names in using lines only: each holds the one type of that library it stands for.
+namespace Android.Text.Format
+{
+    public static class DateFormat { public static bool Is24HourFormat(Context context) => true; }
+}
+
+namespace Android.Support.Annotation
+{
+    [AttributeUsage(AttributeTargets.All)]
+    public sealed class ColorIntAttribute : Attribute { }
+}
+
+namespace Microsoft.HockeyApp
+{
+    public static class HockeyClient { }
+}
+
+namespace Circular.ProgressBar
+{
+    public class CircularProgressBar : MikhaelLopez.CircularProgressBarLib.CircularProgressBar
+    {
+        public CircularProgressBar(Context c) : base(c) { }
+        public CircularProgressBar(Context c, Android.Util.IAttributeSet a) : base(c, a) { }
+    }
+}
