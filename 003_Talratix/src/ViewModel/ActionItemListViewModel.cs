@@ -18,7 +18,7 @@ namespace Talratix.ViewModel
 
         public ObservableCollection<ActionItemViewModel> ActionItemList { get; } = new ObservableCollection<ActionItemViewModel>();
 
-        public int ActionItemListCount => ActionItemList.Count;
+        public long ActionItemListCount => ActionItemList.Count;
 
         /// <summary>
         /// The helper opens the pages the items lead to; without one (e.g. for the count badge)
