@@ -373,7 +373,7 @@ internal class BuiltinTestDevice : PanelDevice {
         // Every set, whether it comes from the writable variable, the command or a refresh, is
         // announced under the readonly variable's name, so the writable and readonly variables
         // share one stored value and listeners see it under that name.
-        await Send(new PanelPVarUpdateEvent(DeviceId)
+        await DeliverMessage(new PanelPVarUpdateEvent(DeviceId)
         {
             PanelId = "Test Interface",
             PVarName = "Readonly Complex",
@@ -391,7 +391,7 @@ internal class BuiltinTestDevice : PanelDevice {
     private async Task Func_SetByteArray(JToken value)
     {
         byteArrayValue = value;
-        await Send(new PanelPVarUpdateEvent(DeviceId)
+        await DeliverMessage(new PanelPVarUpdateEvent(DeviceId)
         {
             PanelId = "Test Interface",
             PVarName = "Readonly Byte Array",
@@ -407,7 +407,7 @@ internal class BuiltinTestDevice : PanelDevice {
     private async Task Func_SetString(JToken value)
     {
         stringValue = value;
-        await Send(new PanelPVarUpdateEvent(DeviceId)
+        await DeliverMessage(new PanelPVarUpdateEvent(DeviceId)
         {
             PanelId = "Test Interface",
             PVarName = "Readonly String",
@@ -423,7 +423,7 @@ internal class BuiltinTestDevice : PanelDevice {
     private async Task Func_SetDouble(JToken value)
     {
         doubleValue = value;
-        await Send(new PanelPVarUpdateEvent(DeviceId)
+        await DeliverMessage(new PanelPVarUpdateEvent(DeviceId)
         {
             PanelId = "Test Interface",
             PVarName = "Readonly Float",
@@ -439,7 +439,7 @@ internal class BuiltinTestDevice : PanelDevice {
     private async Task Func_SetCounter(JToken value)
     {
         counterValue = value;
-        await Send(new PanelPVarUpdateEvent(DeviceId)
+        await DeliverMessage(new PanelPVarUpdateEvent(DeviceId)
         {
             PanelId = "Test Interface",
             PVarName = ResourceStrings.Lookup(25513),
@@ -462,7 +462,7 @@ internal class BuiltinTestDevice : PanelDevice {
     private async Task Func_SetBool(JToken value)
     {
         boolValue = value;
-        await Send(new PanelPVarUpdateEvent(DeviceId)
+        await DeliverMessage(new PanelPVarUpdateEvent(DeviceId)
         {
             PanelId = "Test Interface",
             PVarName = "Readonly Bool",
@@ -478,7 +478,7 @@ internal class BuiltinTestDevice : PanelDevice {
     private async Task Func_SetInt(JToken value)
     {
         intValue = value;
-        await Send(new PanelPVarUpdateEvent(DeviceId)
+        await DeliverMessage(new PanelPVarUpdateEvent(DeviceId)
         {
             PanelId = "Test Interface",
             PVarName = "Readonly Int",

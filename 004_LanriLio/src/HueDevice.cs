@@ -17,6 +17,12 @@ internal abstract class HueDevice : DeviceBase
 
     protected BridgeClient Bridge;
 
+    public string Name { get; private set; }
+
+    public string Manufacturer { get; private set; }
+
+    public string ModelId { get; private set; }
+
     public GenericDevice Device
     {
         get { return _Device; }

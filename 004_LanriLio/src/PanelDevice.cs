@@ -13,6 +13,11 @@ abstract class PanelDevice : DeviceBase
 
   public abstract string DeviceName { get; }
 
+  public string Username { get; private set; }
+
+  /// <summary>The prefix of this device's log lines: device id, user and bridge name.</summary>
+  public string LogComponent { get; private set; }
+
   public PanelDevice(ProtocolBase protocol, string deviceId, string username)
     : base(protocol, true)
   {
@@ -29,7 +34,7 @@ abstract class PanelDevice : DeviceBase
     HwId = await RequestHwIdAsync();
     // This overwrites the protocol ID that RequestHwIdAsync already wrote. It throws if the
     // section under that key is missing from the returned object.
-    HwId[ResourceStrings.Lookup(7080)][ResourceStrings.Lookup(11852)] = new JValue(Adapter.ProtocolId);
+    HwId[ResourceStrings.Lookup(7080)][ResourceStrings.Lookup(11852)] = new JValue(Protocol.ProtocolId);
   }
 
   protected override Task<JToken> ExecuteCommandAsync(ExecPanelCmdCommand cmd)
@@ -120,13 +125,13 @@ abstract class PanelDevice : DeviceBase
     var protocolInfo = new JObject();
     var extra = new JObject();
     var identity = new JObject();
-    protocolInfo[ResourceStrings.Lookup(11852)] = Adapter.ProtocolId;
+    protocolInfo[ResourceStrings.Lookup(11852)] = Protocol.ProtocolId;
     protocolInfo[ResourceStrings.Lookup(24686)] = DeviceName;
     var status = await DeviceStatusProvider.GetStatusAsync();
     // The status is normalized before hashing so the same content gives the same hash whatever its
     // key order. Appending the username gives each user a different ID for the same status.
     string hash = Sha1Hasher.ComputeSha1Base64(
-      status.Normalize().ToString(Formatting.None) + Adapter.DeviceKey.Username);
+      status.Normalize().ToString(Formatting.None) + Protocol.DeviceKey.Username);
     identity[ResourceStrings.Lookup(6018)] = hash;
     return new SortedJsonObject {
       [ResourceStrings.Lookup(7080)] = protocolInfo,
