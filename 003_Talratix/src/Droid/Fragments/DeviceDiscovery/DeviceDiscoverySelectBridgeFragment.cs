@@ -139,12 +139,12 @@ namespace Talratix.Droid.Fragments.DeviceDiscovery
             recyclerView.SetLayoutManager(new LinearLayoutManager(Context));
 
             RecyclerView recyclerViewNotPossible = v.FindViewById<RecyclerView>(Resource.Id.recyclerview_not_possible_bridges);
-            var notPossibleAdapter = new ObservableRecyclerAdapter<DdiBridge, CachingViewHolder>(_viewModel.NotPossibleBridges, BindViewHolder)
+            var notPossibleAdapter = new ObservableRecyclerAdapter<DdiBridge, CachingViewHolder>(_viewModel.UnavailableBridges, BindViewHolder)
                 .SetViewHolderFactory(OnCreateDdiInfoViewHolder);
             recyclerViewNotPossible.SetAdapter(notPossibleAdapter);
             recyclerViewNotPossible.SetLayoutManager(new LinearLayoutManager(Context));
 
-            protocolInfoText.Text = _viewModel.ConnectivityHintText;
+            protocolInfoText.Text = _viewModel.ProtocolInfo;
 
             var openConnectivityButton = v.FindViewById<Button>(Resource.Id.open_connectivity_button);
             openConnectivityButton.Text = String(DdiSelectBridgeOpenConnectivityButton);
@@ -153,8 +153,8 @@ namespace Talratix.Droid.Fragments.DeviceDiscovery
 
             // Each section is shown only when it has content.
             availableBridgesLayout.SetVisibilityByCondition(_viewModel.AvailableBridges.Count > 0);
-            unavailableBridgesLayout.SetVisibilityByCondition(_viewModel.NotPossibleBridges.Count > 0);
-            protocolInfoLayout.SetVisibilityByCondition(_viewModel.ShouldShowConnectivityHint);
+            unavailableBridgesLayout.SetVisibilityByCondition(_viewModel.UnavailableBridges.Count > 0);
+            protocolInfoLayout.SetVisibilityByCondition(_viewModel.ShowProtocolInfo);
         }
     }
 }
