@@ -5,12 +5,14 @@ using Android.Support.V7.App;
 using Android.Views;
 using Android.Widget;
 
+using Talratix.Droid.Common;
 using Talratix.Droid.Fragments.Common.Abstract;
 using Talratix.Droid.Fragments.Home;
 using Talratix.Droid.Fragments.Settings;
 using Talratix.Droid.Fragments.Showroom;
 using Talratix.Droid.Fragments.Studio;
 using Talratix.Droid.Interfaces;
+using Talratix.Message;
 
 using Toolbar = Android.Support.V7.Widget.Toolbar;
 
@@ -60,6 +62,38 @@ namespace Talratix.Droid.Activities
         {
             Application.InitManager?.OnStop();
             base.OnStop();
+        }
+
+        protected override void OnResume()
+        {
+            base.OnResume();
+            SessionProxyConnectionStateMessage.Subscribe(SessionProxyStateChanged);
+        }
+
+        protected override void OnPause()
+        {
+            SessionProxyConnectionStateMessage.Unsubscribe(SessionProxyStateChanged);
+            base.OnPause();
+        }
+
+        /// <summary>
+        /// A lost session proxy connection is shown in a dialog, which closes itself once the
+        /// connection is back.
+        /// </summary>
+        private void SessionProxyStateChanged(SessionProxyConnectionStateMessage message)
+        {
+            if (message.ConnectionStatus != SessionProxyConnectionStateMessage.Status.Disconnected)
+            {
+                return;
+            }
+
+            RunOnUiThread(() =>
+            {
+                if (SupportFragmentManager.FindFragmentByTag(SessionProxyDisconnectDialogFragment.TAG) == null)
+                {
+                    new SessionProxyDisconnectDialogFragment().Show(SupportFragmentManager, SessionProxyDisconnectDialogFragment.TAG);
+                }
+            });
         }
 
         private static BaseSectionRootFragment SectionRoot(int navBarId)
