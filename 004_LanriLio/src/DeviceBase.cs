@@ -21,9 +21,6 @@ internal abstract class DeviceBase : RegistryDevice
 
     public short? Rssi { get; set; }
 
-    /// <summary>The name the device is shown under in logs.</summary>
-    public string fkt => DeviceId;
-
     public virtual ProtocolControllerDevice ControllerDevice => null;
 
     protected DeviceBase(ProtocolBase protocol, bool enabled)
@@ -34,14 +31,15 @@ internal abstract class DeviceBase : RegistryDevice
         commandQueue = new MessageQueueService(new MessageHandler2(PostAsync), 10, GetType().Name);
     }
 
-    /// <summary>Starts the device: its command queue, then its own work.</summary>
-    public async Task StartAsync()
+    /// <summary>Starts the device: its command queue, its configuration, then its own work.</summary>
+    public async Task StartDeviceAsync()
     {
         await commandQueue.StartAsync();
+        await ConfigureAsync(true);
         await ExecuteAsync();
     }
 
-    public async Task ShutdownAsync()
+    public async Task StopDeviceAsync()
     {
         await StopAsync();
         await commandQueue.StopAsync();
@@ -56,15 +54,37 @@ internal abstract class DeviceBase : RegistryDevice
             await DisableAsync();
     }
 
-    protected virtual Task ExecuteAsync() => ConfigureAsync(true);
-
-    protected virtual Task StopAsync() => Task.CompletedTask;
-
-    protected virtual Task EnableAsync() => Task.CompletedTask;
-
-    protected virtual Task DisableAsync() => Task.CompletedTask;
-
+    // The device families override these lifecycle hooks under different names; each hook hands
+    // on to the next unless overridden, so whichever one a family overrides is the one that runs.
     protected virtual Task ConfigureAsync(bool initialize) => Task.CompletedTask;
+
+    protected virtual Task ExecuteAsync() => StartAsync();
+
+    protected virtual Task StartAsync() => OnStartAsync();
+
+    protected virtual Task OnStartAsync() => InitializeAsync();
+
+    protected virtual Task InitializeAsync() => PopulateSampleValuesAsync();
+
+    protected virtual Task PopulateSampleValuesAsync() => StartMonitoring();
+
+    protected virtual Task StartMonitoring() => Task.CompletedTask;
+
+    protected virtual Task StopAsync() => OnStopAsync();
+
+    protected virtual Task OnStopAsync() => DisableSensorsAsync();
+
+    protected virtual Task DisableSensorsAsync() => ShutdownAsync();
+
+    protected virtual Task ShutdownAsync() => Task.CompletedTask;
+
+    protected virtual Task EnableAsync() => ResumeAsync();
+
+    protected virtual Task ResumeAsync() => Task.CompletedTask;
+
+    protected virtual Task DisableAsync() => PauseAsync();
+
+    protected virtual Task PauseAsync() => Task.CompletedTask;
 
     protected virtual Task RefreshAsync(object reason) => Task.CompletedTask;
 
@@ -100,13 +120,18 @@ internal abstract class DeviceBase : RegistryDevice
         return response;
     }
 
-    // Each panel command has two hooks, under the names the device families override; the first
-    // hands on to the second unless overridden.
-    protected virtual Task<JToken> ExecuteCommandAsync(ExecPanelCmdCommand command) => throw new LanriLioException(new DeviceError("not supported by this device"));
+    // The same for the panel commands.
+    protected virtual Task<JToken> ExecuteCommandAsync(ExecPanelCmdCommand command) => HandleRequest(command);
+
+    protected virtual Task<JToken> HandleRequest(ExecPanelCmdCommand command) => HandleCommand(command);
+
+    protected virtual Task<JToken> HandleCommand(ExecPanelCmdCommand command) => throw new LanriLioException(new DeviceError("not supported by this device"));
 
     protected virtual Task<JToken> DispatchAsync(ExecPanelProtocolCmdCommand command) => ProcessRequestAsync(command);
 
-    protected virtual Task<JToken> ProcessRequestAsync(ExecPanelProtocolCmdCommand command) => throw new LanriLioException(new DeviceError("not supported by this device"));
+    protected virtual Task<JToken> ProcessRequestAsync(ExecPanelProtocolCmdCommand command) => RunCommandAsync(command);
+
+    protected virtual Task<JToken> RunCommandAsync(ExecPanelProtocolCmdCommand command) => throw new LanriLioException(new DeviceError("not supported by this device"));
 
     protected virtual Task SetPVarAsync(SetPanelPVarCommand command) => ProvisionAsync(command);
 
@@ -114,7 +139,11 @@ internal abstract class DeviceBase : RegistryDevice
 
     protected virtual Task RefreshPVarsAsync(RefreshPanelPVarsCommand command) => LoadAsync(command);
 
-    protected virtual Task LoadAsync(RefreshPanelPVarsCommand command) => Task.CompletedTask;
+    protected virtual Task LoadAsync(RefreshPanelPVarsCommand command) => OnUpdate(command);
+
+    protected virtual Task OnUpdate(RefreshPanelPVarsCommand command) => ApplyConfiguration(command);
+
+    protected virtual Task ApplyConfiguration(RefreshPanelPVarsCommand command) => Task.CompletedTask;
 
     protected virtual Task ResetAsync(UpdatePanelPVarPolicyCommand command) => Task.CompletedTask;
 }

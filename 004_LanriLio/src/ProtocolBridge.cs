@@ -470,6 +470,14 @@ internal sealed class ProtocolBridge : IProtocolController, IDeviceRegistryClien
         return reply;
     }
 
+    // No protocol offers calibration; the request is answered as unsupported.
+    public Task<Response2> RequestCalibrateAsync(Request2 request)
+    {
+        var reply = request.CreateResponse();
+        reply.Error = new NetworkError(ResourceStrings.Get(24366) + request.Type, false);
+        return Task.FromResult(reply);
+    }
+
     public Response2 ReadRecord(Request2 request)
     {
         return new ProbeResponse((ProbeRequest)request) { Error = new NetworkError(ResourceStrings.Get(24366) + request.Type, false) };

@@ -193,7 +193,7 @@ class ReliableChannel
 
 			if (!message.Sequence.HasValue)
 			{
-				await sendMessageCallback(new el(message));
+				await sendMessageCallback(new SessionMessage(message));
 				return;
 			}
 
@@ -292,7 +292,7 @@ class ReliableChannel
 		return result;
 	}
 
-	public Task<bool> SendAsync(el m)
+	public Task<bool> SendAsync(SessionMessage m)
 	{
 		m.Src = connectionInfo.AndroidId;
 		m.Dst = connectionInfo.ServerId;
@@ -554,11 +554,11 @@ class ReliableChannel
 					empty = true;
 				}
 
-				// When nothing is queued, the eo message is sent first and the take is retried. If
+				// When nothing is queued, the begin-session message is sent first and the take is retried. If
 				// nothing arrives even then, the handshake fails.
 				if (empty)
 				{
-					await sendCallback(new eo(src, dst, sessionCookie, true, ServiceHost.ProtocolVersion, 3));
+					await sendCallback(new BeginSessionMessage(src, dst, sessionCookie, true, ServiceHost.ProtocolVersion, 3));
 					try
 					{
 						var m = await receivedMessageQueue.TakeAsync(cancelToken);

@@ -14,7 +14,7 @@ internal class ServiceHost
     static readonly Logger log = Logger.GetInstance("ServiceHost", "LanriLio");
 
     /// <summary>Version of the edge session protocol this bridge speaks.</summary>
-    public const short ProtocolVersion = 4;
+    public const string ProtocolVersion = "4";
 
     /// <summary>Who asks for a minimum power mode.</summary>
     public enum ModeVoter

@@ -18,8 +18,10 @@ namespace LanriLio
         public string Type { get; set; }
         public JObject Data { get; set; }
         public JArray Route { get; set; }
-        public uint SessionCookie { get; set; }
+        public uint? SessionCookie { get; set; }
         public ulong? Sequence { get; set; }
+        public ulong? AckSequence { get; set; }
+        public int? ReceiveWindow { get; set; }
         public string Key { get; set; }
         public string DataEnc { get; set; }
 
@@ -43,8 +45,10 @@ namespace LanriLio
             Type = (string)json["type"];
             Data = json[FIELD_DATA] as JObject ?? new JObject();
             Route = json["route"] as JArray;
-            SessionCookie = (uint?)json["cookie"] ?? 0;
+            SessionCookie = (uint?)json["cookie"];
             Sequence = (ulong?)json["seq"];
+            AckSequence = (ulong?)json["ack"];
+            ReceiveWindow = (int?)json["window"];
             Key = (string)json["key"];
             DataEnc = (string)json["enc"];
         }
@@ -59,6 +63,8 @@ namespace LanriLio
             Route = other.Route;
             SessionCookie = other.SessionCookie;
             Sequence = other.Sequence;
+            AckSequence = other.AckSequence;
+            ReceiveWindow = other.ReceiveWindow;
             Key = other.Key;
             DataEnc = other.DataEnc;
         }
@@ -74,8 +80,10 @@ namespace LanriLio
                 [FIELD_DATA] = Data != null ? (JObject)Data.DeepClone() : new JObject(),
             };
             if (Route != null) json["route"] = Route.DeepClone();
-            if (SessionCookie != 0) json["cookie"] = SessionCookie;
+            if (SessionCookie.HasValue) json["cookie"] = SessionCookie.Value;
             if (Sequence.HasValue) json["seq"] = Sequence.Value;
+            if (AckSequence.HasValue) json["ack"] = AckSequence.Value;
+            if (ReceiveWindow.HasValue) json["window"] = ReceiveWindow.Value;
             if (Key != null) json["key"] = Key;
             if (DataEnc != null) json["enc"] = DataEnc;
             return json;

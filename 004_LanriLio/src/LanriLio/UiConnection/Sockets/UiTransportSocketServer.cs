@@ -78,7 +78,7 @@ namespace LanriLio.UiConnection.Sockets
                 socketListener = new ConnectionListener();
                 // Subscribe before listening starts so that no connection accepted early is
                 // missed.
-                socketListener.OnAccepted += Listener_OnAccepted;
+                socketListener.OnAccept += Listener_OnAccepted;
                 await socketListener.StartListeningAsync(endpoint);
 
                 logger.Info(string.Format("Listening at: {0}", LocalEndPoint));
