@@ -119,7 +119,7 @@ internal class CacheHost
                         newAddress,
                         iportStart.Value, iportEnd.Value,
                         host.Config.Pfx, host.Config.AccessToken, host.Config.CrtChain,
-                        this, host.Config
+                        this, host.Router
                     );
                     // A server that fails to start is not added, so the same address is tried
                     // again on the next network change.
@@ -159,11 +159,11 @@ internal class CacheHost
         {
             // Servers that have stopped on their own are left out of the report but stay in
             // localInputServers.
-            if (!inputServer.IsActive)
+            if (!inputServer.IsStarted)
                 continue;
 
             inputServers.Add(
-                new LocalInputServer { Address = inputServer.Address.ToString(), Port = inputServer.ServerPort }
+                new LocalInputServer { Address = inputServer.Address.ToString(), Port = inputServer.Port }
             );
         }
 
@@ -359,7 +359,7 @@ internal class CacheHost
 
         var command = (SetUiCapabilitiesCommand)request;
         // A repeated command for the same connection replaces the earlier set; it is not merged.
-        watchers[command.ConnectionId] = command.Capabilities;
+        watchers[command.UUID] = command.Capabilities;
 
         return Task.FromResult<Response2>(null);
     }
@@ -377,7 +377,7 @@ internal class CacheHost
         var command = (UpdateLocalInputCapabilitiesCommand)request;
         var response = new UpdateLocalInputCapabilitiesResponse(command);
         // A repeated report for the same input replaces the earlier set of streams.
-        reporters[command.InputId] = command.Capabilities;
+        reporters[command.UUID] = command.Capabilities;
 
         return Task.FromResult<Response2>(response);
     }
@@ -388,7 +388,7 @@ internal class CacheHost
         var response = new StartLocalConnectionResponse(command);
         // The connection being registered is whatever CurrentConnection is while the request is
         // handled, not one named in the command.
-        await ConnectAsync(command.ConnectionId);
+        await ConnectAsync(command.UUID);
         return response;
     }
 

@@ -5,7 +5,7 @@ internal class ClientInfo
 {
     public string AppVersion { get; set; }
     public string BridgeId { get; set; }
-    public short ProtocolVersion { get; set; }
+    public string ProtocolVersion { get; set; }
 
     public JObject ToJson() => new JObject
     {

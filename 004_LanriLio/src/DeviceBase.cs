@@ -21,6 +21,12 @@ internal abstract class DeviceBase : RegistryDevice
 
     public short? Rssi { get; set; }
 
+    /// <summary>A permanent device stays registered with its protocol when disabled.</summary>
+    public bool IsPermanent { get; protected set; }
+
+    /// <summary>The device's map from its configuration (device name to its service and channels).</summary>
+    public JObject DeviceFrameHistory { get; set; }
+
     public virtual ProtocolControllerDevice ControllerDevice => null;
 
     protected DeviceBase(ProtocolBase protocol, bool enabled)

@@ -37,6 +37,9 @@ class ProtocolState {
         _error = protocol.Error;
     }
 
+    /// <summary>Set when the state is handed to a restart.</summary>
+    public bool Restarted { get; set; }
+
     public bool active {
         get {
             return _isActive;

@@ -1,16 +1,20 @@
+using System;
+using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
 using LanriLio;
 
 /// <summary>
-/// An event sent out unasked: from a source to a destination, named by the class's *EventName
-/// constant, or a copy of another message addressed to a new destination.
+/// An event sent out unasked, from a source under a type (and to a destination when given), or a
+/// copy of another message addressed to a new destination.
 /// </summary>
 public class Outgoing : Message
 {
-    public Outgoing(string src, string dst) : base(2, src, dst, null)
-    {
-        Type = Request2.DeclaredName(GetType());
-    }
+    /// <summary>When set, the queue that carries this message hands it to Handler instead of its own callback.</summary>
+    public Func<Outgoing, Task> Handler { get; set; }
+
+    public Task Send() => Handler(this);
+
+    public Outgoing(string src, string type) : base(2, src, null, type) { }
 
     public Outgoing(string src, string dst, string type, JObject data) : base(2, src, dst, type, data) { }
 

@@ -32,6 +32,12 @@ internal abstract class PowerState {
 
     public abstract TimeSpan ReconnectInterval { get; }
 
+    /// <summary>Emergency alerts closer together than this are dropped.</summary>
+    public virtual TimeSpan EmergencyReportRate => MinimumInterval;
+
+    /// <summary>Range changes are reported at most this often.</summary>
+    public virtual TimeSpan MinRangeReportInterval => MinimumInterval;
+
     /// <summary>
     /// Declared in rising order of activity; the numeric values follow declaration order, so
     /// inserting a member shifts them.

@@ -115,6 +115,19 @@ internal abstract class ProtocolBase {
     protected set => m_config = value;
   }
 
+  /// <summary>Status of the protocol's controllers; filled in by GetControllerInfo.</summary>
+  public virtual Dictionary<string, ProtocolControllerInfo> ControllerStatus => null;
+
+  public virtual bool SupportsNotify => false;
+
+  public virtual bool SupportsValueQuery => false;
+
+  /// <summary>The services the protocol produces: its settings.</summary>
+  public SettingsMap ProducedServices => Settings;
+
+  /// <summary>The error the protocol last stopped with.</summary>
+  public LanriLioError Error => StopError;
+
   public SettingsMap Settings {
     get => m_settings;
     private set => m_settings = value;
@@ -137,7 +150,7 @@ internal abstract class ProtocolBase {
   protected ProtocolBase(ProtocolHost host) {
     Bridge = host;
     Settings = new SettingsMap();
-    m_commandQueue = new MessageQueueService(new MessageHandler2(Settings), 50, ProtocolId);
+    m_commandQueue = new MessageQueueService(new MessageHandler2(ProcessMessageAsync), 50, ProtocolId);
   }
 
   /// <summary>
@@ -570,8 +583,8 @@ internal abstract class ProtocolBase {
       ConfigureProtocolResponse response = await ConfigureAsyncLocked(cmd);
       // A response without state is filled in with the current protocol state; a null response is
       // returned as is.
-      if (response != null && response.State == null) {
-        response.State = new ProtocolState(this);
+      if (response != null && response.info == null) {
+        response.info = new ProtocolState(this);
       }
       IsConfigured = true;
       m_log.Info(string.Concat(ResourceStrings.Lookup(24105), ProtocolId));

@@ -102,7 +102,7 @@ internal sealed class ProtocolBridge : IProtocolController, IDeviceRegistryClien
         {
             var protocol = protocolPair.Value;
             // A null command is passed because this stop is not answering any client request.
-            tasks.Add(protocol.StopAsync((UnconfigureProtocolCommand)null));
+            tasks.Add(protocol.UnconfigureAsync((UnconfigureProtocolCommand)null));
         }
 
         await Task.WhenAll(tasks);
@@ -228,7 +228,7 @@ internal sealed class ProtocolBridge : IProtocolController, IDeviceRegistryClien
             {
                 try
                 {
-                    info.ControllerInfo = await p.GetControllerInfo();
+                    info.ControllerStatus = await p.GetControllerInfo();
                 }
                 catch (Exception e)
                 {
@@ -239,7 +239,7 @@ internal sealed class ProtocolBridge : IProtocolController, IDeviceRegistryClien
             infos.Add(p.ProtocolId, info);
         }
 
-        reply.ProtocolStates = new ProtocolStateMap(infos);
+        reply.protocolInfo = new ProtocolStateMap(infos);
         return reply;
     }
 
@@ -248,10 +248,10 @@ internal sealed class ProtocolBridge : IProtocolController, IDeviceRegistryClien
         var m = (ConfigureProtocolCommand)request;
         // An unknown id and an id registered with a null value both get the same not-found error
         // reply.
-        if (!protocols.TryGetValue(m.ProtocolId, out var protocol) || protocol == null)
+        if (!protocols.TryGetValue(m.protocolId, out var protocol) || protocol == null)
         {
             var notFound = new ConfigureProtocolResponse(m);
-            notFound.Error = new NetworkError(ResourceStrings.Get(24429) + m.ProtocolId + ResourceStrings.Get(20608), false);
+            notFound.Error = new NetworkError(ResourceStrings.Get(24429) + m.protocolId + ResourceStrings.Get(20608), false);
             return notFound;
         }
 
@@ -286,10 +286,10 @@ internal sealed class ProtocolBridge : IProtocolController, IDeviceRegistryClien
         var reply = new UnconfigureProtocolResponse(m);
         // Unlike the other handlers, an unknown protocol id throws here before the try block, so
         // no error reply is produced.
-        var protocol = protocols[m.ProtocolId];
+        var protocol = protocols[m.protocolId];
         try
         {
-            await protocol.StopAsync(m);
+            await protocol.UnconfigureAsync(m);
         }
         catch (Exception e)
         {
@@ -327,14 +327,14 @@ internal sealed class ProtocolBridge : IProtocolController, IDeviceRegistryClien
     {
         var m = (UnpairDeviceCommand)request;
         var reply = new UnpairDeviceResponse(m);
-        if (!protocols.TryGetValue(m.ProtocolId, out var protocol))
+        if (!protocols.TryGetValue(m.protocolId, out var protocol))
         {
-            reply.Error = new NetworkError(ResourceStrings.Get(24429) + m.ProtocolId + ResourceStrings.Get(20608), false);
+            reply.Error = new NetworkError(ResourceStrings.Get(24429) + m.protocolId + ResourceStrings.Get(20608), false);
             return reply;
         }
 
         // Exceptions from the unpair call are not caught and propagate to the caller.
-        await protocol.UnpairDeviceAsync(m.DeviceId);
+        await protocol.UnpairDeviceAsync(m.hwId);
         return reply;
     }
 
@@ -346,9 +346,9 @@ internal sealed class ProtocolBridge : IProtocolController, IDeviceRegistryClien
         else
             reply = new StartUnpairingResponse(request as StartUnpairingCommand);
 
-        if (!protocols.TryGetValue(request.ProtocolId, out var protocol))
+        if (!protocols.TryGetValue(request.protocolId, out var protocol))
         {
-            reply.Error = new NetworkError(ResourceStrings.Get(24429) + request.ProtocolId + ResourceStrings.Get(20608), false);
+            reply.Error = new NetworkError(ResourceStrings.Get(24429) + request.protocolId + ResourceStrings.Get(20608), false);
             return reply;
         }
 
@@ -359,13 +359,13 @@ internal sealed class ProtocolBridge : IProtocolController, IDeviceRegistryClien
             // is.
             if (request is StartPairingCommand)
             {
-                Status.AddAddress(request.ProtocolId);
-                await protocol.PairAsync(request.Parameters);
+                Status.AddAddress(request.protocolId);
+                await protocol.PairAsync(request.args);
             }
             else
             {
-                Status.ForgetAddress(request.ProtocolId);
-                await protocol.UnpairAsync(request.Parameters);
+                Status.ForgetAddress(request.protocolId);
+                await protocol.UnpairAsync(request.args);
             }
         }
         catch (Exception e)
@@ -396,9 +396,9 @@ internal sealed class ProtocolBridge : IProtocolController, IDeviceRegistryClien
         else
             reply = new StopUnpairingResponse(request as StopUnpairingCommand);
 
-        if (!protocols.TryGetValue(request.ProtocolId, out var protocol))
+        if (!protocols.TryGetValue(request.protocolId, out var protocol))
         {
-            reply.Error = new NetworkError(ResourceStrings.Get(24429) + request.ProtocolId + ResourceStrings.Get(20608), false);
+            reply.Error = new NetworkError(ResourceStrings.Get(24429) + request.protocolId + ResourceStrings.Get(20608), false);
             return reply;
         }
 
@@ -566,47 +566,47 @@ internal sealed class ProtocolBridge : IProtocolController, IDeviceRegistryClien
     {
         var m = (EnableDeviceCommand)request;
         var reply = new EnableDeviceResponse(m);
-        var device = Status.GetPeerById(((DeviceCommandBase)m).DeviceId);
+        var device = Status.GetPeerById(((DeviceCommandBase)m).hwId);
         // A device already found by id counts as enabled, so the reply succeeds without applying
         // Settings again.
         if (device != null)
         {
-            Log.Info(ResourceStrings.Get(20539) + ((DeviceCommandBase)m).DeviceId);
+            Log.Info(ResourceStrings.Get(20539) + ((DeviceCommandBase)m).hwId);
             return reply;
         }
 
-        device = Status.GetPeerByName(((DeviceCommandBase)m).DeviceId);
+        device = Status.GetPeerByName(((DeviceCommandBase)m).hwId);
         if (device == null)
         {
-            if (m.ProtocolId == null)
+            if (m.protocolId == null)
             {
-                reply.Error = new NetworkError(ResourceStrings.Get(20545) + ((DeviceCommandBase)m).DeviceId + ResourceStrings.Get(20598), false);
+                reply.Error = new NetworkError(ResourceStrings.Get(20545) + ((DeviceCommandBase)m).hwId + ResourceStrings.Get(20598), false);
                 return reply;
             }
 
-            if (!protocols.TryGetValue(m.ProtocolId, out var protocol))
+            if (!protocols.TryGetValue(m.protocolId, out var protocol))
             {
-                reply.Error = new NetworkError(ResourceStrings.Get(20520) + m.ProtocolId + ResourceStrings.Get(20546), false);
+                reply.Error = new NetworkError(ResourceStrings.Get(20520) + m.protocolId + ResourceStrings.Get(20546), false);
                 return reply;
             }
 
             // A device not known by id or name is created by its protocol. It is stored in Status
             // right away only when Settings were given.
-            device = await protocol.AddDevice(((DeviceCommandBase)m).DeviceId, m.Settings);
-            if (m.Settings != null)
+            device = await protocol.AddDevice(((DeviceCommandBase)m).hwId, m.hwId);
+            if (m.hwId != null)
                 await Status.UpdateDeviceAsync(device);
         }
 
         try
         {
-            await Status.UpdateDeviceStateAsync(device, m.Settings);
-            await device.EnableAsync();
+            await Status.UpdateDeviceStateAsync(device, m.hwId);
+            await device.SetEnabledAsync(true);
         }
         catch (Exception e)
         {
             // Failures while updating or enabling the device are reported as a non-retryable
             // TimeoutError that includes the exception text.
-            reply.Error = new TimeoutError(string.Format(ResourceStrings.Get(20878), ((DeviceCommandBase)m).DeviceId, e), false);
+            reply.Error = new TimeoutError(string.Format(ResourceStrings.Get(20878), ((DeviceCommandBase)m).hwId, e), false);
         }
 
         return reply;
@@ -616,22 +616,22 @@ internal sealed class ProtocolBridge : IProtocolController, IDeviceRegistryClien
     {
         var m = (DeviceCommandBase)request;
         var reply = new DisableDeviceResponse(m as DisableDeviceCommand);
-        var device = Status.GetPeerById(m.DeviceId);
+        var device = Status.GetPeerById(m.hwId);
         if (device == null)
         {
-            Log.Info(ResourceStrings.Get(20935) + m.DeviceId);
+            Log.Info(ResourceStrings.Get(20935) + m.hwId);
             return reply;
         }
 
         try
         {
-            await device.DisableAsync();
+            await device.SetEnabledAsync(false);
             if (!device.IsPermanent)
                 await device.Protocol.RemoveDevice(device);
         }
         catch (Exception e)
         {
-            reply.Error = new TimeoutError(string.Format(ResourceStrings.Get(20981), m.DeviceId, e), false);
+            reply.Error = new TimeoutError(string.Format(ResourceStrings.Get(20981), m.hwId, e), false);
         }
 
         // The device is deleted from Status even when disabling or removing it failed, so the
@@ -644,7 +644,7 @@ internal sealed class ProtocolBridge : IProtocolController, IDeviceRegistryClien
     {
         var m = (StartScanCommand)request;
         var reply = new StartScanResponse(m);
-        var protocolFilter = m.ProtocolIds;
+        var protocolFilter = m.protocolIds;
         try
         {
             await StartProtocols(protocolFilter, true);

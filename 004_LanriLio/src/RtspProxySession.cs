@@ -13,10 +13,10 @@ class RtspProxySession
 {
     private static readonly Logger logger = Logger.GetInstance(ResourceStrings.Lookup(9203), ResourceStrings.Lookup(7670));
 
-    public event EventHandler Disconnected;
+    public event EventHandler Stopped;
 
-    public string remoteAddress { get; set; }
-    public Uri clientRtspUri { get; set; }
+    public string Name { get; set; }
+    public Uri EndpointUri { get; set; }
     public Uri RemoteUri { get; set; }
     public Uri ProxyUri { get; set; }
 
@@ -62,7 +62,7 @@ class RtspProxySession
     {
         using (await rtspLock.LockAsync())
         {
-            // Stopping an idle session does nothing, so repeated calls raise Disconnected only
+            // Stopping an idle session does nothing, so repeated calls raise Stopped only
             // once.
             if (status == SessionState.Idle)
             {
@@ -73,7 +73,7 @@ class RtspProxySession
             rtspServerThread?.Stop(false);
             rtspClientThread?.Stop(false);
             // Raised while the lock is held, so a handler calling Start or Stop2 would wait on it.
-            Disconnected?.Invoke(this, EventArgs.Empty);
+            Stopped?.Invoke(this, EventArgs.Empty);
         }
     }
 
@@ -109,8 +109,8 @@ class RtspProxySession
 
     private void listenServerRtspClient(string serverRtspClientIpAddr, string serverRtspClientPassword)
     {
-        // Uses the remoteAddress property twice, not the parameter passed to Start.
-        rtspServerThread = new RtspServer(rtspClientThread, remoteAddress, remoteAddress, new Rtsp.RtspUtils.LogDebug(debug), 50000, 51000);
+        // The viewer reaches the relay at EndpointUri; the session name is the relay id.
+        rtspServerThread = new RtspServer(rtspClientThread, EndpointUri, Name, new Rtsp.RtspUtils.LogDebug(debug), 50000, 51000);
         rtspServerThread.StartListen(serverRtspClientIpAddr, serverRtspClientPassword);
     }
 }

@@ -1,13 +1,18 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
+using Newtonsoft.Json.Linq;
 using LanriLio;
+using LanriLio.UiConnection;
 using LanriLio.Util;
 
 /// <summary>
-/// The bridge service's host: made once by Instantiate when the Android service starts, it creates
-/// and registers the protocols, the protocol bridge, the channel router, the UI connection
-/// manager and the edge session, and stops them again on Terminate.
+/// The bridge service's host, made once by Instantiate when the Android service starts. It creates
+/// the channel router, the UI connection manager (CacheHost), the protocol bridge with its
+/// protocols, the media relay routes and the edge session, joins them through the router, and
+/// answers the messages addressed to the bridge itself (the LanriLio channel).
 /// </summary>
 internal class ServiceHost
 {
@@ -23,7 +28,29 @@ internal class ServiceHost
         Edge,
     }
 
+    /// <summary>
+    /// The messages this host answers itself: the router's type id of each request (the ids
+    /// ChannelRouter sends to the LanriLio channel), how it is read, how it is answered and the
+    /// type id its answer travels under (ids the router takes from the LanriLio channel). The text
+    /// behind these ids is not part of this source, so their pairing with the commands is this
+    /// table's own.
+    /// </summary>
+    readonly Dictionary<string, (Func<Message, Request2> read, Func<Request2, Task<Response2>> answer, int responseId)> commands;
+
+    readonly string appVersion;
+    readonly Dictionary<ModeVoter, ModeProfileId> modeVotes = new Dictionary<ModeVoter, ModeProfileId>();
+    readonly CancellationTokenSource edgeCancellation = new CancellationTokenSource();
+    JObject preferences = new JObject();
+    LocalUiConnection localConnection;
+    Task edgeTask;
+
     public Config Config { get; private set; } = new Config();
+    public ChannelRouter Router { get; } = new ChannelRouter();
+    public CacheHost UiConnections { get; }
+    public ProtocolHost ProtocolHost { get; }
+    public ProtocolBridge Bridge { get; }
+    public RouteRegistry Routes { get; } = new RouteRegistry("media");
+    public WebSocketClient Edge { get; }
 
     /// <summary>This bridge's id on the edge session (source of what it sends).</summary>
     public string AndroidId => Config.BridgeId;
@@ -34,13 +61,239 @@ internal class ServiceHost
     public event EventHandler HaltRequest;
     public event EventHandler UiHeartbeatMissed;
 
+    ServiceHost(string appVersion)
+    {
+        this.appVersion = appVersion;
+        UiConnections = new CacheHost(this);
+        ProtocolHost = new ProtocolHost(this, null);
+        Bridge = new ProtocolBridge(ProtocolHost);
+        Edge = new WebSocketClient(this);
+        Edge.MessageArrived = e => Router.RouteAsync(ChannelRouter.ChannelType.UpperEdge, e.Message);
+
+        Router.UiHandler = UiConnections.DispatchMessageAsync;
+        Router.UiConnectionManagerHandler = UiConnections.EnqueueMessageAsync;
+        Router.IsLocalClient = UiConnections.HasConnection;
+        Router.LanriLioHandler = HandleLanriLioMessageAsync;
+        Router.BridgeHandler = HandleBridgeMessageAsync;
+        Router.UpperEdgeHandler = SendToEdgeAsync;
+        Router.AdapterManagerHandler = m => Router.WrapAdapter(new ProbeRequest(m, m.Type));
+        Router.MediaProxyHandler = SendToEdgeAsync;
+        Router.IsKnownAdapter = name => false;
+
+        commands = new Dictionary<string, (Func<Message, Request2>, Func<Request2, Task<Response2>>, int)>
+        {
+            [ResourceStrings.Lookup(8023)] = (m => new GetInfoCommand(m), GetInfoAsync, 339),
+            [ResourceStrings.Lookup(4251)] = (m => new SetPreferencesCommand(m), SetPreferencesAsync, 321),
+            [ResourceStrings.Lookup(4229)] = (m => new SetMinModeCommand(m, IsFromUi(m) ? ModeVoter.Ui : ModeVoter.Edge), SetMinModeAsync, 369),
+            [ResourceStrings.Lookup(8046)] = (m => new UiConnectionStatusChangeCommand(m), UiConnectionStatusChangeAsync, 367),
+            [ResourceStrings.Lookup(4277)] = (m => new ShutdownCommand(m), ShutdownAsync, 652),
+            [ResourceStrings.Lookup(4306)] = (m => new HintReconnectEdgeCommand(m), HintReconnectEdgeAsync, 679),
+            [ResourceStrings.Lookup(7974)] = (m => new ConfigureCommand(m), ConfigureAsync, 730),
+            [ResourceStrings.Lookup(8006)] = (m => new LoginCommand(m), LoginAsync, 708),
+            [ResourceStrings.Lookup(8056)] = (m => new LogoutCommand(m), LogoutAsync, 759),
+        };
+    }
+
+    /// <summary>Creates the host and starts everything it holds.</summary>
+    public static async Task<ServiceHost> Instantiate(string appVersion)
+    {
+        var host = new ServiceHost(appVersion);
+        await host.StartAsync();
+        return host;
+    }
+
+    /// <summary>
+    /// A message for the protocol bridge: a panel command (under the type its class is sent with)
+    /// goes to the device it names, which answers it later; anything else is a reply to a request
+    /// the bridge sent.
+    /// </summary>
+    async Task HandleBridgeMessageAsync(Message message)
+    {
+        Request2 request = null;
+        if (message.Type == ResourceStrings.Lookup(6226))
+            request = new SetPanelPVarCommand(message);
+        else if (message.Type == ResourceStrings.Lookup(6550))
+            request = new ExecPanelCmdCommand(message);
+        else if (message.Type == ResourceStrings.Lookup(6615))
+            request = new RefreshPanelPVarsCommand(message);
+        else if (message.Type == ResourceStrings.Lookup(6422))
+            request = new UpdatePanelPVarPolicyCommand(message);
+        else if (message.Type == ResourceStrings.Lookup(6488))
+            request = new ExecPanelProtocolCmdCommand(message);
+
+        if (request == null)
+        {
+            await Bridge.ApplyResultAsync(new Response2(message));
+            return;
+        }
+        Response2 response = await Bridge.RequestStatusAsync(request);
+        if (response != null)
+            await Router.RouteAsync(ChannelRouter.ChannelType.Bridge, response);
+    }
+
+    async Task StartAsync()
+    {
+        log.Info("Starting " + appVersion);
+        Router.Start();
+        foreach (ProtocolBase protocol in CreateProtocols())
+        {
+            protocol.DeviceKey = Bridge;
+            Bridge.ReleaseDevice(protocol);
+        }
+        await Bridge.InitializeAsync();
+        await UiConnections.StartAsync();
+        await Routes.StartAsync();
+        log.Info("Started");
+    }
+
+    /// <summary>The protocols this bridge serves.</summary>
+    IEnumerable<ProtocolBase> CreateProtocols()
+    {
+        yield break;
+    }
+
+    /// <summary>Joins the UI transport and the host's own UI connection to each other.</summary>
+    public void SetUiTransport(IUiTransport transport)
+    {
+        localConnection = new LocalUiConnection(this) { UiTransport = transport };
+        transport.LocalConnection = localConnection;
+        UiConnections.CurrentConnection = localConnection;
+    }
+
+    /// <summary>Registers the app's own UI as a connection of the UI connection manager.</summary>
+    public Task InitUiConnection() => UiConnections.RegisterConnectionAsync(0, localConnection);
+
+    public async Task Terminate(ShutdownType type)
+    {
+        log.Info("Terminate: " + type);
+        edgeCancellation.Cancel();
+        await Edge.StopAsync();
+        await Routes.StopAsync();
+        await UiConnections.StopAsync();
+        await Bridge.ShutdownAsync();
+        if (type == ShutdownType.Halt || type == ShutdownType.ExitAll)
+            HaltRequest?.Invoke(this, EventArgs.Empty);
+    }
+
+    public Task ShutdownAsync(ShutdownType type) => Terminate(type);
+
+    /// <summary>Tells the edge the phone's push token.</summary>
+    public Task SendFirebaseToken(JObject token) => SendJsonAsync(token);
+
+    /// <summary>A push message from the cloud: it is handled like a message from the edge.</summary>
+    public Task UpdateFirebaseData(JObject data) => Router.RouteAsync(ChannelRouter.ChannelType.UpperEdge, new Message(data));
+
+    /// <summary>Sends a bare data object to the edge server.</summary>
+    public Task SendJsonAsync(JObject json) => SendToEdgeAsync(new Message(2, AndroidId, ServerId, null, json));
+
     /// <summary>The edge server to connect to; the flag asks for a fresh look-up.</summary>
     public Task<Uri> ResolveUriAsync(bool refresh, CancellationToken cancellationToken) => Task.FromResult(Config.CentralUri);
 
-    public Task ShutdownAsync(ShutdownType type)
+    Task SendToEdgeAsync(Message message) => Edge.IsStarted ? Edge.SendMessageAsync(message) : Task.CompletedTask;
+
+    /// <summary>(Re)starts the edge session when a server is configured.</summary>
+    async Task ConnectEdgeAsync()
     {
-        log.Info("Shutdown: " + type);
-        HaltRequest?.Invoke(this, EventArgs.Empty);
-        return Task.CompletedTask;
+        await Edge.ApplyConfigAsync(Config);
+        await Edge.StopAsync();
+        if (Config.CentralUri != null)
+            edgeTask = Edge.RunAsync(edgeCancellation.Token);
+    }
+
+    bool IsFromUi(Message message) => message.Src != null && message.Src.StartsWith(ResourceStrings.Lookup(4976));
+
+    /// <summary>Answers a message addressed to the bridge itself and routes the answer back.</summary>
+    async Task HandleLanriLioMessageAsync(Message message)
+    {
+        if (!commands.TryGetValue(message.Type, out var command))
+            throw new InvalidOperationException("No handler for " + message.Type);
+        Request2 request = command.read(message);
+        Response2 response;
+        try
+        {
+            response = await command.answer(request);
+        }
+        catch (LanriLioException e)
+        {
+            response = request.CreateResponse();
+            response.Error = e.Error;
+        }
+        response.Type = ResourceStrings.Lookup(command.responseId);
+        await Router.RouteAsync(ChannelRouter.ChannelType.LanriLio, response);
+    }
+
+    Task<Response2> GetInfoAsync(Request2 request)
+    {
+        var response = new GetInfoResponse((GetInfoCommand)request)
+        {
+            IsFrozen = new ClientInfo { AppVersion = appVersion, BridgeId = Config.BridgeId, ProtocolVersion = ProtocolVersion },
+        };
+        return Task.FromResult<Response2>(response);
+    }
+
+    Task<Response2> SetPreferencesAsync(Request2 request)
+    {
+        preferences = ((SetPreferencesCommand)request).Preferences ?? new JObject();
+        return Task.FromResult(request.CreateResponse());
+    }
+
+    /// <summary>Records a voter's minimum mode; the answer carries the mode now in force (the highest asked).</summary>
+    Task<Response2> SetMinModeAsync(Request2 request)
+    {
+        var command = (SetMinModeCommand)request;
+        modeVotes[command.Voter] = command.Mode;
+        var response = new SetMinModeResponse(command) { IsFrozen = modeVotes.Values.Max() };
+        return Task.FromResult<Response2>(response);
+    }
+
+    Task<Response2> UiConnectionStatusChangeAsync(Request2 request)
+    {
+        if (!((UiConnectionStatusChangeCommand)request).IsConnected)
+            UiHeartbeatMissed?.Invoke(this, EventArgs.Empty);
+        return Task.FromResult(request.CreateResponse());
+    }
+
+    /// <summary>Answers first, then shuts down in the mode asked.</summary>
+    Task<Response2> ShutdownAsync(Request2 request)
+    {
+        var command = (ShutdownCommand)request;
+        TaskExtensions2.ObserveExceptions(Task.Run(() => Terminate(command.ShutdownMode)), true);
+        return Task.FromResult(request.CreateResponse());
+    }
+
+    async Task<Response2> HintReconnectEdgeAsync(Request2 request)
+    {
+        await ConnectEdgeAsync();
+        return request.CreateResponse();
+    }
+
+    /// <summary>Takes a new configuration and hands it to the protocols, the UI connections and the edge.</summary>
+    async Task<Response2> ConfigureAsync(Request2 request)
+    {
+        var command = (ConfigureCommand)request;
+        Config = command.Adapter.ToObject<Config>();
+        Logger.SetBridgeId(Config.BridgeId);
+        await Bridge.ApplyConfigAsync(Config);
+        await UiConnections.ApplyConfigAsync(Config);
+        await ConnectEdgeAsync();
+        return new ConfigureResponse(command) { IsFrozen = true };
+    }
+
+    async Task<Response2> LoginAsync(Request2 request)
+    {
+        var credentials = ((LoginCommand)request).Credentials;
+        Config.AccessToken = credentials.AccessToken;
+        Config.Username = credentials.Username;
+        if (credentials.Url != null)
+            Config.CentralUri = credentials.Url;
+        await ConnectEdgeAsync();
+        return request.CreateResponse();
+    }
+
+    async Task<Response2> LogoutAsync(Request2 request)
+    {
+        Config.AccessToken = null;
+        await Edge.StopAsync();
+        return request.CreateResponse();
     }
 }

@@ -1,17 +1,7 @@
-using System.IO;
-
+/// <summary>Where the bridge service keeps its files (settings, stores) and its cache (logs, crash reports).</summary>
 internal static class StoragePaths
 {
-    private static readonly string filesDir;
-    private static readonly string cacheDir;
-    public static readonly string CacheRoot;
-    public static readonly string FilesRoot;
+    public static string FilesRoot => AppHost.AppContext?.FilesDir?.AbsolutePath ?? System.IO.Path.Combine(System.IO.Path.GetTempPath(), "LanriLio", "files");
 
-    static StoragePaths()
-    {
-        filesDir = AppHost.AppContext.FilesDir.ToString();
-        cacheDir = AppHost.AppContext.CacheDir.ToString();
-        CacheRoot = Path.Combine(cacheDir, ResourceStrings.Lookup(15221), ResourceStrings.Lookup(4726));
-        FilesRoot = Path.Combine(filesDir, ResourceStrings.Lookup(4726));
-    }
+    public static string CacheRoot => AppHost.AppContext?.CacheDir?.AbsolutePath ?? System.IO.Path.Combine(System.IO.Path.GetTempPath(), "LanriLio", "cache");
 }

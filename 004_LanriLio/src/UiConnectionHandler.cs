@@ -9,7 +9,7 @@ using System.Threading.Tasks;
 /// </summary>
 class UiConnectionHandler : IUiConnection
 {
-    private readonly static  Logger Log = Logger.GetInstance(@"UiTransportConnection", LE.gbz);
+    private readonly static  Logger Log = Logger.GetInstance(@"UiTransportConnection", "Network");
 
     private IUiTransport uiTransport;
     public  IUiTransport UiTransport

@@ -71,7 +71,8 @@ sealed class WebSocketClient : ClientConnection, IMessageSession
 			var loss = connectAttempts++ % 5 == 0;
 			var url = await uriResolver(loss, cancellationToken);
 
-			socket = new WebSocket(url.ToString());
+			// The access token travels in the subprotocol header, after the "access_token" entry.
+			socket = new WebSocket(url.ToString(), "access_token", config.AccessToken);
 
 			if (socket.IsSecure)
 			{
@@ -89,12 +90,6 @@ sealed class WebSocketClient : ClientConnection, IMessageSession
 					socket.SslConfiguration.ServerCertificateValidationCallback = ChainTrustValidator.Validate;
 				}
 			}
-
-			// The access token travels in the subprotocol header, after the "access_token" entry.
-			socket.CustomHeaders = new Dictionary<string, string>()
-			{
-				{$"Sec-WebSocket-Protocol", $"access_token, {config.AccessToken}"}
-			};
 
 			socket.OnOpen += OnOpen;
 			socket.OnClose += OnClose;

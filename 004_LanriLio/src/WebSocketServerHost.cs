@@ -11,7 +11,7 @@ using LanriLio.Util;
 /// </summary>
 class WebSocketServerHost
 {
-    private readonly static LanriLio.Util.Logger Log = LanriLio.Util.Logger.GetInstance(@"UiTransportListener", LE.gbz);
+    private readonly static LanriLio.Util.Logger Log = LanriLio.Util.Logger.GetInstance(@"UiTransportListener", "Network");
 
     private WebSocketServer server;
     private readonly int    minPort;

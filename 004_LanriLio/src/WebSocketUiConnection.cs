@@ -44,7 +44,7 @@ class WebSocketUiConnection : WebSocketBehavior, IUiConnection
         catch
         {
             Log.Error("Ui Connection not established, missing v4 uuid");
-            this.Close();
+            Context.WebSocket.Close();
             return;
         }
         // Registration only happens once the UUID has been parsed.

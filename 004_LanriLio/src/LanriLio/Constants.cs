@@ -7,6 +7,8 @@ namespace LanriLio
 internal static class Constants
 {
     public const string TAG = "LanriLio";
+    /// <summary>Key of the local input server list the UI connection manager reports.</summary>
+    public const string TPF_msg = "localInputServers";
     public const string LOG_TAG_BASE = "LanriLio";
     public const string BUNDLE_REQUEST = "request";
     public const string ERROR_OSSERVICE_QUERY_FAILED = "osServiceQueryFailed";

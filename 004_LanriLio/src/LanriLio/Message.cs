@@ -11,6 +11,21 @@ namespace LanriLio
     public class Message
     {
         protected static readonly string FIELD_DATA = Constants.Field_Data;
+        protected const string FIELD_PROTOCOL_ID = "protocolId";
+        protected const string FIELD_PROTOCOL_TYPE = "protocolType";
+        protected const string FIELD_PROTOCOL_STATE = "protocolState";
+        protected const string FIELD_DISCOVERY_ID = "discoveryId";
+        protected const string FIELD_SILENCE = "silence";
+        protected const string FIELD_WATCH_DEVICES = "watchDevices";
+        protected const string FIELD_IS_BRIDGE_CONTROLLER_DEVICE = "isBridgeControllerDevice";
+
+        /// <summary>Field names of the UI connection commands.</summary>
+        public static class fields
+        {
+            public static readonly string DATA = Constants.Field_Data;
+            public const string UUID = "uuid";
+            public const string CAPABILITIES = "capabilities";
+        }
 
         public int Format { get; set; }
         public string Src { get; set; }

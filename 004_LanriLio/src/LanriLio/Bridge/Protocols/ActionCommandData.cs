@@ -70,6 +70,8 @@ internal abstract class ProtocolActionRequestBase : ProtocolMessageBase {
     /// <summary>
     /// Exposes the repeat delay in milliseconds, not a count, despite its name.
     /// </summary>
+    public Int32 PostDelayMs => _repeatDelayMs;
+
     public Int32 Repeats {
         get {
             return _repeatDelayMs;
