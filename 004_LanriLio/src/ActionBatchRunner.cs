@@ -17,19 +17,19 @@ internal static class ActionBatchRunner
         int nSuccessiveTasks = 0;
         int nMilliseconds = 0;
 
-        foreach (ActionCommand action in commandSet.Actions)
+        foreach (ActionCommand action in commandSet.onHit)
         {
             // Counts every repeat of each action, and its frame time per repeat, before the
             // batch-level repeat is applied.
             nSuccessiveTasks += action.Repeats;
-            nMilliseconds += action.FrameDuration * action.Repeats;
+            nMilliseconds += action.postDelayMs * action.Repeats;
         }
 
         nSuccessiveTasks *= commandSet.Repeats;
 
         // Example: two actions of 3 repeats at 100 ms each, a 500 ms batch delay and 4 batch
         // repeats give (600 + 500) * 4 = 4400 ms and 6 * 4 = 24 tasks.
-        nMilliseconds = (nMilliseconds + commandSet.Delay) * commandSet.Repeats;
+        nMilliseconds = (nMilliseconds + commandSet.postDelayMs) * commandSet.Repeats;
 
         bool tooManyTasks = nSuccessiveTasks > MaxSuccessiveTasks;
         bool tooLong = nMilliseconds > MaxMilliseconds;
@@ -74,7 +74,7 @@ internal static class ActionBatchRunner
     {
         List<ActionCommand> protocolActions = new List<ActionCommand>();
 
-        foreach (ActionCommandData action in ((ProtocolActionRequestBase)actionCommandSet).Actions)
+        foreach (ActionCommandData action in ((ProtocolActionRequestBase)actionCommandSet).actions)
         {
             protocolActions.Add((ActionCommand)protocol.CreateProtocolAction( actionCommandSet
                                                                             , action));
@@ -94,7 +94,7 @@ internal static class ActionBatchRunner
         Response2 response = request.CreateResponse();
 
         // An empty batch is rejected before the limits are checked.
-        if (commandSet.Actions.Count == 0)
+        if (commandSet.onHit.Count == 0)
         {
             response.Error = new NetworkError(ResourceStrings.Lookup(21413), false);
             return response;
@@ -112,7 +112,7 @@ internal static class ActionBatchRunner
             ; idx < commandSet.Repeats
             ; ++idx)
         {
-            foreach (ActionCommand action in commandSet.Actions)
+            foreach (ActionCommand action in commandSet.onHit)
             {
                 for (int jdx = 0
                     ; jdx < action.Repeats; ++jdx)
@@ -121,7 +121,7 @@ internal static class ActionBatchRunner
                     // frame times and return the initial response.
                     if (commandSet is SequenceBatch)
                     {
-                        response = await ((SequenceBatch)commandSet).Protocol.ExecuteActionAsync(action as TargetedActionCommand);
+                        response = await ((SequenceBatch)commandSet).protocol.ExecuteActionAsync(action as TargetedActionCommand);
                     }
 
                     // The first error stops the whole batch and is returned, so later actions do
@@ -131,12 +131,12 @@ internal static class ActionBatchRunner
                         return response;
                     }
 
-                    await Task.Delay(action.FrameDuration);
+                    await Task.Delay(action.postDelayMs);
                 }
             }
 
             // The batch delay follows every batch repeat, including the last one.
-            await Task.Delay(commandSet.Delay);
+            await Task.Delay(commandSet.postDelayMs);
         }
 
         return response;
