@@ -52,7 +52,7 @@ internal sealed class HueProtocol : ProtocolBase
         this._pairedDevices = new ConcurrentDictionary<string, HueDevice>();
         this.Notifier = NetworkMonitor2.NetworkMonitorFactory.Create();
 
-        this.DeviceKey[ResourceStrings.Lookup(10044)] = null;
+        this.Settings[ResourceStrings.Lookup(10044)] = null;
     }
 
     public override bool SupportsPairing => true;
@@ -67,7 +67,7 @@ internal sealed class HueProtocol : ProtocolBase
     {
         try
         {
-            string token = await bridge.CreateUser(ResourceStrings.Lookup(4976), ResourceStrings.Lookup(30279), CancellationToken.None);
+            string token = await bridge.CreateCustomUsernameAsync(ResourceStrings.Lookup(4976), ResourceStrings.Lookup(30279), CancellationToken.None);
             log.Info(ResourceStrings.Lookup(30286) + this._hwFullId);
             return token;
         }
@@ -183,14 +183,14 @@ internal sealed class HueProtocol : ProtocolBase
                 }
             }
 
-            this.DeviceKey[ResourceStrings.Lookup(10044)] = this._hwFullId;
+            this.Settings[ResourceStrings.Lookup(10044)] = this._hwFullId;
 
             // The new token is published only after the version check passes, so a rejected bridge
             // does not keep its token.
             if (tokenUpdated)
                 await this.ProcessMessageAsync(new TokenUpdateMessage(this, true, this._hwFullId, this._token));
 
-            ProtocolState state = new ProtocolState(this) { Controllers = await this.get_controller_infoAsync(this._hwFullId != null, true) };
+            ProtocolState state = new ProtocolState(this) { ControllerStatus = await this.get_controller_infoAsync(this._hwFullId != null, true) };
 
             // Handlers are removed before they are added so that reconfiguring never subscribes
             // the handler twice.
@@ -203,7 +203,7 @@ internal sealed class HueProtocol : ProtocolBase
 
             await this.StartAsync(state);
 
-            return new ConfigureProtocolResponse(cmd) { State = state };
+            return new ConfigureProtocolResponse(cmd) { info = state };
         }
     }
 
@@ -242,7 +242,7 @@ internal sealed class HueProtocol : ProtocolBase
         using (await this._instanceLock.LockAsync())
         {
             await this.TearDownAsync(null);
-            this.DeviceKey[ResourceStrings.Lookup(10044)] = null;
+            this.Settings[ResourceStrings.Lookup(10044)] = null;
             this._hwFullId = null;
             this._token = null;
         }
@@ -290,9 +290,9 @@ internal sealed class HueProtocol : ProtocolBase
         var ret = new Dictionary<string, ProtocolControllerInfo>();
         foreach (Bridge2 bridge in bridges)
         {
-            ret.Add(bridge.Id, new ProtocolControllerInfo()
+            ret.Add(bridge.BridgeId, new ProtocolControllerInfo()
             {
-                HwId = bridge.Id,
+                HwId = bridge.BridgeId,
                 Name = bridge.Name,
                 Status = ActivityState.Inactive
             });
@@ -613,7 +613,7 @@ internal sealed class HueProtocol : ProtocolBase
                 if (newlyPaired)
                     await this.ForgetDeviceAsync(pairedDev);
 
-                await ((ProtocolBase)this).UpdateDeviceAsync(pairedDev, false);
+                await this.UpdateDeviceAsync(pairedDev, false);
 
                 await this.DeviceKey.SetRangeAsync(pairedDev, pairedDev.Device.UniqueId, RegistryDevice.Range.Medium, null);
 
@@ -676,7 +676,7 @@ internal sealed class HueProtocol : ProtocolBase
             return result;
         }
 
-        HttpRequest request = action.ToRequest(bridge.BaseUri);
+        HttpRequest request = action.ToRequest(bridge.IpAddressAsUri);
 
         try
         {
@@ -729,7 +729,7 @@ internal sealed class HueProtocol : ProtocolBase
 
     private async Task ClearTokenAsync()
     {
-        this.DeviceKey[ResourceStrings.Lookup(10044)] = null;
+        this.Settings[ResourceStrings.Lookup(10044)] = null;
         // The false flag announces that the stored token for this bridge is no longer valid.
         await this.ProcessMessageAsync(new TokenUpdateMessage(this, false, this._hwFullId, this._token));
         // The disconnect runs on another task because it needs _instanceLock. The current caller
@@ -771,7 +771,7 @@ internal sealed class HueProtocol : ProtocolBase
             {
                 // This calls the Build method directly rather than get_controller_infoAsync,
                 // because _registryLock is already held here and AsyncLock is not reentrant.
-                ProtocolState state = new ProtocolState(this) { Controllers = await this.BuildControllerInfoAsync(false, true) };
+                ProtocolState state = new ProtocolState(this) { ControllerStatus = await this.BuildControllerInfoAsync(false, true) };
                 log.Info(ResourceStrings.Lookup(27025));
                 await this.ProcessMessageAsync(new ProtocolEnabledEvent(ResourceStrings.Lookup(4686), this.ProtocolId, state));
             }
@@ -779,7 +779,7 @@ internal sealed class HueProtocol : ProtocolBase
 
         // A new client is built on every call, so it always carries the current _token. A token
         // renewed after this call does not reach clients returned earlier.
-        return new BridgeClient(this._hueClient, this._bridgeInfo.BaseUri, this._token);
+        return new BridgeClient(this._hueClient, this._bridgeInfo.IPAddress, this._token);
     }
 
     private async Task<Bridge2> findBridgeAsync(string bridgeId)
@@ -790,7 +790,7 @@ internal sealed class HueProtocol : ProtocolBase
 
         foreach (Bridge2 bridge in bridges)
         {
-            if (bridge.Id == bridgeId)
+            if (bridge.BridgeId == bridgeId)
                 return bridge;
         }
 
@@ -873,7 +873,7 @@ internal sealed class HueProtocol : ProtocolBase
     {
         // BuildControllerInfoAsync with skipRefresh false runs a full discovery. That can set
         // _bridgeInfo again, and in that case the disabled event and the sweep below are skipped.
-        ProtocolState state = new ProtocolState(this) { Controllers = await this.BuildControllerInfoAsync(false, true) };
+        ProtocolState state = new ProtocolState(this) { ControllerStatus = await this.BuildControllerInfoAsync(false, true) };
 
         // This is reached with _registryLock held, both from HandleConnectionLostAsync and from
         // fetchBridgeInformationLockedAsync.
