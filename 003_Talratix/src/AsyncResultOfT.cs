@@ -1,3 +1,5 @@
+using Talratix.Cloud;
+
 namespace Talratix
 {
     /// <summary>
@@ -30,6 +32,12 @@ namespace Talratix
         public static AsyncResult<T> FromFail(string info)
         {
             return new AsyncResult<T>(default(T), Status.Error, info);
+        }
+
+        internal static AsyncResult<T> FromDataResult(DataResult<T> result, string info)
+        {
+            var status = result.Succeeded ? Status.Success : result.Cancelled ? Status.Cancel : Status.Error;
+            return new AsyncResult<T>(result.Data, status, info);
         }
     }
 }

@@ -18,6 +18,7 @@ namespace Talratix
         string GetCountryCode();
         void Dispatch(DispatchedFunc func);
         IAppTimer CreateTimer();
+        void HandleNum(NewUserMessage.Key messageKey, object data = null);
         string String(object key);
         string Format(object key, params object[] paramList);
         void HandleLoginSuccess();
