@@ -217,7 +217,6 @@ namespace Android.App
         internal static void FinishAll() { List<Activity> all; lock (Stack) all = Stack.ToList(); foreach (var a in Enumerable.Reverse(all)) Finish(a); }
     }
 
-    public class ActivityNotFoundException : Java.Lang.RuntimeException { public ActivityNotFoundException(string m) : base(m) { } }
 
     public class ContextThemeWrapper : ContextWrapper
     {
@@ -231,6 +230,8 @@ namespace Android.App
         protected readonly FrameLayout Content;
         public Dialog(Context context) { Context = context; Content = new FrameLayout(context); Window = new Window { DecorView = Content }; }
         public Dialog(Context context, int theme) : this(context) { }
+        protected Dialog(Context context, bool cancelable, IDialogInterfaceOnCancelListener cancelListener) : this(context) { Cancelable = cancelable; _cancelListener = cancelListener; }
+        protected Dialog(IntPtr handle, JniHandleOwnership transfer) : base(handle, transfer) { Context = Application.Context; Content = new FrameLayout(Context); Window = new Window { DecorView = Content }; }
         public Context Context { get; }
         public Window Window { get; }
         public bool IsShowing { get; private set; }
@@ -241,6 +242,7 @@ namespace Android.App
         public void SetContentView(int layoutResId) { Content.RemoveAllViews(); LayoutInflater.From(Context).Inflate(layoutResId, Content, true); }
         public void SetContentView(View view) { Content.RemoveAllViews(); Content.AddView(view); }
         public T FindViewById<T>(int id) where T : View => Content.FindViewById<T>(id);
+        public View FindViewById(int id) => Content.FindViewById(id);
         public void SetCancelable(bool c) => Cancelable = c;
         public void SetCanceledOnTouchOutside(bool c) => CanceledOnTouchOutside = c;
         public void SetTitle(string t) => Title = t;

@@ -139,6 +139,7 @@ namespace Android.Content
         public virtual string PackageName => "com.standin.host";
         public virtual Context ApplicationContext => Application.Context;
         public virtual Android.Content.PM.PackageManager PackageManager => Android.Content.PM.PackageManager.Instance;
+        public virtual Android.Content.PM.ApplicationInfo ApplicationInfo { get; } = new Android.Content.PM.ApplicationInfo();
         public virtual Android.Content.Res.Resources Resources => Android.Content.Res.Resources.System;
         public virtual ContentResolver ContentResolver { get; } = new ContentResolver();
         public virtual Java.IO.File FilesDir => new Java.IO.File(System.IO.Path.Combine(System.IO.Path.GetTempPath(), PackageName, "files"));
@@ -198,6 +199,8 @@ namespace Android.Content
         public void AddItem(Item item) => _items.Add(item);
         public class Item : Java.Lang.Object { public Item(Android.Net.Uri uri) { Uri = uri; } public Item(string text) { Text = text; } public Android.Net.Uri Uri { get; } public string Text { get; } }
     }
+
+    public class ActivityNotFoundException : Java.Lang.RuntimeException { public ActivityNotFoundException(string m) : base(m) { } }
 
     public class ContentResolver : Java.Lang.Object
     {
@@ -401,6 +404,13 @@ namespace Android.Content.PM
     }
 
     public class ResolveInfo : Java.Lang.Object { public ActivityInfo ActivityInfo { get; set; } = new ActivityInfo(); }
-    public class ApplicationInfo : Java.Lang.Object { public bool Enabled { get; set; } = true; public string PackageName { get; set; } public string Name { get; set; } }
+    public class ApplicationInfo : Java.Lang.Object
+    {
+        public bool Enabled { get; set; } = true;
+        public string PackageName { get; set; }
+        public string Name { get; set; }
+        public string Label { get; set; } = "";
+        public string LoadLabel(PackageManager pm) => Label;
+    }
     public class ActivityInfo : Java.Lang.Object { public ApplicationInfo ApplicationInfo { get; set; } = new ApplicationInfo(); public string Name { get; set; } public string PackageName { get; set; } }
 }

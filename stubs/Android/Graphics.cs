@@ -93,6 +93,7 @@ namespace Android.Graphics
         public static Bitmap CreateBitmap(int w, int h, Config c) => new Bitmap { Width = w, Height = h };
         public static Bitmap CreateScaledBitmap(Bitmap src, int w, int h, bool filter) => new Bitmap { Width = w, Height = h, Data = src.Data };
         public static Bitmap CreateBitmap(Bitmap src, int x, int y, int w, int h) => new Bitmap { Width = w, Height = h, Data = src.Data };
+        public static Bitmap CreateBitmap(Bitmap src, int x, int y, int w, int h, Matrix m, bool filter) => CreateBitmap(src, x, y, w, h);
         internal static Bitmap FromData(byte[] data) => new Bitmap { Data = data };
         public bool Compress(CompressFormat format, int quality, System.IO.Stream stream) { if (Data != null) stream.Write(Data, 0, Data.Length); return true; }
         public System.Threading.Tasks.Task<bool> CompressAsync(CompressFormat format, int quality, System.IO.Stream stream) => System.Threading.Tasks.Task.FromResult(Compress(format, quality, stream));

@@ -119,5 +119,6 @@ namespace Android.Text.Style
     public class ImageSpan : Java.Lang.Object { public ImageSpan(Android.Graphics.Drawables.Drawable d) { } public ImageSpan(Android.Content.Context c, int id) { } }
     public class URLSpan : Java.Lang.Object { public URLSpan(string url) { URL = url; } public string URL { get; } }
     public abstract class ClickableSpan : Java.Lang.Object { public abstract void OnClick(Android.Views.View widget); }
+    public class LeadingMarginSpanStandard : Java.Lang.Object { public LeadingMarginSpanStandard(int first, int rest) { First = first; Rest = rest; } public LeadingMarginSpanStandard(int every) : this(every, every) { } public int First { get; } public int Rest { get; } }
     public class TextAppearanceSpan : Java.Lang.Object { public TextAppearanceSpan(Android.Content.Context c, int id) { } }
 }

@@ -135,6 +135,8 @@ namespace Android.Widget
         public void SetText(Java.Lang.ICharSequence text, BufferType type) => Text = text?.ToString();
         public void SetText(char[] text, int start, int len) => Text = new string(text, start, len);
         public IEditable EditableText => new Editable(Text);
+        public int SelectionStart { get; protected set; }
+        public int SelectionEnd { get; protected set; }
         public string Hint { get; set; }
         public void SetHint(string hint) => Hint = hint;
         public Android.Text.Util.MatchOptions AutoLinkMask { get; set; }
@@ -221,8 +223,6 @@ namespace Android.Widget
         public EditText(Context context, IAttributeSet attrs) : base(context, attrs) { Focusable = true; }
         public EditText(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs) { Focusable = true; }
         protected EditText(IntPtr handle, JniHandleOwnership transfer) : base(handle, transfer) { }
-        public int SelectionStart { get; private set; }
-        public int SelectionEnd { get; private set; }
         public void SetSelection(int index) { SelectionStart = SelectionEnd = index; }
         public void SetSelection(int start, int stop) { SelectionStart = start; SelectionEnd = stop; }
         public void SelectAll() { SelectionStart = 0; SelectionEnd = Text.Length; }
@@ -569,7 +569,7 @@ namespace Android.Widget
         public event EventHandler<QueryTextSubmitEventArgs> QueryTextSubmit;
         public event EventHandler<CloseEventArgs> Close;
         public class QueryTextChangeEventArgs : EventArgs { public QueryTextChangeEventArgs(bool h, string t) { Handled = h; NewText = t; } public bool Handled { get; set; } public string NewText { get; } }
-        public class QueryTextSubmitEventArgs : EventArgs { public QueryTextSubmitEventArgs(bool h, string q) { Handled = h; Query = q; } public bool Handled { get; set; } public string Query { get; } }
+        public class QueryTextSubmitEventArgs : EventArgs { public QueryTextSubmitEventArgs(bool h, string q) { Handled = h; Query = q; } public bool Handled { get; set; } public string Query { get; } public string NewText => Query; }
         public class CloseEventArgs : EventArgs { public bool Handled { get; set; } }
     }
 

@@ -24,7 +24,7 @@ namespace Android.Support.Design.Widget
             public LayoutParams(int w, int h) : base(w, h) { }
             public LayoutParams(ViewGroup.LayoutParams source) : base(source) { }
             public Behavior Behavior { get; set; }
-            public GravityFlags Gravity { get; set; }
+            public int Gravity { get; set; }
             public int AnchorGravity { get; set; }
             public int AnchorId { get; set; }
         }
@@ -180,6 +180,7 @@ namespace Android.Support.Design.Widget
             if (b != null) { b.Text = text; b.Visibility = ViewStates.Visible; b.Click += (s, e) => { listener?.Invoke(b); Dismiss(); }; }
             return this;
         }
+        public Snackbar SetAction(string text, Android.Views.View.IOnClickListener listener) => SetAction(text, v => listener?.OnClick(v));
         public Snackbar SetAction(int resId, Action<Android.Views.View> listener) => SetAction(Host.Context.GetString(resId), listener);
         public Snackbar SetActionTextColor(Android.Graphics.Color c) => this;
         public Snackbar SetDuration(int d) { Duration = d; return this; }
@@ -241,6 +242,8 @@ namespace Android.Support.Design.Widget
     {
         public BottomSheetDialog(Context c) : base(c) { }
         public BottomSheetDialog(Context c, int theme) : base(c) { }
+        protected BottomSheetDialog(Context c, bool cancelable, IDialogInterfaceOnCancelListener cancelListener) : base(c, cancelable, cancelListener) { }
+        protected BottomSheetDialog(IntPtr handle, JniHandleOwnership transfer) : base(handle, transfer) { }
     }
     public class BottomSheetDialogFragment : Android.Support.V7.App.AppCompatDialogFragment { }
     public class BottomSheetBehavior : CoordinatorLayout.Behavior

@@ -45,7 +45,7 @@ namespace Android.Support.V4.App
         public bool IsVisible => IsAdded && !Hidden && View != null && View.Visibility == ViewStates.Visible;
         public bool IsHidden => Hidden;
         public bool IsStateSaved => false;
-        public bool HasOptionsMenu { get; private set; }
+        public bool HasOptionsMenu { get; set; }
         public void SetHasOptionsMenu(bool has) { HasOptionsMenu = has; }
         public bool RetainInstance { get; set; }
         public bool UserVisibleHint { get; set; } = true;

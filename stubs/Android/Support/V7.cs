@@ -51,13 +51,40 @@ namespace Android.Support.V7.App
     public class AlertDialog : Android.App.AlertDialog
     {
         public AlertDialog(Context context) : base(context) { }
-        public new class Builder : Android.App.AlertDialog.Builder
+        /// <summary>The v7 builder: the same settings, making a v7 AlertDialog.</summary>
+        public new class Builder : Java.Lang.Object
         {
-            public Builder(Context context) : base(context) { }
-            public Builder(Context context, int theme) : base(context) { }
+            readonly AlertDialog _d;
+            public Builder(Context context) { _d = new AlertDialog(context); Context = context; }
+            public Builder(Context context, int theme) : this(context) { }
+            public Context Context { get; }
+            public Builder SetTitle(string title) { _d.SetTitle(title); return this; }
+            public Builder SetTitle(int resId) { _d.SetTitle(Context.GetString(resId)); return this; }
+            public Builder SetMessage(string message) { _d.SetMessage(message); return this; }
+            public Builder SetMessage(int resId) { _d.SetMessage(Context.GetString(resId)); return this; }
+            public Builder SetMessage(Java.Lang.ICharSequence message) { _d.SetMessage(message?.ToString()); return this; }
+            public Builder SetView(View view) { _d.SetView(view); return this; }
+            public Builder SetView(int layoutResId) { _d.SetView(LayoutInflater.From(Context).Inflate(layoutResId, null)); return this; }
+            public Builder SetIcon(int resId) => this;
+            public Builder SetCancelable(bool c) { _d.SetCancelable(c); return this; }
+            public Builder SetPositiveButton(string text, EventHandler<DialogClickEventArgs> h) { _d.AddButton(DialogButtonType.Positive, text, h, null); return this; }
+            public Builder SetPositiveButton(int resId, EventHandler<DialogClickEventArgs> h) => SetPositiveButton(Context.GetString(resId), h);
+            public Builder SetNegativeButton(string text, EventHandler<DialogClickEventArgs> h) { _d.AddButton(DialogButtonType.Negative, text, h, null); return this; }
+            public Builder SetNegativeButton(int resId, EventHandler<DialogClickEventArgs> h) => SetNegativeButton(Context.GetString(resId), h);
+            public Builder SetNeutralButton(string text, EventHandler<DialogClickEventArgs> h) { _d.AddButton(DialogButtonType.Neutral, text, h, null); return this; }
+            public Builder SetNeutralButton(int resId, EventHandler<DialogClickEventArgs> h) => SetNeutralButton(Context.GetString(resId), h);
+            public Builder SetOnDismissListener(IDialogInterfaceOnDismissListener l) { _d.SetOnDismissListener(l); return this; }
+            public AlertDialog Create() => _d;
+            public AlertDialog Show() { _d.Show(); return _d; }
         }
     }
-    public class AppCompatDialog : Android.App.Dialog { public AppCompatDialog(Context c) : base(c) { } public AppCompatDialog(Context c, int theme) : base(c) { } }
+    public class AppCompatDialog : Android.App.Dialog
+    {
+        public AppCompatDialog(Context c) : base(c) { }
+        public AppCompatDialog(Context c, int theme) : base(c) { }
+        protected AppCompatDialog(Context c, bool cancelable, IDialogInterfaceOnCancelListener cancelListener) : base(c, cancelable, cancelListener) { }
+        protected AppCompatDialog(IntPtr handle, JniHandleOwnership transfer) : base(handle, transfer) { }
+    }
     public class AppCompatDialogFragment : Android.Support.V4.App.DialogFragment { }
 }
 
@@ -271,6 +298,7 @@ namespace Android.Support.V7.Widget
         public int Orientation { get; set; } = Vertical;
         public bool ReverseLayout { get; set; }
         public bool StackFromEnd { get; set; }
+        public int InitialPrefetchItemCount { get; set; }
         public override bool CanScrollVertically() => Orientation == Vertical;
         public override bool CanScrollHorizontally() => Orientation == Horizontal;
         public int FindFirstVisibleItemPosition() => ItemCount > 0 ? 0 : RecyclerView.NoPosition;
