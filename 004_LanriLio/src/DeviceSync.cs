@@ -117,8 +117,8 @@ internal class DeviceSync : IObserver<ServiceDiscovery.ServiceNotification>
 			using (await eventLock.LockAsync())
 				switch (value.Kind)
 				{
-					case ServiceDiscovery.ServiceNotification.ChangeKind.Added: await SyncDeviceAsync(value.Advertisement); break;
-					case ServiceDiscovery.ServiceNotification.ChangeKind.Removed: await DisconnectAsync(value.Address); break;
+					case ServiceDiscovery.ServiceNotification.ChangeKind.Added: await SyncDeviceAsync(value.Device); break;
+					case ServiceDiscovery.ServiceNotification.ChangeKind.Removed: await DisconnectAsync(value.Name); break;
 				}
 		} catch (Exception e) { Log.Error(nameof(DeviceSync) + nameof(OnNext) + ": " + e); }
 	}
@@ -138,7 +138,7 @@ internal class DeviceSync : IObserver<ServiceDiscovery.ServiceNotification>
 
 	private async Task SyncDeviceAsync(DeviceAdvertisement advertisement)
 	{
-		string address = advertisement.Address;
+		string address = advertisement.Address.ToString();
 
 		using (await devicesLock.LockAsync())
 		{

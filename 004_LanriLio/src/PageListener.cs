@@ -157,8 +157,8 @@ internal sealed class PageListener {
     #region discovery
 
     private void AddPage(MulticastDiscovery.ResponseReceivedEventArgs response, XElement element, string parentId, RemoteDocument document, Uri location) {
-        string id = element.Element(document.Namespace + ResourceStrings.Lookup(17829)).Value;
-        string type = element.Element(document.Namespace + ResourceStrings.Lookup(17833)).Value;
+        string id = element.Element(document.E + ResourceStrings.Lookup(17829)).Value;
+        string type = element.Element(document.E + ResourceStrings.Lookup(17833)).Value;
 
         // A page already recorded in this scan raises no second PageFound, but its children are
         // still walked so newly listed sub-devices are found.
@@ -176,7 +176,7 @@ internal sealed class PageListener {
             PageFound?.Invoke(response, new PageFoundEventArgs { Page = page, Source = response });
         }
 
-        XElement children = element.Element(document.Namespace + ResourceStrings.Lookup(17882));
+        XElement children = element.Element(document.E + ResourceStrings.Lookup(17882));
         if (children != null) {
             foreach (XElement child in children.Elements()) {
                 // Nested pages share the parent's document and location and record the parent's
@@ -192,11 +192,11 @@ internal sealed class PageListener {
         try {
             // Answers whose header does not match the expected value are dropped before any fetch
             // is made.
-            if (!(e.Endpoint[ResourceStrings.Lookup(16612)] == ResourceStrings.Lookup(17700))) {
+            if (!(e.Headers[ResourceStrings.Lookup(16612)] == ResourceStrings.Lookup(17700))) {
                 return;
             }
 
-            string location = e.Endpoint[ResourceStrings.Lookup(16619)];
+            string location = e.Headers[ResourceStrings.Lookup(16619)];
 
             try {
                 var uri = new Uri(location);
@@ -345,11 +345,11 @@ internal sealed class PageListener {
     private static bool ContainsId(XElement element, RemoteDocument document, string id) {
         // Matching stops at the first element whose id equals the given one; the search goes depth
         // first through the nested lists.
-        if (element.Element(document.Namespace + ResourceStrings.Lookup(17829)).Value == id) {
+        if (element.Element(document.E + ResourceStrings.Lookup(17829)).Value == id) {
             return true;
         }
 
-        XElement children = element.Element(document.Namespace + ResourceStrings.Lookup(17882));
+        XElement children = element.Element(document.E + ResourceStrings.Lookup(17882));
         if (children != null) {
             foreach (XElement child in children.Elements()) {
                 if (ContainsId(child, document, id)) {

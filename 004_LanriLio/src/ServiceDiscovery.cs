@@ -209,7 +209,7 @@ internal class ServiceDiscovery : IObservable<ServiceDiscovery.ServiceNotificati
         using (await _asyncLock.LockAsync())
         {
             // Get service name.
-            string name = record.Endpoint;
+            string name = record.Endpoint.ToString();
             // The endpoint is used as the dictionary key, so a repeated announcement from the same
             // endpoint replaces the stored device and sends another Added event.
             DeviceAdvertisement device;
@@ -228,11 +228,11 @@ internal class ServiceDiscovery : IObservable<ServiceDiscovery.ServiceNotificati
             }
 
             // Ignore devices with a newer major version.
-            if (device.Version.Major > SupportedVersion.Major)
+            if (device.SpecVersion.Major > SupportedVersion.Major)
             {
                 // Only the major part is compared, so with a supported version of 2.7.0 a device
                 // reporting 2.9.3 or 1.0 is accepted and one reporting 3.0 is rejected.
-                Logger.Debug($"Ignoring device with wrong version {device.Version}.");
+                Logger.Debug($"Ignoring device with wrong version {device.SpecVersion}.");
                 // Could be a previously discovered device with new version.
                 if (_devices.ContainsKey(name))
                 {
@@ -263,7 +263,7 @@ internal class ServiceDiscovery : IObservable<ServiceDiscovery.ServiceNotificati
         using (await _asyncLock.LockAsync())
         {
             // Remove service and notify observers (removing only sucessfull when name of service is in list of discovered devices).
-            LostDevice(record.Endpoint);
+            LostDevice(record.Endpoint.ToString());
         }
     }
 

@@ -41,6 +41,7 @@ class RemoteDocument
 
     public string RawXml => _rawXml; 
     public XNamespace E => _e;
+    public XElement Root => _root;
     /// <summary>
     /// Throws until FetchAsync has completed, since _doc is still null.
     /// </summary>
