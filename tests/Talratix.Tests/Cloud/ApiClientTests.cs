@@ -50,5 +50,21 @@ namespace Talratix.Tests.Cloud
             var ex = await Assert.ThrowsAsync<ApiException>(() => Home(uri).EnableDeviceAsyncWithHttpInfo("lamp", "Bearer t1"));
             Assert.Equal(0, ex.ErrorCode);
         }
+
+        [Fact]
+        public async Task ReadsWithMaxAgeComeFromTheCacheUntilInvalidated()
+        {
+            using (var cloud = new CloudListener(c => (200, "{}")) { CacheControl = "max-age=60" })
+            {
+                var home = Home(cloud.BaseUri);
+                await home.GetHomeDeviceDetailAsyncWithHttpInfo("lamp", "Bearer t1");
+                var cached = await home.GetHomeDeviceDetailAsyncWithHttpInfo("lamp", "Bearer t1");
+                Assert.Single(cloud.Calls);
+                Assert.Equal("{}", (string)cached.Data);
+
+                await home.GetHomeDeviceDetailAsyncWithHttpInfo("lamp", "Bearer t1", invalidate: true);
+                Assert.Equal(2, cloud.Calls.Count);
+            }
+        }
     }
 }

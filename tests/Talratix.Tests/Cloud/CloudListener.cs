@@ -22,6 +22,7 @@ namespace Talratix.Tests.Cloud
         readonly HttpListener listener = new HttpListener();
         readonly Func<Call, (int, string)> handler;
         public ConcurrentQueue<Call> Calls { get; } = new ConcurrentQueue<Call>();
+        public string CacheControl { get; set; }
         public string BaseUri { get; }
 
         public CloudListener(Func<Call, (int, string)> handler)
@@ -57,6 +58,8 @@ namespace Talratix.Tests.Cloud
                 var bytes = Encoding.UTF8.GetBytes(body ?? "");
                 ctx.Response.StatusCode = status;
                 ctx.Response.ContentType = "application/json";
+                if (CacheControl != null)
+                    ctx.Response.Headers["Cache-Control"] = CacheControl;
                 ctx.Response.ContentLength64 = bytes.Length;
                 ctx.Response.OutputStream.Write(bytes, 0, bytes.Length);
                 ctx.Response.Close();
