@@ -154,11 +154,11 @@ internal sealed class BleDeviceScanner : ActionProtocol
 
                 var closing = new List<Task>();
                 foreach (var session in this.ConfirmedDevices.Values)
-                    closing.Add(session.Connection.CloseAsync(true, false));
+                    closing.Add(session.Peripheral.CloseAsync(true, false));
                 foreach (var session in this.CandidateDevices.Values)
-                    closing.Add(session.Connection.CloseAsync(true, false));
+                    closing.Add(session.Peripheral.CloseAsync(true, false));
                 foreach (var session in this.FailedDevices.Values)
-                    closing.Add(session.Connection.CloseAsync(true, false));
+                    closing.Add(session.Peripheral.CloseAsync(true, false));
                 await Task.WhenAll(closing);
 
                 foreach (var timer in this.AdvertisementTimers.Values)
@@ -394,7 +394,7 @@ internal sealed class BleDeviceScanner : ActionProtocol
     private async Task RecordEmergencyAdvertisementAsync(BluetoothDevice device)
     {
         var address = device.Address.ToUpper();
-        await this.Registry.LogEventAsync(this, DateTimeOffset.Now, address, null);
+        await this.DeviceKey.LogEventAsync(this, DateTimeOffset.Now, address, null);
     }
 
     void OnEmergencyScanFailed(object sender, ScanFailure failure)
@@ -724,15 +724,15 @@ internal sealed class BleDeviceScanner : ActionProtocol
                 var signal = (short)rssi;
                 if (signal > -50)
                 {
-                    TaskExtensions2.ObserveExceptions(this.Registry.SetRangeAsync(session, address, RegistryDevice.Range.Near, signal), true);
+                    TaskExtensions2.ObserveExceptions(this.DeviceKey.SetRangeAsync(session, address, RegistryDevice.Range.Near, signal), true);
                 }
                 else if (signal > -90)
                 {
-                    TaskExtensions2.ObserveExceptions(this.Registry.SetRangeAsync(session, address, RegistryDevice.Range.Medium, signal), true);
+                    TaskExtensions2.ObserveExceptions(this.DeviceKey.SetRangeAsync(session, address, RegistryDevice.Range.Medium, signal), true);
                 }
                 else
                 {
-                    TaskExtensions2.ObserveExceptions(this.Registry.SetRangeAsync(session, address, RegistryDevice.Range.Far, signal), true);
+                    TaskExtensions2.ObserveExceptions(this.DeviceKey.SetRangeAsync(session, address, RegistryDevice.Range.Far, signal), true);
                 }
             }
 
@@ -765,14 +765,14 @@ internal sealed class BleDeviceScanner : ActionProtocol
     /// </summary>
     private async Task CloseIfUntrackedAsync(LeDeviceSession session)
     {
-        var address = session.Connection.Device.Address;
+        var address = session.Peripheral.Device.Address;
         if ((this.ConfirmedDevices.TryGetValue(address, out var existing) ||
              this.CandidateDevices.TryGetValue(address, out existing) ||
              this.FailedDevices.TryGetValue(address, out existing))
             && session.Equals(existing))
             return;
 
-        await session.Connection.CloseAsync(true, false);
+        await session.Peripheral.CloseAsync(true, false);
     }
 
     protected override async Task BeginDiscoverySessionLockedAsync()
@@ -787,7 +787,7 @@ internal sealed class BleDeviceScanner : ActionProtocol
         using (await this.deviceLock.LockAsync())
         {
             foreach (var session in this.CandidateDevices.Values)
-                await session.Connection.CloseAsync(true, false);
+                await session.Peripheral.CloseAsync(true, false);
 
             this.CandidateDevices.Clear();
         }
@@ -936,7 +936,7 @@ internal sealed class BleDeviceScanner : ActionProtocol
         info[ResourceStrings.Lookup(19333)] = session.DescribeInfo();
 
         var services = new JArray();
-        foreach (GattServiceEntry service in session.Connection.Services.Values)
+        foreach (GattServiceEntry service in session.Peripheral.Services.Values)
         {
             var serviceObject = new JObject();
             var characteristics = new JArray();
@@ -1166,7 +1166,7 @@ internal sealed class BleDeviceScanner : ActionProtocol
                 if (!this.FailedDevices.TryRemove(address, out var session))
                     continue;
 
-                await session.Connection.CloseAsync(true, false);
+                await session.Peripheral.CloseAsync(true, false);
 
                 if (this.FailedTimers.TryRemove(address, out var timer))
                     timer.Dispose();
@@ -1184,7 +1184,7 @@ internal sealed class BleDeviceScanner : ActionProtocol
             timer.Dispose();
 
         if (this.FailedDevices.TryRemove((string)state, out var session))
-            await session.Connection.CloseAsync(true, false);
+            await session.Peripheral.CloseAsync(true, false);
     }
 
     private class DiscoveredDeviceCacheObject
