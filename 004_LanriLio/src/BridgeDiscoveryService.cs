@@ -68,7 +68,7 @@ internal sealed class BridgeDiscoveryService : IAdapterSession, IPeerManager
 		lifecycleLock					= new Nito.AsyncEx.AsyncLock ();
 		remapTargets					= new ConcurrentDictionary<string,SortedJsonObject> ();
 		this.host						= host;
-		config							= this.host.a;
+		config							= this.host.Settings;
 		messageQueue					= new MessageQueueService ( new MessageHandler2 ( this.SendToHostAsync ), 10, ResourceStrings.Lookup ( 9689 ) );
 		this.hwIdFilter					= delegate ( LanriLio.Bridge.DeviceRegistry.RegistryDevice device )
 		{
@@ -169,7 +169,7 @@ internal sealed class BridgeDiscoveryService : IAdapterSession, IPeerManager
 
 	async Task SendToHostAsync ( LanriLio.Message message )
 	{
-		await this.host.a ( message );
+		await this.host.PostMessageAsync ( message );
 	}
 
 	/// <summary>
@@ -239,7 +239,7 @@ internal sealed class BridgeDiscoveryService : IAdapterSession, IPeerManager
 					{
 						DeviceDiscoveredEvent
 							discovered					= new DeviceDiscoveredEvent ( ResourceStrings.Lookup ( 4686 ), device.DiscoveryInfo, this.protocolControllerData, null );
-						log.Info ( ResourceStrings.Lookup ( 9549 ) + device.ProtocolId + ResourceStrings.Lookup ( 9573 ) + device.fkt + ResourceStrings.Lookup ( 9881 ) );
+						log.Info ( ResourceStrings.Lookup ( 9549 ) + device.ProtocolId + ResourceStrings.Lookup ( 9573 ) + device.Name + ResourceStrings.Lookup ( 9881 ) );
 						await this.SendToHostAsync ( discovered );
 						device.DiscoveryInfo.Silenced = true;
 					}
@@ -324,7 +324,7 @@ internal sealed class BridgeDiscoveryService : IAdapterSession, IPeerManager
 			device.DiscoveryInfo.Silenced	= false;
 			DeviceUndiscoveredEvent
 				undiscovered					= new DeviceUndiscoveredEvent ( ResourceStrings.Lookup ( 4686 ), device.DiscoveryInfo, this.protocolControllerData );
-			log.Info ( ResourceStrings.Lookup ( 9910 ) + device.ProtocolId + ResourceStrings.Lookup ( 9573 ) + ( device as DeviceBase ).fkt + ResourceStrings.Lookup ( 9900 ) );
+			log.Info ( ResourceStrings.Lookup ( 9910 ) + device.ProtocolId + ResourceStrings.Lookup ( 9573 ) + ( device as DeviceBase ).Name + ResourceStrings.Lookup ( 9900 ) );
 			await this.SendToHostAsync ( undiscovered );
 		}
 	}
@@ -336,13 +336,13 @@ internal sealed class BridgeDiscoveryService : IAdapterSession, IPeerManager
 		if ( device.DiscoveryId == null | force )
 		{
 			device.DiscoveryId				= BridgeDiscoveryService.SerializeRequest ( device.HwId );
-			device.BridgeId					= this.host.a;
+			device.BridgeId					= this.host.Settings.BridgeId;
 			// The info is rebuilt when missing, when forced, or when it is a plain DiscoveryInfo.
 			// A plain one comes from UpdateDeviceAsync, and only LocalDiscoveryInfo is returned by
 			// GetConfigAsync.
 			if ( device.DiscoveryInfo == null | force || !( device.DiscoveryInfo is LanriLio.Bridge.Protocols.LocalDiscoveryInfo ) )
 			{
-				device.DiscoveryInfo		= new LanriLio.Bridge.Protocols.LocalDiscoveryInfo ( this.host.a, device.DiscoveryId, device.a.ProtocolId ) { HwId = device.HwId, Name = device.fkt, Manufacturer = device.fku, Model = device.p, ModelNumber = device.q, ProtocolInfo = device.cv ( ), Range = device.SignalRange };
+				device.DiscoveryInfo		= new LanriLio.Bridge.Protocols.LocalDiscoveryInfo ( this.host.Settings.BridgeId, device.DiscoveryId, device.Protocol.ProtocolId ) { HwId = device.HwId, Name = device.Name, Manufacturer = device.Manufacturer, Model = device.Model, ModelNumber = device.ModelNumber, ProtocolInfo = device.GetProtocolInfo ( ), Range = device.SignalRange };
 			}
 			discoveredDevices [ device.HwId ] = device;
 		}
@@ -382,7 +382,7 @@ internal sealed class BridgeDiscoveryService : IAdapterSession, IPeerManager
 		this.remapTargets.TryGetValue ( device.ProtocolId, out remapTarget );
 		DeviceDiscoveredEvent
 			discovered							= new DeviceDiscoveredEvent ( ResourceStrings.Lookup ( 4686 ), device.DiscoveryInfo, this.protocolControllerData, remapTarget );
-		log.Info ( ResourceStrings.Lookup ( 9549 ) + device.ProtocolId + ResourceStrings.Lookup ( 9573 ) + device.fkt + ResourceStrings.Lookup ( 9948 ) );
+		log.Info ( ResourceStrings.Lookup ( 9549 ) + device.ProtocolId + ResourceStrings.Lookup ( 9573 ) + device.Name + ResourceStrings.Lookup ( 9948 ) );
 		await this.SendToHostAsync ( discovered );
 		// Silenced after a send marks the device as already reported, which stops repeat events
 		// until something unsilences it.
@@ -393,14 +393,14 @@ internal sealed class BridgeDiscoveryService : IAdapterSession, IPeerManager
 	{
 		// Only devices with controller data produce a controller event. It is sent under the
 		// controller lock so the report id cannot change partway through.
-		if ( device.ae == null )
+		if ( device.ControllerDevice == null )
 		{
 			return;
 		}
 		using ( await this.controllerLock.LockAsync () )
 		{
-			log.Info ( ResourceStrings.Lookup ( 9934 ) + device.ae.Name );
-			await this.SendToHostAsync ( new ControllerDeviceAddedEvent ( ResourceStrings.Lookup ( 4686 ), device.ProtocolId, device.ae, this.controllerReportId ) );
+			log.Info ( ResourceStrings.Lookup ( 9934 ) + device.ControllerDevice.Name );
+			await this.SendToHostAsync ( new ControllerDeviceAddedEvent ( ResourceStrings.Lookup ( 4686 ), device.ProtocolId, device.ControllerDevice, this.controllerReportId ) );
 		}
 	}
 
@@ -410,19 +410,19 @@ internal sealed class BridgeDiscoveryService : IAdapterSession, IPeerManager
 			removed								= null;
 		// The device is shut down and removed from the registered maps before it leaves discovery,
 		// so no later lookup finds a half-removed device.
-		await device.da ( false, null );
-		await device.dc ( false );
+		await device.SetReachableAsync ( false, null );
+		await device.SetEnabledAsync ( false );
 		await this.DeleteDeviceAsync ( device );
 		if ( device.HwId != null )
 		{
 			this.discoveredDevices.TryRemove ( device.HwId, out removed );
 		}
-		if ( device.ae != null && !silent )
+		if ( device.ControllerDevice != null && !silent )
 		{
 			using ( await this.controllerLock.LockAsync () )
 			{
-				log.Info ( ResourceStrings.Lookup ( 9746 ) + device.ae.Name );
-				await this.SendToHostAsync ( new ControllerDeviceRemovedEvent ( ResourceStrings.Lookup ( 4686 ), device.ProtocolId, device.ae, this.controllerReportId ) );
+				log.Info ( ResourceStrings.Lookup ( 9746 ) + device.ControllerDevice.Name );
+				await this.SendToHostAsync ( new ControllerDeviceRemovedEvent ( ResourceStrings.Lookup ( 4686 ), device.ProtocolId, device.ControllerDevice, this.controllerReportId ) );
 			}
 		}
 		// Undiscovered events are sent only while discovery is enabled. The flag is cleared so
@@ -435,7 +435,7 @@ internal sealed class BridgeDiscoveryService : IAdapterSession, IPeerManager
 		{
 			device.DiscoveryInfo.Silenced	= false;
 		}
-		log.Info ( ResourceStrings.Lookup ( 9910 ) + device.ProtocolId + ResourceStrings.Lookup ( 9573 ) + device.fkt + ResourceStrings.Lookup ( 9948 ) );
+		log.Info ( ResourceStrings.Lookup ( 9910 ) + device.ProtocolId + ResourceStrings.Lookup ( 9573 ) + device.Name + ResourceStrings.Lookup ( 9948 ) );
 		DeviceUndiscoveredEvent
 			undiscovered						= new DeviceUndiscoveredEvent ( ResourceStrings.Lookup ( 4686 ), device.DiscoveryInfo, this.protocolControllerData );
 		await this.SendToHostAsync ( undiscovered );
@@ -516,7 +516,7 @@ internal sealed class BridgeDiscoveryService : IAdapterSession, IPeerManager
 		{
 			if ( this.registeredDevices.TryRemove ( entry.Key, out removed ) )
 			{
-				await removed.b ();
+				await removed.StopDeviceAsync ();
 			}
 		}
 		foreach ( KeyValuePair<SortedJsonObject,DeviceBase> entry in this.registeredByHwId.Where ( pair => pair.Value.ProtocolId == protocol ) )
@@ -529,7 +529,7 @@ internal sealed class BridgeDiscoveryService : IAdapterSession, IPeerManager
 			{
 				DeviceUndiscoveredEvent
 					undiscovered					= new DeviceUndiscoveredEvent ( ResourceStrings.Lookup ( 4686 ), removed.DiscoveryInfo, this.protocolControllerData );
-				log.Info ( ResourceStrings.Lookup ( 9910 ) + removed.ProtocolId + ResourceStrings.Lookup ( 9573 ) + removed.fkt + ResourceStrings.Lookup ( 9780 ) );
+				log.Info ( ResourceStrings.Lookup ( 9910 ) + removed.ProtocolId + ResourceStrings.Lookup ( 9573 ) + removed.Name + ResourceStrings.Lookup ( 9780 ) );
 				await this.SendToHostAsync ( undiscovered );
 			}
 		}
@@ -557,7 +557,7 @@ internal sealed class BridgeDiscoveryService : IAdapterSession, IPeerManager
 			response							= new UpdateDeviceWatchListResponse ( command );
 		// command.a serves both as the device map and as the replace flag. Unsilence is always
 		// true, so listed devices that were seen are reported again.
-		await this.PublishDevicesAsync ( command.a, command.a, true );
+		await this.PublishDevicesAsync ( command.WatchDevices, command.IsBridgeDeviceControllerDevice, true );
 		return ( response );
 	}
 
@@ -571,9 +571,9 @@ internal sealed class BridgeDiscoveryService : IAdapterSession, IPeerManager
 		// hardware ids, so they are expected to be unique.
 		foreach ( DeviceBase device in discoveredDevices.Values )
 		{
-			if ( device.DiscoveryId == command.a )
+			if ( device.DiscoveryId == command.DiscoveryId )
 			{
-				device.DiscoveryInfo.Silenced = command.a;
+				device.DiscoveryInfo.Silenced = command.Silence;
 				break;
 			}
 		}
@@ -590,9 +590,9 @@ internal sealed class BridgeDiscoveryService : IAdapterSession, IPeerManager
 		// and remove events use the id set here.
 		using ( await this.controllerLock.LockAsync () )
 		{
-			log.Info ( ResourceStrings.Lookup ( 9810 ) + command.b + ResourceStrings.Lookup ( 9848 ) + command.c );
-			this.controllerReportId			= command.a;
-			response.Devices				= await this.Controller.FindDevicesAsync ( command.b, command.c );
+			log.Info ( ResourceStrings.Lookup ( 9810 ) + command.ProtocolType + ResourceStrings.Lookup ( 9848 ) + command.ProtocolState );
+			this.controllerReportId			= command.DiscoveryIdHash;
+			response.Devices				= await this.Controller.FindDevicesAsync ( command.ProtocolType, command.ProtocolState );
 		}
 		return ( response );
 	}
@@ -626,8 +626,8 @@ internal sealed class BridgeDiscoveryService : IAdapterSession, IPeerManager
 
 	public Task UpdateDeviceStateAsync ( DeviceBase device, Newtonsoft.Json.Linq.JObject state )
 	{
-		device.BridgeId						= this.host.a;
-		device.a							= state;
+		device.BridgeId						= this.host.Settings.BridgeId;
+		device.DeviceFrameHistory							= state;
 		SortedJsonObject
 			hwId								= device.HwId;
 		if ( hwId != null )
@@ -658,7 +658,7 @@ internal sealed class BridgeDiscoveryService : IAdapterSession, IPeerManager
 		{
 			this.registeredByHwId.TryRemove ( device.HwId, out removed );
 		}
-		await device.b ();
+		await device.StopDeviceAsync ();
 	}
 
 	public async Task<Response2> GetConfigAsync ( Request2 request )
@@ -670,18 +670,18 @@ internal sealed class BridgeDiscoveryService : IAdapterSession, IPeerManager
 		using ( await this.discoveryLock.LockAsync () )
 		{
 			string
-				protocols						= command.a == null ? ResourceStrings.Lookup ( 10125 ) : ResourceStrings.Lookup ( 10127 ) + string.Join ( ResourceStrings.Lookup ( 11387 ), command.a ) + ResourceStrings.Lookup ( 12016 );
+				protocols						= command.Peripherals == null ? ResourceStrings.Lookup ( 10125 ) : ResourceStrings.Lookup ( 10127 ) + string.Join ( ResourceStrings.Lookup ( 11387 ), command.Peripherals ) + ResourceStrings.Lookup ( 12016 );
 			string
-				signature						= command.a == null ? ResourceStrings.Lookup ( 10167 ) : ( (Newtonsoft.Json.Linq.JToken)command.a ).ToString ( Formatting.None, new JsonConverter [0] );
+				signature						= command.Headers == null ? ResourceStrings.Lookup ( 10167 ) : ( (Newtonsoft.Json.Linq.JToken)command.Headers ).ToString ( Formatting.None, new JsonConverter [0] );
 			log.Info ( ResourceStrings.Lookup ( 10174 ) + protocols + ResourceStrings.Lookup ( 10205 ) + signature );
 			this.discoveryEnabled			= true;
 			// With a protocol list, a device must be unsilenced and its protocol must be listed,
 			// and the signature must match if one is given. One protocol value also needs
 			// hwIdFilter.
-			if ( command.a != null )
+			if ( command.Peripherals != null )
 			{
 				this.discoveryProtocols		= new ConcurrentBag<string> ();
-				foreach ( string protocol in command.a )
+				foreach ( string protocol in command.Peripherals )
 				{
 					this.discoveryProtocols.Add ( protocol );
 				}
@@ -695,7 +695,7 @@ internal sealed class BridgeDiscoveryService : IAdapterSession, IPeerManager
 					{
 						return ( false );
 					}
-					if ( command.a != null && !command.a.Equals ( device.Signature ) )
+					if ( command.Headers != null && !command.Headers.Equals ( device.Signature ) )
 					{
 						return ( false );
 					}
@@ -716,19 +716,19 @@ internal sealed class BridgeDiscoveryService : IAdapterSession, IPeerManager
 					{
 						return ( false );
 					}
-					if ( command.a != null )
+					if ( command.Headers != null )
 					{
-						return ( command.a.Equals ( device.Signature ) );
+						return ( command.Headers.Equals ( device.Signature ) );
 					}
 					return ( true );
 				};
 			}
 			// A remap target is accepted only when discovery names exactly that one protocol.
 			// Reaching this with no list uses discoveryProtocols from an earlier command, or null.
-			if ( command.b != null )
+			if ( command.Options != null )
 			{
 				string
-					targetProtocol				= (string)command.b [ ResourceStrings.Lookup ( 7080 ) ] [ ResourceStrings.Lookup ( 11852 ) ];
+					targetProtocol				= (string)command.Options [ ResourceStrings.Lookup ( 7080 ) ] [ ResourceStrings.Lookup ( 11852 ) ];
 				if ( this.discoveryProtocols.Count != 1 || !this.discoveryProtocols.Contains ( targetProtocol ) )
 				{
 					// Returning here leaves discovery enabled with the new filter but with no
@@ -736,9 +736,9 @@ internal sealed class BridgeDiscoveryService : IAdapterSession, IPeerManager
 					response.Error			= new AuthenticationError ( ResourceStrings.Lookup ( 10181 ), false );
 					return ( response );
 				}
-				this.remapTargets [ targetProtocol ] = command.b;
+				this.remapTargets [ targetProtocol ] = command.Options;
 			}
-			this.protocolControllerData		= command.a;
+			this.protocolControllerData		= command.UID;
 			// Each discovered device is unsilenced and checked again. Matches go into the response
 			// instead of separate events, and are silenced so they are not sent twice.
 			foreach ( DeviceBase device in this.discoveredDevices.Values )
@@ -746,9 +746,9 @@ internal sealed class BridgeDiscoveryService : IAdapterSession, IPeerManager
 				device.DiscoveryInfo.Silenced	= false;
 				if ( this.discoveryFilter ( device ) && device.DiscoveryInfo is LanriLio.Bridge.Protocols.LocalDiscoveryInfo )
 				{
-					response.a.Add ( device.DiscoveryInfo as LanriLio.Bridge.Protocols.LocalDiscoveryInfo );
+					response.IsFrozen.Add ( device.DiscoveryInfo as LanriLio.Bridge.Protocols.LocalDiscoveryInfo );
 					device.DiscoveryInfo.Silenced	= true;
-					log.Info ( ResourceStrings.Lookup ( 9549 ) + device.ProtocolId + ResourceStrings.Lookup ( 9573 ) + device.fkt + ResourceStrings.Lookup ( 10010 ) );
+					log.Info ( ResourceStrings.Lookup ( 9549 ) + device.ProtocolId + ResourceStrings.Lookup ( 9573 ) + device.Name + ResourceStrings.Lookup ( 10010 ) );
 				}
 			}
 		}

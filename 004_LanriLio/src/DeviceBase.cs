@@ -21,6 +21,17 @@ internal abstract class DeviceBase : RegistryDevice
 
     public short? Rssi { get; set; }
 
+    public string Name { get; protected set; }
+
+    public string Manufacturer { get; protected set; }
+
+    public string Model { get; protected set; }
+
+    public string ModelNumber { get; protected set; }
+
+    /// <summary>Whether the device is reachable now.</summary>
+    public bool Online { get; private set; }
+
     /// <summary>A permanent device stays registered with its protocol when disabled.</summary>
     public bool IsPermanent { get; protected set; }
 
@@ -49,6 +60,24 @@ internal abstract class DeviceBase : RegistryDevice
     {
         await StopAsync();
         await commandQueue.StopAsync();
+    }
+
+    /// <summary>What the device tells about its protocol when it is discovered; none unless overridden.</summary>
+    public virtual JObject GetProtocolInfo() => null;
+
+    /// <summary>Marks the device reachable and starts it.</summary>
+    public Task ActivateAsync(JObject parameters) => SetReachableAsync(true, parameters);
+
+    /// <summary>Starts the device when it becomes reachable and stops it when it no longer is.</summary>
+    public async Task SetReachableAsync(bool reachable, JObject parameters)
+    {
+        if (reachable == Online)
+            return;
+        Online = reachable;
+        if (reachable)
+            await StartDeviceAsync();
+        else
+            await StopDeviceAsync();
     }
 
     public async Task SetEnabledAsync(bool enabled)

@@ -49,6 +49,7 @@ internal class ServiceHost
     public CacheHost UiConnections { get; }
     public ProtocolHost ProtocolHost { get; }
     public ProtocolBridge Bridge { get; }
+    public BridgeDiscoveryService Discovery { get; }
     public RouteRegistry Routes { get; } = new RouteRegistry("media");
     public WebSocketClient Edge { get; }
 
@@ -67,6 +68,8 @@ internal class ServiceHost
         UiConnections = new CacheHost(this);
         ProtocolHost = new ProtocolHost(this, null);
         Bridge = new ProtocolBridge(ProtocolHost);
+        Discovery = new BridgeDiscoveryService(ProtocolHost) { Controller = Bridge };
+        Bridge.Status = Discovery;
         Edge = new WebSocketClient(this);
         Edge.MessageArrived = e => Router.RouteAsync(ChannelRouter.ChannelType.UpperEdge, e.Message);
 
@@ -140,6 +143,7 @@ internal class ServiceHost
             protocol.DeviceKey = Bridge;
             Bridge.ReleaseDevice(protocol);
         }
+        await Discovery.StartAsync();
         await Bridge.InitializeAsync();
         await UiConnections.StartAsync();
         await Routes.StartAsync();
@@ -171,6 +175,7 @@ internal class ServiceHost
         await Routes.StopAsync();
         await UiConnections.StopAsync();
         await Bridge.ShutdownAsync();
+        await Discovery.StopAsync();
         if (type == ShutdownType.Halt || type == ShutdownType.ExitAll)
             HaltRequest?.Invoke(this, EventArgs.Empty);
     }
