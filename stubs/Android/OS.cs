@@ -113,8 +113,11 @@ namespace Android.OS
         public bool[] GetBooleanArray(string key) => Read<bool[]>(key);
     }
 
-    public sealed class Bundle : BaseBundle, IParcelable
+    public sealed class Bundle : BaseBundle, IParcelable, System.Collections.IEnumerable
     {
+        /// <summary>For collection initializers: new Bundle { { key, value } }.</summary>
+        public void Add(string key, string value) => PutString(key, value);
+        System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => KeySet().GetEnumerator();
         public Bundle() { }
         public Bundle(Bundle other) { if (other != null) foreach (var kv in other.Values) Values[kv.Key] = kv.Value; }
         public void PutAll(Bundle other) { foreach (var kv in other.Values) Values[kv.Key] = kv.Value; }

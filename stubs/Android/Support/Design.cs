@@ -80,6 +80,7 @@ namespace Android.Support.Design.Widget
         public Tab GetTabAt(int i) => i >= 0 && i < _tabs.Count ? _tabs[i] : null;
         public void AddTab(Tab tab) => AddTab(tab, _tabs.Count == 0);
         public void AddTab(Tab tab, bool setSelected) { tab.Position = _tabs.Count; _tabs.Add(tab); if (setSelected) SelectTab(tab); }
+        public void AddTab(Tab tab, int position) => AddTab(tab, position, _tabs.Count == 0);
         public void AddTab(Tab tab, int position, bool setSelected) { _tabs.Insert(position, tab); for (int i = 0; i < _tabs.Count; i++) _tabs[i].Position = i; if (setSelected) SelectTab(tab); }
         public void RemoveAllTabs() { _tabs.Clear(); }
         public void RemoveTabAt(int i) { _tabs.RemoveAt(i); for (int j = 0; j < _tabs.Count; j++) _tabs[j].Position = j; }
@@ -152,9 +153,13 @@ namespace Android.Support.Design.Widget
     }
 
     /// <summary>A snackbar: its view is the app's design_layout_snackbar_include layout (snackbar_text, snackbar_action).</summary>
-    public class Snackbar : Java.Lang.Object
+    public abstract class BaseTransientBottomBar : Java.Lang.Object
     {
         public const int LengthIndefinite = -2, LengthShort = -1, LengthLong = 0;
+    }
+
+    public class Snackbar : BaseTransientBottomBar
+    {
         public static readonly List<Snackbar> Shown = new();
         Snackbar(Android.Views.View host, string text, int duration)
         {
