@@ -202,7 +202,7 @@ namespace Talratix.Droid
 
         public string GetBridgeName()
         {
-            return $"{global::Android.OS.Build.Manufacturer}-{global::Android.OS.Build.Model}-{global::Android.OS.Build.VERSION.Release}";
+            return $"{(global::Android.OS.Build.Manufacturer)}-{(global::Android.OS.Build.Model)}-{(global::Android.OS.Build.VERSION.Release)}";
         }
 
         public void ExitUserApp()

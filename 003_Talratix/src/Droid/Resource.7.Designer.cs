@@ -1159,6 +1159,14 @@ namespace Talratix.Droid {
 			public const int shw_vetting_patch_done_title = 2133262402;
 			public const int tos_dialog_cancel = 2133262403;
 			public const int tos_dialog_okay = 2133262404;
+			public const int AcmAppBackgroundAllow = 2133262405;
+			public const int AcmAppBackgroundDialogText = 2133262406;
+			public const int AcmAppBackgroundDialogTitle = 2133262407;
+			public const int AcmPasscodeSecurityDialogDeny = 2133262408;
+			public const int DdiSelectBridgeOpenConnectivityButton = 2133262409;
+			public const int AdiSettings = 2133262410;
+			public const int AdiStartStop = 2133262411;
+			public const int PopUpCheckboxOptionSave = 2133262412;
 		}
 		
 		public partial class Style {

@@ -55,12 +55,12 @@ namespace Talratix.Droid.Activities
         protected override void OnStart()
         {
             base.OnStart();
-            Application.InitManager?.OnStart();
+            Droid.Application.InitManager?.OnStart();
         }
 
         protected override void OnStop()
         {
-            Application.InitManager?.OnStop();
+            Droid.Application.InitManager?.OnStop();
             base.OnStop();
         }
 

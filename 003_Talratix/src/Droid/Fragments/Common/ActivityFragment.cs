@@ -225,7 +225,7 @@ namespace Talratix.Droid.Fragments.Common
 					// natural width. With margins 8 and 4 and a width of 40, the title is indented
 					// 52 px.
 					int widthInPixels = ((ViewGroup.MarginLayoutParams)alertText.LayoutParameters).MarginStart + ((ViewGroup.MarginLayoutParams)alertText.LayoutParameters).MarginEnd + alertText.MeasuredWidth;
-					titleText.TextFormatted = Talratix.Droid.Utils.UiUtil.CreateIndentedText(activity.Title, widthInPixels);
+					titleText.TextFormatted = Talratix.Droid.Utils.UiUtil.CreateIndentedText(activity.Title, widthInPixels, 0);
 				}
 				else
 				{

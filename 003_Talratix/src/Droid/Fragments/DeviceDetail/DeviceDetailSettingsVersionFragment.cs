@@ -143,18 +143,18 @@ namespace Talratix.Droid.Fragments.DeviceDetail
         async void UpdateClicked(object sender, EventArgs e)
         {
             var updateReason = _viewModel.CanUpdate();
-            // Other CanUpdate results besides CAN and SHARED do nothing.
-            if (updateReason == DeviceDetailVersionViewModel.CanUpdateReason.CAN)
+            // Other CanUpdate results besides OK and SHARED do nothing.
+            if (updateReason == DeviceDetailVersionViewModel.CanUpdateReason.OK)
             {
                 var dialog = new FullscreenProgressDialog<DeviceVersionUpdateResult>(Context, CancellationToken);
                 // The progress dialog supplies its own token so closing it can cancel the update.
                 switch (await dialog.Show(_viewModel.UpdateDeviceVersionAsync(dialog.CancellationToken)))
                 {
-                    case DeviceVersionUpdateResult.SUCCESS:
+                    case DeviceVersionUpdateResult.SUCCESSFUL_UPDATE:
                         break;
                     // A vetted version needs a vote first; a yes answer opens the vote screen via
                     // OnPositiveResult.
-                    case DeviceVersionUpdateResult.VETTING_VOTE_REQUIRED:
+                    case DeviceVersionUpdateResult.SUCCESSFUL_UPDATE_WITH_EA_VOTE:
                         MessageDialogFragment.NewInstance(this, String(VoteVersionChangeDialogTitle),
                         String(VoteVersionChangeDialogMessage), String(VoteVersionChangeDialogYes), String(VoteVersionChangeDialogNo),
                         null, VoteVettingKey).Show(FragmentManager, VoteVettingKey);

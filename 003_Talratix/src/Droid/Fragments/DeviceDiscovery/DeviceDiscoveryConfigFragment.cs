@@ -8,7 +8,7 @@ using Talratix.Droid.Fragments.Common.Operations.Abstract;
 using Talratix.Droid.Fragments.DeviceDiscovery.Operations;
 using Talratix.Droid.Views;
 using Talratix.ViewModel;
-using static Talratix.Localization.I18N;
+using static Talratix.I18N;
 
 
 namespace Talratix.Droid.Fragments.DeviceDiscovery

@@ -9,7 +9,7 @@ using Talratix.Droid.Fragments.Common.Abstract;
 using Talratix.Droid.Fragments.Home;
 using Talratix.Droid.Utils;
 using Talratix.ViewModel;
-using static Talratix.Localization.I18N;
+using static Talratix.I18N;
 
 
 namespace Talratix.Droid.Fragments.DeviceDiscovery

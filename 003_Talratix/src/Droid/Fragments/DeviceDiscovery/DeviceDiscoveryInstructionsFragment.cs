@@ -4,6 +4,7 @@ using Android.OS;
 using Android.Provider;
 using Android.Views;
 using Android.Widget;
+using LanriLio.Bridge;
 using Talratix.Droid.Common;
 using Talratix.Droid.Fragments.Common.Abstract;
 using Talratix.Droid.Fragments.Home;
@@ -61,7 +62,7 @@ namespace Talratix.Droid.Fragments.DeviceDiscovery
             var openSettingsButton = view.FindViewById<TextView>(Resource.Id.open_settings);
             // Picks the settings button label by protocol; any protocol not listed yields null and
             // hides the button.
-            var openSettingsText = _state.ProtocolId == ProtocolIds.Lan ? I18N.String(I18N.DdiOpenNetworkSettingsAndroid) :
+            var openSettingsText = _state.ProtocolId == ProtocolIds.LAN ? I18N.String(I18N.DdiOpenNetworkSettingsAndroid) :
                 _state.ProtocolId == ProtocolIds.Hue || _state.ProtocolId == ProtocolIds.Connector ? I18N.String(I18N.DdiConnectionInfoConnectivitySettingsAction) :
                 _state.ProtocolId == ProtocolIds.Notification ? I18N.String(I18N.DdiOpenNotificationSettingsAndroid) :
                 _state.ProtocolId == ProtocolIds.BluetoothSpp || _state.ProtocolId == ProtocolIds.BluetoothGatt ? I18N.String(I18N.DdiOpenBluetoothSettingsAndroid) : null;
@@ -93,7 +94,7 @@ namespace Talratix.Droid.Fragments.DeviceDiscovery
                 {
                     _fragment.BluetoothSettingsClicked();
                 }
-                else if (_protocolId.Equals(ProtocolIds.Lan))
+                else if (_protocolId.Equals(ProtocolIds.LAN))
                 {
                     _fragment.NetworkSettingsClicked();
                 }

@@ -5,7 +5,7 @@ using Android.OS;
 using Android.Views;
 using Talratix.Droid.Common;
 using Talratix.Droid.Fragments.Common.Abstract;
-using static Talratix.Droid.Fragments.DeviceDiscovery.DdiAddDeviceViewModel;
+using static Talratix.DdiAddDeviceViewModel;
 
 namespace Talratix.Droid.Fragments.DeviceDiscovery
 {

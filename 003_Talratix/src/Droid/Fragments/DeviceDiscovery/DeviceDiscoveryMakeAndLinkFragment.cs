@@ -7,7 +7,7 @@ using Talratix.Droid.Common;
 using Talratix.Droid.Fragments.Common.Abstract;
 using Talratix.Droid.Fragments.Showroom;
 using GalaSoft.MvvmLight.Helpers;
-using static Talratix.Droid.Fragments.DeviceDiscovery.DdiAddDeviceViewModel;
+using static Talratix.DdiAddDeviceViewModel;
 
 namespace Talratix.Droid.Fragments.DeviceDiscovery
 {

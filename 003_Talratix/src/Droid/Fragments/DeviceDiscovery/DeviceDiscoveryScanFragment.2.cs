@@ -4,6 +4,7 @@ namespace Talratix.Droid.Fragments.DeviceDiscovery
     using Android.Views;
     using Android.Widget;
     using GalaSoft.MvvmLight.Helpers;
+    using ViewModel;
 
     internal partial class DeviceDiscoveryScanFragment
     {

@@ -10,6 +10,7 @@ namespace Talratix.Droid.Fragments.DeviceDiscovery
     using Android.Views;
     using Android.Widget;
     using Common;
+    using Talratix.Droid.Common;
     using Common.Abstract;
     using GalaSoft.MvvmLight.Helpers;
     using Showroom;
@@ -183,7 +184,7 @@ namespace Talratix.Droid.Fragments.DeviceDiscovery
                 // cancellation token, so closing the dialog cancels the request.
                 if (!await dialog.Show(_viewModel.RequestPermitAsync(device, dialog.CancellationToken)))
                 {
-                    BuildSnackbar(_viewModel.Error.Summary, tag: null).Show();
+                    BuildSnackbar(_viewModel.Error.Summary).Show();
                     return;
                 }
 
@@ -191,7 +192,7 @@ namespace Talratix.Droid.Fragments.DeviceDiscovery
                 // two notices do not stack.
                 if (!NumService.HasDisplayedMessage)
                 {
-                    BuildSnackbar(I18N.String(I18N.DdiAccessRequestSent), tag: null).Show();
+                    BuildSnackbar(I18N.String(I18N.DdiAccessRequestSent)).Show();
                 }
 
                 // The button label is read again from the device because the request can change

@@ -12,7 +12,7 @@ using Talratix.Droid.Fragments.Home;
 using Talratix.Droid.Utils;
 using Talratix.ViewModel;
 using GalaSoft.MvvmLight.Helpers;
-using static Talratix.Localization.I18N;
+using static Talratix.I18N;
 
 namespace Talratix.Droid.Fragments.DeviceDiscovery
 {
@@ -100,6 +100,11 @@ namespace Talratix.Droid.Fragments.DeviceDiscovery
             additionalInfo.SetTextOrHide(bridge.Reason);
         }
 
+        private CachingViewHolder OnCreateDdiInfoViewHolder(ViewGroup parent, int viewType)
+        {
+            return new CachingViewHolder(LayoutInflater.FromContext(Context).Inflate(Resource.Layout.select_bridge_item, parent, false));
+        }
+
         private void OpenConnectivityButtonOnClick(object sender, System.EventArgs e)
         {
             FragmentController.LaunchFragment(HomeFragment.NewInstance(HomeFragment.HomeTab.Connectivity), false);
@@ -152,9 +157,9 @@ namespace Talratix.Droid.Fragments.DeviceDiscovery
             openConnectivityButton.Click += OpenConnectivityButtonOnClick;
 
             // Each section is shown only when it has content.
-            availableBridgesLayout.SetVisibilityByCondition(_viewModel.AvailableBridges.Count > 0);
-            unavailableBridgesLayout.SetVisibilityByCondition(_viewModel.UnavailableBridges.Count > 0);
-            protocolInfoLayout.SetVisibilityByCondition(_viewModel.ShowProtocolInfo);
+            availableBridgesLayout.SetVisibilityToBool(_viewModel.AvailableBridges.Count > 0);
+            unavailableBridgesLayout.SetVisibilityToBool(_viewModel.UnavailableBridges.Count > 0);
+            protocolInfoLayout.SetVisibilityToBool(_viewModel.ShowProtocolInfo);
         }
     }
 }

@@ -7,7 +7,7 @@ namespace Talratix.Droid.Fragments.DeviceDiscovery
     using Android.Support.V7.App;
     using Android.Text;
     using Android.Views;
-    using Cloud.DataBroker;
+    using static Cloud.DataBroker;
     using Common.Abstract;
     using Utils;
 

@@ -6,7 +6,6 @@ using Android.OS;
 using Android.Views;
 using Android.Widget;
 
-using ApplicationMultiplatformLibrary.Utils;
 using Talratix.ViewModel;
 using Talratix.Droid.Common;
 using Talratix.Droid.Fragments.Common;
@@ -71,7 +70,7 @@ namespace Talratix.Droid.Fragments.Settings
             ActionBarTitle = I18N.String(I18N.SettingsAccountInfoPageTitle);
             // Runs on every resume, so returning from a change-email or change-phone page reloads
             // the values shown here.
-            Extensions.FireAndForget(BeginLoadingAsync());
+            Talratix.Extensions.FireAndForget(BeginLoadingAsync());
         }
 
         private async Task BeginLoadingAsync()

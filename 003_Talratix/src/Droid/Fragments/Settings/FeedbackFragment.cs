@@ -83,7 +83,7 @@ namespace Talratix.Droid.Fragments.Settings
             // images already entered.
             if (!IsViewModelInitialized(_viewModel))
             {
-                Extensions.FireAndForget(BeginLoadingAsync());
+                Talratix.Extensions.FireAndForget(BeginLoadingAsync());
             }
         }
 
@@ -97,7 +97,7 @@ namespace Talratix.Droid.Fragments.Settings
         {
             if (item.ItemId == Resource.Id.actionSave)
             {
-                Extensions.FireAndForget(SendFeedbackAsync());
+                Talratix.Extensions.FireAndForget(SendFeedbackAsync());
                 return true;
             }
 
@@ -135,7 +135,7 @@ namespace Talratix.Droid.Fragments.Settings
 
                 var progressDialog = new FullscreenProgressDialog(Context, CancellationToken, null, I18N.String(I18N.UtilImageUploadingMessage));
                 // The progress dialog stays up until every image in the batch has been processed.
-                Extensions.FireAndForget(progressDialog.Show(ProcessAndAddImagesAsync(uriList)));
+                Talratix.Extensions.FireAndForget(progressDialog.Show(ProcessAndAddImagesAsync(uriList)));
             }
             else
             {

@@ -167,7 +167,7 @@ namespace Talratix.Droid.Fragments.Settings
                     using (proposedUploadStream)
                     {
                         var dialog = new FullscreenProgressDialog<bool>(Context, CancellationToken, 
-                            progressMessage: I18N.String(I18N.SettingsProfilePhotoUploadInProgress));
+                            message: I18N.String(I18N.SettingsProfilePhotoUploadInProgress));
                         bool isSuccess = await dialog.Show(_viewModel.SaveEditIconAsync(proposedUploadStream, dialog.CancellationToken));
 
                         if (!isSuccess)

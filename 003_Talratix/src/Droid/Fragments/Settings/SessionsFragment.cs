@@ -61,7 +61,7 @@ namespace Talratix.Droid.Fragments.Settings
             // Loads only once; later resumes show the sessions already loaded.
             if (!IsViewModelInitialized(_viewModel))
             {
-                Extensions.FireAndForget(BeginLoadingAsync());
+                Talratix.Extensions.FireAndForget(BeginLoadingAsync());
             }
         }
 

@@ -74,7 +74,7 @@ namespace Talratix.Droid.Fragments.Settings
                 view.FindViewById<Button>(Resource.Id.btn_settings_logout).Click += (sender, args) => {
                     new Android.Support.V7.App.AlertDialog.Builder(Context)
                         .SetPositiveButton(I18N.String(I18N.LspLogoutDialogPrimary), async (obj, e) => {
-                            var logoutDialog = new FullscreenProgressDialog(Context, CancellationToken, progressMessage: I18N.String(I18N.LoginLogoutProgressNote));
+                            var logoutDialog = new FullscreenProgressDialog(Context, CancellationToken, message: I18N.String(I18N.LoginLogoutProgressNote));
                             // Logout cannot be cancelled, so the app never stays half logged out
                             // on this screen.
                             logoutDialog.SetCancelable(false);

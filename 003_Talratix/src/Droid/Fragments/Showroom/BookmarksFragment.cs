@@ -4,7 +4,6 @@ using System.Threading.Tasks;
 using Android.OS;
 using Android.Support.V7.App;
 using Android.Views;
-using Ixvatix.I18n;
 using Talratix.Droid.Fragments.Common.Abstract;
 using Talratix.ViewModel;
 

@@ -2,7 +2,6 @@ using System;
 using Android.OS;
 using Android.Views;
 using Android.Widget;
-using Ixvatix.I18n;
 using Talratix.Droid.Fragments.Common.Abstract;
 using Talratix.Droid.Fragments.Dialog;
 using GalaSoft.MvvmLight.Helpers;

@@ -12,7 +12,6 @@ using Talratix.Droid.Fragments.Showroom.Operations;
 using Talratix.Droid.Utils;
 using Talratix.Droid.Views;
 using Talratix.ViewModel;
-using Glide.Droid;
 
 using Android.Net;
 using Talratix.Droid.Common;

@@ -41,7 +41,7 @@ namespace Talratix.Droid.Fragments.Showroom
 
             _name = Arguments.GetString(NameKey);
             // The thank-you type is fixed as MakerWantedSubmitted. Only the name varies.
-            _viewModel = new MakerWantedThankYouViewModel(MakerWantedThankYouViewModel.ThankYouType.MakerWantedSubmitted, _name);
+            _viewModel = new MakerWantedThankYouViewModel(MakerWantedThankYouViewModel.ThankYouType.MakerWantedSubmitted, _name, null);
         }
 
         public override Android.Views.View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)

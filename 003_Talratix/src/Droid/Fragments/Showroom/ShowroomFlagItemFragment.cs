@@ -1,7 +1,6 @@
 using System;
 using Android.Content;
 using Android.OS;
-using Ixvatix.I18n;
 using Talratix.Droid.Fragments.Common.Abstract;
 using Talratix.ViewModel;
 

@@ -19,7 +19,6 @@ using Talratix.Droid.Fragments.Common.Operations.Abstract;
 using Talratix.Droid.Fragments.Showroom.Operations;
 using Talratix.Droid.Interfaces;
 using Talratix.ViewModel;
-using static Talratix.Common.Common;
 using Extensions = Talratix.Extensions;
 using I18N = Talratix.I18N;
 using Talratix.Model;

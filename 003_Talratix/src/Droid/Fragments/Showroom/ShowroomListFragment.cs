@@ -66,7 +66,7 @@ namespace Talratix.Droid.Fragments.Showroom
             _listDescription = Arguments.GetString(ListDescriptionKey);
             // The view model is built once per fragment instance from the list name, category and
             // version. Loading happens later, in OnResume.
-            _viewModel = ShowroomListViewModel.GetFullDataSource(listName, listCategoryName, listVersion);
+            _viewModel = ShowroomListViewModel.GetFullDataSource(listName, listCategoryName, listVersion, null);
             _viewModel.AlwaysInvalidateCache = Arguments.GetBoolean(InvalidateCacheKey);
         }
 

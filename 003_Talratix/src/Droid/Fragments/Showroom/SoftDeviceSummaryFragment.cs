@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Threading.Tasks;
 using Android.OS;
 using Android.Runtime;
@@ -92,6 +93,29 @@ namespace Talratix.Droid.Fragments.Showroom
                 // View can be null if the fragment's view was torn down while loading was awaited.
                 CreateView(View);
             }
+        }
+
+        /// <summary>
+        /// Lists the variables and the commands of every service of the soft panel.
+        /// </summary>
+        void CreateView(View view)
+        {
+            var pvarList = view.FindViewById<Android.Support.V7.Widget.RecyclerView>(Resource.Id.service_pvar_list_view);
+            pvarList.SetLayoutManager(new Android.Support.V7.Widget.LinearLayoutManager(Context));
+            pvarList.SetAdapter(new ObservableRecyclerAdapter<PvarDefViewModel, CachingViewHolder>(
+                    _viewModel.SoftPanelServices.SelectMany(service => service.Pvars).ToList(), PvarBindViewHolder)
+                .SetViewHolderFactory(CreateItemHolder));
+
+            var commandList = view.FindViewById<Android.Support.V7.Widget.RecyclerView>(Resource.Id.service_command_list_view);
+            commandList.SetLayoutManager(new Android.Support.V7.Widget.LinearLayoutManager(Context));
+            commandList.SetAdapter(new ObservableRecyclerAdapter<CommandDefViewModel, CachingViewHolder>(
+                    _viewModel.SoftPanelServices.SelectMany(service => service.Commands).ToList(), CommandBindViewHolder)
+                .SetViewHolderFactory(CreateItemHolder));
+        }
+
+        CachingViewHolder CreateItemHolder(ViewGroup parent, int viewType)
+        {
+            return new CachingViewHolder(LayoutInflater.FromContext(Context).Inflate(Resource.Layout.store_soft_panel_item_layout, parent, false));
         }
 
         void PvarBindViewHolder(CachingViewHolder holder, PvarDefViewModel pvar, int position)

@@ -20,7 +20,6 @@ using Talratix.Model;
 using Talratix.ViewModel;
 using GalaSoft.MvvmLight.Helpers;
 using RestSharp;
-using static Talratix.Common.Common;
 using Extensions = Talratix.Extensions;
 
 namespace Talratix.Droid.Fragments.Showroom

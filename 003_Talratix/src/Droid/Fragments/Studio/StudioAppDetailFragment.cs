@@ -17,7 +17,7 @@ using Talratix.Model;
 using static Talratix.Util;
 using Talratix.ViewModel;
 using GalaSoft.MvvmLight.Helpers;
-using static Talratix.Droid.Utils.BindingHelpers;
+using static Talratix.Droid.BindingHelpers;
 using Uri = Android.Net.Uri;
 using View = Android.Views.View;
 
@@ -160,13 +160,13 @@ namespace Talratix.Droid.Fragments.Studio
 
 			//cover image
 			_coverImageView = v.FindViewById<ImageView>(Resource.Id.coverImageView);
-			ApplyIconUrl(_coverImageView, Context, _publicInfoViewModel.CoverImageUrl);
+			_coverImageView.ApplyIconUrl(Context, _publicInfoViewModel.CoverImageUrl);
 			var changeCoverImageButton = v.FindViewById<Button>(Resource.Id.changeCoverImageButton);
 			changeCoverImageButton.Click += ChangeCoverImageButtonOnClick;
 
 			//video
 			_videoThumbnailImageView = v.FindViewById<ImageView>(Resource.Id.videoThumbnailImageView);
-			ApplyIconUrl(_videoThumbnailImageView, Context, _publicInfoViewModel.VideoThumbUrl);
+			_videoThumbnailImageView.ApplyIconUrl(Context, _publicInfoViewModel.VideoThumbUrl);
 			var changeVideoButton = v.FindViewById<Button>(Resource.Id.changeVideoButton);
 			changeVideoButton.Click += ChangeVideoButtonOnClick;
 			// Bindings are kept in the base class list so they stay alive as long as the fragment.
@@ -301,9 +301,8 @@ namespace Talratix.Droid.Fragments.Studio
 				{
 					case CoverImageRequestCode:
 						var dialog = new FullscreenProgressDialog(Context, CancellationToken, message: I18N.String(I18N.UtilImageUploadingMessage));
-						// The progress dialog is shown only if the upload takes longer than 500
-						// ms.
-						dialog.Show(AddImageAsync(data.Data), delay: 500).FireAndForget();
+						// The progress dialog stays up for at least 500 ms.
+						dialog.Show(AddImageAsync(data.Data), minDisplayDurationMs: 500).FireAndForget();
 						break;
 					case VideoRequestCode:
 						AddVideoAsync(data.Data).FireAndForget();
@@ -333,7 +332,7 @@ namespace Talratix.Droid.Fragments.Studio
 					}
 					// The cover only refreshes after a successful save, so a failed save keeps the
 					// old image.
-					ApplyIconUrl(_coverImageView, Context, _publicInfoViewModel.CoverImageUrl);
+					_coverImageView.ApplyIconUrl(Context, _publicInfoViewModel.CoverImageUrl);
 				}
 				else
 				{
@@ -349,7 +348,7 @@ namespace Talratix.Droid.Fragments.Studio
 			VideoUploadErrorReason reason = await _publicInfoViewModel.CreateUploadAsync(uri.ToString(), AppContext.LogoutToken);
 			if (reason == VideoUploadErrorReason.None)
 			{
-				ApplyLocalVideoThumbnail(_videoThumbnailImageView, Context, uri);
+				_videoThumbnailImageView.ApplyLocalVideoThumbnail(Context, uri);
 			}
 			else
 			{

@@ -16,7 +16,7 @@ namespace Talratix.Droid.Fragments.AppDetail.Operations
         private readonly AppDetailViewModel _viewModel;
 
         public override int Id => Resource.Id.menu_appdetail_settings;
-        public override int TitleResource => R.AdiSettings;
+        public override int TitleResource => Resource.String.AdiSettings;
         public override int IconResource => Resource.Drawable.ic_settings;
         protected override int UpdateDrawableResourceId => Resource.Id.badge;
         public override ShowAsAction ShowAsAction => ShowAsAction.Always;

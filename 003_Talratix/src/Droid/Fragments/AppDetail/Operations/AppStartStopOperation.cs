@@ -25,7 +25,7 @@ namespace Talratix.Droid.Fragments.AppDetail.Operations
         private CancellationToken cancellationToken;
 
         public override int Id => Resource.Id.menu_appdetail_startstop;
-        public override int TitleResource => R.AdiStartStop;
+        public override int TitleResource => Resource.String.AdiStartStop;
         public override int IconResource => Resource.Drawable.ic_action_power;
         public override ShowAsAction ShowAsAction => ShowAsAction.Always;
         public override int Order => 1;

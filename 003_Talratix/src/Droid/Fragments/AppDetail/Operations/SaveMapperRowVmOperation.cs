@@ -20,7 +20,7 @@ namespace Talratix.Droid.Fragments.AppDetail.Operations
         private readonly HomeMapperEditorVM _viewModel;
 
         public override int Id => Resource.Id.save;
-        public override int TitleResource => R.PopUpCheckboxOptionSave;
+        public override int TitleResource => Resource.String.PopUpCheckboxOptionSave;
         public override ShowAsAction ShowAsAction => ShowAsAction.Always;
         public override int Order => 2;
         public IFragmentController FragmentController { get; }

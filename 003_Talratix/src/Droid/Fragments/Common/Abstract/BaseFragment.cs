@@ -336,7 +336,7 @@ namespace Talratix.Droid.Fragments.Common.Abstract
             return BuildSnackbar(HostCoordinatorLayout, message, duration, actionText, listener);
         }
 
-        public static Snackbar BuildSnackbar(CoordinatorLayout host, string message, int duration, string actionText = null, View.IOnClickListener listener = null, int maxLines = SnackBarMaxLines)
+        public static Snackbar BuildSnackbar(CoordinatorLayout host, string message, int duration = Snackbar.LengthLong, string actionText = null, View.IOnClickListener listener = null, int maxLines = SnackBarMaxLines)
         {
             // Null or empty messages become the generic error text so the snackbar is never blank.
             var messageSafe = string.IsNullOrEmpty(message) ? I18N.String(I18N.UtilGenericErrorSummary) : message;

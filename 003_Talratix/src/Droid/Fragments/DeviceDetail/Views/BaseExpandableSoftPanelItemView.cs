@@ -9,7 +9,6 @@ using Talratix.Droid.Fragments.Common.Abstract;
 using Talratix.Droid.Utils;
 using Talratix.ViewModel;
 using GalaSoft.MvvmLight.Helpers;
-using GalaSoft.MvvmLight.Platform;
 
 namespace Talratix.Droid.Fragments.DeviceDetail.Views
 {
@@ -131,7 +130,7 @@ namespace Talratix.Droid.Fragments.DeviceDetail.Views
 
             // Greys out the card and hides the expanded content while the panel is disabled. The
             // expanded content holds the command or parameter controls, so this also blocks input.
-            Bindings.Add(this.Bind(() => softPanelViewModel.SoftPanelEnabled)
+            Bindings.Add(this.SetBinding(() => softPanelViewModel.SoftPanelEnabled)
                       .WhenSourceChanges(() =>
                        {
                            if (softPanelViewModel.SoftPanelEnabled)

@@ -10,7 +10,6 @@ using Talratix.Droid.Fragments.Common.Abstract;
 using Talratix.Model;
 using Talratix.ViewModel;
 using GalaSoft.MvvmLight.Helpers;
-using GalaSoft.MvvmLight.Platform;
 using Newtonsoft.Json.Linq;
 
 namespace Talratix.Droid.Fragments.DeviceDetail.Views
@@ -39,9 +38,9 @@ namespace Talratix.Droid.Fragments.DeviceDetail.Views
             CollapsedTitle.SetTextOrHide(pvar.VariableDef.Name);
             // Re-formats the supporting text every time the timestamp changes, so the collapsed
             // card shows the latest update time.
-            Bindings.Add(this.Bind(() => pvar.Timestamp).WhenSourceChanges(() =>
+            Bindings.Add(this.SetBinding(() => pvar.Timestamp).WhenSourceChanges(() =>
             {
-                CollapsedSupportingInfo.Text = pvar.Timestamp.ConvertLongToTime();
+                CollapsedSupportingInfo.Text = BindingHelpers.ConvertLongToTime(pvar.Timestamp);
             }));
 
             ExpandedTitle.SetTextOrHide(pvar.VariableDef.Name);
@@ -52,7 +51,7 @@ namespace Talratix.Droid.Fragments.DeviceDetail.Views
             if (pvar.VariableDef.Type == VarType.Object)
             {
                 var def = (ObjectVarDef) pvar.VariableDef;
-                var valueBinding = this.Bind(() => pvar.Value)
+                var valueBinding = this.SetBinding(() => pvar.Value, CollapsedValue, () => CollapsedValue.Text)
                                   .ConvertSourceToTarget(source =>
                                    {
                                        // Shows nothing until the value is a JObject, so a null or
@@ -84,13 +83,12 @@ namespace Talratix.Droid.Fragments.DeviceDetail.Views
                                            }
                                        }
                                        return valueStrBuilder.ToString();
-                                   })
-                                   .To(CollapsedValue, x => x.Text);
+                                   });
                 Bindings.Add(valueBinding);
             }
             else
             {
-                var valueBinding = this.Bind(() => pvar.Value)
+                var valueBinding = this.SetBinding(() => pvar.Value, CollapsedValue, () => CollapsedValue.Text)
                                   .ConvertSourceToTarget(source =>
                                    {
                                        // The unit is added only to a non-empty value, so a null or
@@ -107,8 +105,7 @@ namespace Talratix.Droid.Fragments.DeviceDetail.Views
                                            return valueStrBuilder.ToString();
                                        }
                                        return sourceStr;
-                                   })
-                                   .To(CollapsedValue, x => x.Text);
+                                   });
                 Bindings.Add(valueBinding);
             }
         }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Android.Content;
@@ -7,6 +8,7 @@ using Android.Support.Design.Widget;
 using Android.Support.V7.Widget;
 using Android.Views;
 using Android.Widget;
+using Talratix.Droid.Adapters;
 using Talratix.Droid.Common;
 using Talratix.Droid.Fragments.Common.Abstract;
 using Talratix.Model;
@@ -91,6 +93,30 @@ namespace Talratix.Droid.Fragments.DeviceDetail.Views
             _commandResultValue = FindViewById<TextView>(Resource.Id.commandResultValue);
             _commandRecyclerView.SetLayoutManager(new LinearLayoutManager(Context) { InitialPrefetchItemCount = 4 });
 
+        }
+
+        /// <summary>
+        /// Call again for each reuse of the card: the command's parameters get a fresh holder, and
+        /// the trigger runs the command with them.
+        /// </summary>
+        public void SetCommand(CommandViewModel command, BaseSoftPanelViewModel softPanelViewModel, BaseFragment hostFragment, int position)
+        {
+            SetData(command, softPanelViewModel, hostFragment, position);
+
+            var def = command.CommandDef;
+            CollapsedTitle.SetTextOrHide(def.Name);
+            ExpandedTitle.SetTextOrHide(def.Name);
+            ExpandedDescription.SetTextOrHide(def.Desc);
+            _commandResultLayout.Hide();
+
+            var commandHolder = new CommandHolder(def, def.Name, def.ServiceName, command.KeyPrefix);
+            var parameters = commandHolder.SortedParams.Select(p => new KeyValuePair<string, VariableHolder>(p.VariableDef.Name, p)).ToList();
+            _commandRecyclerView.SetAdapter(new ViewTypeRecyclerAdapter<KeyValuePair<string, VariableHolder>>(parameters, BindParamViewHolder,
+                BaseSoftPanelParamView.CreateParamViewHolder,
+                (index, pair) => BaseSoftPanelParamView.GetParamItemViewType(index, new KeyValuePair<string, VariableDef>(pair.Key, pair.Value.VariableDef))));
+
+            Bindings.Add(this.SetBinding(() => commandHolder.CanExecute, () => _triggerButton.Enabled));
+            _triggerButton.SetOnClickListener(new TriggerButtonOnCLickListener(softPanelViewModel, commandHolder, hostFragment, ShowResult, _cancellationToken));
         }
 
         private void ShowResult(string resultValue)

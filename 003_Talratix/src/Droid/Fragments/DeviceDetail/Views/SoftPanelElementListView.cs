@@ -7,6 +7,8 @@ using Talratix.Droid.Fragments.Common.Abstract;
 using Talratix.ViewModel;
 using GalaSoft.MvvmLight.Helpers;
 using System;
+using System.Collections.Generic;
+using Talratix.Droid.Adapters;
 using System.Threading;
 
 namespace Talratix.Droid.Fragments.DeviceDetail.Views
@@ -132,6 +134,18 @@ namespace Talratix.Droid.Fragments.DeviceDetail.Views
                 // Save Binding into holder to dispose later
                 holder.SaveBinding(AdvancedOptionsBindingKey, binding);
             }
+        }
+
+        /// <summary>
+        /// Lists the elements of one service; each row's view type follows its element's type.
+        /// </summary>
+        public void SetAdapter(IList<BaseSoftPanelElementViewModel> elements, BaseSoftPanelViewModel viewModel, BaseFragment hostFragment, CancellationToken cancellationToken)
+        {
+            ViewModel = viewModel;
+            HostFragment = hostFragment;
+            _cancellationToken = cancellationToken;
+            _adapter = new ViewTypeRecyclerAdapter<BaseSoftPanelElementViewModel>(elements, BindElementViewHolder, CreateViewHolder, GetItemType);
+            SetAdapter(_adapter);
         }
 
         private void ItemViewOnExpandedStateChanged(object sender, int position)
