@@ -29,7 +29,7 @@ namespace Talratix.Tests.Cloud
                 var result = await vm.TryLoginAsync(false, CancellationToken.None);
 
                 Assert.True(result.LoginSuccess);
-                Assert.Equal("tok-7", host.Manager.LocalStorage.GetString("ACCESS_TOKEN"));
+                Assert.Equal(("tok-7", "ann@example.org"), (host.Manager.LocalStorage.GetString("ACCESS_TOKEN"), host.Manager.LocalStorage.GetString("USER_EMAIL")));
                 Assert.True(AppContext.UserLoggedIn);
                 Assert.Equal(1, host.LoginSuccessCount);
                 var login = cloud.Calls.Single(c => c.Path == "/v3/Auth/Login");
