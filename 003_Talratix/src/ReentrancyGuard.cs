@@ -1,3 +1,6 @@
+using System;
+using System.Threading.Tasks;
+
 namespace Talratix
 {
     /// <summary>
@@ -6,5 +9,13 @@ namespace Talratix
     public class ReentrancyGuard
     {
         public bool Busy { get; set; }
+
+        /// <summary>
+        /// Runs call unless the guard is busy (see Util.WithoutReentrancyAsync).
+        /// </summary>
+        internal Task WithoutReentrancyAsync(Func<Task> call)
+        {
+            return Util.WithoutReentrancyAsync(this, call);
+        }
     }
 }
