@@ -48,7 +48,7 @@ class DroidDeviceHandler : AsyncDeviceBase
             return;
         }
 
-        TaskExtensions2.ObserveExceptions(base.PostMessageAsync(new JsonEntry(DeviceId, json)), true);
+        TaskExtensions2.ObserveExceptions(base.DeliverMessage(new JsonEntry(DeviceId, json)), true);
     }
 
     private class ForwardingReceiver : BroadcastReceiver
@@ -246,7 +246,7 @@ class DroidDeviceHandler : AsyncDeviceBase
 
     protected override async Task ExecuteAsync()
     {
-        await RunLoopAsync(null);
+        await RefreshAsync(null);
     }
 
     protected override Task StopAsync()

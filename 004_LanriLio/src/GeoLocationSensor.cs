@@ -113,7 +113,7 @@ internal class GeoLocationSensor : PanelDevice
     {
         // The update is sent without awaiting, so the refresh completes at once and send failures
         // are only observed, never returned to the caller.
-        TaskExtensions2.ObserveExceptions(SendMessage(new PanelPVarUpdateEvent(DeviceId)
+        TaskExtensions2.ObserveExceptions(DeliverMessage(new PanelPVarUpdateEvent(DeviceId)
         {
             PanelId = "op",
             PVarName = "heartBeatPeriod",
@@ -180,11 +180,11 @@ internal class GeoLocationSensor : PanelDevice
 
             if (permOk)
             {
-                await SetStartedAsync(null);
+                await ActivateAsync(null);
             }
             else
             {
-                await SetStoppedAsync(false, null);
+                await SetReachableAsync(false, null);
             }
         }
     }
@@ -223,7 +223,7 @@ internal class GeoLocationSensor : PanelDevice
             ["accuracy"] = location.GeoAccuracy
         };
 
-        TaskExtensions2.ObserveExceptions(SendMessage(new PanelPVarUpdateEvent(DeviceId)
+        TaskExtensions2.ObserveExceptions(DeliverMessage(new PanelPVarUpdateEvent(DeviceId)
         {
             PanelId = "gps",
             PVarName = "coordinates",

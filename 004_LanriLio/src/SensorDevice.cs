@@ -91,9 +91,9 @@ internal sealed class SensorDevice : HueDevice
             JObject hueSensorState = JObject.FromObject(sensor.State, settings);
 
             JObject result = new JObject();
-            // Only keys listed under this entry in attributeTask are copied; if the path is
+            // Only keys listed under this entry in DeviceFrameHistory are copied; if the path is
             // missing or is not an object, the result is an empty object rather than an error.
-            var stateTask = this.attributeTask[ResourceStrings.Lookup(28956)]?[ResourceStrings.Lookup(23618)]?[ResourceStrings.Lookup(29867)]?[ResourceStrings.Lookup(6572)]?[ResourceStrings.Lookup(20120)];
+            var stateTask = this.DeviceFrameHistory[ResourceStrings.Lookup(28956)]?[ResourceStrings.Lookup(23618)]?[ResourceStrings.Lookup(29867)]?[ResourceStrings.Lookup(6572)]?[ResourceStrings.Lookup(20120)];
 
             if (stateTask != null && stateTask.Type == JTokenType.Object)
             {
@@ -126,7 +126,7 @@ internal sealed class SensorDevice : HueDevice
             JObject hueSensorConfig = JObject.FromObject(sensor.Config, settings);
 
             JObject result = new JObject();
-            var stateTask = this.attributeTask[ResourceStrings.Lookup(28956)]?[ResourceStrings.Lookup(23618)]?[ResourceStrings.Lookup(26990)]?[ResourceStrings.Lookup(6572)]?[ResourceStrings.Lookup(20120)];
+            var stateTask = this.DeviceFrameHistory[ResourceStrings.Lookup(28956)]?[ResourceStrings.Lookup(23618)]?[ResourceStrings.Lookup(26990)]?[ResourceStrings.Lookup(6572)]?[ResourceStrings.Lookup(20120)];
 
             if (stateTask != null && stateTask.Type == JTokenType.Object)
             {
