@@ -235,7 +235,7 @@ namespace Talratix.Droid.Views
     private async void BookmarksButtonOnClick(object sender, EventArgs eventArgs)
     {
       // Bookmarking needs a signed-in user; guests get the login prompt and nothing is toggled.
-      if (AppContext.UserLoggedIn)
+      if (Talratix.AppContext.UserLoggedIn)
       {
         // The type-specific message is handled before the general bookmark message. Item types not
         // listed skip straight to the bookmark message.

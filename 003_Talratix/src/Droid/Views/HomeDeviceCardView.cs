@@ -109,7 +109,7 @@ namespace Talratix.Droid.Views
 
             // Cover and icon are set once from the current view model and are not bound, so later
             // changes to CoverImage or IconUrl do not reach the view.
-            ApplyIconUrl(_coverImage, Context, _viewModel.CoverImage);
+            ApplyIconUrl(Context, _coverImage, _viewModel.CoverImage);
             _iconView.IconUrl = _viewModel.IconUrl;
 
             // The binding fires on Health only. InUseByMany and the available times are read at

@@ -237,7 +237,7 @@ namespace Talratix.Droid.Views
         /// </summary>
         async Task DeleteReview(PostViewModel review)
         {
-            await _deleteGuard.WithoutReentrancyAsync(async () =>
+            await Util.WithoutReentrancyAsync(_deleteGuard, async () =>
             {
                 var dialog = new FullscreenProgressDialog<bool>(Context, _cancellationToken);
                 // The progress dialog passes its own token to the delete, so the delete is

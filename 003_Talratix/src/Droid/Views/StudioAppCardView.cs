@@ -8,6 +8,7 @@ namespace Talratix.Droid.Views
     using Android.Widget;
     using Com.Bumptech.Glide.Load;
     using Com.Bumptech.Glide.Load.Resource.Bitmap;
+    using GalaSoft.MvvmLight.Helpers;
     using Common;
     using Fragments.Common;
     using Fragments.Common.Abstract;
@@ -111,6 +112,31 @@ namespace Talratix.Droid.Views
             _editButton.Click += this.EditButtonClicked;
             
             this.SetDeviceLinks();
+        }
+
+        /// <summary>
+        /// Fills the four device slots from the preview devices and lists the rest in the extra
+        /// list, which shows only while the card is expanded.
+        /// </summary>
+        private void SetDeviceLinks()
+        {
+            var preview = _viewModel.PreviewDevices;
+            this.SetDeviceLink(_link1Layout, _link1Image, _link1Text, preview.Count > 0 ? preview[0] : null);
+            this.SetDeviceLink(_link2Layout, _link2Image, _link2Text, preview.Count > 1 ? preview[1] : null);
+            this.SetDeviceLink(_link3Layout, _link3Image, _link3Text, preview.Count > 2 ? preview[2] : null);
+            this.SetDeviceLink(_link4Layout, _link4Image, _link4Text, preview.Count > 3 ? preview[3] : null);
+
+            // "+2" for the two devices beyond the four previews.
+            _extraItemsCountText.Text = $"+{_viewModel.RemainingDevices.Count}";
+            _extraItemsCountText.Visibility = BindingHelpers.ConvertBoolToViewState(!_isExpanded && _viewModel.HasRemainingDevices);
+
+            _extraItemsList.SetLayoutManager(new LinearLayoutManager(this.Context));
+            _extraItemsList.SetAdapter(new ObservableRecyclerAdapter<ShowroomDeviceLinkItemViewModel, CachingViewHolder>(_viewModel.RemainingDevices, this.BindRemainingItemsViewHolder)
+                .SetViewHolderFactory((parent, viewType) => new CachingViewHolder(LayoutInflater.FromContext(this.Context).Inflate(Resource.Layout.studio_card_extra_item_layout, parent, false))));
+            _extraItemsList.Visibility = BindingHelpers.ConvertBoolToViewState(_isExpanded && _viewModel.HasRemainingDevices);
+
+            _expandButtonView.Click -= this.ExpandClicked;
+            _expandButtonView.Click += this.ExpandClicked;
         }
 
         /// <summary>
