@@ -78,7 +78,7 @@ namespace Android.App
         public void StartActivityForResult(Intent intent, int requestCode) => Host.StartActivity(this, intent, requestCode, null);
         public void StartActivityForResult(Type type, int requestCode) => StartActivityForResult(new Intent(this, type), requestCode);
         public void OverridePendingTransition(int enter, int exit) { }
-        public void RequestPermissions(string[] permissions, int requestCode) => new Handler(Looper.MainLooper).Post(() => OnRequestPermissionsResult(requestCode, permissions, permissions.Select(p => (Permission)CheckSelfPermission(p)).ToArray()));
+        public void RequestPermissions(string[] permissions, int requestCode) => new Handler(Looper.MainLooper).Post(() => OnRequestPermissionsResult(requestCode, permissions, permissions.Select(p => CheckSelfPermission(p)).ToArray()));
         public bool ShouldShowRequestPermissionRationale(string permission) => false;
         public virtual void InvalidateOptionsMenu() { if (IsResumed) CreateOptionsMenu(); }
         public virtual void OnBackPressed() { if (!FragmentManagerInternal.PopBackStackImmediate()) Finish(); }

@@ -156,7 +156,7 @@ namespace Android.Content
         public Android.Content.Res.TypedArray ObtainStyledAttributes(int[] attrs) => new Android.Content.Res.TypedArray(null, attrs);
         public Android.Content.Res.TypedArray ObtainStyledAttributes(int resid, int[] attrs) => new Android.Content.Res.TypedArray(null, attrs);
         public virtual Android.Content.Res.AssetManager Assets { get; } = new Android.Content.Res.AssetManager();
-        public virtual int CheckSelfPermission(string permission) => (int)Android.Content.PM.Permission.Granted;
+        public virtual Android.Content.PM.Permission CheckSelfPermission(string permission) => Android.Content.PM.Permission.Granted;
         public virtual ISharedPreferences GetSharedPreferences(string name, FileCreationMode mode)
         {
             lock (SharedPreferences.Stores)

@@ -471,7 +471,7 @@ namespace Android.Widget
         public ArrayAdapter(Context context, int resource, T[] objects) : base(context, resource, objects.ToList()) { }
         public ArrayAdapter(Context context, int resource, int textViewResourceId, IList<T> objects) : base(context, resource, objects.ToList()) { }
         public void Add(T item) { Items.Add(item); NotifyDataSetChanged(); }
-        public void AddAll(ICollection<T> items) { Items.AddRange(items.Cast<object>()); NotifyDataSetChanged(); }
+        public void AddAll(System.Collections.ICollection items) { Items.AddRange(items.Cast<object>()); NotifyDataSetChanged(); }
         public new T GetItem(int position) => (T)Items[position];
         public int GetPosition(T item) => Items.IndexOf(item);
     }

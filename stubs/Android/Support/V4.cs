@@ -9,7 +9,7 @@ namespace Android.Support.V4.Content
     public static class ContextCompat
     {
         public static void StartForegroundService(Context context, Intent intent) => context.StartForegroundService(intent);
-        public static int CheckSelfPermission(Context context, string permission) => context.CheckSelfPermission(permission);
+        public static Android.Content.PM.Permission CheckSelfPermission(Context context, string permission) => context.CheckSelfPermission(permission);
         public static Android.Graphics.Color GetColor(Context context, int id) => context.Resources.GetColor(id);
         public static Android.Graphics.Drawables.Drawable GetDrawable(Context context, int id) => context.Resources.GetDrawable(id);
         public static Android.Content.Res.ColorStateList GetColorStateList(Context context, int id) => context.GetColorStateList(id);

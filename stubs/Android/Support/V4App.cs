@@ -57,7 +57,7 @@ namespace Android.Support.V4.App
         public LayoutInflater LayoutInflater => LayoutInflater.From(Context);
         public void StartActivity(Intent intent) => Activity.StartActivity(intent);
         public void StartActivityForResult(Intent intent, int requestCode) => Host.StartActivity(new ResultForwarder(this), intent, requestCode, null);
-        public void RequestPermissions(string[] permissions, int requestCode) => new Handler(Looper.MainLooper).Post(() => OnRequestPermissionsResult(requestCode, permissions, permissions.Select(p => (Android.Content.PM.Permission)Activity.CheckSelfPermission(p)).ToArray()));
+        public void RequestPermissions(string[] permissions, int requestCode) => new Handler(Looper.MainLooper).Post(() => OnRequestPermissionsResult(requestCode, permissions, permissions.Select(p => Activity.CheckSelfPermission(p)).ToArray()));
         public bool ShouldShowRequestPermissionRationale(string permission) => false;
         public Context RequireContext() => Context ?? throw new Java.Lang.IllegalStateException("Fragment not attached to a context.");
         public FragmentActivity RequireActivity() => Activity as FragmentActivity ?? throw new Java.Lang.IllegalStateException("Fragment not attached to an activity.");
