@@ -153,7 +153,7 @@ internal class ServiceHost
     /// <summary>The protocols this bridge serves.</summary>
     IEnumerable<ProtocolBase> CreateProtocols()
     {
-        yield break;
+        yield return new HandlerProtocol(ProtocolHost);
     }
 
     /// <summary>Joins the UI transport and the host's own UI connection to each other.</summary>
