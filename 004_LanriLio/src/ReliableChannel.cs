@@ -460,7 +460,7 @@ class ReliableChannel
 
 	async Task SendAcknowledge()
 	{
-		await SendAsync(new ep());
+		await SendAsync(new AckMessage());
 	}
 
 	void StartSendTimer()

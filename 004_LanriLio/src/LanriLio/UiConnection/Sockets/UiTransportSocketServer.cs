@@ -49,7 +49,7 @@ namespace LanriLio.UiConnection.Sockets
         /// <value>The local endpoint.</value>
         public EndPoint LocalEndPoint
         {
-            get { return socketListener?.LocalEndPoint; }
+            get { return socketListener?.Endpoint; }
         }
 
         /// <summary>
@@ -109,7 +109,7 @@ namespace LanriLio.UiConnection.Sockets
                 }
 
                 // Shut down all clients and wait for their threads to exit:
-                await Task.WhenAll(clients.Select(client => client.Stop().ContinueWith(task => task.Exception)));
+                await Task.WhenAll(clients.ToArray().Select(client => client.Stop().ContinueWith(task => task.Exception)));
 
                 // Each session's Stop also removes it through OnClosed. Clearing here removes any
                 // entries still left afterwards.
