@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Concurrent;
+using System.Reflection;
 using Android.OS;
 using LanriLio.Droid;
 using LanriLio.UiConnection;
@@ -50,6 +51,11 @@ namespace Talratix.Tests.LanriLio
             var data = (JObject)answer[global::LanriLio.Constants.Field_Data];
             Assert.Equal("r1", (string)data["responseId"]);
             Assert.Equal("4", (string)data[ResourceStrings.Lookup(6123)]["protocolVersion"]);
+
+            // The host it made has its protocols registered with the protocol bridge.
+            var host = (ServiceHost)typeof(LanriLioService).GetField("_lanriLio", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(service);
+            var info = (GetProtocolInfoResponse)host.Bridge.RequestWriteAsync(new GetProtocolInfoCommand(new global::LanriLio.Message(2, "edge", "bridge", "info"))).Result;
+            Assert.Contains(global::LanriLio.Bridge.ProtocolIds.App, info.protocolInfo.protocols.Keys);
 
             service.OnDestroy();
             clientThread.Quit();
