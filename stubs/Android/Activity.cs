@@ -60,7 +60,7 @@ namespace Android.App
         public Activity Parent => null;
         public ScreenOrientation RequestedOrientation { get; set; }
         public IMenu OptionsMenu { get; private set; }
-        internal Activity Caller; internal int RequestCode = -1;
+        internal Activity Caller; internal Android.Support.V4.App.Fragment CallerFragment; internal int RequestCode = -1;
         Result _resultCode = Result.Canceled; Intent _resultData;
 
         public void SetContentView(int layoutResId) { _content.RemoveAllViews(); LayoutInflater.From(this).Inflate(layoutResId, _content, true); }
@@ -137,7 +137,9 @@ namespace Android.App
         internal void MarkFinishing() => IsFinishing = true;
         internal void DeliverResultTo()
         {
-            if (Caller != null && RequestCode >= 0) Caller.OnActivityResult(RequestCode, _resultCode, _resultData);
+            if (RequestCode < 0) return;
+            if (CallerFragment != null) CallerFragment.DeliverResult(RequestCode, _resultCode, _resultData);
+            else Caller?.OnActivityResult(RequestCode, _resultCode, _resultData);
         }
     }
 
@@ -174,7 +176,8 @@ namespace Android.App
                 prev?.PerformPause();
                 var act = (Activity)Activator.CreateInstance(type, true);
                 act.Intent = intent;
-                act.Caller = from as Activity; act.RequestCode = requestCode;
+                var forwarder = from as Android.Support.V4.App.Fragment.ResultForwarder;
+                act.Caller = from as Activity ?? forwarder?.Fragment.Activity; act.CallerFragment = forwarder?.Fragment; act.RequestCode = requestCode;
                 lock (Stack) Stack.Add(act);
                 act.PerformCreate(null);
                 if (act.IsFinishing) { Remove(act); act.PerformDestroy(); prev?.PerformResume(); return; }

@@ -121,10 +121,12 @@ namespace Android.Support.V4.App
         }
 
         /// <summary>Hands activity results back to the fragment that asked.</summary>
-        sealed class ResultForwarder : ContextWrapper
+        internal sealed class ResultForwarder : ContextWrapper
         {
-            public ResultForwarder(Fragment f) : base(f.Activity) { }
+            public ResultForwarder(Fragment f) : base(f.Activity) { Fragment = f; }
+            public Fragment Fragment { get; }
         }
+        internal void DeliverResult(int requestCode, Result resultCode, Intent data) { OnActivityResult(requestCode, resultCode, data); OnActivityResult(requestCode, (int)resultCode, data); }
 
         public class SavedState : Java.Lang.Object { }
     }
