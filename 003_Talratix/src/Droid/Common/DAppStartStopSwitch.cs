@@ -21,6 +21,10 @@ namespace Talratix.Droid.Common
         private ColorStateList _errorColor;
         private ColorStateList _stoppedColor;
 
+        public DAppStartStopSwitch(Context context) : this(context, null)
+        {
+        }
+
         public DAppStartStopSwitch(Context context, IAttributeSet attrs) : base(context, attrs)
         {
             Initialize();

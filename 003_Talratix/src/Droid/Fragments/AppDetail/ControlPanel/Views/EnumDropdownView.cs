@@ -7,7 +7,7 @@ using Android.Text;
 using Android.Views;
 using Android.Widget;
 using Talratix.Droid.Common;
-using Talratix.Model.InterfaceElement;
+using static Talratix.Model.InterfaceElement;
 using Talratix.ViewModel.AppInterface.ControlPanel;
 using GalaSoft.MvvmLight.Helpers;
 using Top.Defaults.Drawabletoolbox;

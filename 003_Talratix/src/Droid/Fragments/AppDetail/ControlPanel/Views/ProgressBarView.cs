@@ -10,7 +10,7 @@ using Android.Graphics;
 using Android.Runtime;
 using Android.Views;
 using Top.Defaults.Drawabletoolbox;
-using Talratix.Model.ProgressBarElementProperties;
+using static Talratix.Model.ProgressBarElementProperties;
 
 namespace Talratix.Droid.Fragments.AppDetail.ControlPanel.Views
 {

@@ -9,6 +9,7 @@ using Talratix.ViewModel.AppInterface.ControlPanel;
 using GalaSoft.MvvmLight.Helpers;
 using Top.Defaults.Drawabletoolbox;
 using static Android.Resource;
+using Color = Android.Graphics.Color;
 
 namespace Talratix.Droid.Fragments.AppDetail.ControlPanel.Views
 {
