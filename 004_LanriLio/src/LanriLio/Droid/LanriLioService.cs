@@ -254,7 +254,7 @@ namespace LanriLio.Droid
                         SendFirebaseToken();
                         break;
                     case INTENT_FIREBASE_DATA:
-                        var rawPayload = intent.GetStringExtra("payload");
+                        var rawPayload = intent.GetStringExtra("message");
                         // JObject.Parse throws on a missing or malformed payload inside the task,
                         // so the failure never reaches this method.
                         Task.Run(() => _lanriLio.UpdateFirebaseData(JObject.Parse(rawPayload)));
