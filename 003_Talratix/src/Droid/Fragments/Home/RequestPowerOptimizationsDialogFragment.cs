@@ -40,9 +40,9 @@ namespace Talratix.Droid.Fragments.Home
         public override App.Dialog OnCreateDialog(Bundle savedInstanceState)
         {
             return new AlertDialog.Builder(Context, Resource.Style.TalratixDialogTheme)
-                .SetTitle(I18N.AcmAppBackgroundDialogTitle)
-                .SetMessage(I18N.AcmAppBackgroundDialogText)
-                .SetPositiveButton(I18N.AcmAppBackgroundAllow, (sender, args) =>
+                .SetTitle(Resource.String.AcmAppBackgroundDialogTitle)
+                .SetMessage(Resource.String.AcmAppBackgroundDialogText)
+                .SetPositiveButton(Resource.String.AcmAppBackgroundAllow, (sender, args) =>
                  {
                      var intent = new Intent();
                      // Opens the system prompt for this package. On Android this action requires
@@ -51,7 +51,7 @@ namespace Talratix.Droid.Fragments.Home
                      intent.SetData(Android.Net.Uri.Parse("package:" + Context.PackageName));
                      StartActivity(intent);
                  })
-                .SetNegativeButton(I18N.AcmPasscodeSecurityDialogDeny, (sender, args) =>
+                .SetNegativeButton(Resource.String.AcmPasscodeSecurityDialogDeny, (sender, args) =>
                  {
                  })
                 .Create();
