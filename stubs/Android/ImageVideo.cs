@@ -228,7 +228,8 @@ namespace Top.Defaults.Drawabletoolbox
         public DrawableBuilder CornerRadius(int radius) { _d.CornerRadius = radius; return this; }
         public DrawableBuilder Ripple(bool ripple) { _d.Ripple = ripple; return this; }
         public DrawableBuilder RippleColor(int color) { _d.RippleColor = color; return this; }
-        public DrawableBuilder Size(int size) => this;
+        public DrawableBuilder Size(int size) => Size(size, size);
+        public DrawableBuilder Size(int width, int height) { _d.Width = width; _d.Height = height; return this; }
         public DrawableBuilder Width(int w) => this;
         public DrawableBuilder Height(int h) => this;
         public DrawableBuilder Gradient() => this;
@@ -243,6 +244,10 @@ namespace Top.Defaults.Drawabletoolbox
             public int CornerRadius { get; set; }
             public bool Ripple { get; set; }
             public int RippleColor { get; set; }
+            public int Width { get; set; } = -1;
+            public int Height { get; set; } = -1;
+            public override int IntrinsicWidth => Width;
+            public override int IntrinsicHeight => Height;
         }
     }
 }

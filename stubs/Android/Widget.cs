@@ -289,6 +289,8 @@ namespace Android.Widget
         public Android.Content.Res.ColorStateList ThumbTintList { get; set; }
         public PorterDuff.Mode TrackTintMode { get; set; }
         public bool ShowText { get; set; }
+        public Drawable ThumbDrawable { get; set; }
+        public Drawable TrackDrawable { get; set; }
     }
 
     /// <summary>Keeps one checked RadioButton among its children.</summary>
