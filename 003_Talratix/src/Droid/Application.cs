@@ -221,7 +221,7 @@ namespace Talratix.Droid
 
         public async Task RestartBridgeAndUserAppAsync()
         {
-            Android.App.Application.Context.StopService(new Intent(Android.App.Application.Context, typeof(LanriLioService)));
+            Android.App.Application.Context.StopService(new Intent(Android.App.Application.Context, typeof(LanriLio.Droid.LanriLioService)));
             await RestartUserAppOnlyAsync();
         }
 

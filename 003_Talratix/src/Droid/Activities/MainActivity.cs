@@ -67,12 +67,15 @@ namespace Talratix.Droid.Activities
         protected override void OnResume()
         {
             base.OnResume();
+            // New-user tips show their bar on this screen while it is in front.
+            NumService.Register(this, this);
             SessionProxyConnectionStateMessage.Subscribe(SessionProxyStateChanged);
         }
 
         protected override void OnPause()
         {
             SessionProxyConnectionStateMessage.Unsubscribe(SessionProxyStateChanged);
+            NumService.Deregister();
             base.OnPause();
         }
 

@@ -7,6 +7,7 @@ namespace Talratix.Droid.Views
     using Android.Views;
     using Android.Widget;
     using Com.Bumptech.Glide.Load;
+    using GalaSoft.MvvmLight.Helpers;
     using Com.Bumptech.Glide.Load.Resource.Bitmap;
     using GalaSoft.MvvmLight.Helpers;
     using Common;

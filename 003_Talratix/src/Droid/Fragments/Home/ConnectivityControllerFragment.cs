@@ -101,7 +101,7 @@ namespace Talratix.Droid.Fragments.Home
             var tabNames = new Dictionary<int, BridgeControllerViewPagerAdapter.TabName>();
             TabLayout.Tab tab = tabLayout.NewTab();       
             tab.SetText(_viewModel.TableTitle);
-            tabLayout.AddTab(tab, index: index);
+            tabLayout.AddTab(tab, position: index);
             tabNames.Add(index++, BridgeControllerViewPagerAdapter.TabName.Manage);
             
             TabLayout.Tab newTab = tabLayout.NewTab();
@@ -111,7 +111,7 @@ namespace Talratix.Droid.Fragments.Home
             {
                 newTab.SetText(I18N.String(I18N.McdHueLinkedDevicesHeader));
             }
-            tabLayout.AddTab(newTab, index: index);
+            tabLayout.AddTab(newTab, position: index);
             tabNames.Add(index++, BridgeControllerViewPagerAdapter.TabName.Instructions);
             
             ViewPager viewPager = view.FindViewById<ViewPager>(Resource.Id.ViewPager);
