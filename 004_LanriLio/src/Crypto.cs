@@ -66,7 +66,7 @@ internal class SecureChannel
     public SecureChannel(Config config)
     {
         rootCAs = CertificateUtil.SplitPemCertificates(config.CrtChain);
-        deviceKey = (AsymmetricCipherKeyPair)KeyAgreement.LoadKey(config.Key);
+        deviceKey = (AsymmetricCipherKeyPair)KeyAgreement.ParsePem(config.Key);
         deviceCrt = config.Crt;
         // check the device cert
         if (CertificateUtil.BuildCertPath(CertificateUtil.DecodePemBlock(deviceCrt, ResourceStrings.Lookup(15390)), rootCAs) == null)
@@ -79,7 +79,7 @@ internal class SecureChannel
     {
         using (RandomNumberGenerator rng = RandomNumberGenerator.Create())
         {
-            sequenceOut = CryptoUtil.randSequence(rng);
+            sequenceOut = CryptoUtil.NextUInt64(rng);
             byte[] nonceByte = new byte[16];
             rng.GetBytes(nonceByte);
             nonce = BitConverter.ToString(nonceByte).Replace(ResourceStrings.Lookup(10623), "");
@@ -132,23 +132,23 @@ internal class SecureChannel
             ECPublicKeyParameters pubKey = (ECPublicKeyParameters)serverCert.GetPublicKey();
 
             // generate ECDH Secret
-            byte[] ecdhSecret = KeyAgreement.ECDH((ECPrivateKeyParameters)deviceKey.Private, pubKey);
+            byte[] ecdhSecret = KeyAgreement.ComputeSharedSecret((ECPrivateKeyParameters)deviceKey.Private, pubKey);
 
             // Generate key (IV1|IV2|KEY)
             byte[] keyIV1IV2 = deriveSessionKey(ecdhSecret, routingKeyIn, nonce + hello.Nonce);
-            sessionKey = new byte[CryptoUtil.AES_KEYLEN];
-            IVRecv = new byte[CryptoUtil.AES_IVLEN / 2];
-            IVSend = new byte[CryptoUtil.AES_IVLEN / 2];
-            Array.Copy(keyIV1IV2, sessionKey, CryptoUtil.AES_KEYLEN);
-            Array.Copy(keyIV1IV2, CryptoUtil.AES_KEYLEN, IVRecv, 0, CryptoUtil.AES_IVLEN / 2);
-            Array.Copy(keyIV1IV2, CryptoUtil.AES_KEYLEN, IVSend, 0, CryptoUtil.AES_IVLEN / 2);
+            sessionKey = new byte[CryptoUtil.KeySize];
+            IVRecv = new byte[CryptoUtil.NonceSize / 2];
+            IVSend = new byte[CryptoUtil.NonceSize / 2];
+            Array.Copy(keyIV1IV2, sessionKey, CryptoUtil.KeySize);
+            Array.Copy(keyIV1IV2, CryptoUtil.KeySize, IVRecv, 0, CryptoUtil.NonceSize / 2);
+            Array.Copy(keyIV1IV2, CryptoUtil.KeySize, IVSend, 0, CryptoUtil.NonceSize / 2);
             IVSend[0] ^= 0x80;
 
             ReadyEvent.Set();
 
             byte[] AADData = addAADByteIndex(false, (ulong)hello.Data[ResourceStrings.Lookup(10965)]);
 
-            string diagData = CryptoUtil.DecryptCBC((string)hello.Data[ResourceStrings.Lookup(10969)], sessionKey, AADData, null);
+            string diagData = CryptoUtil.Decrypt((string)hello.Data[ResourceStrings.Lookup(10969)], sessionKey, AADData, null);
             JObject diag = JObject.Parse(diagData);
             mute = (bool)diag[ResourceStrings.Lookup(10621)];
             return diag;
@@ -181,7 +181,7 @@ internal class SecureChannel
             else
             {
                 byte[] AADData = addAADByteIndex(true, messageSeq);
-                messageOut.DataEnc = CryptoUtil.EncryptCBC(messageOut.PlainText, sessionKey, AADData, null);
+                messageOut.DataEnc = CryptoUtil.Encrypt(messageOut.PlainText, sessionKey, AADData, null);
             }
 
             return messageOut;
@@ -219,7 +219,7 @@ internal class SecureChannel
             else
             {
                 byte[] AADData = addAADByteIndex(false, (ulong)messageIn.Sequence);
-                string messageJson = CryptoUtil.DecryptCBC(messageIn.DataEnc, sessionKey, AADData, null);
+                string messageJson = CryptoUtil.Decrypt(messageIn.DataEnc, sessionKey, AADData, null);
                 message = JObject.Parse(messageJson);
             }
             Message messageOut = new Message(messageIn.Format, messageIn.Src, messageIn.Dst, (string)message[ResourceStrings.Lookup(6866)], message, (JArray)null);
@@ -257,7 +257,7 @@ internal class SecureChannel
     private byte[] addAADByteIndex(bool send, ulong sequence)
     {
         byte[] initializationVector = send? IVSend : IVRecv;
-        byte[] temp = new byte[CryptoUtil.AES_IVLEN];
+        byte[] temp = new byte[CryptoUtil.NonceSize];
         int pos = 0;
         byte[] res = temp;
         int posres = 0;
