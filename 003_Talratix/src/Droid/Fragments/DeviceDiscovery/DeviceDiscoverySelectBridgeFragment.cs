@@ -152,7 +152,7 @@ namespace Talratix.Droid.Fragments.DeviceDiscovery
             protocolInfoText.Text = _viewModel.ProtocolInfo;
 
             var openConnectivityButton = v.FindViewById<Button>(Resource.Id.open_connectivity_button);
-            openConnectivityButton.Text = String(DdiSelectBridgeOpenConnectivityButton);
+            openConnectivityButton.Text = String(Resource.String.DdiSelectBridgeOpenConnectivityButton);
             openConnectivityButton.Click -= OpenConnectivityButtonOnClick;
             openConnectivityButton.Click += OpenConnectivityButtonOnClick;
 

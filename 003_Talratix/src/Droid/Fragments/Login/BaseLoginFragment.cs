@@ -8,6 +8,7 @@ using Talratix.Droid.Activities;
 using Talratix.Droid.Common;
 using Talratix.Droid.Fragments.Common.Abstract;
 using Talratix.Droid.Interfaces;
+using Talratix.ViewModel;
 
 namespace Talratix.Droid.Fragments.Login
 {
