@@ -330,7 +330,28 @@ namespace Android.App
         /// <summary>The running instance of a service class, if any.</summary>
         public static T RunningService<T>() where T : Service { lock (Gate) return Running.TryGetValue(typeof(T), out var s) ? (T)s : null; }
 
-        internal static void RegisterReceiver(BroadcastReceiver r, IntentFilter f, Handler h) { lock (Receivers) Receivers.Add((r, f, h)); }
+        /// <summary>Sticky broadcasts by action; the host starts with a plugged-in, full battery.</summary>
+        static readonly Dictionary<string, Intent> Sticky = new()
+        {
+            [Intent.ActionBatteryChanged] = new Intent(Intent.ActionBatteryChanged).PutExtra(BatteryManager.ExtraStatus, (int)BatteryStatus.Full).PutExtra(BatteryManager.ExtraLevel, 100).PutExtra(BatteryManager.ExtraScale, 100).PutExtra(BatteryManager.ExtraPlugged, 1),
+        };
+
+        /// <summary>Registers the receiver (if any) and returns the current sticky intent of the filter's actions, as Android does.</summary>
+        internal static Intent RegisterReceiver(BroadcastReceiver r, IntentFilter f, Handler h)
+        {
+            Intent sticky;
+            lock (Sticky) sticky = Sticky.Where(kv => f.HasAction(kv.Key)).Select(kv => kv.Value).LastOrDefault();
+            if (r == null) return sticky;
+            lock (Receivers) Receivers.Add((r, f, h));
+            if (sticky != null) (h ?? new Handler(Looper.MainLooper)).Post(() => r.OnReceive(Application.Context, sticky));
+            return sticky;
+        }
+
+        internal static void SendStickyBroadcast(Context from, Intent intent)
+        {
+            lock (Sticky) Sticky[intent.Action] = intent;
+            SendBroadcast(from, intent);
+        }
         internal static void UnregisterReceiver(BroadcastReceiver r) { lock (Receivers) Receivers.RemoveAll(x => x.receiver == r); }
 
         internal static void SendBroadcast(Context from, Intent intent)

@@ -171,8 +171,9 @@ namespace Android.Content
         public virtual bool BindService(Intent service, IServiceConnection conn, Bind flags) => Host.BindService(this, service, conn, flags);
         public virtual void UnbindService(IServiceConnection conn) => Host.UnbindService(conn);
         public virtual void SendBroadcast(Intent intent) => Host.SendBroadcast(this, intent);
-        public virtual Intent RegisterReceiver(BroadcastReceiver receiver, IntentFilter filter) { Host.RegisterReceiver(receiver, filter, null); return null; }
-        public virtual Intent RegisterReceiver(BroadcastReceiver receiver, IntentFilter filter, string permission, Handler scheduler) { Host.RegisterReceiver(receiver, filter, scheduler); return null; }
+        public virtual Intent RegisterReceiver(BroadcastReceiver receiver, IntentFilter filter) => Host.RegisterReceiver(receiver, filter, null);
+        public virtual Intent RegisterReceiver(BroadcastReceiver receiver, IntentFilter filter, string permission, Handler scheduler) => Host.RegisterReceiver(receiver, filter, scheduler);
+        public virtual void SendStickyBroadcast(Intent intent) => Host.SendStickyBroadcast(this, intent);
         public virtual void UnregisterReceiver(BroadcastReceiver receiver) => Host.UnregisterReceiver(receiver);
         public virtual void StartActivity(Intent intent) => Host.StartActivity(this, intent, -1, null);
         public virtual void StartActivity(Intent intent, Bundle options) => Host.StartActivity(this, intent, -1, options);
