@@ -7,7 +7,7 @@ using System.Text;
 
 internal static class JsonTokenHelper
 {
-	private static readonly Logger logger = Logger.GetInstance(nameof(JsonTokenHelper), WorkerInstanceType.Main);
+	private static readonly Logger logger = Logger.GetInstance(nameof(JsonTokenHelper), "Main");
 
 	public static readonly long MaxSafeInteger = 9007199254740991; // 2^53-1
 	public static readonly long MinSafeInteger = -9007199254740991; // -(2^53-1)
