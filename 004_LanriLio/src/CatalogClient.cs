@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Net.Http;
 using System.Xml.Linq;
 
@@ -16,7 +17,7 @@ internal class CatalogClient
 
     public RemoteDocument Document { get; set; }
 
-    public XElement Element { get; }
+    public XElement Element { get; private set; }
 
     public CatalogClient Parent { get; }
 
@@ -31,5 +32,14 @@ internal class CatalogClient
         Element = element;
         Parent = parent;
         LastUpdated = lastUpdated;
+    }
+
+    /// <summary>
+    /// Takes this page's element again from the current Document (found by its id), so a page kept
+    /// from an earlier scan reflects the newly fetched description.
+    /// </summary>
+    public void Reload()
+    {
+        Element = Document.Root.DescendantsAndSelf().FirstOrDefault(e => e.Element(Document.E + ResourceStrings.Lookup(17829))?.Value == Id) ?? Element;
     }
 }

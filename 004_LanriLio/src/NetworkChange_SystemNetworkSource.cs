@@ -1,3 +1,4 @@
+extern alias IPNetwork2;
 using System;
 using System.Collections.Generic;
 using System.Net.NetworkInformation;
@@ -96,7 +97,7 @@ internal class SystemNetworkInterface : NetworkInterfaceInfo
         foreach (UnicastIPAddressInformation ip in i.GetIPProperties().UnicastAddresses)
         {
             // The prefix comes from the IPv4 mask for every unicast address, IPv6 ones included.
-            int _ipSubnet = System.Net.IPNetwork.ToCidr(ip.IPv4Mask);
+            int _ipSubnet = IPNetwork2::System.Net.IPNetwork.ToCidr(ip.IPv4Mask);
             _ips.Add(new AddressEntry(ip.Address, _ipSubnet));
         }
 

@@ -10,6 +10,7 @@ using Square.OkHttp3;
 using Java.IO;
 using HttpRequestException = System.Net.Http.HttpRequestException;
 using Task = System.Threading.Tasks.Task;
+using Uri = System.Uri;
 #endif
 
 internal class NetworkHttpClient : IDisposable

@@ -222,7 +222,7 @@ internal sealed class PageListener {
         if (miscTargetDeviceRegex == null || miscTargetDeviceRegex.ToString() == ResourceStrings.Lookup(17810)) {
             return true;
         }
-        return miscTargetDeviceRegex.IsMatch(packet.Headers);
+        return miscTargetDeviceRegex.IsMatch(packet.NotificationType);
     }
 
     private void OnSearchRequest(IPEndPoint endPoint, SsdpSearchRequest request) {

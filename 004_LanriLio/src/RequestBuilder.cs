@@ -19,9 +19,9 @@ internal static class RequestBuilder
 		{
 			[ResourceStrings.Lookup(11886)] = (JToken)advertisement.HardwareId
 		};
-		if (advertisement.Endpoint != null)
+		if (advertisement.Address != null)
 		{
-			header[ResourceStrings.Lookup(12179)] = (JToken)advertisement.Endpoint.Endpoint;
+			header[ResourceStrings.Lookup(12179)] = (JToken)advertisement.Address.ToString();
 		}
 		return request;
 	}

@@ -66,7 +66,7 @@ class SocketConnection2
             if (State != ConnectionState.Connected)
                 return null;
 
-            return Transport.RemoteEndPoint;
+            return Transport.LocalEndPoint;
         }
     }
 
@@ -86,7 +86,7 @@ class SocketConnection2
             State = ConnectionState.Connecting;
 
             Transport = Provider.Resolve();
-            Transport.Configure(true);
+            Transport.SetNoDelay(true);
         }
 
         // The connect runs outside the lock so StopAsync can take the lock and flush a connection

@@ -496,6 +496,10 @@ internal interface IByteTransport {
     global::System.Threading.Tasks.Task ConnectAsync(string host, int port);
     void Close();
     void Flush();
+    global::System.Net.IPEndPoint LocalEndPoint {
+        get;
+    }
+    void SetNoDelay(bool noDelay);
 }
 internal interface IServiceDiscoverySession {
     event global::System.EventHandler<NetworksChangedArgs> ServiceDiscovered;

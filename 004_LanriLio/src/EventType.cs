@@ -1,0 +1,7 @@
+/// <summary>
+/// Logger categories named by event source.
+/// </summary>
+internal enum EventType
+{
+    Socket
+}
