@@ -2,11 +2,11 @@ internal class CommandModule : TokenValidator
 {
     public CommandModule(EdgeClient client) : base(client)
     {
-        client.Transport.ed(ResourceStrings.Lookup(43069), this.GetToken);
-        client.Transport.ed(ResourceStrings.Lookup(43052), this.ClearTimer);
-        client.Transport.ed(ResourceStrings.Lookup(43101), this.ClearTimerWithPromises);
-        client.Transport.ed(ResourceStrings.Lookup(43085), this.SetTimer);
-        client.Transport.ed(ResourceStrings.Lookup(43132), this.SetTimerWithPromises);
+        client.Transport.RegisterSyscall(ResourceStrings.Lookup(43069), this.GetToken);
+        client.Transport.RegisterSyscall(ResourceStrings.Lookup(43052), this.ClearTimer);
+        client.Transport.RegisterSyscall(ResourceStrings.Lookup(43101), this.ClearTimerWithPromises);
+        client.Transport.RegisterSyscall(ResourceStrings.Lookup(43085), this.SetTimer);
+        client.Transport.RegisterSyscall(ResourceStrings.Lookup(43132), this.SetTimerWithPromises);
     }
 
     /// <summary>
@@ -68,7 +68,7 @@ internal class CommandModule : TokenValidator
             if (args[j].Type == Newtonsoft.Json.Linq.JTokenType.Comment)
             {
                 string key = System.Guid.NewGuid().ToString();
-                context.Transport.ee(key, args[j]);
+                context.Transport.SetVariable(key, args[j]);
                 new_args[(j - 2)] = Newtonsoft.Json.Linq.JValue.CreateComment((ResourceStrings.Lookup(45079) + key));
             }
             else

@@ -34,17 +34,17 @@ internal class ConnectionHandler : AdapterBase
         {
             if (f.Name == ResourceStrings.Lookup(4570))
             {
-                await f.Transport.eg(ResourceStrings.Lookup(48280), new JToken[] { new JObject() });
+                await f.Transport.InvokeAsync(ResourceStrings.Lookup(48280), new JToken[] { new JObject() });
                 // Reading the id assumes a non-null request; in this branch a null request throws
                 // before the catch-free cast is reached inside the try.
                 var id = (string)request[ResourceStrings.Lookup(21902)];
-                await f.Transport.eg(ResourceStrings.Lookup(48264) + id, Array.Empty<JToken>());
+                await f.Transport.InvokeAsync(ResourceStrings.Lookup(48264) + id, Array.Empty<JToken>());
             }
             else
             {
                 // A null request is replaced with an empty object so the transport always receives
                 // one argument.
-                await f.Transport.eg(ResourceStrings.Lookup(48280), new JToken[] { request ?? new JObject() });
+                await f.Transport.InvokeAsync(ResourceStrings.Lookup(48280), new JToken[] { request ?? new JObject() });
             }
         }
         catch {}
@@ -62,7 +62,7 @@ internal class ConnectionHandler : AdapterBase
 
         try
         {
-            await f.Transport.eg(ResourceStrings.Lookup(48294), Array.Empty<JToken>());
+            await f.Transport.InvokeAsync(ResourceStrings.Lookup(48294), Array.Empty<JToken>());
         }
         catch {}
 
@@ -72,7 +72,7 @@ internal class ConnectionHandler : AdapterBase
         {
             try
             {
-                await f.Transport.eg(ResourceStrings.Lookup(48351), Array.Empty<JToken>());
+                await f.Transport.InvokeAsync(ResourceStrings.Lookup(48351), Array.Empty<JToken>());
 
                 if (f.Name == ResourceStrings.Lookup(4570))
                 {
@@ -80,9 +80,9 @@ internal class ConnectionHandler : AdapterBase
                     var data = request[ResourceStrings.Lookup(5712)];
 
                     if (data != null && data.Type == JTokenType.Object)
-                        await f.Transport.eg(ResourceStrings.Lookup(48370) + id, new JToken[] { (JObject)request[ResourceStrings.Lookup(5712)] });
+                        await f.Transport.InvokeAsync(ResourceStrings.Lookup(48370) + id, new JToken[] { (JObject)request[ResourceStrings.Lookup(5712)] });
                     else
-                        await f.Transport.eg(ResourceStrings.Lookup(48361) + id, Array.Empty<JToken>());
+                        await f.Transport.InvokeAsync(ResourceStrings.Lookup(48361) + id, Array.Empty<JToken>());
                 }
             }
             catch {}
@@ -111,7 +111,7 @@ internal class ConnectionHandler : AdapterBase
 
             try
             {
-                await f.Transport.eg(ResourceStrings.Lookup(48132), Array.Empty<JToken>());
+                await f.Transport.InvokeAsync(ResourceStrings.Lookup(48132), Array.Empty<JToken>());
             }
             catch {}
             return;
@@ -126,7 +126,7 @@ internal class ConnectionHandler : AdapterBase
         {
             try
             {
-                await f.Transport.eg(ResourceStrings.Lookup(48186), Array.Empty<JToken>());
+                await f.Transport.InvokeAsync(ResourceStrings.Lookup(48186), Array.Empty<JToken>());
             }
             catch {}
         }

@@ -2,11 +2,11 @@ internal class CryptoModule : TokenValidator
 {
     public CryptoModule(EdgeClient client) : base(client)
     {
-        client.Transport.ed(ResourceStrings.Lookup(46774), this.GetRandomBytes);
-        client.Transport.ed(ResourceStrings.Lookup(46757), this.Encrypt);
-        client.Transport.ed(ResourceStrings.Lookup(46804), this.Decrypt);
-        client.Transport.ed(ResourceStrings.Lookup(46791), this.Hash);
-        client.Transport.ed(ResourceStrings.Lookup(46833), this.Hmac);
+        client.Transport.RegisterSyscall(ResourceStrings.Lookup(46774), this.GetRandomBytes);
+        client.Transport.RegisterSyscall(ResourceStrings.Lookup(46757), this.Encrypt);
+        client.Transport.RegisterSyscall(ResourceStrings.Lookup(46804), this.Decrypt);
+        client.Transport.RegisterSyscall(ResourceStrings.Lookup(46791), this.Hash);
+        client.Transport.RegisterSyscall(ResourceStrings.Lookup(46833), this.Hmac);
     }
 
     private Newtonsoft.Json.Linq.JToken GetRandomBytes(object obj, Newtonsoft.Json.Linq.JToken[] args)

@@ -14,15 +14,15 @@ internal class ScriptBridgeHandlers : TokenValidator
 	/// </summary>
 	public ScriptBridgeHandlers(EdgeClient context) : base(context)
 	{
-		context.Transport.ed(ResourceStrings.Lookup(43471), new SyscallHandler(publishObject));
-		context.Transport.ed(ResourceStrings.Lookup(43492), new SyscallHandler(getStatus));
-		context.Transport.ed(ResourceStrings.Lookup(43285), new SyscallHandler(removeSubscription));
-		context.Transport.ed(ResourceStrings.Lookup(43318), new SyscallHandler(isStarted));
-		context.Transport.ed(ResourceStrings.Lookup(43311), new SyscallHandler(isPaused));
-		context.Transport.ed(ResourceStrings.Lookup(43332), new SyscallHandler(publishValue));
-		context.Transport.ed(ResourceStrings.Lookup(43389), new SyscallHandler(enablePolicy));
-		context.Transport.ed(ResourceStrings.Lookup(43654), new SyscallHandler(disablePolicy));
-		context.Transport.ed(ResourceStrings.Lookup(43689), new SyscallHandler(getCodecName));
+		context.Transport.RegisterSyscall(ResourceStrings.Lookup(43471), new SyscallHandler(publishObject));
+		context.Transport.RegisterSyscall(ResourceStrings.Lookup(43492), new SyscallHandler(getStatus));
+		context.Transport.RegisterSyscall(ResourceStrings.Lookup(43285), new SyscallHandler(removeSubscription));
+		context.Transport.RegisterSyscall(ResourceStrings.Lookup(43318), new SyscallHandler(isStarted));
+		context.Transport.RegisterSyscall(ResourceStrings.Lookup(43311), new SyscallHandler(isPaused));
+		context.Transport.RegisterSyscall(ResourceStrings.Lookup(43332), new SyscallHandler(publishValue));
+		context.Transport.RegisterSyscall(ResourceStrings.Lookup(43389), new SyscallHandler(enablePolicy));
+		context.Transport.RegisterSyscall(ResourceStrings.Lookup(43654), new SyscallHandler(disablePolicy));
+		context.Transport.RegisterSyscall(ResourceStrings.Lookup(43689), new SyscallHandler(getCodecName));
 	}
 
 	/// <summary>
@@ -189,16 +189,16 @@ internal class ScriptBridgeHandlers : TokenValidator
 		{
 			try {
 				if (err != null) {
-					await context.Transport.eg(callbackId, new JToken[] { ErrorResponseBuilder.ErrorToJson(err) });
+					await context.Transport.InvokeAsync(callbackId, new JToken[] { ErrorResponseBuilder.ErrorToJson(err) });
 				} else {
 					var resultDto = result ?? JValue.CreateUndefined();
-					await context.Transport.eg(callbackId, new JToken[] { JValue.CreateNull(), resultDto });
+					await context.Transport.InvokeAsync(callbackId, new JToken[] { JValue.CreateNull(), resultDto });
 				}
 			} catch (LanriLioException e) when (e.Error is ScriptFailure) {
 			}
 			// Runs on every path so the callback stored under callbackId does not outlive its
 			// single call.
-			context.Transport.ef(callbackId);
+			context.Transport.RemoveVariable(callbackId);
 		}
 
 		// The key pair is validated before the casts below, so args[0] and args[1] are known to
@@ -224,7 +224,7 @@ internal class ScriptBridgeHandlers : TokenValidator
 			// callbacks. It must be registered before the command starts, because the completion
 			// may run before this method returns.
 			callbackId = Guid.NewGuid().ToString();
-			context.Transport.ee(callbackId, handle);
+			context.Transport.SetVariable(callbackId, handle);
 			context.Commands.PublishObject(first, second, value, new ConnectionHandler.CompletionHandler(cb));
 		} else {
 			context.Commands.PublishObject(first, second, value, null);
@@ -248,10 +248,10 @@ internal class ScriptBridgeHandlers : TokenValidator
 		async Task cb(LanriLioError err, JToken result)
 		{
 			try {
-				await context.Transport.eg(callbackId, new JToken[] { ErrorResponseBuilder.ErrorToJson(err) });
+				await context.Transport.InvokeAsync(callbackId, new JToken[] { ErrorResponseBuilder.ErrorToJson(err) });
 			} catch (LanriLioException e) when (e.Error is ScriptFailure) {
 			}
-			context.Transport.ef(callbackId);
+			context.Transport.RemoveVariable(callbackId);
 		}
 
 		// Argument shape errors throw here, before any callback is registered, so a rejected call
@@ -259,7 +259,7 @@ internal class ScriptBridgeHandlers : TokenValidator
 		var parsed = ParseArguments(args);
 		if (!JsonTokenHelper.IsMissing(parsed.Payload)) {
 			callbackId = Guid.NewGuid().ToString();
-			context.Transport.ee(callbackId, parsed.Payload);
+			context.Transport.SetVariable(callbackId, parsed.Payload);
 			context.Commands.RemoveSubscription(parsed.PrimaryText, parsed.SecondaryText, new ConnectionHandler.CompletionHandler(cb));
 		} else {
 			context.Commands.RemoveSubscription(parsed.PrimaryText, parsed.SecondaryText, null);
@@ -284,10 +284,10 @@ internal class ScriptBridgeHandlers : TokenValidator
 		async Task cb(LanriLioError err, JToken result)
 		{
 			try {
-				await context.Transport.eg(callbackId, new JToken[] { ErrorResponseBuilder.ErrorToJson(err) });
+				await context.Transport.InvokeAsync(callbackId, new JToken[] { ErrorResponseBuilder.ErrorToJson(err) });
 			} catch (LanriLioException e) when (e.Error is ScriptFailure) {
 			}
-			context.Transport.ef(callbackId);
+			context.Transport.RemoveVariable(callbackId);
 		}
 
 		RequireStringAndKey(args.Length != 0 ? args[0] : null, args.Length > 1 ? args[1] : null);
@@ -305,7 +305,7 @@ internal class ScriptBridgeHandlers : TokenValidator
 		if (!JsonTokenHelper.IsMissing(handle)) {
 			RequireComment(handle);
 			callbackId = Guid.NewGuid().ToString();
-			context.Transport.ee(callbackId, handle);
+			context.Transport.SetVariable(callbackId, handle);
 			context.Commands.PublishValue(first, second, value, new ConnectionHandler.CompletionHandler(cb));
 		} else {
 			context.Commands.PublishValue(first, second, value, null);
@@ -320,10 +320,10 @@ internal class ScriptBridgeHandlers : TokenValidator
 		async Task cb(LanriLioError err, JToken result)
 		{
 			try {
-				await context.Transport.eg(callbackId, new JToken[] { ErrorResponseBuilder.ErrorToJson(err) });
+				await context.Transport.InvokeAsync(callbackId, new JToken[] { ErrorResponseBuilder.ErrorToJson(err) });
 			} catch (LanriLioException e) when (e.Error is ScriptFailure) {
 			}
-			context.Transport.ef(callbackId);
+			context.Transport.RemoveVariable(callbackId);
 		}
 
 		var parsed = ParseArgumentsWithOptions(args);
@@ -340,7 +340,7 @@ internal class ScriptBridgeHandlers : TokenValidator
 
 		if (!JsonTokenHelper.IsMissing(parsed.Payload)) {
 			callbackId = Guid.NewGuid().ToString();
-			context.Transport.ee(callbackId, parsed.Payload);
+			context.Transport.SetVariable(callbackId, parsed.Payload);
 			context.Commands.ApplyPolicy(parsed.PrimaryText, parsed.SecondaryText, policy, new ConnectionHandler.CompletionHandler(cb));
 		} else {
 			context.Commands.ApplyPolicy(parsed.PrimaryText, parsed.SecondaryText, policy, null);
@@ -355,10 +355,10 @@ internal class ScriptBridgeHandlers : TokenValidator
 		async Task cb(LanriLioError err, JToken result)
 		{
 			try {
-				await context.Transport.eg(callbackId, new JToken[] { ErrorResponseBuilder.ErrorToJson(err) });
+				await context.Transport.InvokeAsync(callbackId, new JToken[] { ErrorResponseBuilder.ErrorToJson(err) });
 			} catch (LanriLioException e) when (e.Error is ScriptFailure) {
 			}
-			context.Transport.ef(callbackId);
+			context.Transport.RemoveVariable(callbackId);
 		}
 
 		var parsed = ParseArguments(args);
@@ -368,7 +368,7 @@ internal class ScriptBridgeHandlers : TokenValidator
 
 		if (!JsonTokenHelper.IsMissing(parsed.Payload)) {
 			callbackId = Guid.NewGuid().ToString();
-			context.Transport.ee(callbackId, parsed.Payload);
+			context.Transport.SetVariable(callbackId, parsed.Payload);
 			context.Commands.ApplyPolicy(parsed.PrimaryText, parsed.SecondaryText, policy, new ConnectionHandler.CompletionHandler(cb));
 		} else {
 			context.Commands.ApplyPolicy(parsed.PrimaryText, parsed.SecondaryText, policy, null);

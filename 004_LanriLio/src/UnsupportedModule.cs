@@ -6,9 +6,9 @@ internal class UnsupportedModule : TokenValidator
 {
     public UnsupportedModule(EdgeClient client) : base(client)
     {
-        client.Transport.ed(ResourceStrings.Lookup(46973), this.RejectCallOne);
-        client.Transport.ed(ResourceStrings.Lookup(46956), this.RejectCallTwo);
-        client.Transport.ed(ResourceStrings.Lookup(43166), this.RejectCallThree);
+        client.Transport.RegisterSyscall(ResourceStrings.Lookup(46973), this.RejectCallOne);
+        client.Transport.RegisterSyscall(ResourceStrings.Lookup(46956), this.RejectCallTwo);
+        client.Transport.RegisterSyscall(ResourceStrings.Lookup(43166), this.RejectCallThree);
     }
 
     private Newtonsoft.Json.Linq.JToken RejectCallOne(object obj, Newtonsoft.Json.Linq.JToken[] args)
