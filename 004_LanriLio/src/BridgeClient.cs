@@ -66,7 +66,7 @@ internal partial class BridgeClient
     /// </summary>
     public async Task ConnectAs(string username, CancellationToken cancellationToken)
     {
-        await GetLightsAsync(username, cancellationToken);
+        await FetchDevices<Model.Light>("/lights", username, cancellationToken);
         Username = username;
     }
 
@@ -157,7 +157,7 @@ internal partial class BridgeClient
             throw new InvalidOperationException("Username not set! Use CreateCustomUsernameAsync()");
         }
 
-        return await GetLightsAsync(this.Username, cancellationToken);
+        return await FetchDevices<Model.Light>("/lights", this.Username, cancellationToken);
     }
 
     public async Task<Model.Light> FetchLight(string id, CancellationToken cancellationToken)
@@ -167,7 +167,7 @@ internal partial class BridgeClient
             throw new InvalidOperationException("Username not set! Use CreateCustomUsernameAsync()");
         }
 
-        return await GetLightAsync(id, this.Username, cancellationToken);
+        return await FetchDevice<Model.Light>("/lights/" + id, this.Username, cancellationToken);
     }
 
     public async Task<JToken> UpdateLight(string id, Model.Light light, CancellationToken cancellationToken)
@@ -197,7 +197,7 @@ internal partial class BridgeClient
             throw new InvalidOperationException("Username not set! Use CreateCustomUsernameAsync()");
         }
 
-        return await GetSensorsAsync(this.Username, cancellationToken);
+        return await FetchDevices<Model.Sensor>("/sensors", this.Username, cancellationToken);
     }
 
     public async Task<Model.Sensor> FetchSensor(string id, CancellationToken cancellationToken)
@@ -207,7 +207,7 @@ internal partial class BridgeClient
             throw new InvalidOperationException("Username not set! Use CreateCustomUsernameAsync()");
         }
 
-        return await GetSensorAsync(id, this.Username, cancellationToken);
+        return await FetchDevice<Model.Sensor>("/sensors/" + id, this.Username, cancellationToken);
     }
 
     public async Task<JToken> UpdateSensor(string id, Model.Sensor sensor, CancellationToken cancellationToken)
@@ -524,7 +524,7 @@ internal partial class BridgeClient
             var request = new HttpRequest
             {
                 Method = ResourceStrings.Lookup(27755),
-                Uri = new Uri(url),
+                Url = new Uri(url),
                 Body = System.Text.Encoding.UTF8.GetBytes(body)
             };
             var result = await restClient.SendRequestAsync(request, cancellationToken);
@@ -564,7 +564,7 @@ internal partial class BridgeClient
         {
             var request = new HttpRequest
             {
-                Uri = new Uri(url),
+                Url = new Uri(url),
                 Method = "PUT",
                 Body = body != null && body.Length > 0 ? System.Text.Encoding.UTF8.GetBytes(body) : null
             };

@@ -48,7 +48,7 @@ internal class HueCommand
     {
         var actionCommandData = new JObject()
         {
-            ["HTTPStatusCode"] = (int)response.StatusCode
+            ["HTTPStatusCode"] = (int)response.Code
         };
 
         var body = Encoding.UTF8.GetString(response.Body);
@@ -65,7 +65,7 @@ internal class HueCommand
     {
         var request = new HttpRequest();
         request.Method = Id;
-        request.Uri = new Uri(url, RelativeUri);
+        request.Url = new Uri(url, RelativeUri);
 
         switch (Body)
         {

@@ -108,7 +108,7 @@ abstract class PanelProtocol : ProtocolBase
   {
     // Devices are rebuilt only when a device key with a HwId exists. Otherwise the existing list
     // is kept as it is.
-    if (base.DeviceKey != null && base.DeviceKey.HwId != null)
+    if (base.DeviceKey != null && Bridge.Settings.HwId != null)
     {
       devices.Clear();
       // AddDevices runs on the list that was just cleared. Unless an override fills it first, no
@@ -125,5 +125,5 @@ abstract class PanelProtocol : ProtocolBase
   /// This hides the base DeviceKey. It throws if the base key is null.
   /// </summary>
   public new string DeviceKey =>
-    Sha1Hasher.ComputeSha1Base64(base.DeviceKey.HwId.ToString() + ResourceStrings.Lookup(10623) + base.DeviceKey.NetworkId);
+    Sha1Hasher.ComputeSha1Base64(Bridge.Settings.HwId.ToString() + ResourceStrings.Lookup(10623) + Bridge.Settings.NetworkId);
 }

@@ -131,7 +131,7 @@ abstract class PanelDevice : DeviceBase
     // The status is normalized before hashing so the same content gives the same hash whatever its
     // key order. Appending the username gives each user a different ID for the same status.
     string hash = Sha1Hasher.ComputeSha1Base64(
-      status.Normalize().ToString(Formatting.None) + Protocol.DeviceKey.Username);
+      status.Normalize().ToString(Formatting.None) + Protocol.Bridge.Settings.Username);
     identity[ResourceStrings.Lookup(6018)] = hash;
     return new SortedJsonObject {
       [ResourceStrings.Lookup(7080)] = protocolInfo,

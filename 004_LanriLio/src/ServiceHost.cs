@@ -154,6 +154,7 @@ internal class ServiceHost
     IEnumerable<ProtocolBase> CreateProtocols()
     {
         yield return new HandlerProtocol(ProtocolHost);
+        yield return new HueProtocol(ProtocolHost);
     }
 
     /// <summary>Joins the UI transport and the host's own UI connection to each other.</summary>

@@ -68,7 +68,7 @@ internal class BridgeDiscovery
         {
             HttpRequest request = new HttpRequest
             {
-                RequestUri = NupnpEndpoints.Url,
+                Url = NupnpEndpoints.Url,
                 Method = "GET"
             };
             // The header name and value come from the resource table by key.
@@ -79,7 +79,7 @@ internal class BridgeDiscovery
             // a null result.
             response.EnsureSuccess();
             
-            return JsonConvert.DeserializeObject<NupnpBridge[]>(Encoding.UTF8.GetString(response.Content));
+            return JsonConvert.DeserializeObject<NupnpBridge[]>(Encoding.UTF8.GetString(response.Body));
         }
         catch (HttpRequestException)
         {

@@ -20,7 +20,7 @@ namespace LanriLio.Bridge.Protocols.Hue {
         /// </summary>
         public BridgeFoundMessage(HueProtocol protocol, Bridge2 bridge) : base(protocol) {
             HueType = "bridgeFound";
-            HueBridgeId = bridge.Id;
+            HueBridgeId = bridge.BridgeId;
             Name = bridge.Name;
         }
 
