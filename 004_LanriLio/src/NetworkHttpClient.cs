@@ -9,7 +9,6 @@ using Android.Net;
 using Square.OkHttp3;
 using Java.IO;
 using HttpRequestException = System.Net.Http.HttpRequestException;
-using Uri = System.Uri;
 using Task = System.Threading.Tasks.Task;
 using Uri = System.Uri;
 #endif
