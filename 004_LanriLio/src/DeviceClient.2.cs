@@ -56,8 +56,8 @@ internal partial class DeviceClient : DeviceBase
         // Route creation and recording happen under one lock so Unsubscribe never sees a URI whose
         // route is half registered.
         lock (knownUris) {
-            string path = Host.AddRoute (HandleHttpRequestAsync);
-            uri = Host.BuildUri (localAddress, path);
+            string path = Channel.AddRandomRoute (HandleHttpRequestAsync);
+            uri = Channel.BuildUri (localAddress, path);
             knownUris.Add (uri);
         }
         Log.Debug (ResourceStrings.Lookup (21800) + uri);
@@ -79,7 +79,7 @@ internal partial class DeviceClient : DeviceBase
             // both in step.
             knownUris.Remove (uri);
             Log.Debug (ResourceStrings.Lookup (21845) + uri);
-            Host.RemoveRoute (uri);
+            Channel.RemoveRouteByUri (uri);
         }
         return Task.FromResult<JToken> (JValue.CreateUndefined ());
     }

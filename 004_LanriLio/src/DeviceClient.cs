@@ -176,7 +176,7 @@ internal partial class DeviceClient : DeviceBase
 	{
 		DeviceId = deviceId;
 		HwId = hwId;
-		this.friendlyName = friendlyName;
+		Name = friendlyName;
 		// Every device built here starts at medium signal range until something changes it.
 		SignalRange = LanriLio.Bridge.DeviceRegistry.RegistryDevice.Range.Medium;
 	}

@@ -142,7 +142,7 @@ internal class DeviceSync : IObserver<ServiceDiscovery.ServiceNotification>
 
 		using (await devicesLock.LockAsync())
 		{
-			var hwId = ServerConnection.BuildRequest(Protocol.ProtocolId, advertisement);
+			var hwId = RequestBuilder.BuildRequest(Protocol.ProtocolId, advertisement);
 
 			// Same address with a different HwId means the identity behind the address changed:
 			// the old entry is dropped first, then the advertisement is treated as a new device.

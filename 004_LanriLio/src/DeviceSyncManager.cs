@@ -249,7 +249,7 @@ class DeviceSyncManager {
             noticeListener.PageFound += OnReceived;
             noticeListener.ResponseReceived += OnResponse;
             noticeListener.NoticeReceived += OnNotice;
-            noticeListener.SessionClosed += OnStateChange;
+            noticeListener.ListenersReset += OnStateChange;
             socketServer = new SocketServer(resourceCache);
             await socketServer.StartAsync();
             // The manager periodically runs RetrySecondaryAsync, which scans through the notice
@@ -280,7 +280,7 @@ class DeviceSyncManager {
             }
             await socketServer.StopAsync();
             socketServer = null;
-            noticeListener.SessionClosed -= OnStateChange;
+            noticeListener.ListenersReset -= OnStateChange;
             noticeListener.NoticeReceived -= OnNotice;
             noticeListener.PageFound -= OnReceived;
             noticeListener.ResponseReceived -= OnResponse;
