@@ -13,4 +13,13 @@ internal abstract class AdapterBase
         f = policy;
         this.name = name;
     }
+
+    /// <summary>
+    /// The part's panel definitions: the client's metadata under the part's name, walked by
+    /// JsonPathValidator (panel, section, name) and updated with the values written.
+    /// </summary>
+    public Newtonsoft.Json.Linq.JObject GetPermissions()
+    {
+        return (Newtonsoft.Json.Linq.JObject)f.Metadata[name];
+    }
 }

@@ -27,7 +27,7 @@ internal class CommandModule : TokenValidator
         }
 
         long ms = (long)args[0];
-        context.HeartbeatTimer.a(ms);
+        context.HeartbeatTimer.Unregister(ms);
 
         return Newtonsoft.Json.Linq.JValue.CreateUndefined();
     }
@@ -53,7 +53,7 @@ internal class CommandModule : TokenValidator
             throw new LanriLioException(new ScriptFailure(ResourceStrings.Lookup(43396)));
         }
         // At most 100 timers may be pending; the next one is refused with a resource limit error.
-        if ((context.HeartbeatTimer.a >= 100))
+        if ((context.HeartbeatTimer.Count >= 100))
         {
             throw new LanriLioException(new ResourceLimitFailure(ResourceLimitFailure.ResourceLimitKind.Strings));
         }
@@ -76,7 +76,7 @@ internal class CommandModule : TokenValidator
                 new_args[(j - 2)] = args[j];
             }
         }
-        return context.HeartbeatTimer.a(func, new_args, ms, allow_promises);
+        return context.HeartbeatTimer.Register(func, new_args, ms, allow_promises);
     }
 
     private Newtonsoft.Json.Linq.JToken SetTimer(object obj, Newtonsoft.Json.Linq.JToken[] args)

@@ -149,9 +149,9 @@ internal class ConnectionHandler : AdapterBase
         if (panelId != null)
         {
             if (pvarNames == null)
-                JsonPathValidator.RequireObject(a(), panelId);
+                JsonPathValidator.RequireObject(GetPermissions(), panelId);
             else
-                JsonPathValidator.RequireStringContaining(a(), panelId, pvarName, 'r');
+                JsonPathValidator.RequireStringContaining(GetPermissions(), panelId, pvarName, 'r');
         }
 
         TaskExtensions2.ObserveExceptions(Task.Run(
@@ -175,11 +175,11 @@ internal class ConnectionHandler : AdapterBase
         // The value is converted and written to the local model before sending; a conversion or
         // write failure throws synchronously and no command is sent.
         var converted = TokenConverter.c(this.f.Metadata, panelId, pvarName, value, true);
-        JsonPathValidator.RequireStringContaining(a(), panelId, pvarName, 'w');
+        JsonPathValidator.RequireStringContaining(GetPermissions(), panelId, pvarName, 'w');
 
         try
         {
-            JsonPathValidator.SetValueAt(a(), panelId, pvarName, converted);
+            JsonPathValidator.SetValueAt(GetPermissions(), panelId, pvarName, converted);
         }
         catch (LanriLioException e)
         {
@@ -218,7 +218,7 @@ internal class ConnectionHandler : AdapterBase
 
         try
         {
-            JsonPathValidator.SetObjectAt(a(), panelId, cmdName, converted);
+            JsonPathValidator.SetObjectAt(GetPermissions(), panelId, cmdName, converted);
         }
         catch (LanriLioException e)
         {
@@ -248,7 +248,7 @@ internal class ConnectionHandler : AdapterBase
                         // The result is validated against the local model before it is converted,
                         // and any exception here is reported through the callback instead of being
                         // lost in the background task.
-                        JsonPathValidator.SetValueIfTyped(a(), panelId, cmdName, response.Result);
+                        JsonPathValidator.SetValueIfTyped(GetPermissions(), panelId, cmdName, response.Result);
                         response.Result = TokenConverter.a(this.f.Metadata, panelId, cmdName, response.Result);
                         await callback.Invoke(null, response.Result);
                     }
@@ -274,9 +274,9 @@ internal class ConnectionHandler : AdapterBase
         if (panelId != null)
         {
             if (pvarName == null)
-                JsonPathValidator.RequireObject(a(), panelId);
+                JsonPathValidator.RequireObject(GetPermissions(), panelId);
             else
-                JsonPathValidator.RequireNestedObject(a(), panelId, pvarName);
+                JsonPathValidator.RequireNestedObject(GetPermissions(), panelId, pvarName);
         }
 
         TaskExtensions2.ObserveExceptions(Task.Run(

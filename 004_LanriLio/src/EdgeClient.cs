@@ -141,7 +141,7 @@ internal class EdgeClient : IDisposable {
 		// events are routed.
 		if (metadataPatterns != null) {
 			foreach (RunAdapterCommand.KeyedValue pattern in metadataPatterns) {
-				Subscriptions.Add(new string[] { "md", pattern.Key, pattern.Name }, pattern.Value);
+				Subscriptions.Add(new string[] { "md", pattern.Nm, pattern.Ex }, pattern.K);
 			}
 		}
 		HeartbeatTimer = new PendingCallTable(this);
@@ -270,7 +270,7 @@ internal class EdgeClient : IDisposable {
 	/// </summary>
 	public async Task<Response2> RequestAsync (Request2 request) {
 		TaskCompletionSource<Response2> completion = new TaskCompletionSource<Response2>();
-		pendingRequests[request.IsFrozen] = completion;
+		pendingRequests[request.RequestId] = completion;
 		// Runs when StartupDelay expires. If a reply already completed the task it does nothing,
 		// so a late timeout cannot overwrite a real answer.
 		void OnTimeout () {
@@ -279,7 +279,7 @@ internal class EdgeClient : IDisposable {
 			}
 			// Removes the entry so a reply that arrives after the timeout is logged by
 			// CompleteRequest instead of completing twice.
-			this.pendingRequests.TryRemove(request.IsFrozen, out _);
+			this.pendingRequests.TryRemove(request.RequestId, out _);
 
 			Response2 response = request.CreateResponse();
 			response.Error = new UpdateError(ResourceStrings.Lookup(20481), true);

@@ -237,7 +237,7 @@ internal class ScriptBridgeHandlers : TokenValidator
 
 	private JToken getStatus(object data, params JToken[] args)
 	{
-		return context.Commands.a();
+		return context.Commands.GetPermissions();
 	}
 
 	private JToken removeSubscription(object data, params JToken[] args)
