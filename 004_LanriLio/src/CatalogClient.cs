@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Threading.Tasks;
 using System.Net.Http;
 using System.Xml.Linq;
 
@@ -23,6 +24,16 @@ internal class CatalogClient
 
     public string LastUpdated { get; }
 
+    /// <summary>
+    /// The socket server that receives this page's event requests (set when the page is found).
+    /// </summary>
+    public SocketServer Server { get; set; }
+
+    /// <summary>
+    /// Raised with the text of each event request the socket server received for this page.
+    /// </summary>
+    public event EventHandler<string> Notified;
+
     public CatalogClient(HttpClient http, string id, Uri location, RemoteDocument document, XElement element, CatalogClient parent, string lastUpdated)
     {
         this.http = http;
@@ -41,5 +52,14 @@ internal class CatalogClient
     public void Reload()
     {
         Element = Document.Root.DescendantsAndSelf().FirstOrDefault(e => e.Element(Document.E + ResourceStrings.Lookup(17829))?.Value == Id) ?? Element;
+    }
+
+    /// <summary>
+    /// Hands an event request received for this page to the page's listeners.
+    /// </summary>
+    public Task ParseAndNotifyAsync(string request)
+    {
+        Notified?.Invoke(this, request);
+        return Task.CompletedTask;
     }
 }
