@@ -940,22 +940,22 @@ internal sealed class BleDeviceScanner : ActionProtocol
         {
             var serviceObject = new JObject();
             var characteristics = new JArray();
-            serviceObject[ResourceStrings.Lookup(24686)] = ((ServiceIdentity)service).Uuid.ToString().ToUpper();
+            serviceObject[ResourceStrings.Lookup(24686)] = ((ServiceIdentity)service).ServiceUuid.ToString().ToUpper();
             serviceObject[ResourceStrings.Lookup(21537)] = ((ServiceIdentity)service).Instance;
 
             foreach (DescriptorSet characteristic in service.Characteristics)
             {
                 var entry = new JObject();
-                entry[ResourceStrings.Lookup(24686)] = new JValue(((ServiceIdentity)characteristic).Uuid.ToString().ToUpper());
+                entry[ResourceStrings.Lookup(24686)] = new JValue(((ServiceIdentity)characteristic).ServiceUuid.ToString().ToUpper());
                 entry[ResourceStrings.Lookup(21537)] = ((ServiceIdentity)characteristic).Instance;
-                entry[ResourceStrings.Lookup(37356)] = new JValue(characteristic.Properties.HasFlag(Capabilities.Flag7));
-                entry[ResourceStrings.Lookup(22422)] = new JValue(characteristic.Properties.HasFlag(Capabilities.Flag1));
-                entry[ResourceStrings.Lookup(37130)] = new JValue(characteristic.Properties.HasFlag(Capabilities.Flag8));
-                entry[ResourceStrings.Lookup(37177)] = new JValue(characteristic.Properties.HasFlag(Capabilities.Flag6));
-                entry[ResourceStrings.Lookup(37158)] = new JValue(characteristic.Properties.HasFlag(Capabilities.Flag5));
-                entry[ResourceStrings.Lookup(37161)] = new JValue(characteristic.Properties.HasFlag(Capabilities.Flag2));
-                entry[ResourceStrings.Lookup(37202)] = new JValue(characteristic.Properties.HasFlag(Capabilities.Flag4));
-                entry[ResourceStrings.Lookup(37204)] = new JValue(characteristic.Properties.HasFlag(Capabilities.Flag3));
+                entry[ResourceStrings.Lookup(37356)] = new JValue(characteristic.Capabilities.HasFlag(Capabilities.Flag7));
+                entry[ResourceStrings.Lookup(22422)] = new JValue(characteristic.Capabilities.HasFlag(Capabilities.Flag1));
+                entry[ResourceStrings.Lookup(37130)] = new JValue(characteristic.Capabilities.HasFlag(Capabilities.Flag8));
+                entry[ResourceStrings.Lookup(37177)] = new JValue(characteristic.Capabilities.HasFlag(Capabilities.Flag6));
+                entry[ResourceStrings.Lookup(37158)] = new JValue(characteristic.Capabilities.HasFlag(Capabilities.Flag5));
+                entry[ResourceStrings.Lookup(37161)] = new JValue(characteristic.Capabilities.HasFlag(Capabilities.Flag2));
+                entry[ResourceStrings.Lookup(37202)] = new JValue(characteristic.Capabilities.HasFlag(Capabilities.Flag4));
+                entry[ResourceStrings.Lookup(37204)] = new JValue(characteristic.Capabilities.HasFlag(Capabilities.Flag3));
                 characteristics.Add(entry);
             }
 

@@ -19,7 +19,7 @@ class Descriptor : ServiceIdentity
     public static readonly IReadOnlyList<byte> EmptyBytes = new byte[2];
     public static readonly Guid Identifier = new Guid(ResourceStrings.Lookup(37835));
 
-    public DescriptorSet Instance { get; set; }
+    public DescriptorSet Characteristic { get; set; }
 
     public Descriptor(Guid serviceUuid, int instanceId) : base(serviceUuid, instanceId)
     {
@@ -33,7 +33,7 @@ class Descriptor : ServiceIdentity
     {
         var sb = new StringBuilder();
         sb.AppendLine(string.Format(ResourceStrings.Lookup(37798), this));
-        sb.AppendLine(string.Format(ResourceStrings.Lookup(37846), Instance));
+        sb.AppendLine(string.Format(ResourceStrings.Lookup(37846), Characteristic));
         return sb.ToString();
     }
 }

@@ -15,7 +15,7 @@ class DescriptorSet : ServiceIdentity
     public static readonly Guid SixthKindId = new Guid(ResourceStrings.Lookup(37496));
     public static readonly Guid SeventhKindId = new Guid(ResourceStrings.Lookup(37789));
 
-    public GattService Instance { get; set; }
+    public GattService Service { get; set; }
 
     /// <summary>
     /// Only members marked JsonProperty are serialized under opt-in mode, so Instance and the
@@ -25,7 +25,7 @@ class DescriptorSet : ServiceIdentity
     public IReadOnlyList<Descriptor> Descriptors { get; set; }
 
     [JsonProperty(PropertyName = "properties")]
-    public Capabilities Properties { get; set; }
+    public Capabilities Capabilities { get; set; }
 
     public DescriptorSet(Guid serviceUuid, int instanceId) : base(serviceUuid, instanceId)
     {
@@ -46,8 +46,8 @@ class DescriptorSet : ServiceIdentity
     {
         var sb = new StringBuilder();
         sb.AppendLine(string.Format(ResourceStrings.Lookup(37241), this));
-        sb.AppendLine(string.Format(ResourceStrings.Lookup(37229), Instance));
-        sb.AppendLine(string.Format(ResourceStrings.Lookup(37535), Properties));
+        sb.AppendLine(string.Format(ResourceStrings.Lookup(37229), Service));
+        sb.AppendLine(string.Format(ResourceStrings.Lookup(37535), Capabilities));
         sb.AppendLine(ResourceStrings.Lookup(37516));
         // A null or empty list prints one placeholder line and returns early, so the descriptor
         // loop never sees null.

@@ -312,7 +312,7 @@ internal class DeviceMapLoader
     public AccessEntry FindEntry(DescriptorSet characteristic)
     {
         Dictionary<int, Dictionary<Guid, Dictionary<int, AccessEntry>>> serviceInstances;
-        if (!entries.TryGetValue(characteristic.Service.Uuid, out serviceInstances))
+        if (!entries.TryGetValue(((ServiceIdentity)characteristic.Service).ServiceUuid, out serviceInstances))
             throw new KeyNotFoundException(ResourceStrings.Lookup(35530));
 
         Dictionary<Guid, Dictionary<int, AccessEntry>> characteristics;
@@ -320,7 +320,7 @@ internal class DeviceMapLoader
             throw new KeyNotFoundException(ResourceStrings.Lookup(35558));
 
         Dictionary<int, AccessEntry> instances;
-        if (!characteristics.TryGetValue(characteristic.Uuid, out instances))
+        if (!characteristics.TryGetValue(characteristic.ServiceUuid, out instances))
             throw new KeyNotFoundException(ResourceStrings.Lookup(35334));
 
         AccessEntry entry;

@@ -71,10 +71,10 @@ internal class GattConnection : Android.Bluetooth.BluetoothGattCallback
 
 	private Android.Bluetooth.BluetoothGattCharacteristic FindCharacteristic(GattCharacteristicEntry entry)
 	{
-		var service = this.Gatt.Services.Where(s => UuidExtensions.ToGuid(s.Uuid) == ((ServiceIdentity)((DescriptorSet)entry).Service).Uuid && s.InstanceId == (((DescriptorSet)entry).Service as GattServiceEntry).Instance).FirstOrDefault();
+		var service = this.Gatt.Services.Where(s => UuidExtensions.ToGuid(s.Uuid) == ((ServiceIdentity)((DescriptorSet)entry).Service).ServiceUuid && s.InstanceId == (((DescriptorSet)entry).Service as GattServiceEntry).Instance).FirstOrDefault();
 		if (service == null)
 			return null;
-		return service.Characteristics.Where(c => UuidExtensions.ToGuid(c.Uuid) == ((ServiceIdentity)entry).Uuid && c.InstanceId == entry.Instance).FirstOrDefault();
+		return service.Characteristics.Where(c => UuidExtensions.ToGuid(c.Uuid) == ((ServiceIdentity)entry).ServiceUuid && c.InstanceId == entry.Instance).FirstOrDefault();
 	}
 
 	/// <summary>
@@ -91,7 +91,7 @@ internal class GattConnection : Android.Bluetooth.BluetoothGattCallback
 		int index = 0;
 		foreach (Android.Bluetooth.BluetoothGattDescriptor descriptor in bluetoothGattCharacteristic.Descriptors)
 		{
-			if (UuidExtensions.ToGuid(descriptor.Uuid) == ((ServiceIdentity)entry).Uuid)
+			if (UuidExtensions.ToGuid(descriptor.Uuid) == ((ServiceIdentity)entry).ServiceUuid)
 			{
 				if (index == ((ServiceIdentity)entry).Instance)
 					return descriptor;
@@ -513,7 +513,7 @@ internal class GattConnection : Android.Bluetooth.BluetoothGattCallback
 					var list1 = new List<DescriptorSet>();
 					GattServiceEntry serviceEntry = new GattServiceEntry(service, num);
 					((GattService) serviceEntry).Characteristics = (IReadOnlyList<DescriptorSet>) list1;
-					this.Services.Add(((ServiceIdentity) serviceEntry).Key, serviceEntry);
+					this.Services.Add(((ServiceIdentity) serviceEntry).Id, serviceEntry);
 					this.ServicesByGattKey.Add(GattKeys.ServiceKeyOf(service), serviceEntry);
 
 					Dictionary<Guid, int> source1 = new Dictionary<Guid, int>();
@@ -527,7 +527,7 @@ internal class GattConnection : Android.Bluetooth.BluetoothGattCallback
 						var list2 = new List<Descriptor>();
 						GattCharacteristicEntry characteristicEntry = new GattCharacteristicEntry(characteristic, num2);
 						((DescriptorSet) characteristicEntry).Service = (GattService) serviceEntry;
-						((DescriptorSet) characteristicEntry).Properties = characteristic.Properties;
+						((DescriptorSet) characteristicEntry).Capabilities = (Capabilities)characteristic.Properties;
 						((DescriptorSet) characteristicEntry).Descriptors = (IReadOnlyList<Descriptor>) list2;
 						list1.Add((DescriptorSet) characteristicEntry);
 						this.Characteristics.Add(GattKeys.CharacteristicKeyOf(characteristic), characteristicEntry);

@@ -25,8 +25,8 @@ internal class BaseTypeJsonConverter : JsonConverter
 		// The UUID goes through UpperCaseJsonConverter, so its casing follows that converter
 		// rather than the serializer default.
 		UpperCaseJsonConverter.Instance.WriteJson(writer, sg.ServiceUuid, serializer);
-		writer.WritePropertyName(nameof(sg.Handle));
-		writer.WriteValue(sg.Handle);
+		writer.WritePropertyName(nameof(sg.Instance));
+		writer.WriteValue(sg.Instance);
 		writer.WriteEndObject();
 	}
 }
@@ -56,7 +56,7 @@ internal class GattService : ServiceIdentity
 	/// Matches both UUID and handle; returns null when none match, and throws if Characteristics is
 	/// null.
 	/// </summary>
-	public DescriptorSet FormatKey(Guid characteristicUuid, int characteristicHandle) => this.Characteristics.FirstOrDefault(ch => ch.ServiceUuid == characteristicUuid && ch.Handle == characteristicHandle);
+	public DescriptorSet FormatKey(Guid characteristicUuid, int characteristicHandle) => this.Characteristics.FirstOrDefault(ch => ch.ServiceUuid == characteristicUuid && ch.Instance == characteristicHandle);
 
 	public string BuildReport()
 	{
@@ -82,7 +82,7 @@ internal class ServiceContainer
 	/// Casts to ServiceIdentity so the comparison uses the instance UUID rather than the static
 	/// GattService.ServiceUuid it hides; throws if Services is null.
 	/// </summary>
-	public GattService FindService(Guid serviceUuid, int serviceHandle) => Services.FirstOrDefault(s => ((ServiceIdentity)s).ServiceUuid == serviceUuid && s.Handle == serviceHandle);
+	public GattService FindService(Guid serviceUuid, int serviceHandle) => Services.FirstOrDefault(s => ((ServiceIdentity)s).ServiceUuid == serviceUuid && s.Instance == serviceHandle);
 	public string BuildReport()
 	{
 		StringBuilder builder = new StringBuilder();

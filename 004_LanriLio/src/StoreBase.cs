@@ -118,12 +118,12 @@ internal abstract class StoreBase : DeviceBase
     /// </summary>
     private string GetEntryKey(DescriptorSet set)
     {
-        return string.Concat(((ServiceIdentity)set.Parent).Instance, ((ServiceIdentity)set).Instance);
+        return string.Concat(((ServiceIdentity)set.Service).Instance, ((ServiceIdentity)set).Instance);
     }
 
     private Descriptor FindControlDescriptor(DescriptorSet set)
     {
-        return set.Descriptors.FirstOrDefault((Descriptor candidate) => ((ServiceIdentity)candidate).Instance == Descriptor.Identifier)
+        return set.Descriptors.FirstOrDefault((Descriptor candidate) => ((ServiceIdentity)candidate).ServiceUuid == Descriptor.Identifier)
             ?? throw new LanriLioException(new NetworkError(string.Format(ResourceStrings.Lookup(37868), set), true));
     }
 
@@ -873,7 +873,7 @@ internal abstract class StoreBase : DeviceBase
         foreach (GattService service in (IEnumerable<GattService>)Model.Services)
         {
             ids.Add(((ServiceIdentity)service).Instance.ToString().ToUpper());
-            foreach (DescriptorSet set in (IEnumerable<DescriptorSet>)service.DescriptorSets)
+            foreach (DescriptorSet set in (IEnumerable<DescriptorSet>)service.Characteristics)
             {
                 ids.Add(((ServiceIdentity)set).Instance.ToString().ToUpper());
             }
@@ -1024,7 +1024,7 @@ internal abstract class StoreBase : DeviceBase
         }
         catch (KeyNotFoundException)
         {
-            _Log.Error(string.Format(ResourceStrings.Lookup(38801), set.Parent, set));
+            _Log.Error(string.Format(ResourceStrings.Lookup(38801), set.Service, set));
             return;
         }
         try

@@ -21,16 +21,16 @@ class ServiceIdentity
 
     [JsonProperty(PropertyName = "uuid")]
     [JsonConverter(typeof(UpperCaseJsonConverter))]
-    public Guid UUID => uuid;
+    public Guid ServiceUuid => uuid;
 
     [JsonProperty(PropertyName = "instance")]
     public int Instance => instance;
 
-    public string Id => FormatKey(UUID, Instance);
+    public string Id => FormatKey(ServiceUuid, Instance);
 
     public override string ToString()
     {
-        return string.Format("[GattServiceData: UUID {0}, Instance {1}]", UUID, Instance);
+        return string.Format("[GattServiceData: UUID {0}, Instance {1}]", ServiceUuid, Instance);
     }
 
     /// <summary>
@@ -99,7 +99,7 @@ class GattCharacteristicEntry : DescriptorSet
         this.instance = cha.InstanceId;
         // Properties are copied once at construction; later changes on the Android object are not
         // reflected.
-        base.Properties = cha.Properties;
+        base.Capabilities = (Capabilities)cha.Properties;
     }
 }
 
