@@ -159,7 +159,7 @@ internal class ConnectionHandler : AdapterBase
             {
                 var command = new RefreshPanelPVarsCommand(this.f.TopicRoot, ResourceStrings.Lookup(6178))
                 {
-                    IsFrozen = this.f.ClientId,
+                    PanelId = this.f.ClientId,
                     PanelId4 = panelId,
                     PVarNames = pvarNames,
                 };
@@ -174,7 +174,7 @@ internal class ConnectionHandler : AdapterBase
     {
         // The value is converted and written to the local model before sending; a conversion or
         // write failure throws synchronously and no command is sent.
-        var converted = TokenConverter.c(this.f.Metadata, panelId, pvarName, value, true);
+        var converted = TokenConverter.ValueFromClPar(this.f.Metadata, panelId, pvarName, value, true);
         JsonPathValidator.RequireStringContaining(GetPermissions(), panelId, pvarName, 'w');
 
         try
@@ -193,7 +193,7 @@ internal class ConnectionHandler : AdapterBase
             {
                 var command = new SetPanelPVarCommand(this.f.TopicRoot, ResourceStrings.Lookup(6178))
                 {
-                    IsFrozen = this.f.ClientId,
+                    PanelId = this.f.ClientId,
                     PanelId2 = panelId,
                     PVarName = pvarName,
                     PVarValue = converted,
@@ -214,7 +214,7 @@ internal class ConnectionHandler : AdapterBase
     {
         // A null parameter set is sent as an empty object, never as null.
         parameters = parameters ?? new JObject();
-        var converted = TokenConverter.a(this.f.Metadata, panelId, cmdName, parameters);
+        var converted = TokenConverter.ValueFromPar(this.f.Metadata, panelId, cmdName, parameters);
 
         try
         {
@@ -231,7 +231,7 @@ internal class ConnectionHandler : AdapterBase
             {
                 var command = new ExecPanelCmdCommand(this.f.TopicRoot, ResourceStrings.Lookup(6178))
                 {
-                    IsFrozen = this.f.ClientId,
+                    PanelId = this.f.ClientId,
                     PanelId3 = panelId,
                     CmdName = cmdName,
                     CmdParams = converted,
@@ -249,7 +249,7 @@ internal class ConnectionHandler : AdapterBase
                         // and any exception here is reported through the callback instead of being
                         // lost in the background task.
                         JsonPathValidator.SetValueIfTyped(GetPermissions(), panelId, cmdName, response.Result);
-                        response.Result = TokenConverter.a(this.f.Metadata, panelId, cmdName, response.Result);
+                        response.Result = TokenConverter.ValueFrom(this.f.Metadata, panelId, cmdName, response.Result);
                         await callback.Invoke(null, response.Result);
                     }
                     catch (Exception e)
@@ -284,7 +284,7 @@ internal class ConnectionHandler : AdapterBase
             {
                 var command = new UpdatePanelPVarPolicyCommand(this.f.TopicRoot, ResourceStrings.Lookup(6178))
                 {
-                    IsFrozen = this.f.ClientId,
+                    PanelId = this.f.ClientId,
                     PanelId5 = panelId,
                     PVarNames = pvarName == null ? null : new [] { pvarName },
                     Policy = policy,

@@ -505,7 +505,7 @@ internal class EdgeClient : IDisposable {
 		try {
 			JsonPathValidator.RequireStringContaining(Commands.GetPermissions(), t0.PanelId, t0.PVarName, 'r');
 			JsonPathValidator.SetValueAt(Commands.GetPermissions(), t0.PanelId, t0.PVarName, t0.PVarValue);
-			JToken value = TokenConverter.ConvertValue(Metadata, t0.PanelId, t0.PVarName, t0.PVarValue, false);
+			JToken value = TokenConverter.ValueFromClPar(Metadata, t0.PanelId, t0.PVarName, t0.PVarValue, false);
 			await Transport.InvokeAsync(ResourceStrings.Lookup(47667), new JToken[] { t0.PanelId, t0.PVarName, value });
 		} catch (Exception exception) {
 			log.Warning(string.Format(ResourceStrings.Lookup(47654), exception));
