@@ -90,6 +90,7 @@ namespace Android.Bluetooth
         public bool CreateBond() => false;
         public BluetoothGatt ConnectGatt(Context context, bool autoConnect, BluetoothGattCallback callback) => new BluetoothGatt(this, callback);
         public BluetoothGatt ConnectGatt(Context context, bool autoConnect, BluetoothGattCallback callback, BluetoothTransports transport) => new BluetoothGatt(this, callback);
+        public BluetoothGatt ConnectGatt(Context context, bool autoConnect, BluetoothGattCallback callback, BluetoothTransports transport, Android.Bluetooth.LE.ScanSettingsPhy phy, Handler handler) => new BluetoothGatt(this, callback);
         public BluetoothSocket CreateRfcommSocketToServiceRecord(UUID uuid) => new BluetoothSocket(this);
         public BluetoothSocket CreateInsecureRfcommSocketToServiceRecord(UUID uuid) => new BluetoothSocket(this);
         public override bool Equals(object obj) => obj is BluetoothDevice d && d.Address == Address;
