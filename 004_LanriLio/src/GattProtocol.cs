@@ -37,7 +37,7 @@ abstract class ProtocolDevice : DeviceBase
 
     public override string ToString()
     {
-        return string.Format("[GATT device: {0} {1}]", DeviceId, AvailableNow);
+        return string.Format("[GATT device: {0} {1}]", DeviceId, Name);
     }
 
     /// <summary>
@@ -72,7 +72,7 @@ abstract class ProtocolDevice : DeviceBase
         return new JObject()
         {
             { "hwId", HwId },
-            { "protocolName", new JValue(AvailableNow)},
+            { "protocolName", new JValue(Name)},
         };
     }
 
@@ -171,15 +171,15 @@ abstract class ProtocolHost2 : ProtocolBase
     {
         // Unsubscribing first keeps a repeated configure from attaching the handler twice, which
         // would run every refresh twice per change.
-        Platform.DevicesChanged -= Platform_DevicesChanged;
-        Platform.DevicesChanged += Platform_DevicesChanged;
+        DeviceKey.DevicesChanged -= Platform_DevicesChanged;
+        DeviceKey.DevicesChanged += Platform_DevicesChanged;
 
         return Task.FromResult(new ConfigureProtocolResponse(cmd));
     }
 
     protected override Task UnconfigureAsyncLocked()
     {
-        Platform.DevicesChanged -= Platform_DevicesChanged;
+        DeviceKey.DevicesChanged -= Platform_DevicesChanged;
         return Task.CompletedTask;
     }
 
@@ -211,7 +211,7 @@ abstract class ProtocolHost2 : ProtocolBase
 
                     // The reset runs before HwId is replaced, while the device still has its old
                     // identity.
-                    Platform.ResetDevice(entry.Value);
+                    DeviceKey.ResetDevice(entry.Value);
                     entry.Value.HwId = hwId;
                     await UpdateDeviceAsync(entry.Value, true);
                 }
@@ -227,7 +227,7 @@ abstract class ProtocolHost2 : ProtocolBase
                         continue;
                     }
 
-                    Platform.ResetDevice(device.Value);
+                    DeviceKey.ResetDevice(device.Value);
                     device.Value.RefreshHwIdentity();
                     await UpdateDeviceAsync(device.Value, true);
                 }
@@ -255,7 +255,7 @@ abstract class ProtocolHost2 : ProtocolBase
             {
                 if ((string)hwid["params"]["address"] == key)
                 {
-                    Platform.ResetDevice(dev);
+                    DeviceKey.ResetDevice(dev);
                     dev.HwId = hwid;
                     return true;
                 }

@@ -155,6 +155,7 @@ internal class ServiceHost
     {
         yield return new HandlerProtocol(ProtocolHost);
         yield return new HueProtocol(ProtocolHost);
+        yield return new DeviceContext(ProtocolHost);
     }
 
     /// <summary>Joins the UI transport and the host's own UI connection to each other.</summary>
