@@ -26,7 +26,16 @@ namespace Android.Content.Res
         public int GetIdentifier(string name, string defType, string defPackage) => ResourceMap.Id(defType, name);
         public Android.Graphics.Color GetColor(int id) => new Android.Graphics.Color(unchecked((int)0xFF000000) | (id & 0xFFFFFF));
         public Android.Graphics.Color GetColor(int id, Theme theme) => GetColor(id);
-        public Android.Graphics.Drawables.Drawable GetDrawable(int id) => new Android.Graphics.Drawables.Drawable { ResourceId = id };
+        public Android.Graphics.Drawables.Drawable GetDrawable(int id)
+        {
+            // A drawable resource with an embedded "drawable/NAME.xml" layer-list gets one layer per item,
+            // under the item's android:id; any other drawable is a plain one.
+            var xml = ResourceMap.TryXml("Drawable", "drawable", id);
+            if (xml?.Root?.Name.LocalName != "layer-list") return new Android.Graphics.Drawables.Drawable { ResourceId = id };
+            var layers = new Android.Graphics.Drawables.LayerDrawable(new Android.Graphics.Drawables.Drawable[0]) { ResourceId = id };
+            foreach (var item in xml.Root.Elements("item")) layers.SetDrawableByLayerId(Android.Views.LayoutInflater.IdOf(item), new Android.Graphics.Drawables.Drawable());
+            return layers;
+        }
         public Android.Graphics.Drawables.Drawable GetDrawable(int id, Theme theme) => GetDrawable(id);
         public int GetDimensionPixelSize(int id) => 0;
         public int GetDimensionPixelOffset(int id) => 0;
@@ -112,6 +121,15 @@ namespace Android.Content.Res
             using var s = r.asm.GetManifestResourceStream($"{folder}/{r.name}.xml") ?? FindStream(r.name, folder)
                 ?? throw new Resources.NotFoundException($"{folder}/{r.name}.xml");
             return XDocument.Load(s);
+        }
+
+        /// <summary>The embedded XML file of a resource, or null where the resource has none.</summary>
+        public static XDocument TryXml(string kind, string folder, int id)
+        {
+            var r = Find(kind, id);
+            if (r == null) return null;
+            using var s = r.Value.asm.GetManifestResourceStream($"{folder}/{r.Value.name}.xml") ?? FindStream(r.Value.name, folder);
+            return s == null ? null : XDocument.Load(s);
         }
 
         static Stream FindStream(string name, string folder)
