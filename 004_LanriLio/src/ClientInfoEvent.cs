@@ -16,8 +16,8 @@ sealed class ClientInfoEvent : PanelProtocolUpdateEvent
     public ClientInfoEvent(string src, DescriptorSet descriptors, byte[] payload)
         : base(src, ResourceStrings.Lookup(6340), new JObject
         {
-            [ResourceStrings.Lookup(6384)] = ((ServiceIdentity)descriptors.Instance).Instance.ToString(),
-            [ResourceStrings.Lookup(6392)] = ((ServiceIdentity)descriptors.Instance).Instance,
+            [ResourceStrings.Lookup(6384)] = ((ServiceIdentity)descriptors.Service).Instance.ToString(),
+            [ResourceStrings.Lookup(6392)] = ((ServiceIdentity)descriptors.Service).Instance,
             [ResourceStrings.Lookup(6376)] = ((ServiceIdentity)descriptors).Instance.ToString(),
             [ResourceStrings.Lookup(6381)] = ((ServiceIdentity)descriptors).Instance,
             [Constants.Field_Data] = Convert.ToBase64String(payload)

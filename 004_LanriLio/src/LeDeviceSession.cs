@@ -71,7 +71,7 @@ internal sealed class LeDeviceSession : StoreBase
         Peripheral = peripheral;
         Peripheral.CharacteristicChanged += OnCharacteristicChanged;
 
-        DeviceName = peripheral.Device.Name;
+        Name = peripheral.Device.Name;
 
         // The loop runs StartAsync every DiscoveryInterval until a match pauses it.
         pollingLoop = new PollingLoop(new PollingLoop.LoopAction(StartAsync), AppConstants.DiscoveryInterval);

@@ -155,7 +155,7 @@ internal class PkSppDeviceProvider : ProtocolHost2
 
                     // Marks the device unreachable and unpaired before Dispose, because both calls
                     // still use the connection object.
-                    await this.DeviceKey.UpdateRange(sppDevice, sppDevice.DeviceId, RegistryDevice.Range.Unreachable, null);
+                    await this.DeviceKey.SetRangeAsync(sppDevice, sppDevice.DeviceId, RegistryDevice.Range.Unreachable, null);
 
                     await this.UpdateDevicePairingAsync(sppDevice, false);
 
@@ -398,7 +398,7 @@ internal class PkSppDeviceProvider : ProtocolHost2
             sppDevice = (SppConnection)storedDevice;
             // Binds the new BluetoothDevice unless the connection already has one and is either
             // unregistered or connected; binding it counts as a new device.
-            if (!(sppDevice.CurrentDevice != null && (!sppDevice.IsRegistered || sppDevice.IsConnected)))
+            if (!(sppDevice.BluetoothDevice != null && (!sppDevice.IsRegistered || sppDevice.IsConnected)))
             {
                 await sppDevice.Device(device);
                 newSppDevice = true;

@@ -74,7 +74,7 @@ internal class SppConnection : ProtocolDevice, IDisposable
     {
         this._provider = provider;
         this.BluetoothDevice = bluetoothDevice;
-        DeviceName = bluetoothDevice?.Name;
+        Name = bluetoothDevice?.Name;
 
         this._bluetoothController = BluetoothController.Acquire();
         // This handler is detached in Dispose. Without that, the shared controller would keep this
