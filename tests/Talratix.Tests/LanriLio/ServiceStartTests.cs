@@ -56,6 +56,8 @@ namespace Talratix.Tests.LanriLio
             var host = (ServiceHost)typeof(LanriLioService).GetField("_lanriLio", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(service);
             var info = (GetProtocolInfoResponse)host.Bridge.RequestWriteAsync(new GetProtocolInfoCommand(new global::LanriLio.Message(2, "edge", "bridge", "info"))).Result;
             Assert.Contains(global::LanriLio.Bridge.ProtocolIds.App, info.protocolInfo.protocols.Keys);
+            Assert.Contains(global::LanriLio.Bridge.ProtocolIds.Hue, info.protocolInfo.protocols.Keys);
+            Assert.Contains(global::LanriLio.Bridge.ProtocolIds.BuiltIn, info.protocolInfo.protocols.Keys);
 
             service.OnDestroy();
             clientThread.Quit();
