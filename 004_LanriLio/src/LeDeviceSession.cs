@@ -71,7 +71,7 @@ internal sealed class LeDeviceSession : StoreBase
         Peripheral = peripheral;
         Peripheral.CharacteristicChanged += OnCharacteristicChanged;
 
-        Name = peripheral.Device.Name;
+        DeviceName = peripheral.Device.Name;
 
         // The loop runs StartAsync every DiscoveryInterval until a match pauses it.
         pollingLoop = new PollingLoop(new PollingLoop.LoopAction(StartAsync), AppConstants.DiscoveryInterval);
