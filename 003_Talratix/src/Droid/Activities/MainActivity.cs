@@ -14,8 +14,6 @@ using Talratix.Droid.Fragments.Studio;
 using Talratix.Droid.Interfaces;
 using Talratix.Message;
 
-using Toolbar = Android.Support.V7.Widget.Toolbar;
-
 namespace Talratix.Droid.Activities
 {
     /// <summary>
@@ -24,11 +22,8 @@ namespace Talratix.Droid.Activities
     /// the UI bridge.
     /// </summary>
     [Activity(MainLauncher = true)]
-    internal class MainActivity : AppCompatActivity, IFragmentController, IActionBarController, IBottomNavController, ICoordinatorBasedActivity
+    internal class MainActivity : ControllerActivity, IFragmentController, IBottomNavController
     {
-        private CoordinatorLayout _baseLayout;
-        private Toolbar _toolbar;
-        private FrameLayout _statusContainer;
         private BottomNavigationView _bottomNavigation;
 
         protected override void OnCreate(Bundle savedInstanceState)
@@ -36,12 +31,9 @@ namespace Talratix.Droid.Activities
             base.OnCreate(savedInstanceState);
             SetContentView(Resource.Layout.main_activity_layout);
 
-            _baseLayout = FindViewById<CoordinatorLayout>(Resource.Id.main_coordinator_layout);
-            _toolbar = FindViewById<Toolbar>(Resource.Id.toolbar);
-            _statusContainer = FindViewById<FrameLayout>(Resource.Id.status_container);
+            BindControllerViews();
             _bottomNavigation = FindViewById<BottomNavigationView>(Resource.Id.bottom_navigation);
 
-            SetSupportActionBar(_toolbar);
             _bottomNavigation.InflateMenu(Resource.Menu.bottom_navigation_main);
             _bottomNavigation.NavigationItemSelected += (sender, args) => LaunchFragment(SectionRoot(args.Item.ItemId));
 
@@ -116,14 +108,6 @@ namespace Talratix.Droid.Activities
 
         #region IFragmentController
 
-        public void LaunchFragment(BaseFullScreenFragment fragment, string tag = null)
-        {
-            SupportFragmentManager.BeginTransaction()
-                .Replace(Resource.Id.fragment_container, fragment, tag)
-                .AddToBackStack(tag)
-                .Commit();
-        }
-
         public void LaunchFragment(BaseSectionRootFragment fragment, bool addToBackstack = false)
         {
             // A section switch starts from an empty back stack.
@@ -148,11 +132,6 @@ namespace Talratix.Droid.Activities
             }
         }
 
-        public void PopBackStack()
-        {
-            SupportFragmentManager.PopBackStack();
-        }
-
         public void PopBackStackHierarchical(BaseSectionRootFragment ancestorFragment, PopBackStackFlags flags = PopBackStackFlags.None)
         {
             // A root shown without a back stack entry is what remains once the stack is empty.
@@ -162,75 +141,11 @@ namespace Talratix.Droid.Activities
             }
         }
 
-        public void PopBackStackHierarchical(string tag, PopBackStackFlags flags = PopBackStackFlags.None)
-        {
-            SupportFragmentManager.PopBackStack(tag, (int) flags);
-        }
-
-        #endregion
-
-        #region IActionBarController
-
-        public void SetTitle(string title)
-        {
-            SupportActionBar.Title = title;
-        }
-
-        public void SetHomeAsUpEnabled(bool enabled)
-        {
-            SupportActionBar.SetDisplayHomeAsUpEnabled(enabled);
-        }
-
-        public void SetHomeAsUpIcon(int iconId)
-        {
-            SupportActionBar.SetHomeAsUpIndicator(iconId);
-        }
-
-        public void SetStatusViewEnabled(bool enabled)
-        {
-            _statusContainer.Visibility = enabled ? ViewStates.Visible : ViewStates.Gone;
-        }
-
-        public void SetStatusView(View view)
-        {
-            _statusContainer.RemoveAllViews();
-
-            if (view != null)
-            {
-                _statusContainer.AddView(view);
-            }
-        }
-
-        public void SetScrollFlags(int scrollFlags)
-        {
-            if (_toolbar.LayoutParameters is AppBarLayout.LayoutParams layoutParams)
-            {
-                layoutParams.ScrollFlags = scrollFlags;
-            }
-        }
-
-        public void SetActionBarVisible(bool actionBarVisible)
-        {
-            if (actionBarVisible)
-            {
-                SupportActionBar.Show();
-            }
-            else
-            {
-                SupportActionBar.Hide();
-            }
-        }
-
         #endregion
 
         public void SetBottomNavigationBarVisibility(bool visibility)
         {
             _bottomNavigation.Visibility = visibility ? ViewStates.Visible : ViewStates.Gone;
-        }
-
-        public CoordinatorLayout GetBaseLayout()
-        {
-            return _baseLayout;
         }
     }
 }
