@@ -56,6 +56,12 @@ class DeviceAdvertisement
 	public string PairingState { get; private set; }
 
 	/// <summary>
+	/// The error this advertisement carries. None carries one: Endpoint throws on an invalid
+	/// record instead, so this stays null.
+	/// </summary>
+	public LanriLio.LanriLioError Error { get; }
+
+	/// <summary>
 	/// The constructor is private so that every instance goes through the validation in Endpoint.
 	/// </summary>
 	private DeviceAdvertisement()

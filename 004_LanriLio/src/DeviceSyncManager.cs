@@ -74,22 +74,22 @@ class DeviceSyncManager {
                     var previousDiscovery = device.Discovery;
                     device.Discovery = evt;
                     device.UpdateLastActivity();
-                    if (device.IsActive) {
+                    if (device.IsEnabled) {
                         // The device announced itself from a new address. Disconnecting lets the
                         // check below start a fresh session against that address.
-                        if (!device.Discovery.Source.EndPoint.Address.Equals(previousDiscovery.Source.EndPoint.Address)) {
-                            await device.DisconnectAsync(false, null);
+                        if (!device.Discovery.Source.Endpoint.Address.Equals(previousDiscovery.Source.Endpoint.Address)) {
+                            await device.SetReachableAsync(false, null);
                         }
-                        if (!device.IsConnected) {
+                        if (!device.Online) {
                             logger.Info(ResourceStrings.Lookup(31914) + device);
-                            await device.StartSessionAsync(device.GetExtraInfo());
+                            await device.ActivateAsync(device.GetExtraInfo());
                         }
                     }
                     // Recording the device here marks it as seen in this round, which keeps
                     // SynchronizeAsync from removing it.
-                    pendingDeviceReceivers[device.Id] = device;
+                    pendingDeviceReceivers[device.DeviceId] = device;
                     await Protocol.RegisterDeviceAsync(device, false);
-                    await Protocol.DeviceKey.SetRangeAsync(device, device.Id, RegistryDevice.Range.Medium, null);
+                    await Protocol.DeviceKey.SetRangeAsync(device, device.DeviceId, RegistryDevice.Range.Medium, null);
                 }
             }
         }
@@ -102,9 +102,9 @@ class DeviceSyncManager {
         // A minimum LastSeen makes the device count as stale right away in the next scan's age
         // check.
         device.LastSeen = DateTimeOffset.MinValue;
-        if (device.IsActive && device.IsConnected) {
+        if (device.IsEnabled && device.Online) {
             logger.Info(ResourceStrings.Lookup(31797) + device);
-            await device.DisconnectAsync(false, null);
+            await device.SetReachableAsync(false, null);
         }
     }
 
@@ -141,7 +141,7 @@ class DeviceSyncManager {
             if (knownDevices.TryGetValue(deviceKey, out EdgeConnector device)) {
                 await ResetDeviceAsync(device);
                 // The device is marked unreachable before it leaves every map and is unregistered.
-                await Protocol.DeviceKey.SetRangeAsync(device, device.Id, RegistryDevice.Range.Unreachable, null);
+                await Protocol.DeviceKey.SetRangeAsync(device, device.DeviceId, RegistryDevice.Range.Unreachable, null);
                 knownDevices.Remove(deviceKey);
                 pendingDeviceReceivers.TryRemove(deviceKey, out EdgeConnector removed);
                 activeDeviceReceivers.TryRemove(deviceKey, out removed);
@@ -159,7 +159,7 @@ class DeviceSyncManager {
                 using (await receiverMutex.LockAsync()) {
                     if (knownDevices.TryGetValue(evt.Message, out EdgeConnector device)) {
                         await Protocol.RegisterDeviceAsync(device, false);
-                        await Protocol.DeviceKey.SetRangeAsync(device, device.Id, RegistryDevice.Range.Medium, null);
+                        await Protocol.DeviceKey.SetRangeAsync(device, device.DeviceId, RegistryDevice.Range.Medium, null);
                     } else {
                         // An answer from an unknown id starts a new scan without awaiting it. Its
                         // exceptions are observed so they are not lost.
@@ -181,9 +181,9 @@ class DeviceSyncManager {
         using (await receiverMutex.LockAsync()) {
             if (knownDevices.TryGetValue(deviceKey, out EdgeConnector device)) {
                 device.UpdateLastActivity();
-                if (device.IsActive && !device.IsConnected) {
+                if (device.IsEnabled && !device.Online) {
                     reconnect = true;
-                } else if (device.IsConnected && !await device.CheckConnectionAsync()) {
+                } else if (device.Online && !await device.CheckConnectionAsync()) {
                     logger.Debug(ResourceStrings.Lookup(32150) + device + ResourceStrings.Lookup(32133));
                     reconnect = true;
                     await ResetDeviceAsync(device);
@@ -227,7 +227,7 @@ class DeviceSyncManager {
             // All known devices are checked in parallel. Any failed check triggers a single
             // timeout change afterwards.
             await Task.WhenAll(knownDevices.Values.Select(async device => {
-                if (device.IsConnected && !await device.CheckConnectionAsync()) {
+                if (device.Online && !await device.CheckConnectionAsync()) {
                     logger.Debug(ResourceStrings.Lookup(32150) + device + ResourceStrings.Lookup(32133));
                     reconnect = true;
                     await ResetDeviceAsync(device);
@@ -309,10 +309,10 @@ class DeviceSyncManager {
         if (await connector.KeepAliveAsync(AppConstants.StartDelay)) {
             logger.Info(ResourceStrings.Lookup(31914) + connector);
             await Protocol.RegisterDeviceAsync(connector, false);
-            await Protocol.DeviceKey.SetRangeAsync(connector, connector.Id, RegistryDevice.Range.Medium, null);
-            await connector.StartSessionAsync(connector.GetExtraInfo());
+            await Protocol.DeviceKey.SetRangeAsync(connector, connector.DeviceId, RegistryDevice.Range.Medium, null);
+            await connector.ActivateAsync(connector.GetExtraInfo());
         } else {
-            await Protocol.DeviceKey.SetRangeAsync(connector, connector.Id, RegistryDevice.Range.Unreachable, null);
+            await Protocol.DeviceKey.SetRangeAsync(connector, connector.DeviceId, RegistryDevice.Range.Unreachable, null);
         }
     }
 
@@ -339,15 +339,15 @@ class DeviceSyncManager {
     }
 
     async Task ScanDevicesAsync(PageListener listener, CancellationToken token) {
-        await listener.RequestPagesAsync(ResourceStrings.Lookup(17700), SsdpConstants.TimeToLive, Protocol.DeviceKey.Profile.DiscoveryTimeout, token);
+        await listener.RequestPagesAsync(ResourceStrings.Lookup(17700), SsdpConstants.TimeToLive, Protocol.Config.Profile.TertiaryInterval, token);
         using (await receiverMutex.LockAsync()) {
             foreach (var device in knownDevices.Values) {
-                if (device.IsConnected && device.IsActive) {
+                if (device.Online && device.IsEnabled) {
                     // One probe per device at a time. ContinueProbeAsync removes the entry when it
                     // finishes, so the device can be probed again in a later scan.
-                    if (DateTimeOffset.Now > device.LastSeen.Add(StaleThreshold) && !restartScanningTasks.ContainsKey(device.Id)) {
+                    if (DateTimeOffset.Now > device.LastSeen.Add(StaleThreshold) && !restartScanningTasks.ContainsKey(device.DeviceId)) {
                         logger.Info(device + ResourceStrings.Lookup(32102));
-                        restartScanningTasks.TryAdd(device.Id, device.KeepAliveAsync(AppConstants.StartDelay).ContinueWith(probe => ContinueProbeAsync(device, probe)).Unwrap());
+                        restartScanningTasks.TryAdd(device.DeviceId, device.KeepAliveAsync(AppConstants.StartDelay).ContinueWith(probe => ContinueProbeAsync(device, probe)).Unwrap());
                     }
                 }
             }
@@ -357,13 +357,13 @@ class DeviceSyncManager {
     async Task ContinueProbeAsync(EdgeConnector device, Task<bool> probe) {
         if (probe.Result) {
             await Protocol.RegisterDeviceAsync(device, false);
-            await Protocol.DeviceKey.SetRangeAsync(device, device.Id, RegistryDevice.Range.Medium, null);
-        } else if (device.IsConnected && device.IsActive && DateTimeOffset.Now > device.LastSeen.Add(StaleThreshold)) {
+            await Protocol.DeviceKey.SetRangeAsync(device, device.DeviceId, RegistryDevice.Range.Medium, null);
+        } else if (device.Online && device.IsEnabled && DateTimeOffset.Now > device.LastSeen.Add(StaleThreshold)) {
             logger.Info(ResourceStrings.Lookup(32070) + device + ResourceStrings.Lookup(11387) + (DateTimeOffset.Now - device.LastSeen) + ResourceStrings.Lookup(32112));
-            await device.DisconnectAsync(false, null);
-            await Protocol.DeviceKey.SetRangeAsync(device, device.Id, RegistryDevice.Range.Unreachable, null);
+            await device.SetReachableAsync(false, null);
+            await Protocol.DeviceKey.SetRangeAsync(device, device.DeviceId, RegistryDevice.Range.Unreachable, null);
         }
-        restartScanningTasks.TryRemove(device.Id, out Task removed);
+        restartScanningTasks.TryRemove(device.DeviceId, out Task removed);
     }
 
     async Task RetrySecondaryAsync(object state, CancellationToken token) {
