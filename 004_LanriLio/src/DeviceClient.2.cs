@@ -147,7 +147,7 @@ internal partial class DeviceClient : DeviceBase
 
     private void OnMessageReceived(object sender, MulticastDiscovery.ResponseReceivedEventArgs e)
     {
-        var message = new HttpFailureMessage (DeviceId, e.Endpoint, e.Endpoint, e.Endpoint);
+        var message = new HttpFailureMessage (DeviceId, e.StatusCode, e.Headers, e.Endpoint);
         // The post is not awaited; exceptions are observed so a failed post does not go
         // unobserved.
         TaskExtensions2.ObserveExceptions (base.PostAsync (message), true);
@@ -173,6 +173,6 @@ internal partial class DeviceClient : DeviceBase
 
     private void RemoveSubscription(string key)
     {
-        this.Host.Remove (key);
+        this.SubscriptionMap.Remove (key);
     }
 }

@@ -1,0 +1,19 @@
+using System.Collections.Generic;
+using System.Net;
+using Newtonsoft.Json.Linq;
+
+/// <summary>
+/// A reply to a LAN device's multicast search, sent on from the device: the reply's status, its
+/// headers and the address it came from.
+/// </summary>
+sealed class HttpFailureMessage : PanelProtocolUpdateEvent
+{
+    public HttpFailureMessage(string src, HttpStatusCode status, Dictionary<string, string> headers, IPEndPoint endpoint)
+        : base(src, ResourceStrings.Lookup(21736), new JObject
+        {
+            [ResourceStrings.Lookup(21620)] = (int)status,
+            [ResourceStrings.Lookup(21675)] = JObject.FromObject(headers ?? new Dictionary<string, string>()),
+            [ResourceStrings.Lookup(21660)] = endpoint?.ToString()
+        })
+    { }
+}

@@ -1,0 +1,18 @@
+using System.Collections.Generic;
+using Newtonsoft.Json.Linq;
+
+/// <summary>
+/// An HTTP request that reached one of a LAN device's subscription routes (see
+/// DeviceClient.SubscribeHost), sent on from the device: the route's URI, under the key the
+/// unsubscribe command reads it from, and the request's headers.
+/// </summary>
+sealed class PacketMessage : PanelProtocolUpdateEvent
+{
+    public PacketMessage(string src, HttpMessage request)
+        : base(src, ResourceStrings.Lookup(21721), new JObject
+        {
+            [ResourceStrings.Lookup(21930)] = request.Uri?.ToString(),
+            [ResourceStrings.Lookup(21675)] = JObject.FromObject(request.Headers ?? new Dictionary<string, string>())
+        })
+    { }
+}
