@@ -446,7 +446,7 @@ internal sealed class BleDeviceScanner : ActionProtocol
         // Outside discovery, when unnamed devices are to be skipped, a device with no display name
         // that the registry does not know is failed straight away, without connecting.
         if (!this.IsDiscovering && this.skipUnnamedDevices && string.IsNullOrEmpty(session.DisplayName) &&
-            !this.GetProtocolDevices().Values.Any(d => (string)d["Im"]["Cx"] == session.Name))
+            !this.GetProtocolDevices().Values.Any(d => (string)d[ResourceStrings.Lookup(7104)][ResourceStrings.Lookup(9557)] == session.Name))
         {
             await this.MarkDeviceFailedLockedAsync(session);
             return false;
@@ -485,7 +485,7 @@ internal sealed class BleDeviceScanner : ActionProtocol
             else
             {
                 session.Priority -= 10;
-                if (session.FailedAttempts > 3)
+                if (session.PairAttempt > 3)
                     await this.MarkDeviceFailedAsync(session);
             }
 
@@ -505,7 +505,7 @@ internal sealed class BleDeviceScanner : ActionProtocol
                 return;
 
             var protocolDevices = this.GetProtocolDevices();
-            IEnumerable<string> knownAddresses = protocolDevices.Values.Select(d => (string)d["Im"]["Cx"]);
+            IEnumerable<string> knownAddresses = protocolDevices.Values.Select(d => (string)d[ResourceStrings.Lookup(7104)][ResourceStrings.Lookup(9557)]);
             // During discovery, unknown devices come first so that new ones are found. Otherwise
             // connectable and already-registered devices come first. Ties are broken by having a
             // name, then priority, then recency, then signal strength.
@@ -671,7 +671,7 @@ internal sealed class BleDeviceScanner : ActionProtocol
                   this.CandidateDevices.TryGetValue(address, out session) ||
                   this.FailedDevices.TryGetValue(address, out session)))
             {
-                var found = this.GetProtocolDevices().Values.Where(d => (string)d["Im"]["Cx"] == address);
+                var found = this.GetProtocolDevices().Values.Where(d => (string)d[ResourceStrings.Lookup(7104)][ResourceStrings.Lookup(9557)] == address);
                 // An advertisement from an address the registry does not already know must be seen
                 // twice before a session is created. The first sighting only arms a timer and
                 // returns; a second sighting within ActiveIdleTimeout finds the timer and goes on.
@@ -715,6 +715,11 @@ internal sealed class BleDeviceScanner : ActionProtocol
                 if ((cacheObject == null || cacheObject.Failed) && found.Count() == 0 && !this.IsDiscovering)
                     discovered = true;
             }
+
+            // Each advertisement that reports connectability (API 26 and above) updates it for the
+            // candidate ordering.
+            if (scanResult != null && Build.VERSION.SdkInt >= BuildVersionCodes.O)
+                session.IsConnectable = scanResult.IsConnectable;
 
             if (origin == ScanOrigin.Advertisement)
             {
@@ -842,7 +847,7 @@ internal sealed class BleDeviceScanner : ActionProtocol
     }
 
     protected override bool IsHardwareEmergencyScanSupported =>
-        this.Controller != null && this.Controller.DefaultAdapter != null && this.Controller.DefaultAdapter.IsOffloadedFilteringSupported;
+        this.Controller != null && this.Controller.LocalAdapter != null && this.Controller.LocalAdapter.IsOffloadedFilteringSupported;
 
     /// <summary>
     /// The emergency scan holds scanLock, so it cannot overlap a start or shutdown. In periodic
@@ -975,7 +980,7 @@ internal sealed class BleDeviceScanner : ActionProtocol
     private List<ScanFilter> BuildScanFilters()
     {
         var filters = new List<ScanFilter>();
-        foreach (var address in this.GetProtocolDevices().Values.Select(d => (string)d["Im"]["Cx"]))
+        foreach (var address in this.GetProtocolDevices().Values.Select(d => (string)d[ResourceStrings.Lookup(7104)][ResourceStrings.Lookup(9557)]))
         {
             var builder = new ScanFilter.Builder();
             builder.SetDeviceAddress(address);
@@ -1080,7 +1085,7 @@ internal sealed class BleDeviceScanner : ActionProtocol
         }
         else if (stage == ScanStage.FilteredScan)
         {
-            if (!this.Controller.DefaultAdapter.StartLeScan(this.LegacyCallback))
+            if (!this.Controller.LocalAdapter.StartLeScan(this.LegacyCallback))
                 logger.Warning("LeScan startup failed");
         }
     }
@@ -1130,7 +1135,7 @@ internal sealed class BleDeviceScanner : ActionProtocol
                 }
                 else
                 {
-                    this.Controller.DefaultAdapter.StopLeScan(this.LegacyCallback);
+                    this.Controller.LocalAdapter.StopLeScan(this.LegacyCallback);
                 }
 
                 break;

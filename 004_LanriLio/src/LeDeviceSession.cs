@@ -25,6 +25,8 @@ internal sealed class LeDeviceSession : StoreBase
     /// </summary>
     private GattConnection peripheral;
     private int pairAttempt;
+    private int priority;
+    private bool isConnectable;
     private PollingLoop pollingLoop;
     private ServiceContainer services;
     /// <summary>
@@ -56,6 +58,22 @@ internal sealed class LeDeviceSession : StoreBase
     }
 
     // Property:
+    //      Priority:       Validation order among candidates; failed verifications lower it.
+    public int Priority
+    {
+        get { return priority; }
+        set { priority = value; }
+    }
+
+    // Property:
+    //      IsConnectable:      Whether the last advertisement said the device accepts connections.
+    public bool IsConnectable
+    {
+        get { return isConnectable; }
+        set { isConnectable = value; }
+    }
+
+    // Property:
     //      Model:   GATT services offered by this device
     protected override ServiceContainer Model
     {
@@ -71,7 +89,7 @@ internal sealed class LeDeviceSession : StoreBase
         Peripheral = peripheral;
         Peripheral.CharacteristicChanged += OnCharacteristicChanged;
 
-        DeviceName = peripheral.Device.Name;
+        DisplayName = peripheral.Device.Name;
 
         // The loop runs StartAsync every DiscoveryInterval until a match pauses it.
         pollingLoop = new PollingLoop(new PollingLoop.LoopAction(StartAsync), AppConstants.DiscoveryInterval);
@@ -102,7 +120,7 @@ internal sealed class LeDeviceSession : StoreBase
 
         try
         {
-            ConnectionAttempts++;
+            PairAttempt++;
             // Connecting is bounded by SettleDelay and by the caller's token, whichever fires
             // first.
             using (var timeout = new CancellationTokenSource(AppConstants.SettleDelay))
@@ -121,19 +139,19 @@ internal sealed class LeDeviceSession : StoreBase
             {
                 await InitializeAsync(linked.Token);
                 HwId = await CollectStatusAsync(linked.Token);
-                // The null-conditional chain leaves ServerAddress null, instead of throwing, when
+                // The null-conditional chain leaves Manufacturer null, instead of throwing, when
                 // an inner key is absent.
-                ServerAddress = (string)HwId[ResourceStrings.Lookup(7080)]?[ResourceStrings.Lookup(39632)]?[ResourceStrings.Lookup(39622)];
-                ServerKey = (string)HwId[ResourceStrings.Lookup(7080)]?[ResourceStrings.Lookup(39632)]?[ResourceStrings.Lookup(17405)];
+                Manufacturer = (string)HwId[ResourceStrings.Lookup(7080)]?[ResourceStrings.Lookup(39632)]?[ResourceStrings.Lookup(39622)];
+                ModelNumber = (string)HwId[ResourceStrings.Lookup(7080)]?[ResourceStrings.Lookup(39632)]?[ResourceStrings.Lookup(17405)];
             }
 
             // Reset only on success, so the count grows across failed attempts and shows in the
             // failure log.
-            ConnectionAttempts = 0;
+            PairAttempt = 0;
         }
         catch (Exception e)
         {
-            LOGGER.Debug("connectDone:" + ConnectionAttempts + " " + e.Message);
+            LOGGER.Debug("connectDone:" + PairAttempt + " " + e.Message);
             return false;
         }
         finally
@@ -162,7 +180,7 @@ internal sealed class LeDeviceSession : StoreBase
         catch (OperationCanceledException)
         {
             verification = VerificationResult.Cancelled;
-            Log("first connect connectFail " + ConnectionAttempts);
+            Log("first connect connectFail " + PairAttempt);
             throw;
         }
 
@@ -170,14 +188,14 @@ internal sealed class LeDeviceSession : StoreBase
         // cancellation.
         if (verification == VerificationResult.Mismatch)
         {
-            string message = "bs-base auth-skip " + ConnectionAttempts;
+            string message = "bs-base auth-skip " + PairAttempt;
             LOGGER.Warning(message);
             throw new InvalidOperationException(message);
         }
 
         // Polling is paused before connecting. StopAsync resumes it on disconnect.
         pollingLoop.Pause();
-        await OnConnectedAsync(null);
+        await ActivateAsync(null);
     }
 
     private void BuildServices()
@@ -191,7 +209,7 @@ internal sealed class LeDeviceSession : StoreBase
     /// </summary>
     private async Task StopAsync()
     {
-        await OnDisconnectedAsync(false, null);
+        await SetReachableAsync(false, null);
         pollingLoop.Resume();
     }
 

@@ -279,7 +279,7 @@ internal class PkSppDeviceProvider : ProtocolHost2
             }
 
             device.HwId = hwId;
-            device.DeviceId = deviceId;
+            ((RegistryDevice)device).DeviceId = deviceId;
         }
 
         return device;
@@ -398,7 +398,7 @@ internal class PkSppDeviceProvider : ProtocolHost2
             sppDevice = (SppConnection)storedDevice;
             // Binds the new BluetoothDevice unless the connection already has one and is either
             // unregistered or connected; binding it counts as a new device.
-            if (!(sppDevice.BluetoothDevice != null && (!sppDevice.IsRegistered || sppDevice.IsConnected)))
+            if (!(sppDevice.BluetoothDevice != null && (!sppDevice.IsRegistered || sppDevice.Online)))
             {
                 await sppDevice.Device(device);
                 newSppDevice = true;

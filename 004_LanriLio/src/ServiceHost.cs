@@ -156,6 +156,23 @@ internal class ServiceHost
         yield return new HandlerProtocol(ProtocolHost);
         yield return new HueProtocol(ProtocolHost);
         yield return new DeviceContext(ProtocolHost);
+        // The Bluetooth protocols refuse to be made on a phone without the feature or an adapter.
+        foreach (ProtocolBase protocol in new[] { IfSupported(() => new BleDeviceScanner(ProtocolHost)), IfSupported(() => new PkSppDeviceProvider(ProtocolHost)) })
+            if (protocol != null)
+                yield return protocol;
+    }
+
+    static ProtocolBase IfSupported(Func<ProtocolBase> create)
+    {
+        try
+        {
+            return create();
+        }
+        catch (InvalidOperationException e)
+        {
+            log.Info(e.Message);
+            return null;
+        }
     }
 
     /// <summary>Joins the UI transport and the host's own UI connection to each other.</summary>

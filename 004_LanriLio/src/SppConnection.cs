@@ -24,6 +24,10 @@ internal class SppConnection : ProtocolDevice, IDisposable
     /// </summary>
     public BluetoothDevice BluetoothDevice { get; private set; }
     /// <summary>
+    /// 登録済みかどうか (the registry has given the device its id)
+    /// </summary>
+    public bool IsRegistered => ((DeviceBase)this).DeviceId != null;
+    /// <summary>
     /// 繋いでいるSocket
     /// </summary>
     private BluetoothSocket Socket { get; set; }
@@ -174,7 +178,7 @@ internal class SppConnection : ProtocolDevice, IDisposable
         _status_monitor_started = enable;
     }
 
-    protected override async Task PauseAsync()
+    protected override async Task ResumeAsync()
     {
         using (await _connectionLock.LockAsync())
         {
@@ -182,7 +186,7 @@ internal class SppConnection : ProtocolDevice, IDisposable
         }
     }
 
-    protected override async Task ResumeAsync()
+    protected override async Task PauseAsync()
     {
         using (await _connectionLock.LockAsync())
         {
@@ -233,8 +237,8 @@ internal class SppConnection : ProtocolDevice, IDisposable
     /// </summary>
     public async Task ConnectAsync()
     {
-        // A device already closed at the base level is never reopened.
-        if (IsClosed)
+        // A disposed connection is never reopened.
+        if (this.disposed)
         {
             return;
         }
@@ -283,7 +287,7 @@ internal class SppConnection : ProtocolDevice, IDisposable
         // 送受信オブジェクト設定
         this.SppReceiver = new ChunkReader(this.Socket.InputStream, 1024);
         this.SppReceiver.Received += OnReceived;
-        await OpeningConnectionLockedAsync(null);
+        await ActivateAsync(null);
     }
 
     /// <summary>
@@ -315,7 +319,7 @@ internal class SppConnection : ProtocolDevice, IDisposable
             this.SppReceiver = null;
         }
 
-        await HandleStoppedConnection(false, null);
+        await SetReachableAsync(false, null);
         _statusMonitor.Resume();
 
     }
@@ -345,7 +349,7 @@ internal class SppConnection : ProtocolDevice, IDisposable
         {
             // ReceiveMessage is not awaited, so exceptions from it go through ObserveExceptions
             // instead of being lost.
-            TaskExtensions2.ObserveExceptions(ReceiveMessage(new ReceivedDataMessage(DeviceId, message)), true);
+            TaskExtensions2.ObserveExceptions(DeliverMessage(new ReceivedDataMessage(DeviceId, message)), true);
         }
     }
 

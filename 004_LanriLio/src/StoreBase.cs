@@ -45,6 +45,21 @@ internal abstract class StoreBase : DeviceBase
 
     public int DereferenceCount { get => _DereferenceCount; protected set => _DereferenceCount = value; }
 
+    /// <summary>
+    /// The name the device advertises. Name holds the address, so the display name is kept as the
+    /// base device's name, which the discovery info reports.
+    /// </summary>
+    public string DisplayName
+    {
+        get => base.Name;
+        protected set => base.Name = value;
+    }
+
+    /// <summary>
+    /// The version the device reported in its status read (HwId), null until it has been read.
+    /// </summary>
+    public long? HwVersion => (long?)HwId?[ResourceStrings.Lookup(7080)]?[ResourceStrings.Lookup(38526)]?[ResourceStrings.Lookup(38445)];
+
     public StoreBase(string name, ActionProtocol protocol) : base(protocol, true)
     {
         this.Name = name;

@@ -398,7 +398,9 @@ namespace Android.Content.PM
         public const string FeatureCamera = "android.hardware.camera";
         public virtual PackageInfo GetPackageInfo(string packageName, PackageInfoFlags flags) => new PackageInfo { PackageName = packageName };
         public virtual PackageInfo GetPackageInfo(string packageName, int flags) => new PackageInfo { PackageName = packageName };
-        public virtual bool HasSystemFeature(string name) => false;
+        /// <summary>The features the host reports: a phone with Bluetooth (classic and LE) unless a test changes them.</summary>
+        public ICollection<string> SystemFeatures { get; } = new HashSet<string> { FeatureBluetooth, FeatureBluetoothLe };
+        public virtual bool HasSystemFeature(string name) => SystemFeatures.Contains(name);
         public virtual IList<ResolveInfo> QueryIntentActivities(Intent intent, PackageInfoFlags flags) => new List<ResolveInfo>();
         public class NameNotFoundException : Android.Util.AndroidException { public NameNotFoundException(string m) : base(m) { } }
         public virtual Intent GetLaunchIntentForPackage(string packageName) => new Intent(Intent.ActionMain).SetPackage(packageName);
