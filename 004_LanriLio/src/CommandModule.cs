@@ -48,7 +48,7 @@ internal class CommandModule : TokenValidator
         // Float delays are rounded to the nearest int by Convert.ToInt32, for example 2.5 becomes
         // 2 and 3.5 becomes 4.
         int ms = ((args[1].Type == Newtonsoft.Json.Linq.JTokenType.Float) ? System.Convert.ToInt32((double)args[1]) : (int)args[1]);
-        if ((!context.Sessions.a && !context.Commands.IsBusy && !context.Commands.IsClosing))
+        if ((!context.Sessions.IsStarted && !context.Commands.IsBusy && !context.Commands.IsClosing))
         {
             throw new LanriLioException(new ScriptFailure(ResourceStrings.Lookup(43396)));
         }

@@ -380,7 +380,7 @@ internal class ScriptBridgeHandlers : TokenValidator
 	private JToken getCodecName(object data, params JToken[] args)
 	{
 		if (context.Commands.IsStarted) {
-			return new JObject { [ResourceStrings.Lookup(5360)] = context.Codec.ggd.a.Name };
+			return new JObject { [ResourceStrings.Lookup(5360)] = context.Codec.Host.Config.Name };
 		}
 
 		return JValue.CreateUndefined();

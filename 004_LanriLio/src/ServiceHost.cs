@@ -52,6 +52,7 @@ internal class ServiceHost
     public BridgeDiscoveryService Discovery { get; }
     public RouteRegistry Routes { get; } = new RouteRegistry("media");
     public WebSocketClient Edge { get; }
+    public AdapterHost Adapters { get; }
 
     /// <summary>This bridge's id on the edge session (source of what it sends).</summary>
     public string AndroidId => Config.BridgeId;
@@ -71,6 +72,7 @@ internal class ServiceHost
         Discovery = new BridgeDiscoveryService(ProtocolHost) { Controller = Bridge };
         Bridge.Status = Discovery;
         Edge = new WebSocketClient(this);
+        Adapters = new AdapterHost(this);
         Edge.MessageArrived = e => Router.RouteAsync(ChannelRouter.ChannelType.UpperEdge, e.Message);
 
         Router.UiHandler = UiConnections.DispatchMessageAsync;
@@ -79,9 +81,9 @@ internal class ServiceHost
         Router.LanriLioHandler = HandleLanriLioMessageAsync;
         Router.BridgeHandler = HandleBridgeMessageAsync;
         Router.UpperEdgeHandler = SendToEdgeAsync;
-        Router.AdapterManagerHandler = m => Router.WrapAdapter(new ProbeRequest(m, m.Type));
+        Router.AdapterManagerHandler = Adapters.HandleMessageAsync;
         Router.MediaProxyHandler = SendToEdgeAsync;
-        Router.IsKnownAdapter = name => false;
+        Router.IsKnownAdapter = Adapters.IsRunning;
 
         commands = new Dictionary<string, (Func<Message, Request2>, Func<Request2, Task<Response2>>, int)>
         {
@@ -191,6 +193,7 @@ internal class ServiceHost
         log.Info("Terminate: " + type);
         edgeCancellation.Cancel();
         await Edge.StopAsync();
+        await Adapters.StopAllAsync();
         await Routes.StopAsync();
         await UiConnections.StopAsync();
         await Bridge.ShutdownAsync();

@@ -29,6 +29,15 @@ internal class SubscriptionHub
 		}
 	}
 
+	/// <summary>The ids registered on a path, as a copy; none when the path has no subscription.</summary>
+	public List<string> IdsOf(string[] path)
+	{
+		lock (topics)
+		{
+			return topics.TryGetValue(Key(path), out var ids) ? new List<string>(ids) : new List<string>();
+		}
+	}
+
 	public void Remove(string[] path, string subscriptionId)
 	{
 		lock (topics)
