@@ -380,7 +380,7 @@ internal class EdgeClient : IDisposable {
 			string mtid = topic.Item1;
 			string alias = topic.Item2;
 			JToken value = topic.Item3;
-			string[] rsrc = new[] { mtid, "r/", alias };
+			string[] rsrc = new[] { mtid, "properties", alias };
 
 			if (!JsonPathValidator.HasStringContaining(Sessions.GetPermissions(), rsrc, 'w')) {
 				string reason = ResourceStrings.Lookup(47170) + string.Join("/", rsrc);
@@ -414,7 +414,7 @@ internal class EdgeClient : IDisposable {
 		foreach (var topic in t0.Variables) {
 			string mtid = topic.Item1;
 			string alias = topic.Item2;
-			string[] rsrc = new[] { mtid, "r/", alias };
+			string[] rsrc = new[] { mtid, "properties", alias };
 
 			if (!JsonPathValidator.HasStringContaining(Sessions.GetPermissions(), rsrc, 'r')) {
 				string reason = ResourceStrings.Lookup(47608) + string.Join("/", rsrc);

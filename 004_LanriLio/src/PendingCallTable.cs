@@ -59,7 +59,7 @@ internal class PendingCallTable
 		var root = wsHandler.Transport;
 		var subKey = $"KVYz+NpPPji SUBSCRIPTOIN:#{sub.Sequence}";
 		root.SetVariable(subKey, token);
-		sub.Payload = JValue.CreateComment($"KVYz+NpPPji S-ID#{sub.Sequence}");
+		sub.Payload = JValue.CreateComment("KVYz+NpPPji S" + subKey);
 		// The second interval is -1 when the call repeats only once, otherwise the same as the
 		// first delay.
 		sub.Handler = new PeriodicTaskRunner(new PeriodicTaskRunner.WorkDelegate(this.Completion), sub, repeatMS, repeatOnlyOnce ? -1 : repeatMS);
@@ -93,9 +93,9 @@ internal class PendingCallTable
 			if (message.Type == JTokenType.Comment)
 			{
 				string text = (string)message;
-				if (text.StartsWith("<?^JDOcEFb5"))
+				if (text.StartsWith(ResourceStrings.Lookup(45079)))
 				{
-					wsHandler.Transport.RemoveVariable(text.Substring(13));
+					wsHandler.Transport.RemoveVariable(text.Substring(ResourceStrings.Lookup(45079).Length));
 				}
 				else
 				{

@@ -16,8 +16,8 @@ partial class ScriptHost
         if (!sparam.StartsWith(SCRIPTJS_CALLBACK_PREFIX))
             throw new System.Exception();
 
-        // The id is the text after the callback prefix, which is taken as a fixed 17 characters.
-        var id = sparam.Substring(17);
+        // The id is the text after the callback prefix.
+        var id = sparam.Substring(SCRIPTJS_CALLBACK_PREFIX.Length);
         if (!duk.PushUserCallbackFromTempStore(id))
         {
             // id. not found in the temp store

@@ -434,12 +434,12 @@ internal partial class ScriptHost : IAdapterRuntime, IDisposable
                 {
                     // The part after the prefix must parse as a 64-bit id; if it does not, Parse
                     // throws.
-                    Int64 cbId = Int64.Parse(hnd.Substring(13));
+                    Int64 cbId = Int64.Parse(hnd.Substring(SCRIPTJS_STRINGIFIED_NATIVE_FUNCTION.Length));
                     duk.PushHostCallback(cbId);
                 }
                 else if (hnd.StartsWith(FUNCTION_PREFIX_SYSCALL))
                 {
-                    string cbKey = hnd.Substring(13);
+                    string cbKey = hnd.Substring(FUNCTION_PREFIX_SYSCALL.Length);
                     if (duk.PushUserCallbackFromStore(cbKey) == false)
                     {
                         logger.Error(ResourceStrings.Get(45510));

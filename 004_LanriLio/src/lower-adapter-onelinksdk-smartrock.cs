@@ -198,7 +198,7 @@ internal sealed class RunAdapterCommand : CommandBase2
 	protected override JObject ToJson()
 	{
 		JObject json = base.ToJson();
-		JObject jobject = (JObject)json["body"];
+		JObject jobject = (JObject)json[FIELD_DATA];
 		jobject["name"] = this.AdapterId;
 		jobject["info"] = (JToken)this.Device;
 		// "socket" is always written, even when Index and Label were never set. In that case it
@@ -327,7 +327,7 @@ internal sealed class StopAdapterCommand : CommandBase2
 	protected override JObject ToJson()
 	{
 		JObject json = base.ToJson();
-		((JObject)json["body"])["name"] = this.AdapterId;
+		((JObject)json[FIELD_DATA])["name"] = this.AdapterId;
 		return json;
 	}
 
@@ -507,7 +507,7 @@ internal abstract class PVarSubscriptionCommandBase : DeviceCommandBase2
 	protected override JObject ToJson()
 	{
 		JObject json = base.ToJson();
-		JObject @object = (JObject)json["body"];
+		JObject @object = (JObject)json[FIELD_DATA];
 		@object["dataTransferMode"] = this.SubscriptionId;
 		JArray jarray = new JArray();
 		// Variables must not be null here, because it is enumerated without a check.
@@ -644,7 +644,7 @@ internal sealed class SetSoftPanelPVarsCommand : DeviceCommandBase2
 	protected override JObject ToJson()
 	{
 		JObject json = base.ToJson();
-		JObject @object = (JObject)json["body"];
+		JObject @object = (JObject)json[FIELD_DATA];
 		JArray jarray = new JArray();
 		// Variables must be non-null. Each triple is written back as a three-element array, in
 		// list order.
@@ -721,7 +721,7 @@ internal sealed class GetSoftPanelPVarsCommand : DeviceCommandBase2
 	protected override JObject ToJson()
 	{
 		JObject json = base.ToJson();
-		JObject @object = (JObject)json["body"];
+		JObject @object = (JObject)json[FIELD_DATA];
 		JArray jarray = new JArray();
 		foreach (Tuple<string, string> tuple in this.Variables)
 		{
@@ -753,7 +753,7 @@ internal sealed class GetSoftPanelPVarsResponse : DeviceResponseBase
 	protected override JObject ToJson()
 	{
 		JObject json = base.ToJson();
-		JObject jobject = json["body"] as JObject;
+		JObject jobject = json[FIELD_DATA] as JObject;
 		// When Results is null, "varPs" is left out entirely. When Results is empty, it is written
 		// as [].
 		if (this.Results != null)
@@ -836,7 +836,7 @@ internal sealed class ExecSoftPanelCmdCommand : DeviceCommandBase2
 	protected override JObject ToJson()
 	{
 		JObject json = base.ToJson();
-		JObject jobject = (JObject)json["body"];
+		JObject jobject = (JObject)json[FIELD_DATA];
 		jobject["cmd"] = this.Command;
 		jobject["pp"] = this.Operation;
 		// Arguments is written back as [key, value] pairs in the object's property order. A null
@@ -879,7 +879,7 @@ internal sealed class ExecSoftPanelCmdResponse : DeviceResponseBase
 	protected override JObject ToJson()
 	{
 		JObject json = base.ToJson();
-		JObject jobject = (JObject)json["body"];
+		JObject jobject = (JObject)json[FIELD_DATA];
 		JToken reply = this.Result;
 		// A null Result leaves "reply" out of the body rather than writing a JSON null.
 		if (reply != null)
@@ -907,7 +907,7 @@ internal sealed class ReportDiscoveredDeviceEvent : EventBase
 		JsonSerializer jsonSerializer = new JsonSerializer();
 		jsonSerializer.Converters.Add(new AxJsonConverter());
 		JObject json = base.ToJson();
-		JObject jobject = json["body"] as JObject;
+		JObject jobject = json[FIELD_DATA] as JObject;
 		jobject["uid"] = this.DeviceId;
 		// JToken.FromObject throws on a null Device. Set Device before serializing.
 		jobject["info"] = JToken.FromObject(this.Device, jsonSerializer);
@@ -936,7 +936,7 @@ internal sealed class ReportUndiscoveredDeviceEvent : EventBase
 	protected override JObject ToJson()
 	{
 		JObject json = base.ToJson();
-		(json["body"] as JObject)["uid"] = this.DeviceId;
+		(json[FIELD_DATA] as JObject)["uid"] = this.DeviceId;
 		return json;
 	}
 
@@ -954,7 +954,7 @@ internal sealed class DiscoveryErrorEvent : EventBase
 	protected override JObject ToJson()
 	{
 		JObject json = base.ToJson();
-		(json["body"] as JObject)["error"] = this.Error;
+		(json[FIELD_DATA] as JObject)["error"] = this.Error;
 		return json;
 	}
 
@@ -972,7 +972,7 @@ internal sealed class AdapterAlertEvent : EventBase
 	protected override JObject ToJson()
 	{
 		JObject json = base.ToJson();
-		JObject jobject = json["body"] as JObject;
+		JObject jobject = json[FIELD_DATA] as JObject;
 		// The enum is serialized with Json.NET's default serializer, so its JSON form follows that
 		// library's default enum handling.
 		jobject["type"] = JToken.FromObject(this.AlertType);
@@ -1005,7 +1005,7 @@ internal sealed class AdapterFatalErrorEvent : EventBase
 	protected override JObject ToJson()
 	{
 		JObject json = base.ToJson();
-		(json["body"] as JObject)["msg"] = JToken.FromObject(this.FatalError);
+		(json[FIELD_DATA] as JObject)["msg"] = JToken.FromObject(this.FatalError);
 		return json;
 	}
 
@@ -1023,7 +1023,7 @@ internal sealed class AdapterLogEvent : EventBase
 	protected override JObject ToJson()
 	{
 		JObject json = base.ToJson();
-		JObject jobject = json["body"] as JObject;
+		JObject jobject = json[FIELD_DATA] as JObject;
 		// Uses the same default enum serialization as the alert type.
 		jobject["severity"] = JToken.FromObject(this.Severity);
 		jobject["msg"] = this.LogText;
@@ -1046,7 +1046,7 @@ internal sealed class SoftPanelConnectionFailedEvent : EventBase
 	protected override JObject ToJson()
 	{
 		JObject json = base.ToJson();
-		(json["body"] as JObject)["ts"] = this.Timestamp;
+		(json[FIELD_DATA] as JObject)["ts"] = this.Timestamp;
 		return json;
 	}
 
@@ -1064,7 +1064,7 @@ internal sealed class SoftPanelConnectedEvent : EventBase
 	protected override JObject ToJson()
 	{
 		JObject json = base.ToJson();
-		(json["body"] as JObject)["ts"] = this.Timestamp;
+		(json[FIELD_DATA] as JObject)["ts"] = this.Timestamp;
 		return json;
 	}
 
