@@ -178,7 +178,7 @@ internal class SppConnection : ProtocolDevice, IDisposable
         _status_monitor_started = enable;
     }
 
-    protected override async Task ResumeAsync()
+    protected override async Task PauseAsync()
     {
         using (await _connectionLock.LockAsync())
         {
@@ -186,7 +186,7 @@ internal class SppConnection : ProtocolDevice, IDisposable
         }
     }
 
-    protected override async Task PauseAsync()
+    protected override async Task ResumeAsync()
     {
         using (await _connectionLock.LockAsync())
         {
