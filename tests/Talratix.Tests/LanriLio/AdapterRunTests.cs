@@ -17,10 +17,14 @@ namespace Talratix.Tests.LanriLio
         static readonly string Ui = ResourceStrings.Lookup(4976);
         static readonly string Data = global::LanriLio.Constants.Field_Data;
 
-        // When target is set from outside, the script sets level to twice its value.
-        const string Script = @"
+        // When target is set from outside, the script sets level to twice its value; when delayed is
+        // set, it sets level to the value from a one-shot timer.
+        static readonly string Script = @"
             syscall('setListenerAPI', 'pVarUpdate', function (panel, name, value) {
                 if (name === 'target') syscall('setSoftPanelPVarAPI', panel, 'level', value * 2);
+                if (name === 'delayed') syscall('" + ResourceStrings.Lookup(43132) + @"', function (v) {
+                    syscall('setSoftPanelPVarAPI', panel, 'level', v);
+                }, 10, value);
             });";
 
         readonly LanriLioService service = new LanriLioService();
@@ -50,7 +54,7 @@ namespace Talratix.Tests.LanriLio
                 ["info"] = new JObject
                 {
                     ["system"] = "test.Demo",
-                    ["softPanel"] = new JObject { ["p1"] = new JObject { ["properties"] = new JObject { ["level"] = level, ["target"] = level, ["secret"] = secret } } },
+                    ["softPanel"] = new JObject { ["p1"] = new JObject { ["properties"] = new JObject { ["level"] = level, ["target"] = level, ["delayed"] = level, ["secret"] = secret } } },
                 },
                 ["dpk"] = new JObject { ["panelId"] = "p1" },
                 ["opk"] = Script,
@@ -107,6 +111,17 @@ namespace Talratix.Tests.LanriLio
 
             FromUi(3007, new JObject { ["varPs"] = new JArray { new JArray("p1", "level") } });
             Assert.Equal(42, (int)NextToUi(3158)["varPs"][0][2]);
+        }
+
+        [Fact]
+        public void TimerSetByTheScriptRuns()
+        {
+            // Timers run only while the soft panel is enabled.
+            FromEdge(2579, new JObject());
+            FromEdge(2650, new JObject { ["dataTransferMode"] = Ui, ["varPs"] = new JArray { new JArray("p1", "level") } });
+            FromUi(2950, new JObject { ["varPs"] = new JArray { new JArray("p1", "delayed", 7) } });
+
+            Assert.Equal(7, (int)NextToUi(3752)[global::LanriLio.Constants.Requests_SetHwPanelPVarCommand_Fields_Value]);
         }
 
         [Fact]
