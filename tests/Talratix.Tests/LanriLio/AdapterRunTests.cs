@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.Reflection;
 using Android.OS;
 using LanriLio.Droid;
@@ -30,6 +31,7 @@ namespace Talratix.Tests.LanriLio
         readonly LanriLioService service = new LanriLioService();
         readonly HandlerThread clientThread = new HandlerThread("ui-client");
         readonly BlockingCollection<JObject> toUi = new BlockingCollection<JObject>();
+        readonly List<JObject> seen = new List<JObject>();
         readonly Messenger toService;
         readonly ServiceHost host;
 
@@ -90,12 +92,20 @@ namespace Talratix.Tests.LanriLio
             toService.Send(request);
         }
 
+        // The next message of a type to the UI; others (which may come first) are kept for later.
         JObject NextToUi(int type)
         {
-            while (toUi.TryTake(out JObject message, HangGuard))
-                if ((string)message["type"] == ResourceStrings.Lookup(type))
-                    return (JObject)message[Data];
-            throw new TimeoutException("nothing of type " + type);
+            JObject message = seen.Find(m => (string)m["type"] == ResourceStrings.Lookup(type));
+            while (message == null && toUi.TryTake(out JObject next, HangGuard))
+            {
+                seen.Add(next);
+                if ((string)next["type"] == ResourceStrings.Lookup(type))
+                    message = next;
+            }
+            if (message == null)
+                throw new TimeoutException("nothing of type " + type);
+            seen.Remove(message);
+            return (JObject)message[Data];
         }
 
         [Fact]
