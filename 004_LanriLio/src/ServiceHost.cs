@@ -42,6 +42,7 @@ internal class ServiceHost
     readonly CancellationTokenSource edgeCancellation = new CancellationTokenSource();
     JObject preferences = new JObject();
     LocalUiConnection localConnection;
+    ConnectivityReceiver connectivity;
     Task edgeTask;
 
     public Config Config { get; private set; } = new Config();
@@ -149,6 +150,7 @@ internal class ServiceHost
         await Bridge.InitializeAsync();
         await UiConnections.StartAsync();
         await Routes.StartAsync();
+        connectivity = new ConnectivityReceiver(this);
         log.Info("Started");
     }
 
@@ -158,6 +160,7 @@ internal class ServiceHost
         yield return new HandlerProtocol(ProtocolHost);
         yield return new HueProtocol(ProtocolHost);
         yield return new DeviceContext(ProtocolHost);
+        yield return new DeviceBridgeProtocol(ProtocolHost);
         // The Bluetooth protocols refuse to be made on a phone without the feature or an adapter.
         foreach (ProtocolBase protocol in new[] { IfSupported(() => new BleDeviceScanner(ProtocolHost)), IfSupported(() => new PkSppDeviceProvider(ProtocolHost)) })
             if (protocol != null)
@@ -192,6 +195,7 @@ internal class ServiceHost
     {
         log.Info("Terminate: " + type);
         edgeCancellation.Cancel();
+        connectivity?.Dispose();
         await Edge.StopAsync();
         await Adapters.StopAllAsync();
         await Routes.StopAsync();
@@ -264,13 +268,28 @@ internal class ServiceHost
         return Task.FromResult(request.CreateResponse());
     }
 
-    /// <summary>Records a voter's minimum mode; the answer carries the mode now in force (the highest asked).</summary>
+    /// <summary>
+    /// Records a voter's minimum mode; the answer carries the mode now in force (the highest asked),
+    /// whose timing profile the protocols read from the configuration they share.
+    /// </summary>
     Task<Response2> SetMinModeAsync(Request2 request)
     {
         var command = (SetMinModeCommand)request;
         modeVotes[command.Voter] = command.Mode;
-        var response = new SetMinModeResponse(command) { IsFrozen = modeVotes.Values.Max() };
+        Config.Profile = ProfileInForce();
+        var response = new SetMinModeResponse(command) { IsFrozen = Config.Profile.Mode };
         return Task.FromResult<Response2>(response);
+    }
+
+    /// <summary>The timing profile of the highest mode asked; standby while nobody asks.</summary>
+    PowerState ProfileInForce()
+    {
+        switch (modeVotes.Values.DefaultIfEmpty(ModeProfileId.Standby).Max())
+        {
+            case ModeProfileId.Active: return new ActiveState();
+            case ModeProfileId.Passive: return new PassiveState();
+            default: return new StandbyState();
+        }
     }
 
     Task<Response2> UiConnectionStatusChangeAsync(Request2 request)
@@ -299,6 +318,7 @@ internal class ServiceHost
     {
         var command = (ConfigureCommand)request;
         Config = command.Adapter.ToObject<Config>();
+        Config.Profile = ProfileInForce();
         Logger.SetBridgeId(Config.BridgeId);
         await Bridge.ApplyConfigAsync(Config);
         await UiConnections.ApplyConfigAsync(Config);

@@ -1,0 +1,64 @@
+using System;
+using System.Collections.Concurrent;
+using System.Reflection;
+using System.Threading;
+using System.Threading.Tasks;
+using LanriLio.Droid;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace Talratix.Tests.LanriLio
+{
+    public class ProtocolConfigureTests
+    {
+        static readonly TimeSpan HangGuard = TimeSpan.FromSeconds(30);
+
+        /// <summary>Starts the bridge service as Android does and waits for the host it makes.</summary>
+        static ServiceHost StartService(LanriLioService service)
+        {
+            service.OnCreate();
+            var field = typeof(LanriLioService).GetField("_isInitialized", BindingFlags.NonPublic | BindingFlags.Instance);
+            var deadline = DateTime.UtcNow + HangGuard;
+            while (!(bool)field.GetValue(service) && DateTime.UtcNow < deadline)
+                Thread.Sleep(20);
+            return (ServiceHost)typeof(LanriLioService).GetField("_lanriLio", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(service);
+        }
+
+        /// <summary>
+        /// The edge configures the bridge (its configure command, routed to the host) and then the
+        /// LAN protocol: the protocol answers without error and is configured and started, so its
+        /// services run and its scans begin.
+        /// </summary>
+        [Fact]
+        public void LanProtocolIsConfiguredAfterTheBridge()
+        {
+            var service = new LanriLioService();
+            ServiceHost host = StartService(service);
+            try
+            {
+                var bridgeConfigure = new global::LanriLio.Message(2, "edge", "bridge", ResourceStrings.Lookup(7974), new JObject
+                {
+                    ["requestId"] = "b1",
+                    [ResourceStrings.Lookup(6857)] = new JObject { ["bridgeId"] = "bridge-1" },
+                    [ResourceStrings.Lookup(6087)] = new JObject(),
+                });
+                Assert.True(host.Router.RouteAsync(ChannelRouter.ChannelType.UpperEdge, bridgeConfigure).Wait(HangGuard));
+
+                var message = new global::LanriLio.Message(2, "edge", "bridge", ConfigureProtocolCommand.ConfigureProtocolCommandName,
+                    new JObject { ["requestId"] = "c1", ["protocolId"] = global::LanriLio.Bridge.ProtocolIds.LAN, ["config"] = new JObject() });
+                Task<Response2> answer = host.Bridge.RequestExecAsync(new ConfigureProtocolCommand(message));
+                Assert.True(answer.Wait(HangGuard));
+                Assert.Null(((ConfigureProtocolResponse)answer.Result).Error);
+
+                var protocols = (ConcurrentDictionary<string, ProtocolBase>)typeof(ProtocolBridge).GetField("protocols", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(host.Bridge);
+                var lan = Assert.IsType<DeviceBridgeProtocol>(protocols[global::LanriLio.Bridge.ProtocolIds.LAN]);
+                Assert.True(lan.IsConfigured);
+                Assert.True(lan.IsStarted);
+            }
+            finally
+            {
+                service.OnDestroy();
+            }
+        }
+    }
+}
