@@ -26,9 +26,29 @@ namespace Talratix.Tests.LanriLio
 
         /// <summary>
         /// The edge configures the bridge (its configure command, routed to the host) and then the
-        /// LAN protocol: the protocol answers without error and is configured and started, so its
-        /// services run and its scans begin.
+        /// LAN protocol, which answers without error.
         /// </summary>
+        static DeviceBridgeProtocol ConfigureLan(ServiceHost host)
+        {
+            var bridgeConfigure = new global::LanriLio.Message(2, "edge", "bridge", ResourceStrings.Lookup(7974), new JObject
+            {
+                ["requestId"] = "b1",
+                [ResourceStrings.Lookup(6857)] = new JObject { ["bridgeId"] = "bridge-1" },
+                [ResourceStrings.Lookup(6087)] = new JObject(),
+            });
+            Assert.True(host.Router.RouteAsync(ChannelRouter.ChannelType.UpperEdge, bridgeConfigure).Wait(HangGuard));
+
+            var message = new global::LanriLio.Message(2, "edge", "bridge", ConfigureProtocolCommand.ConfigureProtocolCommandName,
+                new JObject { ["requestId"] = "c1", ["protocolId"] = global::LanriLio.Bridge.ProtocolIds.LAN, ["config"] = new JObject() });
+            Task<Response2> answer = host.Bridge.RequestExecAsync(new ConfigureProtocolCommand(message));
+            Assert.True(answer.Wait(HangGuard));
+            Assert.Null(((ConfigureProtocolResponse)answer.Result).Error);
+
+            var protocols = (ConcurrentDictionary<string, ProtocolBase>)typeof(ProtocolBridge).GetField("protocols", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(host.Bridge);
+            return Assert.IsType<DeviceBridgeProtocol>(protocols[global::LanriLio.Bridge.ProtocolIds.LAN]);
+        }
+
+        /// <summary>The LAN protocol, configured after the bridge, is configured and started: its services run and its scans begin.</summary>
         [Fact]
         public void LanProtocolIsConfiguredAfterTheBridge()
         {
@@ -36,24 +56,44 @@ namespace Talratix.Tests.LanriLio
             ServiceHost host = StartService(service);
             try
             {
-                var bridgeConfigure = new global::LanriLio.Message(2, "edge", "bridge", ResourceStrings.Lookup(7974), new JObject
-                {
-                    ["requestId"] = "b1",
-                    [ResourceStrings.Lookup(6857)] = new JObject { ["bridgeId"] = "bridge-1" },
-                    [ResourceStrings.Lookup(6087)] = new JObject(),
-                });
-                Assert.True(host.Router.RouteAsync(ChannelRouter.ChannelType.UpperEdge, bridgeConfigure).Wait(HangGuard));
-
-                var message = new global::LanriLio.Message(2, "edge", "bridge", ConfigureProtocolCommand.ConfigureProtocolCommandName,
-                    new JObject { ["requestId"] = "c1", ["protocolId"] = global::LanriLio.Bridge.ProtocolIds.LAN, ["config"] = new JObject() });
-                Task<Response2> answer = host.Bridge.RequestExecAsync(new ConfigureProtocolCommand(message));
-                Assert.True(answer.Wait(HangGuard));
-                Assert.Null(((ConfigureProtocolResponse)answer.Result).Error);
-
-                var protocols = (ConcurrentDictionary<string, ProtocolBase>)typeof(ProtocolBridge).GetField("protocols", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(host.Bridge);
-                var lan = Assert.IsType<DeviceBridgeProtocol>(protocols[global::LanriLio.Bridge.ProtocolIds.LAN]);
+                DeviceBridgeProtocol lan = ConfigureLan(host);
                 Assert.True(lan.IsConfigured);
                 Assert.True(lan.IsStarted);
+            }
+            finally
+            {
+                service.OnDestroy();
+            }
+        }
+
+        static ExecPanelProtocolCmdCommand Command(int name, JObject parameters)
+        {
+            parameters[ResourceStrings.Lookup(21902)] = "p1";
+            return new ExecPanelProtocolCmdCommand("edge", "bridge") { CmdName = ResourceStrings.Lookup(name), CmdParams = parameters };
+        }
+
+        /// <summary>
+        /// A LAN device's subscribe command gives a URI on this machine whose requests the device
+        /// takes; after its unsubscribe command the route is gone.
+        /// </summary>
+        [Fact]
+        public async Task SubscribedRouteAnswersUntilUnsubscribed()
+        {
+            var service = new LanriLioService();
+            ServiceHost host = StartService(service);
+            try
+            {
+                DeviceBridgeProtocol lan = ConfigureLan(host);
+                var device = (DeviceClient)await lan.AddDevice("lan-1", null);
+                await device.StartDeviceAsync();
+
+                var subscribed = (ExecPanelProtocolCmdResponse)await device.HandlePanelResponse(Command(21943, new JObject { [ResourceStrings.Lookup(22012)] = "127.0.0.1" }));
+                var uri = (string)subscribed.Result;
+                using var http = new System.Net.Http.HttpClient { Timeout = HangGuard };
+                Assert.Equal(System.Net.HttpStatusCode.OK, (await http.PostAsync(uri, null)).StatusCode);
+
+                await device.HandlePanelResponse(Command(21957, new JObject { [ResourceStrings.Lookup(21930)] = uri }));
+                Assert.Equal(System.Net.HttpStatusCode.NotFound, (await http.PostAsync(uri, null)).StatusCode);
             }
             finally
             {
