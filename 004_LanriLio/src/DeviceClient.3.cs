@@ -127,7 +127,7 @@ internal partial class DeviceClient
     public Task UpdateAddressesAsync(List<IPAddress> added, List<IPAddress> removed)
     {
         lock (knownUris) {
-            foreach (Uri uri in knownUris.Where (u => removed.Any (a => Channel.BuildUri (a).Host == u.Host)).ToList ()) {
+            foreach (Uri uri in knownUris.Where (u => IPAddress.TryParse (u.Host, out IPAddress host) && removed.Contains (host)).ToList ()) {
                 knownUris.Remove (uri);
                 Log.Debug (ResourceStrings.Lookup (21845) + uri);
                 Channel.RemoveRouteByUri (uri);
