@@ -1,0 +1,89 @@
+using System;
+using System.Collections.Concurrent;
+using System.Linq;
+using System.Net;
+using System.Reflection;
+using System.Threading;
+using System.Threading.Tasks;
+using LanriLio.Bridge.DeviceRegistry;
+using LanriLio.Droid;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace Talratix.Tests.LanriLio
+{
+    public class LanSyncTests
+    {
+        static readonly TimeSpan HangGuard = TimeSpan.FromSeconds(30);
+
+        static T Field<T>(object target, string name) =>
+            (T)target.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(target);
+
+        static void WaitFor(Func<bool> condition)
+        {
+            var deadline = DateTime.UtcNow + HangGuard;
+            while (!condition() && DateTime.UtcNow < deadline)
+                Thread.Sleep(20);
+            Assert.True(condition());
+        }
+
+        static DeviceAdvertisement Advertisement()
+        {
+            var record = new ServiceRecord { ServiceName = "lan-1", ServiceType = ResourceStrings.Get(12220), Domain = "local", Endpoint = new IPEndPoint(IPAddress.Loopback, 5000) };
+            record.Txt.AddString(ResourceStrings.Get(8392), "name");
+            record.Txt.AddString(ResourceStrings.Get(8396), "maker");
+            record.Txt.AddString(ResourceStrings.Get(11886), "hw-1");
+            record.Txt.AddString(ResourceStrings.Get(8320), "2.0");
+            return DeviceAdvertisement.Endpoint(record);
+        }
+
+        /// <summary>
+        /// A device the DNS-SD discovery reports is registered with the LAN protocol at medium range;
+        /// reported again at the same address with the same identity it stays the same device; lost,
+        /// it is unregistered and unreachable.
+        /// </summary>
+        [Fact]
+        public void AdvertisedDeviceIsRegisteredKeptAndDropped()
+        {
+            var service = new LanriLioService();
+            service.OnCreate();
+            WaitFor(() => Field<bool>(service, "_isInitialized"));
+            try
+            {
+                var host = Field<ServiceHost>(service, "_lanriLio");
+                Assert.True(host.Router.RouteAsync(ChannelRouter.ChannelType.UpperEdge, new global::LanriLio.Message(2, "edge", "bridge", ResourceStrings.Lookup(7974), new JObject
+                {
+                    ["requestId"] = "b1",
+                    [ResourceStrings.Lookup(6857)] = new JObject { ["bridgeId"] = "bridge-1" },
+                    [ResourceStrings.Lookup(6087)] = new JObject(),
+                })).Wait(HangGuard));
+                var configure = host.Bridge.RequestExecAsync(new ConfigureProtocolCommand(new global::LanriLio.Message(2, "edge", "bridge", ConfigureProtocolCommand.ConfigureProtocolCommandName,
+                    new JObject { ["requestId"] = "c1", ["protocolId"] = global::LanriLio.Bridge.ProtocolIds.LAN, ["config"] = new JObject() })));
+                Assert.True(configure.Wait(HangGuard));
+                var lan = (DeviceBridgeProtocol)Field<ConcurrentDictionary<string, ProtocolBase>>(host.Bridge, "protocols")[global::LanriLio.Bridge.ProtocolIds.LAN];
+                var sync = Field<DeviceSync>(lan, "deviceSync");
+                var devices = Field<ConcurrentDictionary<SortedJsonObject, DeviceClient>>(lan, "devicesByHwId");
+                string name = new IPEndPoint(IPAddress.Loopback, 5000).ToString();
+
+                sync.OnNext(new ServiceDiscovery.ServiceNotification(name, ServiceDiscovery.ServiceNotification.ChangeKind.Added, Advertisement()));
+                WaitFor(() => devices.Count == 1);
+                var device = Assert.IsType<ServerConnection>(devices.Values.Single());
+                Assert.Equal(RegistryDevice.Range.Medium, device.SignalRange);
+
+                var seen = device.LastSeen;
+                Thread.Sleep(20);
+                sync.OnNext(new ServiceDiscovery.ServiceNotification(name, ServiceDiscovery.ServiceNotification.ChangeKind.Added, Advertisement()));
+                WaitFor(() => device.LastSeen > seen);
+                Assert.Same(device, devices.Values.Single());
+
+                sync.OnNext(new ServiceDiscovery.ServiceNotification(name, ServiceDiscovery.ServiceNotification.ChangeKind.Removed));
+                WaitFor(() => devices.IsEmpty);
+                Assert.Equal(RegistryDevice.Range.Unreachable, device.SignalRange);
+            }
+            finally
+            {
+                service.OnDestroy();
+            }
+        }
+    }
+}
