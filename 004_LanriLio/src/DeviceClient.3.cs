@@ -38,18 +38,18 @@ internal partial class DeviceClient
         var request = new HttpRequest ((string)command.CmdParams [ResourceStrings.Lookup (21902)]) {
             Method = command.CmdName
         };
-        if (command.CmdParams [ResourceStrings.Lookup (21675)] is JObject headers) {
+        if (command.CmdParams ["headers"] is JObject headers) {
             foreach (var header in headers)
                 request.Headers [header.Key] = (string)header.Value;
         }
-        var body = (string)command.CmdParams [ResourceStrings.Lookup (21688)];
+        var body = (string)command.CmdParams ["body"];
         if (body != null)
             request.Body = Encoding.UTF8.GetBytes (body);
         HttpResponse response = await Transport.SendRequestAsync (request, ShutdownSource.Token);
         return new JObject {
-            [ResourceStrings.Lookup (21620)] = response.Code,
-            [ResourceStrings.Lookup (21675)] = JObject.FromObject (response.Headers),
-            [ResourceStrings.Lookup (21688)] = response.Body == null ? null : Encoding.UTF8.GetString (response.Body)
+            ["status"] = response.Code,
+            ["headers"] = JObject.FromObject (response.Headers),
+            ["body"] = response.Body == null ? null : Encoding.UTF8.GetString (response.Body)
         };
     }
 
@@ -62,11 +62,11 @@ internal partial class DeviceClient
     private Task<JToken> HandleStandardAsync(ExecPanelProtocolCmdCommand command)
     {
         string name = command.CmdName;
-        if (name == ResourceStrings.Lookup (21943))
+        if (name == "subscribe")
             return SubscribeHost (command);
-        if (name == ResourceStrings.Lookup (21957))
+        if (name == "unsubscribe")
             return Unsubscribe (command);
-        if (name == ResourceStrings.Lookup (21611))
+        if (name == "interfaces")
             return BuildServiceTable (command);
         return base.DispatchAsync (command);
     }

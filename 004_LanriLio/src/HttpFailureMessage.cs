@@ -9,10 +9,10 @@ using Newtonsoft.Json.Linq;
 sealed class HttpFailureMessage : PanelProtocolUpdateEvent
 {
     public HttpFailureMessage(string src, HttpStatusCode status, Dictionary<string, string> headers, IPEndPoint endpoint)
-        : base(src, ResourceStrings.Lookup(21736), new JObject
+        : base(src, "searchReply", new JObject
         {
-            [ResourceStrings.Lookup(21620)] = (int)status,
-            [ResourceStrings.Lookup(21675)] = JObject.FromObject(headers ?? new Dictionary<string, string>()),
+            ["status"] = (int)status,
+            ["headers"] = JObject.FromObject(headers ?? new Dictionary<string, string>()),
             [ResourceStrings.Lookup(21660)] = endpoint?.ToString()
         })
     { }

@@ -9,10 +9,10 @@ using Newtonsoft.Json.Linq;
 sealed class PacketMessage : PanelProtocolUpdateEvent
 {
     public PacketMessage(string src, HttpMessage request)
-        : base(src, ResourceStrings.Lookup(21721), new JObject
+        : base(src, "packet", new JObject
         {
             [ResourceStrings.Lookup(21930)] = request.Uri?.ToString(),
-            [ResourceStrings.Lookup(21675)] = JObject.FromObject(request.Headers ?? new Dictionary<string, string>())
+            ["headers"] = JObject.FromObject(request.Headers ?? new Dictionary<string, string>())
         })
     { }
 }

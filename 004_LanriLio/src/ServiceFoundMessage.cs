@@ -7,11 +7,11 @@ using Newtonsoft.Json.Linq;
 sealed class ServiceFoundMessage : PanelProtocolUpdateEvent
 {
     public ServiceFoundMessage(string src, ServiceRecord record)
-        : base(src, ResourceStrings.Lookup(21752), new JObject
+        : base(src, "serviceFound", new JObject
         {
-            [ResourceStrings.Lookup(21702)] = record.Host,
+            ["name"] = record.Host,
             [ResourceStrings.Lookup(21660)] = record.Endpoint?.ToString(),
-            [ResourceStrings.Lookup(21713)] = ToJson(record.Txt)
+            ["txt"] = ToJson(record.Txt)
         })
     { }
 

@@ -66,10 +66,10 @@ namespace Talratix.Tests.LanriLio
             }
         }
 
-        static ExecPanelProtocolCmdCommand Command(int name, JObject parameters)
+        static ExecPanelProtocolCmdCommand Command(string name, JObject parameters)
         {
             parameters[ResourceStrings.Lookup(21902)] = "p1";
-            return new ExecPanelProtocolCmdCommand("edge", "bridge") { CmdName = ResourceStrings.Lookup(name), CmdParams = parameters };
+            return new ExecPanelProtocolCmdCommand("edge", "bridge") { CmdName = name, CmdParams = parameters };
         }
 
         /// <summary>
@@ -87,12 +87,12 @@ namespace Talratix.Tests.LanriLio
                 var device = (DeviceClient)await lan.AddDevice("lan-1", null);
                 await device.StartDeviceAsync();
 
-                var subscribed = (ExecPanelProtocolCmdResponse)await device.HandlePanelResponse(Command(21943, new JObject { [ResourceStrings.Lookup(22012)] = "127.0.0.1" }));
+                var subscribed = (ExecPanelProtocolCmdResponse)await device.HandlePanelResponse(Command("subscribe", new JObject { [ResourceStrings.Lookup(22012)] = "127.0.0.1" }));
                 var uri = (string)subscribed.Result;
                 using var http = new System.Net.Http.HttpClient { Timeout = HangGuard };
                 Assert.Equal(System.Net.HttpStatusCode.OK, (await http.PostAsync(uri, null)).StatusCode);
 
-                await device.HandlePanelResponse(Command(21957, new JObject { [ResourceStrings.Lookup(21930)] = uri }));
+                await device.HandlePanelResponse(Command("unsubscribe", new JObject { [ResourceStrings.Lookup(21930)] = uri }));
                 Assert.Equal(System.Net.HttpStatusCode.NotFound, (await http.PostAsync(uri, null)).StatusCode);
             }
             finally
