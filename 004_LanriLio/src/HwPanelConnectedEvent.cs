@@ -36,7 +36,7 @@ internal sealed class HwPanelConnectedEvent : Outgoing {
 
     override protected JObject ToJson() {
         JObject res = base.ToJson();
-        JObject args = res["args"] as JObject;
+        JObject args = res[FIELD_DATA] as JObject;
         args["hwId"] = new JValue(_hwId);
         // Config is left out of args when none was given.
         if (_config != null) {

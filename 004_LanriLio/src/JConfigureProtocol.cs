@@ -62,7 +62,7 @@ internal sealed class ConfigureProtocolResponse : Response2 {
     override protected Newtonsoft.Json.Linq.JObject ToJson() {
         Newtonsoft.Json.Linq.JObject res = base.ToJson();
 
-        Newtonsoft.Json.Linq.JObject args = res["args"] as Newtonsoft.Json.Linq.JObject;
+        Newtonsoft.Json.Linq.JObject args = res[FIELD_DATA] as Newtonsoft.Json.Linq.JObject;
         if (_info != null)
         {
             args["info"] = _info.ToJson();

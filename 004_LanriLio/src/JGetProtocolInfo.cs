@@ -48,7 +48,7 @@ internal sealed class GetProtocolInfoResponse : Response2 {
     override protected Newtonsoft.Json.Linq.JObject ToJson() {
         Newtonsoft.Json.Linq.JObject res = base.ToJson();
 
-        (res["args"] as Newtonsoft.Json.Linq.JObject)["protocolInfo"] = _protocolInfo.ToJson();
+        (res[FIELD_DATA] as Newtonsoft.Json.Linq.JObject)["protocolInfo"] = _protocolInfo.ToJson();
 
         return res;
     }

@@ -36,7 +36,7 @@ internal class ProtocolDisabledEvent : Outgoing {
     override protected Newtonsoft.Json.Linq.JObject ToJson() {
         Newtonsoft.Json.Linq.JObject res = base.ToJson();
 
-        Newtonsoft.Json.Linq.JObject args = res["args"] as Newtonsoft.Json.Linq.JObject;
+        Newtonsoft.Json.Linq.JObject args = res[FIELD_DATA] as Newtonsoft.Json.Linq.JObject;
         args["protocolId"] = new Newtonsoft.Json.Linq.JValue(_protocolId);
         // Without an error, no error key is written.
         if (_error != null)

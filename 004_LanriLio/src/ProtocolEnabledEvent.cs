@@ -34,7 +34,7 @@ internal class ProtocolEnabledEvent : Outgoing {
     override protected Newtonsoft.Json.Linq.JObject ToJson() {
         Newtonsoft.Json.Linq.JObject res = base.ToJson();
 
-        Newtonsoft.Json.Linq.JObject args = res["args"] as Newtonsoft.Json.Linq.JObject;
+        Newtonsoft.Json.Linq.JObject args = res[FIELD_DATA] as Newtonsoft.Json.Linq.JObject;
         args["protocolId"] = new Newtonsoft.Json.Linq.JValue(_protocolId);
         // Throws if the event was built with a null state.
         args["info"] = _info.ToJson();

@@ -26,7 +26,7 @@ internal class ProtocolUpdateEvent : Outgoing {
     override protected Newtonsoft.Json.Linq.JObject ToJson() {
         Newtonsoft.Json.Linq.JObject res = base.ToJson();
 
-        (res["args"] as Newtonsoft.Json.Linq.JObject)["protocolId"] = _protocol.ProtocolId;
+        (res[FIELD_DATA] as Newtonsoft.Json.Linq.JObject)["protocolId"] = _protocol.ProtocolId;
 
         return res;
     }

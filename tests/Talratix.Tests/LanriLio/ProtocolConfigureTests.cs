@@ -43,6 +43,8 @@ namespace Talratix.Tests.LanriLio
             Task<Response2> answer = host.Bridge.RequestExecAsync(new ConfigureProtocolCommand(message));
             Assert.True(answer.Wait(HangGuard));
             Assert.Null(((ConfigureProtocolResponse)answer.Result).Error);
+            // The answer's wire form carries the protocol's state in its data object.
+            Assert.NotNull(answer.Result.GetJson()[global::LanriLio.Constants.Field_Data]["info"]);
 
             var protocols = (ConcurrentDictionary<string, ProtocolBase>)typeof(ProtocolBridge).GetField("protocols", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(host.Bridge);
             return Assert.IsType<DeviceBridgeProtocol>(protocols[global::LanriLio.Bridge.ProtocolIds.LAN]);
