@@ -1,0 +1,7 @@
+namespace AndroidHost
+{
+    static class Program
+    {
+        static int Main(string[] args) => 0;
+    }
+}

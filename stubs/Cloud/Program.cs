@@ -1,0 +1,7 @@
+namespace Cloud
+{
+    static class Program
+    {
+        static int Main(string[] args) => 0;
+    }
+}
