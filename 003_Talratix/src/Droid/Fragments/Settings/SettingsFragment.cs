@@ -103,7 +103,7 @@ namespace Talratix.Droid.Fragments.Settings
                 EmptyStateSection.SetText(I18N.String(I18N.LoginMoreExplanationText));
                 EmptyStateSection.SetActionButtons(new System.Collections.Generic.List<EmptyStateView.EmptyStateActionButton>
                 {
-                    new EmptyStateView.EmptyStateActionButton(Resource.Drawable.btn_login, (sender, args) => {
+                    new EmptyStateView.EmptyStateActionButton(Resource.String.log_in, (sender, args) => {
                         StartActivity(new Intent(Context, typeof(LoginActivity)));
                     })
                 });
