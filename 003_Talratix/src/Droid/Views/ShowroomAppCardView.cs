@@ -7,6 +7,7 @@ using Android.Util;
 using Android.Views;
 using Android.Widget;
 using Talratix.Droid.Fragments.Common;
+using Talratix.Droid.Fragments.Common.Abstract;
 using Talratix.Droid.Fragments.Common.Operations.Abstract;
 using Talratix.Droid.Fragments.Showroom;
 using Talratix.Droid.Interfaces;
@@ -32,6 +33,28 @@ namespace Talratix.Droid.Views
 
         public ShowroomAppCardView(Context context, IAttributeSet attrs, int defStyle) : base(context, attrs, defStyle)
         {
+        }
+
+        public override void SetData(ShowroomItemViewModel item, BaseFragment hostFragment)
+        {
+            _viewModel = (ShowroomAppViewModel) item;
+            base.SetData(item, hostFragment);
+            AppDescriptionTextView.Text = _viewModel.ShortDescription;
+            var preview = _viewModel.PreviewDevices;
+            SetItem(Item1Layout, Item1, Item1Text, preview.Count > 0 ? preview[0] : null);
+            SetItem(Item2Layout, Item2, Item2Text, preview.Count > 1 ? preview[1] : null);
+            SetItem(Item3Layout, Item3, Item3Text, preview.Count > 2 ? preview[2] : null);
+            SetItem(Item4Layout, Item4, Item4Text, preview.Count > 3 ? preview[3] : null);
+            AdditionalCountTextView.Text = _viewModel.RemainingDevicesText;
+            AdditionalCountTextView.Visibility = BindingHelpers.ConvertBoolToViewState(_viewModel.HasRemainingDevices && !_isExpanded);
+            ItemsRecyclerView.SetAdapter(_viewModel.RemainingDevices.GetRecyclerAdapter(BindRemainingItemsViewHolder, Resource.Layout.showroom_card_extra_item_layout));
+            OperationsRecyclerView.SetAdapter(BuildOperationsList().GetRecyclerAdapter(BindOperationsViewHolder, Resource.Layout.showroom_card_operation_layout));
+            BaseCard.SetOnClickListener(new OnAppCardClickedListener(_viewModel, FragmentController));
+            PlayVideoButton.Visibility = BindingHelpers.ConvertBoolToViewState(_viewModel.HasVideo);
+            PlayVideoButton.Click -= PlayVideoClicked;
+            PlayVideoButton.Click += PlayVideoClicked;
+            ExpandButtonView.Click -= ExpandButtonViewOnClick;
+            ExpandButtonView.Click += ExpandButtonViewOnClick;
         }
 
         private void PlayVideoClicked(object sender, EventArgs args)

@@ -3,6 +3,7 @@ using Android.Content;
 using Android.Util;
 using Android.Views;
 using Android.Widget;
+using Talratix.Droid.Fragments.Common.Abstract;
 using Talratix.Droid.Fragments.Common.Operations.Abstract;
 using Talratix.Droid.Fragments.Showroom;
 using Talratix.Droid.Fragments.Showroom.Operations;
@@ -28,6 +29,16 @@ namespace Talratix.Droid.Views
         public ShowroomDeviceCardView(Context context, IAttributeSet attrs, int defStyle) : base(context, attrs,
             defStyle)
         {
+        }
+
+        public override void SetData(ShowroomItemViewModel item, BaseFragment hostFragment)
+        {
+            _viewModel = (ShowroomDeviceViewModel) item;
+            base.SetData(item, hostFragment);
+            DeviceDescriptionTextView.Text = _viewModel.ShortDescription;
+            BindingHelpers.ApplyIconUrl(DeviceLogo, Context, _viewModel.IconUri);
+            OperationsRecyclerView.SetAdapter(BuildOperationsList().GetRecyclerAdapter(BindOperationsViewHolder, Resource.Layout.showroom_card_operation_layout));
+            BaseCard.SetOnClickListener(new OnDeviceCardClickedListener(_viewModel, FragmentController));
         }
 
         private void BindOperationsViewHolder(CachingViewHolder cachingViewHolder, IOperation baseCardOperation,

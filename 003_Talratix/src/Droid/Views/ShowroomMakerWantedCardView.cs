@@ -4,6 +4,7 @@ using Android.Content;
 using Android.Util;
 using Android.Views;
 using Android.Widget;
+using Talratix.Droid.Fragments.Common.Abstract;
 using Talratix.Droid.Fragments.Common.Operations.Abstract;
 using Talratix.Droid.Fragments.Showroom;
 using Talratix.Droid.Fragments.Showroom.Operations;
@@ -33,6 +34,17 @@ namespace Talratix.Droid.Views
         public ShowroomMakerWantedCardView(Context context, IAttributeSet attrs, int defStyle) : base(context, attrs,
             defStyle)
         {
+        }
+
+        public override void SetData(ShowroomItemViewModel item, BaseFragment hostFragment)
+        {
+            _viewModel = (ShowroomMakerWantedViewModel) item;
+            base.SetData(item, hostFragment);
+            DeviceDescriptionTextView.Text = _viewModel.ShortDescription;
+            OperationsRecyclerView.SetAdapter(BuildOperationsList().GetRecyclerAdapter(BindOperationsViewHolder, Resource.Layout.showroom_card_operation_layout));
+            RenderRequestButton(RequestButton);
+            RequestButton.SetOnClickListener(new RequestOnClickListener(new ToggleRequestOperation(_viewModel), RequestButton, this));
+            BaseCard.SetOnClickListener(new OnMakerWantedCardClickedListener(_viewModel, FragmentController));
         }
 
         /// <summary>
