@@ -37,8 +37,8 @@ namespace Talratix.Droid.Views
         }
 
         /// <summary>
-        /// Only the definition label gets a click handler; name, icon and description are
-        /// display-only.
+        /// The definition label opens the device definition; the rest of the row lists the user's
+        /// devices of that definition.
         /// </summary>
         protected void BindViewHolder(CachingViewHolder holder, ShowroomDeviceLinkViewModel vm, int position)
         {
@@ -49,6 +49,7 @@ namespace Talratix.Droid.Views
             def.Text = vm.DefName;
             def.SetOnClickListener(new DefClickListener(this, vm));
             holder.FindCachedViewById<TextView>(Resource.Id.desc).Text = vm.Desc;
+            holder.ItemView.SetOnClickListener(new ViewDevicesClickListener(this, vm));
         }
 
         void ShowDevices(ShowroomDeviceLinkViewModel vm)

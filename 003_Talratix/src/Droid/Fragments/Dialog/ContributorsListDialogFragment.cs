@@ -1,5 +1,7 @@
 using System.Collections.ObjectModel;
 using Android.OS;
+using Android.Support.V7.Widget;
+using Android.Views;
 using Talratix.Droid.Fragments.Dialog.Abstract;
 using Talratix.ViewModel;
 using GalaSoft.MvvmLight.Helpers;
@@ -22,6 +24,15 @@ namespace Talratix.Droid.Fragments.Dialog
         public ContributorsListDialogFragment(ObservableCollection<UserPreviewViewModel> viewModels)
         {
             _viewModels = viewModels;
+        }
+
+        public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
+        {
+            var view = inflater.Inflate(Resource.Layout.contributors_list_dialog_fragment_layout, container, false);
+            var list = view.FindViewById<RecyclerView>(Resource.Id.contributors_list);
+            list.SetLayoutManager(new LinearLayoutManager(Context));
+            list.SetAdapter(_viewModels.GetRecyclerAdapter<UserPreviewViewModel>(ContributorBindViewHolder, Resource.Layout.contributor_list_item));
+            return view;
         }
 
         /// <summary>

@@ -1,3 +1,5 @@
+using Android.OS;
+using Android.Support.V7.Widget;
 using Android.Views;
 using Android.Widget;
 using Com.Bumptech.Glide;
@@ -20,6 +22,15 @@ namespace Talratix.Droid.Fragments.Dialog
         public DeviceListDialogFragment(ShowroomDeviceLinkViewModel viewModel)
         {
             _viewModel = viewModel;
+        }
+
+        public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
+        {
+            var view = inflater.Inflate(Resource.Layout.device_list_dialog_fragment_layout, container, false);
+            var list = view.FindViewById<RecyclerView>(Resource.Id.device_list);
+            list.SetLayoutManager(new LinearLayoutManager(Context));
+            list.SetAdapter(_viewModel.Devices.GetRecyclerAdapter<ShowroomDeviceLinkItemViewModel>(DeviceBindViewHolder, Resource.Layout.binding_list_device_item));
+            return view;
         }
 
         public override void OnPause()
