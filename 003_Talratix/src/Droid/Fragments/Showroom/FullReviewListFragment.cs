@@ -51,9 +51,9 @@ namespace Talratix.Droid.Fragments.Showroom
                            new CustomSortOperation(_viewModel, new List<BaseOperation>
                            {
                                new ConfigurableHostExecutedOperation(this,
-                                   Resource.Id.menu_sort_recent, Resource.Drawable.menu_icon_sort_recent),
+                                   Resource.Id.menu_sort_recent, Resource.String.revPageSortByRecent),
                                new ConfigurableHostExecutedOperation(this,
-                                   Resource.Id.menu_sort_popular, Resource.Drawable.menu_icon_sort_popular)
+                                   Resource.Id.menu_sort_popular, Resource.String.revPageSortByUseful)
                            }),
                            new FilterMenuOperation(_viewModel, _viewModel)
                        ));
