@@ -1,7 +1,8 @@
 // Stand-in for the Android host's Android.App activities and dialogs: the host starts an activity for an intent
 // and runs OnCreate, OnStart, OnResume (then the options menu); starting another pauses and stops it, Finish
-// runs OnPause, OnStop, OnDestroy and resumes the one below. Dialogs keep their texts and buttons; a button is
-// pressed by the host or a test (PerformClick on GetButton).
+// runs OnPause, OnStop, OnDestroy and resumes the one below. An intent for another app (no component: a picker,
+// a share or settings screen) is kept as Outside until the host answers it with an activity result. Dialogs keep
+// their texts and buttons; a button is pressed by the host or a test (PerformClick on GetButton).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -135,11 +136,11 @@ namespace Android.App
         internal void PerformDestroy() { FragmentManagerInternal.DispatchState(FragState.None); OnDestroy(); IsDestroyed = true; }
         internal void PerformNewIntent(Intent i) { Intent = i; OnNewIntent(i); }
         internal void MarkFinishing() => IsFinishing = true;
-        internal void DeliverResultTo()
+        internal void DeliverResultTo() { if (RequestCode >= 0) DeliverResult(Caller, CallerFragment, RequestCode, _resultCode, _resultData); }
+        internal static void DeliverResult(Activity caller, Android.Support.V4.App.Fragment fragment, int requestCode, Result resultCode, Intent data)
         {
-            if (RequestCode < 0) return;
-            if (CallerFragment != null) CallerFragment.DeliverResult(RequestCode, _resultCode, _resultData);
-            else Caller?.OnActivityResult(RequestCode, _resultCode, _resultData);
+            if (fragment != null) fragment.DeliverResult(requestCode, resultCode, data);
+            else caller?.OnActivityResult(requestCode, resultCode, data);
         }
     }
 
@@ -156,6 +157,13 @@ namespace Android.App
         internal static void Start(Context from, Intent intent, int requestCode, Bundle options)
         {
             var type = intent.Component?.Type ?? Host.FindType(intent.Component?.ClassName);
+            var forwarder = from as Android.Support.V4.App.Fragment.ResultForwarder;
+            var caller = from as Activity ?? forwarder?.Fragment.Activity;
+            if (type == null && intent.Component == null)
+            {
+                lock (Stack) { Outside = intent; _outsideCaller = (caller, forwarder?.Fragment, requestCode); }
+                return;
+            }
             if (type == null) throw new ActivityNotFoundException("No Activity found to handle " + intent.Action);
             new Handler(Looper.MainLooper).Post(() =>
             {
@@ -176,8 +184,7 @@ namespace Android.App
                 prev?.PerformPause();
                 var act = (Activity)Activator.CreateInstance(type, true);
                 act.Intent = intent;
-                var forwarder = from as Android.Support.V4.App.Fragment.ResultForwarder;
-                act.Caller = from as Activity ?? forwarder?.Fragment.Activity; act.CallerFragment = forwarder?.Fragment; act.RequestCode = requestCode;
+                act.Caller = caller; act.CallerFragment = forwarder?.Fragment; act.RequestCode = requestCode;
                 lock (Stack) Stack.Add(act);
                 act.PerformCreate(null);
                 if (act.IsFinishing) { Remove(act); act.PerformDestroy(); prev?.PerformResume(); return; }
@@ -186,6 +193,17 @@ namespace Android.App
                 if (prev != null && !prev.IsFinishing) prev.PerformStop();
                 if (prev != null && prev.GetType().GetCustomAttributes(typeof(ActivityAttribute), false).OfType<ActivityAttribute>().Any(a => a.NoHistory)) Destroy(prev);
             });
+        }
+
+        /// <summary>The intent the app last sent to another app (a picker, a share or settings screen), until answered.</summary>
+        public static Intent Outside { get; private set; }
+        static (Activity act, Android.Support.V4.App.Fragment frag, int code) _outsideCaller;
+        /// <summary>The other app answers (the user picks something or goes back): the caller gets its activity result.</summary>
+        public static void AnswerOutside(Result result, Intent data)
+        {
+            (Activity act, Android.Support.V4.App.Fragment frag, int code) c;
+            lock (Stack) { if (Outside == null) return; Outside = null; c = _outsideCaller; }
+            if (c.code >= 0) Activity.DeliverResult(c.act, c.frag, c.code, result, data);
         }
 
         static void Remove(Activity a) { lock (Stack) Stack.Remove(a); }

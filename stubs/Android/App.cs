@@ -180,6 +180,9 @@ namespace Android.App
         static readonly Dictionary<string, Func<Java.Lang.Object>> ServiceFactories = new();
         static int _startId;
 
+        /// <summary>The app's data folder (preferences, files, cache), as the host sets it; null keeps them in memory and temp.</summary>
+        public static string DataDir { get; set; }
+
         /// <summary>Lets the host (or a test) supply a system service by name.</summary>
         public static void SetSystemService(string name, Java.Lang.Object service) { lock (Services) Services[name] = service; }
         internal static void AddSystemService(string name, Func<Java.Lang.Object> factory) { lock (Services) ServiceFactories[name] = factory; }

@@ -1,6 +1,6 @@
 // Stand-in for the Android host's Android.Content (Context, Intent, IntentFilter, BroadcastReceiver,
 // SharedPreferences, PackageManager). The context runs services and broadcasts in Android's order on the main
-// looper; preferences are kept in memory.
+// looper; preferences and files live in the data folder the host sets (Host.DataDir), else in memory and temp.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -70,11 +70,38 @@ namespace Android.Content
         void Apply();
     }
 
-    /// <summary>In-memory preferences, one store per name for the process.</summary>
+    /// <summary>Preferences, one store per name for the process; where the host sets a data folder each store is
+    /// kept in its shared_prefs/NAME.xml (Android's map format), read on first use and written on commit.</summary>
     sealed class SharedPreferences : Java.Lang.Object, ISharedPreferences
     {
         internal static readonly Dictionary<string, SharedPreferences> Stores = new();
         readonly Dictionary<string, object> _values = new();
+        readonly string _file;
+        internal SharedPreferences(string name)
+        {
+            if (Host.DataDir == null) return;
+            _file = System.IO.Path.Combine(Host.DataDir, "shared_prefs", name + ".xml");
+            if (!System.IO.File.Exists(_file)) return;
+            foreach (var e in System.Xml.Linq.XDocument.Load(_file).Root.Elements())
+            {
+                string key = (string)e.Attribute("name"), v = (string)e.Attribute("value");
+                var inv = System.Globalization.CultureInfo.InvariantCulture;
+                _values[key] = e.Name.LocalName switch { "int" => int.Parse(v, inv), "long" => long.Parse(v, inv), "boolean" => bool.Parse(v), "float" => float.Parse(v, inv), _ => e.Value };
+            }
+        }
+        void Save()
+        {
+            if (_file == null) return;
+            var map = new System.Xml.Linq.XElement("map", _values.Select(kv => kv.Value switch
+            {
+                string str => new System.Xml.Linq.XElement("string", new System.Xml.Linq.XAttribute("name", kv.Key), str),
+                var v => new System.Xml.Linq.XElement(v switch { bool => "boolean", int => "int", long => "long", _ => "float" },
+                    new System.Xml.Linq.XAttribute("name", kv.Key), new System.Xml.Linq.XAttribute("value", System.FormattableString.Invariant($"{v}").ToLowerInvariant())),
+            }));
+            System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(_file));
+            map.Save(_file + ".tmp");
+            System.IO.File.Move(_file + ".tmp", _file, true);
+        }
         T Read<T>(string key, T def) { lock (_values) return _values.TryGetValue(key, out var v) && v is T t ? t : def; }
         public string GetString(string key, string defValue) => Read(key, defValue);
         public int GetInt(string key, int defValue) => Read(key, defValue);
@@ -103,6 +130,7 @@ namespace Android.Content
                 {
                     if (_clear) _p._values.Clear();
                     foreach (var kv in _changes) { if (kv.Value == null) _p._values.Remove(kv.Key); else _p._values[kv.Key] = kv.Value; }
+                    _p.Save();
                 }
                 return true;
             }
@@ -142,8 +170,14 @@ namespace Android.Content
         public virtual Android.Content.PM.ApplicationInfo ApplicationInfo { get; } = new Android.Content.PM.ApplicationInfo();
         public virtual Android.Content.Res.Resources Resources => Android.Content.Res.Resources.System;
         public virtual ContentResolver ContentResolver { get; } = new ContentResolver();
-        public virtual Java.IO.File FilesDir => new Java.IO.File(System.IO.Path.Combine(System.IO.Path.GetTempPath(), PackageName, "files"));
-        public virtual Java.IO.File CacheDir => new Java.IO.File(System.IO.Path.Combine(System.IO.Path.GetTempPath(), PackageName, "cache"));
+        public virtual Java.IO.File FilesDir => AppDir("files");
+        public virtual Java.IO.File CacheDir => AppDir("cache");
+        /// <summary>A folder of the app's data: under the host's data folder (made on first use), else the temp folder.</summary>
+        static Java.IO.File AppDir(string name)
+        {
+            if (Host.DataDir == null) return new Java.IO.File(System.IO.Path.Combine(System.IO.Path.GetTempPath(), Application.Context.PackageName, name));
+            return new Java.IO.File(System.IO.Directory.CreateDirectory(System.IO.Path.Combine(Host.DataDir, name)).FullName);
+        }
         public virtual Looper MainLooper => Looper.MainLooper;
         public virtual Android.Content.Res.Resources.Theme Theme { get; } = new Android.Content.Res.Resources.Theme();
         public string GetString(int resId) => Resources.GetString(resId);
@@ -161,7 +195,7 @@ namespace Android.Content
         {
             lock (SharedPreferences.Stores)
             {
-                if (!SharedPreferences.Stores.TryGetValue(name ?? "", out var p)) SharedPreferences.Stores[name ?? ""] = p = new SharedPreferences();
+                if (!SharedPreferences.Stores.TryGetValue(name ?? "", out var p)) SharedPreferences.Stores[name ?? ""] = p = new SharedPreferences(name ?? "");
                 return p;
             }
         }

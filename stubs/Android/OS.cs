@@ -33,7 +33,8 @@ namespace Android.OS
     public static class Process
     {
         public static int MyPid() => System.Environment.ProcessId;
-        public static void KillProcess(int pid) { }
+        /// <summary>Killing the app's own process ends the program, as on Android.</summary>
+        public static void KillProcess(int pid) { if (pid == MyPid()) System.Environment.Exit(0); }
     }
 
     public interface IParcelable : IJavaObject { }
@@ -154,31 +155,61 @@ namespace Android.OS
         public void PutSerializable(string key, Java.IO.ISerializable value) => Values[key] = value;
     }
 
-    /// <summary>A message queue served by one thread.</summary>
+    /// <summary>A message queue served by one thread. The main thread has a SynchronizationContext that posts to
+    /// its looper, as Android's main thread does, so awaits in UI code continue on it.</summary>
     public sealed class Looper : Java.Lang.Object
     {
         readonly BlockingCollection<Action> _queue = new();
         internal readonly System.Threading.Thread Thread;
         static readonly ThreadLocal<Looper> Current = new();
-        static readonly Lazy<Looper> Main = new(() => Start("main"));
+        static readonly Lazy<Looper> Main = new(() => Start("main", true));
+        readonly bool _main;
+        int _pending;
 
-        Looper(string name) { Thread = new System.Threading.Thread(Loop) { IsBackground = true, Name = name }; }
-        internal static Looper Start(string name) { var l = new Looper(name); l.Thread.Start(); return l; }
+        Looper(string name, bool main) { _main = main; Queue = new MessageQueue(this); Thread = new System.Threading.Thread(Loop) { IsBackground = true, Name = name }; }
+        internal static Looper Start(string name, bool main = false) { var l = new Looper(name, main); l.Thread.Start(); return l; }
         void Loop()
         {
             Current.Value = this;
+            if (_main) SynchronizationContext.SetSynchronizationContext(new LooperSynchronizationContext(this));
             foreach (var a in _queue.GetConsumingEnumerable())
             {
                 try { a(); } catch (System.Exception e) { Console.Error.WriteLine(e); }
+                finally { Interlocked.Decrement(ref _pending); }
             }
         }
-        internal void Enqueue(Action a) { if (!_queue.IsAddingCompleted) _queue.Add(a); }
+        internal void Enqueue(Action a) { if (_queue.IsAddingCompleted) return; Interlocked.Increment(ref _pending); _queue.Add(a); }
+        public MessageQueue Queue { get; }
+        internal bool Idle => Volatile.Read(ref _pending) == 0;
         public static Looper MainLooper => Main.Value;
         public static Looper MyLooper() => Current.Value;
         public static void Prepare() { }
         public bool IsCurrentThread => System.Threading.Thread.CurrentThread == Thread;
         public void Quit() => _queue.CompleteAdding();
         public void QuitSafely() => _queue.CompleteAdding();
+    }
+
+    /// <summary>A looper's queue: idle when no message is due or running (delayed ones count once due).</summary>
+    public sealed class MessageQueue : Java.Lang.Object
+    {
+        readonly Looper _looper;
+        internal MessageQueue(Looper looper) { _looper = looper; }
+        public bool IsIdle => _looper.Idle;
+    }
+
+    sealed class LooperSynchronizationContext : SynchronizationContext
+    {
+        readonly Looper _looper;
+        public LooperSynchronizationContext(Looper looper) { _looper = looper; }
+        public override void Post(SendOrPostCallback d, object state) => _looper.Enqueue(() => d(state));
+        public override void Send(SendOrPostCallback d, object state)
+        {
+            if (_looper.IsCurrentThread) { d(state); return; }
+            using var done = new ManualResetEventSlim();
+            _looper.Enqueue(() => { try { d(state); } finally { done.Set(); } });
+            done.Wait();
+        }
+        public override SynchronizationContext CreateCopy() => this;
     }
 
     public class HandlerThread : Java.Lang.Thread

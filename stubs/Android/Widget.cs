@@ -1,6 +1,6 @@
 // Stand-in for the Android host's Android.Widget (and Android.Webkit's WebView): widgets keep what is set and
 // raise their events (TextChanged, CheckedChange, ProgressChanged, ItemSelected...) when their value changes or
-// the host or a test acts on them. No drawing or measuring.
+// the host or a test acts on them; lists make a row for every item of their adapter. No drawing or measuring.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -511,6 +511,26 @@ namespace Android.Widget
         protected AbsListView(Context c) : base(c) { }
         protected AbsListView(Context c, IAttributeSet a) : base(c, a) { }
         public ChoiceMode ChoiceMode { get; set; }
+        BaseAdapter _observed;
+        /// <summary>Rows: every item of the adapter is made into a child view when it is set or notified (nothing is measured).</summary>
+        internal override void OnAdapterSet()
+        {
+            if (_observed != null) _observed.DataSetChanged -= OnDataSetChanged;
+            _observed = Adapter as BaseAdapter;
+            if (_observed != null) _observed.DataSetChanged += OnDataSetChanged;
+            OnDataSetChanged(this, EventArgs.Empty);
+        }
+        void OnDataSetChanged(object sender, EventArgs e)
+        {
+            RemoveAllViews();
+            for (int i = 0; i < (Adapter?.Count ?? 0); i++)
+            {
+                var v = Adapter.GetView(i, null, this);
+                if (v == null) continue;
+                (v.Parent as ViewGroup)?.RemoveView(v);
+                AddView(v);
+            }
+        }
         public void SmoothScrollToPosition(int p) { }
         public event EventHandler<ScrollEventArgs> Scroll;
         public class ScrollEventArgs : EventArgs { }

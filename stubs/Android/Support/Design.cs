@@ -160,6 +160,7 @@ namespace Android.Support.Design.Widget
 
     public class Snackbar : BaseTransientBottomBar
     {
+        /// <summary>Every snackbar shown, in order (IsShown tells whether it still is).</summary>
         public static readonly List<Snackbar> Shown = new();
         Snackbar(Android.Views.View host, string text, int duration)
         {
@@ -192,7 +193,7 @@ namespace Android.Support.Design.Widget
         public Snackbar AddCallback(BaseCallback cb) { _callbacks.Add(cb); return this; }
         readonly List<BaseCallback> _callbacks = new();
         public void Show() { IsShown = true; lock (Shown) Shown.Add(this); foreach (var c in _callbacks) c.OnShown(this); }
-        public void Dismiss() { if (!IsShown) return; IsShown = false; lock (Shown) Shown.Remove(this); foreach (var c in _callbacks) c.OnDismissed(this, 1); }
+        public void Dismiss() { if (!IsShown) return; IsShown = false; foreach (var c in _callbacks) c.OnDismissed(this, 1); }
         public class SnackbarLayout : LinearLayout { public SnackbarLayout(Context c) : base(c) { } public SnackbarLayout(Context c, IAttributeSet a) : base(c, a) { } }
         public abstract class BaseCallback : Java.Lang.Object { public virtual void OnShown(Snackbar s) { } public virtual void OnDismissed(Snackbar s, int e) { } }
         public class Callback : BaseCallback { }

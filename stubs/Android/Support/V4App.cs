@@ -46,7 +46,7 @@ namespace Android.Support.V4.App
         public bool IsHidden => Hidden;
         public bool IsStateSaved => false;
         public bool HasOptionsMenu { get; set; }
-        public void SetHasOptionsMenu(bool has) { HasOptionsMenu = has; }
+        public void SetHasOptionsMenu(bool has) { if (HasOptionsMenu == has) return; HasOptionsMenu = has; if (IsAdded && !Hidden) Activity?.InvalidateOptionsMenu(); }
         public bool RetainInstance { get; set; }
         public bool UserVisibleHint { get; set; } = true;
         public bool MenuVisibility { get; private set; } = true;
@@ -266,7 +266,10 @@ namespace Android.Support.V4.App
         {
             foreach (var op in r.Ops) Apply(op, false);
             if (r.AddToBackStackCalled) { _backStack.Add(r); BackStackChanged?.Invoke(this, EventArgs.Empty); }
+            InvalidateMenuOf(r);
         }
+        /// <summary>As on Android, a transaction that adds, removes, shows or hides a fragment with a menu rebuilds the options menu.</summary>
+        void InvalidateMenuOf(BackStackRecord r) { if (r.Ops.Any(o => o.Fragment.HasOptionsMenu || o.Replaced.Any(f => f.HasOptionsMenu))) HostActivity?.InvalidateOptionsMenu(); }
 
         void Apply(Op op, bool reverse)
         {
@@ -338,6 +341,7 @@ namespace Android.Support.V4.App
         {
             var r = _backStack[_backStack.Count - 1]; _backStack.RemoveAt(_backStack.Count - 1);
             foreach (var op in Enumerable.Reverse(r.Ops)) Apply(op, true);
+            InvalidateMenuOf(r);
         }
 
         internal void DispatchCreateOptionsMenu(IMenu menu, MenuInflater inflater)

@@ -62,6 +62,8 @@ namespace Android.Support.V4.View
             _adapter.FinishUpdate(this);
         }
         public int CurrentItem { get => _current; set => SetCurrentItem(value, true); }
+        /// <summary>Whether a child view is the page shown (the others are kept off screen).</summary>
+        public bool IsCurrentPage(Android.Views.View child) => _adapter != null && _items.TryGetValue(_current, out var o) && _adapter.IsViewFromObject(child, o);
         public void SetCurrentItem(int item, bool smoothScroll)
         {
             if (_adapter == null || item < 0 || item >= _adapter.Count || item == _current) return;
