@@ -70,7 +70,10 @@ namespace AndroidHost
                     if (field is Android.Widget.SearchView search) search.SetQuery(rest ?? "", true);
                     else ((field as TextView) ?? Visible(field).OfType<EditText>().FirstOrDefault() ?? throw new InvalidOperationException(arg + " is no text field")).Text = rest ?? "";
                     break;
-                case "check": if (!(Find(arg, null) is CompoundButton box) || !box.PerformClick()) throw new InvalidOperationException(arg + " is not an enabled switch or check box"); break;
+                case "check":
+                    if (!(Find(arg, null) is CompoundButton box) || !box.Enabled) throw new InvalidOperationException(arg + " is no enabled switch or check box");
+                    box.PerformClick();
+                    break;
                 case "menu":
                     var item = Menu(activity).FirstOrDefault(m => Name(m.ItemId) == arg || m.ItemId.ToString() == arg) ?? throw new InvalidOperationException("no menu item " + arg);
                     activity.SelectOptionsItem(item);
@@ -124,7 +127,7 @@ namespace AndroidHost
             new Handler(Looper.MainLooper).Post(() =>
             {
                 try { action(); }
-                catch (Exception e) { error = e is InvalidOperationException && e.Source == typeof(Phone).Assembly.GetName().Name ? e.Message : e.ToString(); }
+                catch (Exception e) { error = e is InvalidOperationException && e.Source == typeof(Phone).Assembly.GetName().Name ? e.Message : string.Join("\n", e.ToString().Split('\n').Take(8)); }
                 finally { done.Set(); }
             });
             return done.Wait(MaxWait) ? error : "the main looper did not answer";
@@ -205,7 +208,7 @@ namespace AndroidHost
                 foreach (var s in Snackbar.Shown.Skip(_snackbars))
                 {
                     var action = s.View.FindViewById<Button>(ResourceMap.Id("Id", "snackbar_action"));
-                    sb.AppendLine("-- snackbar " + Quote(s.Text) + (action?.Visibility == ViewStates.Visible ? " action snackbar_action " + Quote(action.Text) : ""));
+                    sb.AppendLine("-- snackbar " + Quote(s.Text) + (action?.Visibility == ViewStates.Visible && action.Text != "" ? " action snackbar_action " + Quote(action.Text) : ""));
                 }
                 _snackbars = Snackbar.Shown.Count;
             }

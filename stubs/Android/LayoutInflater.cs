@@ -167,6 +167,7 @@ namespace Android.Views
             if (Attr(e, "enabled") == "false") v.Enabled = false;
             var tag = Attr(e, "tag"); if (tag != null) v.Tag = new Java.Lang.String(tag);
             var cd = Attr(e, "contentDescription"); if (cd != null) v.ContentDescription = StringValue(cd);
+            var bg = Attr(e, "background"); if (bg != null && bg.StartsWith("@drawable/")) v.Background = Context.Resources.GetDrawable(ResourceMap.Id("Drawable", bg.Substring(10)));
             if (v is Android.Widget.TextView tv)
             {
                 var text = Attr(e, "text"); if (text != null) tv.Text = StringValue(text);

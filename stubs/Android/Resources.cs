@@ -29,8 +29,9 @@ namespace Android.Content.Res
         public Android.Graphics.Drawables.Drawable GetDrawable(int id)
         {
             // A drawable resource with an embedded "drawable/NAME.xml" layer-list gets one layer per item,
-            // under the item's android:id; any other drawable is a plain one.
+            // under the item's android:id; a shape is a GradientDrawable; any other drawable is a plain one.
             var xml = ResourceMap.TryXml("Drawable", "drawable", id);
+            if (xml?.Root?.Name.LocalName == "shape") return new Android.Graphics.Drawables.GradientDrawable { ResourceId = id };
             if (xml?.Root?.Name.LocalName != "layer-list") return new Android.Graphics.Drawables.Drawable { ResourceId = id };
             var layers = new Android.Graphics.Drawables.LayerDrawable(new Android.Graphics.Drawables.Drawable[0]) { ResourceId = id };
             foreach (var item in xml.Root.Elements("item")) layers.SetDrawableByLayerId(Android.Views.LayoutInflater.IdOf(item), new Android.Graphics.Drawables.Drawable());
