@@ -84,8 +84,7 @@ namespace AndroidHost
                     break;
                 case "tab": (Shown().OfType<TabLayout>().FirstOrDefault()?.GetTabAt(int.Parse(arg)) ?? throw new InvalidOperationException("no tab " + arg)).Select(); break;
                 case "button":
-                    var dialog = Dialogs().OfType<AlertDialog>().FirstOrDefault(d => d.GetButton(int.Parse(arg)) != null) ?? throw new InvalidOperationException("no dialog button " + arg);
-                    dialog.GetButton(int.Parse(arg)).PerformClick();
+                    ((Dialogs().FirstOrDefault() as AlertDialog)?.GetButton(int.Parse(arg)) ?? throw new InvalidOperationException("no dialog button " + arg)).PerformClick();
                     break;
                 case "back":
                     if (ActivityHost.Outside != null) ActivityHost.AnswerOutside(Result.Canceled, null);
@@ -145,10 +144,11 @@ namespace AndroidHost
         static IEnumerable<IMenuItem> Items(IMenu menu) => Enumerable.Range(0, menu?.Size() ?? 0).Select(menu.GetItem).Where(m => m.IsVisible);
         static IEnumerable<IMenuItem> Menu(Activity a) => Items(a?.OptionsMenu);
 
-        /// <summary>What the user sees, top first: dialogs, the activity (with its menu's action views), shown snackbars.</summary>
+        /// <summary>What the user can touch: the top dialog (it is modal), else the activity (with its menu's action views)
+        /// and shown snackbars.</summary>
         static IEnumerable<View> Windows()
         {
-            foreach (var d in Dialogs()) yield return d.Window.DecorView;
+            if (Dialogs().FirstOrDefault() is Dialog d) { yield return d.Window.DecorView; yield break; }
             var a = ActivityHost.Current;
             if (a != null) yield return a.Window.DecorView;
             foreach (var m in Menu(a).Where(m => m.ActionView != null)) yield return m.ActionView;
@@ -193,7 +193,7 @@ namespace AndroidHost
             foreach (var d in Dialogs().Reverse())
             {
                 var alert = d as AlertDialog;
-                sb.Append("-- dialog ").Append(d.GetType().Name);
+                sb.Append("-- dialog ").Append(d.GetType().Name.Split('`')[0]);
                 if ((alert?.Title ?? d.Title) is string t) sb.Append(" title ").Append(Quote(t));
                 if (alert?.Message != null) sb.Append(" message ").Append(Quote(alert.Message));
                 sb.AppendLine();
@@ -236,7 +236,7 @@ namespace AndroidHost
 
         static string Describe(View v)
         {
-            var parts = new List<string> { v.GetType().Name };
+            var parts = new List<string> { v.GetType().Name.Split('`')[0] };
             if (Name(v.Id) is string id) parts.Add("#" + id);
             switch (v)
             {
