@@ -1,9 +1,11 @@
 // The start (examples/AndroidHost): does Android's part for the app on the Android stand-in. Start launches the
-// app as Android does (its Application, then the launcher activity); Run plays one user command on the main
-// looper, waits until the app is idle (bounded) and returns the screen as text.
+// app as Android does (its Application, then the launcher activity; a second start in the same program is a
+// relaunch: the app before it is ended as a killed process is); Run plays one user command on the main looper,
+// waits until the app is idle (bounded) and returns the screen as text.
 using System;
 using System.Collections.Generic;
 using Stopwatch = System.Diagnostics.Stopwatch;
+using DiagnosticListener = System.Diagnostics.DiagnosticListener;
 using System.Linq;
 using System.Reflection;
 using System.Text;
@@ -25,11 +27,16 @@ namespace AndroidHost
     {
         static readonly Assembly AppAssembly = Assembly.Load("Talratix");
         static readonly TimeSpan Quiet = TimeSpan.FromMilliseconds(400), MaxWait = TimeSpan.FromSeconds(5);
+        static readonly HttpInFlight Http = new HttpInFlight();
+        static bool _started;
         int _toasts, _snackbars;
 
-        /// <summary>Sets the cloud address and the data folder, creates and starts the app, then its launcher activity.</summary>
+        /// <summary>Sets the cloud address and the data folder, creates and starts the app, then its launcher activity.
+        /// An app started before in this program is ended first (Host.EndApp), as a relaunch finds it.</summary>
         public void Start(string cloudUri, string dataDir)
         {
+            if (_started) Host.EndApp();
+            _started = true;
             Host.DataDir = System.IO.Path.GetFullPath(dataDir);
             AppAssembly.GetType("Talratix.ClientDefaults").GetProperty("InitialCentralUri").SetValue(null, cloudUri);
             var types = AppAssembly.GetTypes();
@@ -132,11 +139,24 @@ namespace AndroidHost
             return done.Wait(MaxWait) ? error : "the main looper did not answer";
         }
 
-        /// <summary>Idle: the main looper has had nothing to run for a quiet spell (bounded).</summary>
+        /// <summary>Idle: the main looper has had nothing to run and no HTTP request has been in flight for a quiet spell (bounded).</summary>
         static void WaitIdle()
         {
             var all = Stopwatch.StartNew(); var quiet = Stopwatch.StartNew();
-            while (quiet.Elapsed < Quiet && all.Elapsed < MaxWait) { Thread.Sleep(10); if (!Looper.MainLooper.Queue.IsIdle) quiet.Restart(); }
+            while (quiet.Elapsed < Quiet && all.Elapsed < MaxWait) { Thread.Sleep(10); if (!Looper.MainLooper.Queue.IsIdle || Http.Count > 0) quiet.Restart(); }
+        }
+
+        /// <summary>Counts the HTTP requests in flight from System.Net.Http's diagnostic events (a request, then its response
+        /// or failure). RestSharp's HttpWebRequest and OkHttp's stand-in go through HttpClient; a WebSocket counts until it is open.</summary>
+        sealed class HttpInFlight : IObserver<DiagnosticListener>, IObserver<KeyValuePair<string, object>>
+        {
+            int _count;
+            public HttpInFlight() { DiagnosticListener.AllListeners.Subscribe(this); }
+            public int Count => Volatile.Read(ref _count);
+            public void OnNext(DiagnosticListener l) { if (l.Name == "HttpHandlerDiagnosticListener") l.Subscribe(this, e => e == "System.Net.Http.Request" || e == "System.Net.Http.Response"); }
+            public void OnNext(KeyValuePair<string, object> e) => Interlocked.Add(ref _count, e.Key == "System.Net.Http.Request" ? 1 : -1);
+            public void OnCompleted() { }
+            public void OnError(Exception error) { }
         }
 
         static string Name(int id) => id == -1 ? null : ResourceMap.Name("Id", id);

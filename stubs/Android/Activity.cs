@@ -235,6 +235,7 @@ namespace Android.App
             });
         }
 
+        internal static void EndAll() { List<Activity> all; lock (Stack) { all = Stack.ToList(); Outside = null; } foreach (var a in Enumerable.Reverse(all)) Destroy(a); }
         internal static void FinishAll() { List<Activity> all; lock (Stack) all = Stack.ToList(); foreach (var a in Enumerable.Reverse(all)) Finish(a); }
     }
 

@@ -180,6 +180,38 @@ namespace Android.App
         static readonly Dictionary<string, Func<Java.Lang.Object>> ServiceFactories = new();
         static int _startId;
 
+        /// <summary>What killing the app's own process does (Process.KillProcess); null ends the program. A host that lives
+        /// on (a test) sets EndApp.</summary>
+        public static Action Killed { get; set; }
+
+        /// <summary>Ends the app as its process's death does while the program lives on: activities and dialogs end,
+        /// services are destroyed, receivers, bindings, system services, preferences read and sockets are dropped, and the
+        /// main looper drops what is queued (a new one serves the next start). Preferences and files stay on disk.</summary>
+        public static void EndApp()
+        {
+            var main = Looper.MainLooper;
+            if (!main.IsCurrentThread)
+            {
+                using var done = new System.Threading.ManualResetEventSlim();
+                new Handler(main).Post(() => { try { EndApp(); } finally { done.Set(); } });
+                if (!done.Wait(TimeSpan.FromSeconds(30))) Looper.EndMain();
+                return;
+            }
+            ActivityHost.EndAll();
+            lock (Dialog.Showing) Dialog.Showing.Clear();
+            List<Service> services;
+            lock (Gate) { services = Running.Values.ToList(); Running.Clear(); Started.Clear(); Bindings.Clear(); Connected.Clear(); }
+            foreach (var s in services) { try { s.OnDestroy(); } catch (Exception e) { Console.Error.WriteLine(e); } }
+            lock (Receivers) Receivers.Clear();
+            lock (Services) Services.Clear();
+            lock (SharedPreferences.Stores) SharedPreferences.Stores.Clear();
+            lock (Android.Widget.Toast.Shown) Android.Widget.Toast.Shown.Clear();
+            lock (Android.Support.Design.Widget.Snackbar.Shown) Android.Support.Design.Widget.Snackbar.Shown.Clear();
+            Android.Support.V4.Content.LocalBroadcastManager.GetInstance(null).Clear();
+            Square.OkHttp3.WebSocket.EndAll();
+            Looper.EndMain();
+        }
+
         /// <summary>The app's data folder (preferences, files, cache), as the host sets it; null keeps them in memory and temp.</summary>
         public static string DataDir { get; set; }
 

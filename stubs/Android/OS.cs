@@ -33,8 +33,8 @@ namespace Android.OS
     public static class Process
     {
         public static int MyPid() => System.Environment.ProcessId;
-        /// <summary>Killing the app's own process ends the program, as on Android.</summary>
-        public static void KillProcess(int pid) { if (pid == MyPid()) System.Environment.Exit(0); }
+        /// <summary>Killing the app's own process does what the host says (Host.Killed); unset, it ends the program, as on Android.</summary>
+        public static void KillProcess(int pid) { if (pid == MyPid()) (Android.App.Host.Killed ?? (() => System.Environment.Exit(0)))(); }
     }
 
     public interface IParcelable : IJavaObject { }
@@ -162,8 +162,9 @@ namespace Android.OS
         readonly BlockingCollection<Action> _queue = new();
         internal readonly System.Threading.Thread Thread;
         static readonly ThreadLocal<Looper> Current = new();
-        static readonly Lazy<Looper> Main = new(() => Start("main", true));
+        static Looper _mainLooper;
         readonly bool _main;
+        bool _ended;
         int _pending;
 
         Looper(string name, bool main) { _main = main; Queue = new MessageQueue(this); Thread = new System.Threading.Thread(Loop) { IsBackground = true, Name = name }; }
@@ -174,14 +175,16 @@ namespace Android.OS
             if (_main) SynchronizationContext.SetSynchronizationContext(new LooperSynchronizationContext(this));
             foreach (var a in _queue.GetConsumingEnumerable())
             {
-                try { a(); } catch (System.Exception e) { Console.Error.WriteLine(e); }
+                try { if (!_ended) a(); } catch (System.Exception e) { Console.Error.WriteLine(e); }
                 finally { Interlocked.Decrement(ref _pending); }
             }
         }
         internal void Enqueue(Action a) { if (_queue.IsAddingCompleted) return; Interlocked.Increment(ref _pending); _queue.Add(a); }
         public MessageQueue Queue { get; }
         internal bool Idle => Volatile.Read(ref _pending) == 0;
-        public static Looper MainLooper => Main.Value;
+        public static Looper MainLooper { get { lock (Current) return _mainLooper ??= Start("main", true); } }
+        /// <summary>The app's process ends: its main looper drops what is queued, and the next start gets a new one.</summary>
+        internal static void EndMain() { Looper old; lock (Current) { old = _mainLooper; _mainLooper = null; } if (old != null) { old._ended = true; old.Quit(); } }
         public static Looper MyLooper() => Current.Value;
         public static void Prepare() { }
         public bool IsCurrentThread => System.Threading.Thread.CurrentThread == Thread;

@@ -277,8 +277,13 @@ namespace Square.OkHttp3
         public Request Request() => _request;
         public long QueueSize() => _queued;
 
+        static readonly HashSet<WebSocket> Open = new();
+        /// <summary>The process ends: its sockets close, and no listener hears of it.</summary>
+        internal static void EndAll() { List<WebSocket> all; lock (Open) { all = Open.ToList(); Open.Clear(); } foreach (var w in all) { lock (w) w._failed = true; w._cts.Cancel(); w._ws.Abort(); } }
+
         internal void Start()
         {
+            lock (Open) Open.Add(this);
             foreach (var (n, v) in _request.HeaderList)
             {
                 if (string.Equals(n, "Sec-WebSocket-Protocol", StringComparison.OrdinalIgnoreCase))
@@ -326,6 +331,7 @@ namespace Square.OkHttp3
                 }
             }
             catch (System.Exception e) { Fail(e); }
+            finally { lock (Open) Open.Remove(this); }
         }
 
         void RaiseClosed()

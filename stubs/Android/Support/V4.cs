@@ -26,6 +26,7 @@ namespace Android.Support.V4.Content
         public static LocalBroadcastManager GetInstance(Context context) => Instance;
         public void RegisterReceiver(BroadcastReceiver receiver, IntentFilter filter) { lock (_receivers) _receivers.Add((receiver, filter)); }
         public void UnregisterReceiver(BroadcastReceiver receiver) { lock (_receivers) _receivers.RemoveAll(x => x.r == receiver); }
+        internal void Clear() { lock (_receivers) _receivers.Clear(); }
         public bool SendBroadcast(Intent intent)
         {
             System.Collections.Generic.List<BroadcastReceiver> t;
