@@ -76,8 +76,29 @@ namespace Android.Runtime
 {
     public static class ResourceIdManager
     {
-        /// <summary>Resource ids are fixed here: nothing to update.</summary>
-        public static void UpdateIdValues() { }
+        static bool _updated;
+
+        /// <summary>As on Android, once: the application's Resource.UpdateIdValues gives the libraries' Resource
+        /// fields the application's values (each library's Resource calls this from its static constructor).</summary>
+        public static void UpdateIdValues()
+        {
+            if (_updated) return;
+            foreach (var a in System.AppDomain.CurrentDomain.GetAssemblies())
+            {
+                if (a.IsDynamic) continue;
+                System.Type[] types;
+                try { types = a.GetTypes(); } catch (System.Reflection.ReflectionTypeLoadException e) { types = System.Array.FindAll(e.Types, t => t != null); }
+                foreach (var t in types)
+                {
+                    if (t.Name != "Resource" || t.IsNested) continue;
+                    var update = t.GetMethod("UpdateIdValues", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Static, null, System.Type.EmptyTypes, null);
+                    if (update == null) continue;
+                    _updated = true;
+                    update.Invoke(null, null);
+                    return;
+                }
+            }
+        }
     }
 }
 
