@@ -72,6 +72,7 @@ namespace Android.Content.Res
     {
         static readonly object Gate = new();
         static int _scanned;
+        static readonly HashSet<Type> Updated = new();
         static readonly Dictionary<(string kind, int id), (string name, Assembly asm)> ByValue = new();
         static readonly Dictionary<(string kind, string name), int> ByName = new();
 
@@ -80,19 +81,28 @@ namespace Android.Content.Res
             var asms = AppDomain.CurrentDomain.GetAssemblies();
             if (asms.Length == _scanned) return;
             _scanned = asms.Length;
+            var resources = new List<Type>();
             foreach (var a in asms)
             {
                 if (a.IsDynamic || (a != typeof(ResourceMap).Assembly && a.GetReferencedAssemblies().All(n => n.Name != typeof(ResourceMap).Assembly.GetName().Name))) continue;
                 Type[] types; try { types = a.GetTypes(); } catch (ReflectionTypeLoadException e) { types = e.Types.Where(t => t != null).ToArray(); }
-                foreach (var r in types.Where(t => t.Name == "Resource" && t.IsClass && !t.IsNested))
-                    foreach (var kind in r.GetNestedTypes(BindingFlags.Public | BindingFlags.NonPublic))
-                        foreach (var f in kind.GetFields(BindingFlags.Public | BindingFlags.Static))
-                        {
-                            if (f.FieldType != typeof(int)) continue;
-                            var v = (int)f.GetValue(null);
-                            ByValue.TryAdd((kind.Name, v), (f.Name, a));
-                            ByName.TryAdd((kind.Name.ToLowerInvariant(), f.Name), v);
-                        }
+                resources.AddRange(types.Where(t => t.Name == "Resource" && t.IsClass && !t.IsNested));
+            }
+            // As Xamarin's runtime does at start, the app's Resource.UpdateIdValues gives the libraries' Resource classes
+            // the app's ids (unset ones are 0); the app's names come first.
+            var app = resources.Where(r => r.GetMethod("UpdateIdValues", BindingFlags.Public | BindingFlags.Static, Type.EmptyTypes) != null).ToList();
+            foreach (var r in app) if (Updated.Add(r)) r.GetMethod("UpdateIdValues", Type.EmptyTypes).Invoke(null, null);
+            foreach (var r in app.Concat(resources.Except(app)))
+            {
+                foreach (var kind in r.GetNestedTypes(BindingFlags.Public | BindingFlags.NonPublic))
+                    foreach (var f in kind.GetFields(BindingFlags.Public | BindingFlags.Static))
+                    {
+                        if (f.FieldType != typeof(int)) continue;
+                        var v = (int)f.GetValue(null);
+                        if (v == 0) continue;
+                        ByValue.TryAdd((kind.Name, v), (f.Name, r.Assembly));
+                        ByName.TryAdd((kind.Name.ToLowerInvariant(), f.Name), v);
+                    }
             }
         }
 
