@@ -89,7 +89,7 @@ namespace AndroidHost
                     var nav = Shown().OfType<BottomNavigationView>().FirstOrDefault() ?? throw new InvalidOperationException("no bottom navigation");
                     nav.Select(Items(nav.Menu).FirstOrDefault(m => Name(m.ItemId) == arg)?.ItemId ?? throw new InvalidOperationException("no navigation item " + arg));
                     break;
-                case "tab": (Shown().OfType<TabLayout>().FirstOrDefault()?.GetTabAt(int.Parse(arg)) ?? throw new InvalidOperationException("no tab " + arg)).Select(); break;
+                case "tab": (Shown().OfType<TabLayout>().ElementAtOrDefault(n ?? 0)?.GetTabAt(int.Parse(arg)) ?? throw new InvalidOperationException("no tab " + arg)).Select(); break;
                 case "button":
                     ((Dialogs().FirstOrDefault() as AlertDialog)?.GetButton(int.Parse(arg)) ?? throw new InvalidOperationException("no dialog button " + arg)).PerformClick();
                     break;
@@ -188,7 +188,7 @@ namespace AndroidHost
 
         static View Find(string id, int? n)
         {
-            var found = Shown().Where(v => Name(v.Id) == id || (v is Android.Widget.SearchView && Menu(ActivityHost.Current).Any(m => m.ActionView == v && Name(m.ItemId) == id))).ToList();
+            var found = Shown().Where(v => Name(v.Id) == id || (Name(v.Id) == null && v.GetType().Name == id) || (v is Android.Widget.SearchView && Menu(ActivityHost.Current).Any(m => m.ActionView == v && Name(m.ItemId) == id))).ToList();
             if (found.Count == 0) throw new InvalidOperationException("no view " + id + " on the screen");
             if (n is int i && !(found[0] is RecyclerView || found[0] is AdapterView)) return i < found.Count ? found[i] : throw new InvalidOperationException("no view " + id + " " + i);
             return found[0];
@@ -205,7 +205,7 @@ namespace AndroidHost
                 sb.Append("== ").Append(a.GetType().Name);
                 if (bar == null ? a.Title != null : bar.IsShowing) sb.Append(" title ").Append(Quote(bar == null ? a.Title : bar.Title)).Append(bar?.HomeAsUpEnabled == true ? " [up]" : "");
                 sb.AppendLine();
-                var menu = Menu(a).Select(m => (Name(m.ItemId) ?? m.ItemId.ToString()) + (m.TitleFormatted != null ? " " + Quote(m.TitleFormatted) : "") + (m.IsEnabled ? "" : " (disabled)")).ToList();
+                var menu = Menu(a).Select(m => (Name(m.ItemId) ?? m.ItemId.ToString()) + (m.TitleFormatted != null ? " " + Quote(m.TitleFormatted) : "") + (m.IsEnabled ? "" : " (disabled)") + (m.ActionView == null ? "" : " (" + string.Join(" ", Visible(m.ActionView).Select(Describe).Where(d => d != null)) + ")")).ToList();
                 if (menu.Count > 0) sb.AppendLine("menu: " + string.Join(" | ", menu));
                 Tree(sb, a.Window.DecorView, 0, null);
             }
@@ -270,6 +270,7 @@ namespace AndroidHost
                 case Android.Widget.SearchView q: parts.Add(q.Query != "" ? Quote(q.Query) : "hint " + Quote(q.QueryHint)); break;
                 case Android.Webkit.WebView w: if (w.Url != null) parts.Add(w.Url); break;
             }
+            if (v is ImageView iv && iv.Drawable?.ResourceId is int image && image != 0) parts.Add("image " + (ResourceMap.Name("Drawable", image) ?? ResourceMap.AnyName(image)));
             if (v is TextView tv && tv.Error != null) parts.Add("error " + Quote(tv.Error));
             if (v is CompoundButton cb) parts.Add(cb.Checked ? "[x]" : "[ ]");
             if (!v.Enabled) parts.Add("(disabled)");
