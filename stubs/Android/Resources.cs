@@ -72,7 +72,6 @@ namespace Android.Content.Res
     {
         static readonly object Gate = new();
         static int _scanned;
-        static readonly HashSet<Type> Updated = new();
         static readonly Dictionary<(string kind, int id), (string name, Assembly asm)> ByValue = new();
         static readonly Dictionary<(string kind, string name), int> ByName = new();
 
@@ -88,11 +87,9 @@ namespace Android.Content.Res
                 Type[] types; try { types = a.GetTypes(); } catch (ReflectionTypeLoadException e) { types = e.Types.Where(t => t != null).ToArray(); }
                 resources.AddRange(types.Where(t => t.Name == "Resource" && t.IsClass && !t.IsNested));
             }
-            // As Xamarin's runtime does at start, the app's Resource.UpdateIdValues gives the libraries' Resource classes
-            // the app's ids (unset ones are 0); the app's names come first.
-            var app = resources.Where(r => r.GetMethod("UpdateIdValues", BindingFlags.Public | BindingFlags.Static, Type.EmptyTypes) != null).ToList();
-            foreach (var r in app) if (Updated.Add(r)) r.GetMethod("UpdateIdValues", Type.EmptyTypes).Invoke(null, null);
-            foreach (var r in app.Concat(resources.Except(app)))
+            // The libraries' Resource classes get the app's ids first (unset ones stay 0); the app's names come first.
+            ResourceIdManager.UpdateIdValues();
+            foreach (var r in resources.OrderBy(r => r.GetMethod("UpdateIdValues", Type.EmptyTypes) == null))
             {
                 foreach (var kind in r.GetNestedTypes(BindingFlags.Public | BindingFlags.NonPublic))
                     foreach (var f in kind.GetFields(BindingFlags.Public | BindingFlags.Static))
