@@ -253,7 +253,7 @@ namespace Android.Content
         {
             var p = PathOf(uri);
             if (p == null || !System.IO.File.Exists(p)) return null;
-            return new Android.Database.RowCursor(new Dictionary<string, object> { [Android.Provider.OpenableColumns.DisplayName] = System.IO.Path.GetFileName(p), [Android.Provider.OpenableColumns.Size] = new System.IO.FileInfo(p).Length });
+            return new Android.Database.RowCursor(new Dictionary<string, object> { [Android.Provider.OpenableColumns.DisplayName] = System.IO.Path.GetFileName(p), [Android.Provider.OpenableColumns.Size] = new System.IO.FileInfo(p).Length, ["_data"] = p });
         }
     }
 

@@ -196,7 +196,7 @@ namespace Java.Lang.Annotation
 
 namespace Java.IO
 {
-    public class FileDescriptor : Java.Lang.Object { }
+    public class FileDescriptor : Java.Lang.Object { internal string Path { get; set; } }
     public class IOException : Java.Lang.Exception { public IOException() { } public IOException(string message) : base(message) { } }
     public class FileNotFoundException : IOException { public FileNotFoundException(string message) : base(message) { } }
     public interface ICloseable : IJavaObject { void Close(); }

@@ -213,9 +213,9 @@ namespace Android.OS
 {
     public class ParcelFileDescriptor : Java.Lang.Object, IDisposable
     {
-        internal ParcelFileDescriptor(string path) { Path = path; }
+        internal ParcelFileDescriptor(string path) { Path = path; FileDescriptor = new Java.IO.FileDescriptor { Path = path }; }
         public string Path { get; }
-        public Java.IO.FileDescriptor FileDescriptor { get; } = new Java.IO.FileDescriptor();
+        public Java.IO.FileDescriptor FileDescriptor { get; }
         public long StatSize => new System.IO.FileInfo(Path).Length;
         public void Close() { }
     }

@@ -1,9 +1,12 @@
 // Stand-in for the Android host's Java bridge (Android.Runtime, Java.Interop): no Java VM exists here.
 // Handles are numbers handed out by this stand-in and mapped to their managed peers; JNI calls reach no Java
-// code: method calls return default values, fields keep what is set.
+// code: method calls return default values (except the few the stand-in answers itself, Transcoder.cs), fields keep
+// what is set.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
 
 namespace Android.Runtime
 {
@@ -58,6 +61,9 @@ namespace Android.Runtime
         public static void DeleteGlobalRef(IntPtr h) { }
         public static IntPtr NewGlobalRef(IntPtr h) => h;
         public static IntPtr GetObjectClass(IntPtr h) => IntPtr.Zero;
+        /// <summary>Java calls a managed peer's method by the Java name it is registered under (its interface's [Register]).</summary>
+        internal static void CallJavaMethod(object peer, string javaName, params object[] args) =>
+            peer.GetType().GetInterfaces().SelectMany(i => i.GetMethods()).First(m => m.GetCustomAttribute<RegisterAttribute>()?.Name == javaName).Invoke(peer, args);
         public static bool IsInstanceOf(IntPtr h, IntPtr cls) => true;
         public static string GetClassNameFromInstance(IntPtr h) => Peer(h)?.GetType().FullName;
         public static IntPtr GetMethodID(IntPtr cls, string name, string sig) => IntPtr.Zero;
@@ -116,13 +122,14 @@ namespace Java.Interop
         public JniObjectReference PeerReference => default;
     }
 
-    /// <summary>Member access of a bound Java class: calls return default values, fields keep what is set.</summary>
+    /// <summary>Member access of a bound Java class: calls return default values unless the stand-in answers them, fields
+    /// keep what is set.</summary>
     public class JniPeerMembers
     {
         public JniPeerMembers(string jniPeerTypeName, Type managedPeerType)
         {
             JniPeerType = new JniType(jniPeerTypeName); ManagedPeerType = managedPeerType;
-            InstanceMethods = new JniInstanceMethods(); StaticMethods = new JniStaticMethods();
+            InstanceMethods = new JniInstanceMethods(this); StaticMethods = new JniStaticMethods(this);
             InstanceFields = new JniInstanceFields(); StaticFields = new JniStaticFields();
         }
         public JniType JniPeerType { get; }
@@ -132,8 +139,23 @@ namespace Java.Interop
         public JniInstanceFields InstanceFields { get; }
         public JniStaticFields StaticFields { get; }
 
+        /// <summary>A Java method the stand-in answers itself (there is no Java VM): the peer called (null for a static
+        /// method) and the argument values give the returned peer.</summary>
+        internal delegate Java.Lang.Object Answer(JniPeerMembers members, IJavaObject self, long[] args);
+        static readonly Dictionary<string, Answer> Answers = Transcoder.Answers;
+        unsafe JniObjectReference Call(string id, IJavaObject self, JniArgumentValue* args)
+        {
+            if (!Answers.TryGetValue(JniPeerType.Name + "." + id, out var answer)) return default;
+            var sig = id.Substring(id.IndexOf('(') + 1, id.IndexOf(')') - id.IndexOf('(') - 1);
+            var values = new List<long>();
+            for (int i = 0; i < sig.Length; i++) { while (sig[i] == '[') i++; if (sig[i] == 'L') i = sig.IndexOf(';', i); values.Add(args[values.Count].Value); }
+            return new JniObjectReference(answer(this, self, values.ToArray())?.Handle ?? IntPtr.Zero);
+        }
+
         public sealed unsafe class JniInstanceMethods
         {
+            readonly JniPeerMembers _members;
+            internal JniInstanceMethods(JniPeerMembers members) { _members = members; }
             public JniObjectReference StartCreateInstance(string sig, Type type, JniArgumentValue* args) => new JniObjectReference(JNIEnv.NewHandle());
             public void FinishCreateInstance(string sig, IJavaObject self, JniArgumentValue* args) { }
             public void InvokeVirtualVoidMethod(string id, IJavaObject self, JniArgumentValue* args) { }
@@ -142,12 +164,14 @@ namespace Java.Interop
             public int InvokeVirtualInt32Method(string id, IJavaObject self, JniArgumentValue* args) => 0;
             public long InvokeVirtualInt64Method(string id, IJavaObject self, JniArgumentValue* args) => 0;
             public double InvokeVirtualDoubleMethod(string id, IJavaObject self, JniArgumentValue* args) => 0;
-            public JniObjectReference InvokeVirtualObjectMethod(string id, IJavaObject self, JniArgumentValue* args) => default;
+            public JniObjectReference InvokeVirtualObjectMethod(string id, IJavaObject self, JniArgumentValue* args) => _members.Call(id, self, args);
         }
 
         public sealed unsafe class JniStaticMethods
         {
-            public JniObjectReference InvokeObjectMethod(string id, JniArgumentValue* args) => default;
+            readonly JniPeerMembers _members;
+            internal JniStaticMethods(JniPeerMembers members) { _members = members; }
+            public JniObjectReference InvokeObjectMethod(string id, JniArgumentValue* args) => _members.Call(id, null, args);
             public void InvokeVoidMethod(string id, JniArgumentValue* args) { }
         }
 

@@ -302,6 +302,7 @@ namespace Android.Widget
         public event EventHandler<CheckedChangeEventArgs> CheckedChange;
         public override void OnViewAdded(View child)
         {
+            if (child.Id == -1) child.Id = GenerateViewId();
             if (child is RadioButton rb) rb.CheckedChange += (s, e) => { if (e.IsChecked) Check(rb.Id); };
         }
         public void Check(int id)
