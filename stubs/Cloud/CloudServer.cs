@@ -1,6 +1,7 @@
 // The cloud's plain stand-in: REST, the session WebSocket and upload storage, answered from a data file.
 // Data file conventions (one JSON object):
-//   "{Api}/{Operation}": the answer of /v3/{Api}/{Operation} (any JSON, status 200). An object holding only
+//   "{Api}/{Operation}": the answer of /v3/{Api}/{Operation} (any JSON, status 200); "{Api}/{Operation}?name=value&..."
+//       answers instead when the request's query holds those values (e.g. one detail per item name). An object holding only
 //       "status" (a number) and "body" answers with that status and body: {"status": 401, "body": {"name": "SessionInvalid"}}.
 //   "homeMap": {"apps": [...], "devices": [...], "studioSoftDevices": [...], "bridges": [...]}, pushed on open
 //       as {"data": {"type": "homeMap", ...}} after {"data": {"type": "hello"}}.
@@ -111,7 +112,8 @@ namespace Cloud
                 var key = path.Substring(4);
                 var entry = key == "EntryPoints/GetSessionEntryPoint"
                     ? new JObject { ["uri"] = "ws" + BaseAddress.Substring(4) }
-                    : data[key] ?? new JObject();
+                    : data.Properties().FirstOrDefault(p => p.Name.StartsWith(key + "?") && p.Name.Substring(key.Length + 1).Split('&')
+                        .All(q => req.QueryString[q.Split('=')[0]] == q.Substring(q.IndexOf('=') + 1)))?.Value ?? data[key] ?? new JObject();
                 int status = 200;
                 if (entry is JObject o && o["status"]?.Type == JTokenType.Integer && o.Properties().All(p => p.Name == "status" || p.Name == "body"))
                 {
