@@ -90,7 +90,10 @@ namespace Talratix.Droid.Common.Video
             try
             {
                 var credentials = new SessionAWSCredentials(credential.AccessKeyId, credential.SecretAccessKey, credential.SessionToken);
-                using (var client = new AmazonS3Client(credentials, RegionEndpoint.USEast1))
+                var config = ClientDefaults.VideoUploadStorageUri == null
+                    ? new AmazonS3Config { RegionEndpoint = RegionEndpoint.USEast1 }
+                    : new AmazonS3Config { ServiceURL = ClientDefaults.VideoUploadStorageUri, ForcePathStyle = true };
+                using (var client = new AmazonS3Client(credentials, config))
                 {
                     var transfer = new TransferUtility(client);
                     var request = new TransferUtilityUploadRequest
