@@ -49,7 +49,7 @@ namespace Talratix.Tests.Droid
         }
 
         [Fact]
-        public void LogsInEmailFirstAndHomeListsTheHomeMapsAppAlsoAfterARelaunch()
+        public void LogsInEmailFirstAndHomeListsTheHomeMapsAppAndDeviceAlsoAfterARelaunch()
         {
             var password = LogInScreen("sample@example.org");
 
@@ -58,11 +58,12 @@ namespace Talratix.Tests.Droid
             Assert.Contains("GET /v3/Users/GetAccountStatus?email=sample%40example.org", Log());
             Assert.DoesNotContain("Auth/Login", Log());
 
-            phone.Run("type editPassword x");
+            phone.Run("type editPassword sample-pass");
             var home = phone.Run("tap loginButton");
 
             Assert.StartsWith("== MainActivity", home);
             Assert.Contains("#title_text \"NightLight\"", home);
+            Assert.Contains("\"email\":\"sample@example.org\",\"password\":\"sample-pass\"", Log());
             Assert.Contains("session /v4 Bearer sample-token", Log());
 
             phone.Start(cloudUri, dataDir);
@@ -70,6 +71,7 @@ namespace Talratix.Tests.Droid
 
             Assert.StartsWith("== MainActivity", again);
             Assert.Contains("#title_text \"NightLight\"", again);
+            Assert.Contains("#title \"Lamp\"", phone.Run("tab 1"));
             Assert.Single(Log().Split('\n'), l => l.StartsWith("POST /v3/Auth/Login"));
         }
 
