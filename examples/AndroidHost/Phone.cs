@@ -39,6 +39,7 @@ namespace AndroidHost
             _started = true;
             Host.DataDir = System.IO.Path.GetFullPath(dataDir);
             AppAssembly.GetType("Talratix.ClientDefaults").GetProperty("InitialCentralUri").SetValue(null, cloudUri);
+            AppAssembly.GetType("Talratix.ClientDefaults").GetProperty("VideoUploadStorageUri")?.SetValue(null, cloudUri);
             var types = AppAssembly.GetTypes();
             var appType = types.First(t => t.IsDefined(typeof(ApplicationAttribute)));
             var launcher = types.First(t => t.GetCustomAttribute<ActivityAttribute>()?.MainLauncher == true);
