@@ -103,7 +103,8 @@ namespace Cloud
                 var path = req.Url.AbsolutePath;
                 if (!path.StartsWith("/v3/"))
                 {
-                    Log($"upload {req.HttpMethod} {path} {body.Length} bytes");
+                    // A signed-in-chunks body (aws-chunked) names the size of what it carries.
+                    Log($"upload {req.HttpMethod} {path} {req.Headers["x-amz-decoded-content-length"] ?? body.Length.ToString()} bytes");
                     ctx.Response.ContentLength64 = 0;
                     ctx.Response.Close();
                     return;
