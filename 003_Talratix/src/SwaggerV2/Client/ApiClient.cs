@@ -41,7 +41,7 @@ namespace Talratix.SwaggerV2.Client
             CancellationToken cancellationToken, bool invalidate, params (string Name, object Value)[] query)
         {
             var operation = method.EndsWith(OperationSuffix) ? method.Substring(0, method.Length - OperationSuffix.Length) : method;
-            bool read = body == null && ReadPrefixes.Any(p => operation.StartsWith(p, StringComparison.Ordinal) && char.IsUpper(operation[p.Length]));
+            bool read = body == null && ReadPrefixes.Any(p => operation.StartsWith(p, StringComparison.Ordinal) && (operation.Length == p.Length || char.IsUpper(operation[p.Length])));
             var request = new RestRequest("/v3/" + api + "/" + operation, read ? Method.GET : Method.POST);
             if (authorization != null)
                 request.AddHeader("Authorization", authorization);
