@@ -1,3 +1,4 @@
+using System.Linq;
 using Android.App;
 using Android.Support.Design.Widget;
 using Android.Support.V7.App;
@@ -46,9 +47,14 @@ namespace Talratix.Droid.Activities
             SupportFragmentManager.PopBackStack();
         }
 
+        /// <summary>
+        /// A section root is shown under the back stack, not on it: popping to it pops the whole
+        /// stack.
+        /// </summary>
         public void PopBackStackHierarchical(string tag, PopBackStackFlags flags = PopBackStackFlags.None)
         {
-            SupportFragmentManager.PopBackStack(tag, (int) flags);
+            var onStack = Enumerable.Range(0, SupportFragmentManager.BackStackEntryCount).Any(i => SupportFragmentManager.GetBackStackEntryAt(i).Name == tag);
+            SupportFragmentManager.PopBackStack(onStack ? tag : null, (int) (onStack ? flags : PopBackStackFlags.Inclusive));
         }
 
         #region IActionBarController
