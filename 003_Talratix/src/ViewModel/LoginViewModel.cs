@@ -17,6 +17,7 @@ namespace Talratix.ViewModel
 
         public EmailViewModel EmailHolder { get; } = new EmailViewModel();
         public PasswordViewModel Password { get; } = new PasswordViewModel();
+        private bool _passwordAsked;
 
         public bool PerformEmailValidation()
         {
@@ -40,7 +41,13 @@ namespace Talratix.ViewModel
             if (account.FirstTimeUser)
                 return new LoginResult { NeedCompleteAccount = true };
             if (string.IsNullOrEmpty(Password.Value))
+            {
+                // Asked once already: the empty field shows its own error.
+                if (_passwordAsked)
+                    Password.Validate("");
+                _passwordAsked = true;
                 return new LoginResult { NeedPassword = true };
+            }
             if (!account.TermsAgreed && !tosAccepted)
                 return new LoginResult { NeedTOSAccepted = true };
 

@@ -57,6 +57,8 @@ namespace Talratix.Tests.Droid
             Assert.Contains("#editPassword", password);
             Assert.Contains("GET /v3/Users/GetAccountStatus?email=sample%40example.org", Log());
             Assert.DoesNotContain("Auth/Login", Log());
+            Assert.Contains("#TextInputLayout error \"loginPasswordInvalid\"", phone.Run("tap loginButton"));
+            Assert.DoesNotContain("Auth/Login", Log());
 
             phone.Run("type editPassword sample-pass");
             var home = phone.Run("tap loginButton");
