@@ -133,6 +133,8 @@ namespace Android.Views
                 view = ctor != null ? (View)ctor.Invoke(new object[] { Context, attrs }) : (View)Activator.CreateInstance(type, Context);
             }
             catch (TargetInvocationException ex) { throw new InflateException("Error inflating class " + name, ex.InnerException); }
+            // As on Android, a view gets the layout params of the group it is inflated for.
+            if (parent != null) view.LayoutParameters = parent.GenerateLayoutParams(attrs);
             Apply(e, view, onlyLayout: false);
             if (view is ViewGroup g) AddChildren(e, g);
             view.FinishInflate();
@@ -159,7 +161,8 @@ namespace Android.Views
         void Apply(XElement e, View v, bool onlyLayout)
         {
             var w = Attr(e, "layout_width"); var h = Attr(e, "layout_height");
-            if (w != null || h != null) v.LayoutParameters = new ViewGroup.MarginLayoutParams(Dimension(w), Dimension(h));
+            if ((w != null || h != null) && v.LayoutParameters == null) v.LayoutParameters = new ViewGroup.MarginLayoutParams(Dimension(w), Dimension(h));
+            else if (w != null || h != null) { v.LayoutParameters.Width = Dimension(w); v.LayoutParameters.Height = Dimension(h); }
             if (onlyLayout) return;
             var id = IdOf(e);
             if (id != -1) v.Id = id;

@@ -19,6 +19,7 @@ namespace Android.Support.Design.Widget
         public CoordinatorLayout(Context c, IAttributeSet a) : base(c, a) { }
         public CoordinatorLayout(Context c, IAttributeSet a, int s) : base(c, a) { }
         protected CoordinatorLayout(IntPtr h, JniHandleOwnership t) : base(h, t) { }
+        public override ViewGroup.LayoutParams GenerateLayoutParams(IAttributeSet attrs) => new LayoutParams(ViewGroup.LayoutParams.WrapContent, ViewGroup.LayoutParams.WrapContent);
         public new class LayoutParams : MarginLayoutParams
         {
             public LayoutParams(int w, int h) : base(w, h) { }
@@ -52,6 +53,7 @@ namespace Android.Support.Design.Widget
         public void SetExpanded(bool expanded, bool animate) => Expanded = expanded;
         public event EventHandler<OffsetChangedEventArgs> OffsetChanged;
         public class OffsetChangedEventArgs : EventArgs { public int VerticalOffset { get; set; } }
+        public override ViewGroup.LayoutParams GenerateLayoutParams(IAttributeSet attrs) => new LayoutParams(ViewGroup.LayoutParams.WrapContent, ViewGroup.LayoutParams.WrapContent);
         public new class LayoutParams : LinearLayout.LayoutParams
         {
             public LayoutParams(int w, int h) : base(w, h) { }
