@@ -1,0 +1,115 @@
+using System;
+using System.IO;
+using System.Linq;
+using Android.App;
+using AndroidHost;
+using Cloud;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace Talratix.Tests.Droid
+{
+    /// <summary>
+    /// The studio's jobs, run as the example runs them (AndroidHost.Phone, logged in) against the cloud stand-in
+    /// serving the sample data with two studio apps (one published, with six linked devices) and two studio devices.
+    /// </summary>
+    [Collection("AppContext")]
+    public class StudioTests : IDisposable
+    {
+        const string Studio = @"{
+ 'homeMap': {'apps': [
+   {'name': 'Sunrise', 'owner': {'username': 'sample'}, 'author': {'username': 'sample', 'fullName': 'Sample User'}, 'shortDescription': 'Wakes the lamp',
+    'studio': {'isPublished': true, 'hasChanges': true}, 'deviceLinks': [{'softDeviceName': 'D0'}, {'softDeviceName': 'D1'}, {'softDeviceName': 'D2'},
+    {'softDeviceName': 'D3'}, {'softDeviceName': 'D4'}, {'softDeviceName': 'D5'}]},
+   {'name': 'Doorwatch', 'owner': {'username': 'sample'}, 'author': {'username': 'sample'}, 'studio': {}, 'deviceLinks': []}],
+   'studioSoftDevices': [{'name': 'MyLamp', 'summary': 'My own lamp'}, {'name': 'MySensor', 'isPublished': true}]},
+ 'Studio/GetStudioAppDetails': {'name': 'Doorwatch', 'publicInfo': {'version': '0.1.0', 'summary': 'Door alerts', 'category': 'Lighting'}},
+ 'Studio/GetUploadCredential': {'uploadLocation': 's3://videos/sample/Doorwatch.mp4', 'credential': {'AccessKeyId': 'k', 'SecretAccessKey': 's', 'SessionToken': 't'}},
+ 'Studio/GetStudioStats': {'appPublishedCount': 2, 'appAddCount': 15, 'appStats': [{'name': 'Sunrise', 'addCount': 12}]},
+ 'Studio/GetStudioReviews': {'reviews': []},
+ 'Blobs/GetIconMap': {'badge': {'disabled': {'Creator': 'i', 'Maker': 'i', 'Innovation Circle': 'i', 'Early Access': 'i', 'Pioneer Club': 'i'}}}
+}";
+
+        readonly StringWriter log = new StringWriter();
+        readonly CloudServer cloud;
+        readonly string dataDir = Path.Combine(Path.GetTempPath(), "talratix-studio-" + Guid.NewGuid().ToString("N"));
+        readonly Phone phone = new Phone();
+
+        public StudioTests()
+        {
+            var dir = new DirectoryInfo(System.AppContext.BaseDirectory);
+            while (!File.Exists(Path.Combine(dir.FullName, "stubs", "Cloud", "sample.json")))
+                dir = dir.Parent;
+            var data = JObject.Parse(File.ReadAllText(Path.Combine(dir.FullName, "stubs", "Cloud", "sample.json")));
+            data.Merge(JObject.Parse(Studio));
+            cloud = new CloudServer(data, log);
+            Host.Killed = Host.EndApp;
+            phone.Start(cloud.Start(0), dataDir);
+            foreach (var command in new[] { "tap esv_actionbutton", "type editEmail sample@example.org", "tap loginButton", "type editPassword x", "tap loginButton" })
+                phone.Run(command);
+        }
+
+        public void Dispose()
+        {
+            Host.EndApp();
+            cloud.Dispose();
+            Directory.Delete(dataDir, true);
+        }
+
+        string Log() { lock (log) return log.ToString(); }
+
+        /// <summary>
+        /// Runs the command; while the screen lacks what it should bring, looks again (a loaded machine may show it
+        /// after the start's idle wait).
+        /// </summary>
+        string Run(string command, string expected)
+        {
+            var screen = phone.Run(command);
+            for (int i = 0; !screen.Contains(expected) && i < 50; i++)
+                screen = phone.Run("show");
+            Assert.Contains(expected, screen);
+            return screen;
+        }
+
+        [Fact]
+        public void StudioListsTheUsersAppsAndDevicesAndOpensAnAppsDetailAndTheStats()
+        {
+            var apps = Run("nav nav_studio", "#title \"Sunrise\"");
+            Assert.Contains("#title \"Doorwatch\"", apps);
+            Assert.Contains("#extra_items_count_text \"+2\"", apps);
+            Assert.Contains("#simple_device_card_link_text \"D5\"", Run("tap expand_button_layout", "#extra_items_list"));
+            Assert.Contains("#title \"MySensor\"", Run("tab 1", "#title \"MyLamp\""));
+
+            phone.Run("tab 0");
+            Run("tap edit_button 1", "#changeVideoButton \"acrpVideoAddLabel\"");
+            Assert.Contains("GET /v3/Studio/GetStudioAppDetails?name=Doorwatch", Log());
+
+            phone.Run("back");
+            phone.Run("nav nav_settings");
+            Assert.Contains("#illustration_clearer_text \"Sunrise\"", Run("tap settings_stats", "#pending \"15\""));
+        }
+
+        [Fact]
+        public void APickedVideoIsTranscodedAndUploadedToTheStorageTheCredentialNames()
+        {
+            // A video file whose track header gives its picture size (1920 x 1080), then some data.
+            byte[] Box(string type, byte[] body) => BitConverter.GetBytes(8 + body.Length).Reverse().Concat(type.Select(c => (byte)c)).Concat(body).ToArray();
+            var size = new byte[] { 7, 128, 0, 0, 4, 56, 0, 0 };
+            var video = Box("moov", Box("trak", Box("tkhd", new byte[76].Concat(size).ToArray()))).Concat(Box("mdat", new byte[4000])).ToArray();
+            var path = Path.Combine(dataDir, "clip.mp4");
+            File.WriteAllBytes(path, video);
+
+            Run("nav nav_studio", "#title \"Doorwatch\"");
+            Run("tap edit_button 1", "#changeVideoButton");
+            phone.Run("tap changeVideoButton");
+            phone.Run("pick " + path);
+            Run("tap saveButton", "alert_title_save");
+            Run("button -1", "acrpSaveSuccessNoteMobileVideo");
+
+            Assert.Contains("POST /v3/Studio/GetUploadCredential?name=Doorwatch {\"mediaType\":\"coverVideo\",\"resolution\":\"1280x720\",\"rotation\":\"0\"}", Log());
+            for (int i = 0; i < 100 && !Log().Contains("upload PUT"); i++)
+                phone.Run("show");
+            Assert.Contains($"upload PUT /videos/sample/Doorwatch.mp4 {video.Length} bytes", Log());
+        }
+    }
+}
