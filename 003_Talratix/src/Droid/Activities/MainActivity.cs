@@ -62,11 +62,13 @@ namespace Talratix.Droid.Activities
             // New-user tips show their bar on this screen while it is in front.
             NumService.Register(this, this);
             SessionProxyConnectionStateMessage.Subscribe(SessionProxyStateChanged);
+            AppContext.GlobalMessageBus.Subscribe<DashboardMessage>(DashboardChanged);
         }
 
         protected override void OnPause()
         {
             SessionProxyConnectionStateMessage.Unsubscribe(SessionProxyStateChanged);
+            AppContext.GlobalMessageBus.Unsubscribe<DashboardMessage>(DashboardChanged);
             NumService.Deregister();
             base.OnPause();
         }
@@ -89,6 +91,18 @@ namespace Talratix.Droid.Activities
                     new SessionProxyDisconnectDialogFragment().Show(SupportFragmentManager, SessionProxyDisconnectDialogFragment.TAG);
                 }
             });
+        }
+
+        /// <summary>
+        /// A device added through discovery brings a fresh Home forward on the tab the message
+        /// names (its pages follow Home's tabs, one up).
+        /// </summary>
+        private void DashboardChanged(DashboardMessage message)
+        {
+            if (message.Target != DashboardMessage.TargetPage.None)
+            {
+                RunOnUiThread(() => LaunchFragment(HomeFragment.NewInstance((HomeFragment.HomeTab)(message.Target - 1))));
+            }
         }
 
         private static BaseSectionRootFragment SectionRoot(int navBarId)

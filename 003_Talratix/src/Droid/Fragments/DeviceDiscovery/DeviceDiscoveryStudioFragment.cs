@@ -5,6 +5,7 @@ namespace Talratix.Droid.Fragments.DeviceDiscovery
     using Android.Graphics;
     using Android.OS;
     using Android.Support.Design.Widget;
+    using Android.Support.V7.Widget;
     using Android.Views;
     using Android.Widget;
     using Common.Abstract;
@@ -42,6 +43,21 @@ namespace Talratix.Droid.Fragments.DeviceDiscovery
 
             // create viewmodel
             _viewModel = new DdiStudioViewModel(ddiState);
+        }
+
+        public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
+        {
+            // The studio's soft devices are listed at once; a tap selects one for the next step.
+            var view = inflater.Inflate(Resource.Layout.device_discovery_studio_fragment, container, false);
+            var softDeviceList = view.FindViewById<RecyclerView>(Resource.Id.soft_device_list);
+            softDeviceList.SetLayoutManager(new LinearLayoutManager(Context));
+            var adapter = new ObservableRecyclerAdapter<DdiStudioSoftDevice, CachingViewHolder>(_viewModel.SoftDevices, BindViewHolder)
+                .SetViewHolderFactory((parent, viewType) => new CachingViewHolder(
+                    LayoutInflater.FromContext(Context).Inflate(Resource.Layout.device_discovery_softdevice_item, parent, false)));
+            adapter.ItemClick += (oldPosition, oldView, newPosition, newView) => SoftDeviceClicked(newView, adapter.GetItem(newPosition));
+            softDeviceList.SetAdapter(adapter);
+
+            return view;
         }
 
         public override void OnResume()
