@@ -1,17 +1,18 @@
 namespace Talratix
 {
     /// <summary>
-    /// Where the add-device flow was started from.
+    /// Where the add-device flow was started from. An app's device slots start it under four
+    /// names of their own, all the Home apps source (the state reads the release status itself).
     /// </summary>
     internal enum DdiScanSource
     {
-        All,
         HomeApps,
         HomeDevices,
         Showroom,
-        Store,
         Studio,
-        Remote,
-        DevelopmentDefinition,
+        All = HomeApps,
+        Store = HomeApps,
+        Remote = HomeApps,
+        DevelopmentDefinition = HomeApps,
     }
 }

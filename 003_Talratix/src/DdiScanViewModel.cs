@@ -237,7 +237,7 @@ namespace Talratix
             // A full scan passes no filters. A filtered scan uses the target's protocol, soft
             // device and version. Any other type also enables debug events and sends the target's
             // discovery config.
-            if (discoveryType == DiscoveryType.Full)
+            if (discoveryType == DiscoveryType.AllAutoDiscoverable)
             {
                 return await StartObservingAsync(null, null, null, false, null, ctoken: cancellationToken);
             }

@@ -5,7 +5,6 @@ namespace Talratix
     /// </summary>
     internal enum DiscoveryType
     {
-        Full,
         AllAutoDiscoverable,
         FilteredAutoDiscoverable,
         NonDiscoverable,
