@@ -56,6 +56,7 @@ namespace Talratix.Droid {
 			public const int btn_login = 2132934659;
 			public const int caret_down_icon = 2132934660;
 			public const int caret_up_icon = 2132934661;
+			public const int connected_state = 2135130000;
 			public const int control_carets_down = 2132934662;
 			public const int control_carets_up = 2132934663;
 			public const int cp_icon_add = 2132934664;
@@ -176,9 +177,9 @@ namespace Talratix.Droid {
 			public const int main_mywishlist_icon = 2132934779;
 			public const int menu_icon_sort_popular = 2132934780;
 			public const int menu_icon_sort_recent = 2132934781;
+			public const int protocol_status_label = 2135160000;
 			public const int round_joystick = 2132934782;
 			public const int search_no_results = 2132934783;
-			public const int status_shape = 2135160000;
 			public const int talratix_logo_small = 2132934784;
 			public const int two_section_list_divider = 2132934785;
 		}
