@@ -39,7 +39,7 @@ namespace Talratix.ViewModel
             var result = await DataBroker.FindActionItemsAsync(DefaultErrorHandler, cancellationToken, force);
             if (!result.Succeeded)
                 return false;
-            SetItems(result.Data);
+            await SetItemsAsync(result.Data, cancellationToken);
             return true;
         }
 
@@ -87,20 +87,28 @@ namespace Talratix.ViewModel
             return Task.FromResult(true);
         }
 
-        private void SetItems(IEnumerable<ActionItem> items)
+        /// <summary>
+        /// Each item fills its texts and actions in its own init; an item whose init fails (a kind
+        /// the UI does not show) is left out.
+        /// </summary>
+        private async Task SetItemsAsync(IEnumerable<ActionItem> items, CancellationToken ctoken)
         {
+            var vms = (items ?? Enumerable.Empty<ActionItem>()).OrderByDescending(i => i.Timestamp)
+                .Select(item => new ActionItemViewModel(item, helper, DefaultErrorHandler)).ToList();
+            var shown = await Task.WhenAll(vms.Select(vm => vm.InitAsync(ctoken)));
             ActionItemList.Clear();
-            foreach (var item in (items ?? Enumerable.Empty<ActionItem>()).OrderByDescending(i => i.Timestamp))
-                ActionItemList.Add(new ActionItemViewModel(item, helper, DefaultErrorHandler));
+            for (int i = 0; i < vms.Count; i++)
+                if (shown[i])
+                    ActionItemList.Add(vms[i]);
             OnPropertyChanged(nameof(ActionItemListCount));
         }
 
-        public void ItemAdded(ActionItem item, int index) => SetItems(CloudCache.GetActionItems());
+        public void ItemAdded(ActionItem item, int index) => SetItemsAsync(CloudCache.GetActionItems(), EventToken).FireAndForget();
 
-        public void ItemRemoved(ActionItem item, int index) => SetItems(CloudCache.GetActionItems());
+        public void ItemRemoved(ActionItem item, int index) => SetItemsAsync(CloudCache.GetActionItems(), EventToken).FireAndForget();
 
-        public void ItemReplaced(ActionItem newItem, ActionItem oldItem, int index) => SetItems(CloudCache.GetActionItems());
+        public void ItemReplaced(ActionItem newItem, ActionItem oldItem, int index) => SetItemsAsync(CloudCache.GetActionItems(), EventToken).FireAndForget();
 
-        public void CollectionSet(List<ActionItem> items) => SetItems(items);
+        public void CollectionSet(List<ActionItem> items) => SetItemsAsync(items, EventToken).FireAndForget();
     }
 }

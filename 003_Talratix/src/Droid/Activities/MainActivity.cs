@@ -1,4 +1,6 @@
+using System;
 using Android.App;
+using Android.Content;
 using Android.OS;
 using Android.Support.Design.Widget;
 using Android.Support.V7.App;
@@ -6,7 +8,10 @@ using Android.Views;
 using Android.Widget;
 
 using Talratix.Droid.Common;
+using Talratix.Droid.Fragments.AppDetail;
 using Talratix.Droid.Fragments.Common.Abstract;
+using Talratix.Droid.Fragments.DeviceDetail;
+using Talratix.Droid.Fragments.Dialog;
 using Talratix.Droid.Fragments.Home;
 using Talratix.Droid.Fragments.Settings;
 using Talratix.Droid.Fragments.Showroom;
@@ -22,6 +27,10 @@ namespace Talratix.Droid.Activities
     /// the UI bridge.
     /// </summary>
     [Activity(MainLauncher = true)]
+    [IntentFilter(new[] { Intent.ActionView }, Categories = new[] { Intent.CategoryDefault, Intent.CategoryBrowsable }, DataScheme = DeepLink.CUSTOM_SCHEME)]
+    [IntentFilter(new[] { Intent.ActionView }, Categories = new[] { Intent.CategoryDefault, Intent.CategoryBrowsable }, DataSchemes = new[] { "http", "https" }, DataHost = CloudDefaults.AppLinksHost1, AutoVerify = true)]
+    [IntentFilter(new[] { Intent.ActionView }, Categories = new[] { Intent.CategoryDefault, Intent.CategoryBrowsable }, DataSchemes = new[] { "http", "https" }, DataHost = CloudDefaults.AppLinksHost2, AutoVerify = true)]
+    [IntentFilter(new[] { Intent.ActionView }, Categories = new[] { Intent.CategoryDefault, Intent.CategoryBrowsable }, DataSchemes = new[] { "http", "https" }, DataHost = CloudDefaults.AppLinksHost3, AutoVerify = true)]
     internal class MainActivity : ControllerActivity, IFragmentController, IBottomNavController
     {
         private BottomNavigationView _bottomNavigation;
@@ -41,6 +50,72 @@ namespace Talratix.Droid.Activities
             if (savedInstanceState == null)
             {
                 LaunchFragment(SectionRoot(Resource.Id.navHome));
+                if (Intent?.Data != null)
+                {
+                    OpenDeepLink(Intent.Data);
+                }
+            }
+        }
+
+        /// <summary>
+        /// An app link (the intent's data) opens the screen of its scenario above Home; a link
+        /// that needs an account goes through login first, which hands the link back here.
+        /// </summary>
+        private void OpenDeepLink(Android.Net.Uri data)
+        {
+            DeepLink link;
+            try
+            {
+                link = new DeepLink(data.ToString());
+            }
+            catch (UriFormatException)
+            {
+                return;
+            }
+
+            if (link.RequiresLogin && !AppContext.UserLoggedIn)
+            {
+                StartActivity(new Intent(this, typeof(LoginActivity)).SetData(data));
+                return;
+            }
+
+            var args = link.Arguments;
+            switch (link.Scenario)
+            {
+                case DeepLink.DeepLinkScenario.Invite:
+                    LaunchFragment(new InviteFragment(), InviteFragment.TAG);
+                    break;
+                case DeepLink.DeepLinkScenario.HomeApp:
+                    LaunchFragment(AppDetailFragment.NewInstance(args[DeepLink.NameKey], args[DeepLink.UsernameKey]), nameof(AppDetailFragment));
+                    break;
+                case DeepLink.DeepLinkScenario.HomeDevice:
+                    LaunchFragment(DeviceDetailManagerFragment.NewInstance(args[DeepLink.NameKey], args[DeepLink.UsernameKey]), nameof(DeviceDetailManagerFragment));
+                    break;
+                case DeepLink.DeepLinkScenario.ActionAccept:
+                    LaunchFragment(ActionItemListFragment.NewInstance(args[DeepLink.ItemIdKey]), ActionItemListFragment.TAG);
+                    break;
+                case DeepLink.DeepLinkScenario.Showroom:
+                    LaunchFragment(SectionRoot(Resource.Id.navigationShowRoom));
+                    break;
+                case DeepLink.DeepLinkScenario.ShowroomApp:
+                    LaunchFragment(StoreAppDetailFragment.NewInstance(args[DeepLink.NameKey]), nameof(StoreAppDetailFragment));
+                    break;
+                case DeepLink.DeepLinkScenario.ShowroomDevice:
+                    LaunchFragment(StoreDeviceDetailFragment.NewInstance(args[DeepLink.NameKey], "production"), nameof(StoreDeviceDetailFragment));
+                    break;
+                case DeepLink.DeepLinkScenario.ShowroomMakerWanted:
+                    LaunchFragment(StoreWantedDeviceDetailFragment.NewInstance(args[DeepLink.NameKey]), nameof(StoreWantedDeviceDetailFragment));
+                    break;
+                case DeepLink.DeepLinkScenario.SettingsNotifications:
+                    LaunchFragment(new SettingsNotificationsFragment(), nameof(SettingsNotificationsFragment));
+                    break;
+                case DeepLink.DeepLinkScenario.QuestionAndAnswer:
+                case DeepLink.DeepLinkScenario.QuestionThread:
+                    FeatureUnavailableDialogFragment.NewInstance(FeatureUnavailableDialogFragment.Feature.QA).Show(SupportFragmentManager, null);
+                    break;
+                case DeepLink.DeepLinkScenario.PublicProfile:
+                    LaunchFragment(PublicProfileFragment.NewInstance(args[DeepLink.UsernameKey]), nameof(PublicProfileFragment));
+                    break;
             }
         }
 

@@ -52,6 +52,8 @@ namespace Talratix.Droid.Fragments.Login
         public void ContinueToMainActivity()
         {
             var mainIntent = new Intent(Context, typeof(MainActivity));
+            // An app link that waited for the login opens once the main screen is back.
+            mainIntent.SetData(Activity.Intent?.Data);
             // NewTask together with ClearTask drops every existing activity, so back from the main
             // screen cannot return to login.
             mainIntent.AddFlags(ActivityFlags.NewTask);
