@@ -56,6 +56,7 @@ namespace Talratix.Droid {
 			public const int btn_login = 2132934659;
 			public const int caret_down_icon = 2132934660;
 			public const int caret_up_icon = 2132934661;
+			public const int connected_state = 2135130000;
 			public const int control_carets_down = 2132934662;
 			public const int control_carets_up = 2132934663;
 			public const int cp_icon_add = 2132934664;
