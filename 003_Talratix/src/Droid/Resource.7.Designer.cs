@@ -1085,8 +1085,6 @@ namespace Talratix.Droid {
 			public const int dashboard_ring_neutral_shared_64dp = 2133196807;
 			public const int edit_24dp = 2133196808;
 			public const int ic_edit_light16 = 2133196809;
-			public const int personal_delete_24dp0 = 2133196810;
-			public const int personal_share_24dp0 = 2133196811;
 			public const int remove_24dp = 2133196812;
 		}
 		

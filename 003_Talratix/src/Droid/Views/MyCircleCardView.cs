@@ -124,8 +124,8 @@ namespace Talratix.Droid.Views
         void MoreClicked(object sender, EventArgs args)
         {
             BaseOperation operation = new MyCircleCardOperation(new List<BaseOperation> {
-                new ConfigurableHostExecutedOperation(this, Resource.Id.my_circle_share_item, Resource.Mipmap.personal_share_24dp0),
-                new ConfigurableHostExecutedOperation(this, Resource.Id.my_circle_delete_user, Resource.Mipmap.personal_delete_24dp0)
+                new ConfigurableHostExecutedOperation(this, Resource.Id.my_circle_share_item, Resource.String.settingsCircleCardShareMoreLabel),
+                new ConfigurableHostExecutedOperation(this, Resource.Id.my_circle_delete_user, Resource.String.settingsCircleCardDeleteLabel)
             });
             operation.Execute(Context, CancellationToken);
         }
