@@ -29,8 +29,9 @@ namespace Android.Content.Res
         public Android.Graphics.Drawables.Drawable GetDrawable(int id)
         {
             // A drawable resource with an embedded "drawable/NAME.xml" layer-list gets one layer per item,
-            // under the item's android:id; any other drawable is a plain one.
+            // under the item's android:id; a shape is a GradientDrawable; any other drawable is a plain one.
             var xml = ResourceMap.TryXml("Drawable", "drawable", id);
+            if (xml?.Root?.Name.LocalName == "shape") return new Android.Graphics.Drawables.GradientDrawable { ResourceId = id };
             if (xml?.Root?.Name.LocalName != "layer-list") return new Android.Graphics.Drawables.Drawable { ResourceId = id };
             var layers = new Android.Graphics.Drawables.LayerDrawable(new Android.Graphics.Drawables.Drawable[0]) { ResourceId = id };
             foreach (var item in xml.Root.Elements("item")) layers.SetDrawableByLayerId(Android.Views.LayoutInflater.IdOf(item), new Android.Graphics.Drawables.Drawable());
@@ -79,19 +80,26 @@ namespace Android.Content.Res
             var asms = AppDomain.CurrentDomain.GetAssemblies();
             if (asms.Length == _scanned) return;
             _scanned = asms.Length;
+            var resources = new List<Type>();
             foreach (var a in asms)
             {
                 if (a.IsDynamic || (a != typeof(ResourceMap).Assembly && a.GetReferencedAssemblies().All(n => n.Name != typeof(ResourceMap).Assembly.GetName().Name))) continue;
                 Type[] types; try { types = a.GetTypes(); } catch (ReflectionTypeLoadException e) { types = e.Types.Where(t => t != null).ToArray(); }
-                foreach (var r in types.Where(t => t.Name == "Resource" && t.IsClass && !t.IsNested))
-                    foreach (var kind in r.GetNestedTypes(BindingFlags.Public | BindingFlags.NonPublic))
-                        foreach (var f in kind.GetFields(BindingFlags.Public | BindingFlags.Static))
-                        {
-                            if (f.FieldType != typeof(int)) continue;
-                            var v = (int)f.GetValue(null);
-                            ByValue.TryAdd((kind.Name, v), (f.Name, a));
-                            ByName.TryAdd((kind.Name.ToLowerInvariant(), f.Name), v);
-                        }
+                resources.AddRange(types.Where(t => t.Name == "Resource" && t.IsClass && !t.IsNested));
+            }
+            // The libraries' Resource classes get the app's ids first (unset ones stay 0); the app's names come first.
+            ResourceIdManager.UpdateIdValues();
+            foreach (var r in resources.OrderBy(r => r.GetMethod("UpdateIdValues", Type.EmptyTypes) == null))
+            {
+                foreach (var kind in r.GetNestedTypes(BindingFlags.Public | BindingFlags.NonPublic))
+                    foreach (var f in kind.GetFields(BindingFlags.Public | BindingFlags.Static))
+                    {
+                        if (f.FieldType != typeof(int)) continue;
+                        var v = (int)f.GetValue(null);
+                        if (v == 0) continue;
+                        ByValue.TryAdd((kind.Name, v), (f.Name, r.Assembly));
+                        ByName.TryAdd((kind.Name.ToLowerInvariant(), f.Name), v);
+                    }
             }
         }
 
