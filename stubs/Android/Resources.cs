@@ -18,7 +18,9 @@ namespace Android.Content.Res
         public Android.Util.DisplayMetrics DisplayMetrics { get; } = new Android.Util.DisplayMetrics();
         public Configuration Configuration { get; } = new Configuration();
 
-        public string GetString(int id) => ResourceMap.Name("String", id) ?? throw new NotFoundException("String resource ID #0x" + id.ToString("x"));
+        public string GetString(int id) => ResourceMap.Name("String", id) ?? FilePath(id) ?? throw new NotFoundException("String resource ID #0x" + id.ToString("x"));
+        /// <summary>A drawable, mipmap or layout id read as text gives its file's path, as Android's getText does.</summary>
+        static string FilePath(int id) => new[] { "Drawable", "Mipmap", "Layout" }.Select(k => ResourceMap.Name(k, id) is string n ? "res/" + k.ToLowerInvariant() + "/" + n : null).FirstOrDefault(p => p != null);
         public string GetString(int id, params Java.Lang.Object[] args) => GetString(id) + (args == null || args.Length == 0 ? "" : " " + string.Join(" ", args.Select(a => a?.ToString())));
         public string GetQuantityString(int id, int quantity, params Java.Lang.Object[] args) => GetString(id, args);
         public string GetResourceEntryName(int id) => ResourceMap.AnyName(id) ?? throw new NotFoundException("Unable to find resource ID #0x" + id.ToString("x"));
