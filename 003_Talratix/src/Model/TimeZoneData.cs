@@ -18,6 +18,11 @@ namespace Talratix.Model
         public string DisplayName => TimeZoneInfo.DisplayName;
         public TimeSpan BaseUtcOffset => TimeZoneInfo.BaseUtcOffset;
 
+        /// <summary>
+        /// The zone as the account screen shows it: its display name.
+        /// </summary>
+        public override string ToString() => DisplayName;
+
         private TimeZoneData(TimeZoneInfo info)
         {
             TimeZoneInfo = info;
