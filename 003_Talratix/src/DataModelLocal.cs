@@ -188,6 +188,7 @@ namespace Talratix
 			Session.UserAccessToken = "";
 			Session.Pfx = "";
 			Session.LoggedIn = false;
+			Session.UserEmail = null;
 		}
 		public void ActionEdgeHost(string host)
 		{
