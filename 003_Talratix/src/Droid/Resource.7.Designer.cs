@@ -178,6 +178,7 @@ namespace Talratix.Droid {
 			public const int menu_icon_sort_recent = 2132934781;
 			public const int round_joystick = 2132934782;
 			public const int search_no_results = 2132934783;
+			public const int session_label_background = 2135120000;
 			public const int talratix_logo_small = 2132934784;
 			public const int two_section_list_divider = 2132934785;
 		}
