@@ -148,7 +148,7 @@ namespace Talratix.Tests.Droid
             Assert.Contains("\"reportCategories\":[\"spamContent\"]", Log());
 
             phone.Run("tap view_all_reviews_btn");
-            Run("menu action_showroom_sort", "revPageSortByUseful");
+            Run("menu action_showroom_sort", "shwSortBy");
             phone.Run("tap list_item_text 1");
             Assert.Contains("GET /v3/Showroom/GetAppPosts?name=sunrise&sort=popular", Log());
         }

@@ -51,9 +51,9 @@ namespace Talratix.Droid.Fragments.Showroom
                            new CustomSortOperation(_viewModel, new List<BaseOperation>
                            {
                                new ConfigurableHostExecutedOperation(this,
-                                   Resource.Id.menu_sort_recent, Resource.String.revPageSortByRecent),
+                                   Resource.Id.menu_sort_recent, Resource.Drawable.menu_icon_sort_recent),
                                new ConfigurableHostExecutedOperation(this,
-                                   Resource.Id.menu_sort_popular, Resource.String.revPageSortByUseful)
+                                   Resource.Id.menu_sort_popular, Resource.Drawable.menu_icon_sort_popular)
                            }),
                            new FilterMenuOperation(_viewModel, _viewModel)
                        ));
