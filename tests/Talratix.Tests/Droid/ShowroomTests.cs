@@ -1,10 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using Android.App;
-using AndroidHost;
-using Cloud;
-using Newtonsoft.Json.Linq;
 using Xunit;
 
 namespace Talratix.Tests.Droid
@@ -14,7 +10,7 @@ namespace Talratix.Tests.Droid
     /// serving the sample data and a showroom of two apps, two devices and two maker-wanted requests.
     /// </summary>
     [Collection("AppContext")]
-    public class ShowroomTests : IDisposable
+    public class ShowroomTests : PhoneRun
     {
         const string Showroom = @"{
  'Users/GetUserMisc': {'enablePioneerClub': true},
@@ -46,43 +42,17 @@ namespace Talratix.Tests.Droid
  'MakerWanted/CheckMakerWantedName': {'errors': []}
 }";
 
-        readonly StringWriter log = new StringWriter();
-        readonly CloudServer cloud;
-        readonly string dataDir = Path.Combine(Path.GetTempPath(), "talratix-showroom-" + Guid.NewGuid().ToString("N"));
-        readonly Phone phone = new Phone();
-
-        public ShowroomTests()
+        public ShowroomTests() : base(Showroom)
         {
-            var dir = new DirectoryInfo(System.AppContext.BaseDirectory);
-            while (!File.Exists(Path.Combine(dir.FullName, "stubs", "Cloud", "sample.json")))
-                dir = dir.Parent;
-            var data = JObject.Parse(File.ReadAllText(Path.Combine(dir.FullName, "stubs", "Cloud", "sample.json")));
-            data.Merge(JObject.Parse(Showroom));
-            cloud = new CloudServer(data, log);
-            Host.Killed = Host.EndApp;
-            phone.Start(cloud.Start(0), dataDir);
-            foreach (var command in new[] { "tap esv_actionbutton", "type editEmail sample@example.org", "tap loginButton", "type editPassword x", "tap loginButton" })
-                phone.Run(command);
+            LogIn();
         }
 
-        public void Dispose()
-        {
-            Host.EndApp();
-            cloud.Dispose();
-            Directory.Delete(dataDir, true);
-        }
-
-        string Log() { lock (log) return log.ToString(); }
-
-        /// <summary>
-        /// Runs the command; while the screen lacks what it should bring, looks again (a loaded machine may show it
-        /// after the start's idle wait).
-        /// </summary>
+        /// <summary>Runs the command and shows the screen until it holds what the command brings.</summary>
         string Run(string command, string expected)
         {
-            var screen = phone.Run(command);
-            for (int i = 0; !screen.Contains(expected) && i < 50; i++)
-                screen = phone.Run("show");
+            var screen = Phone.Run(command);
+            if (!screen.Contains(expected))
+                screen = ShowUntil(expected);
             Assert.Contains(expected, screen);
             return screen;
         }
@@ -93,16 +63,16 @@ namespace Talratix.Tests.Droid
             Assert.Contains("#title \"doorwatch\"", Run("nav navigationShowRoom", "#title \"sunrise\""));
             Run("tab 1", "#title \"motion\"");
             Run("tab 2", "#title \"blinds\"");
-            phone.Run("tab 0");
+            Phone.Run("tab 0");
 
             Run("type smenu_search lamp", "#title \"huelamp\"");
             Assert.Contains("GET /v3/Showroom/Search?query=lamp", Log());
-            phone.Run("back");
+            Phone.Run("back");
             Run("menu action_bookmarks", "shwBookmarksTitle");
-            phone.Run("back");
+            Phone.Run("back");
 
-            phone.Run("tap fab");
-            phone.Run("tap RadioButton 3");
+            Phone.Run("tap fab");
+            Phone.Run("tap RadioButton 3");
             Run("button -1", "#filtered_text \"shwFilteredByLabel\"");
             Assert.Contains("GET /v3/Showroom/GetList?listName=Apps&sort=dateAdded&count=20&categories=Lighting", Log());
         }
@@ -113,14 +83,14 @@ namespace Talratix.Tests.Droid
             Run("nav navigationShowRoom", "#title \"sunrise\"");
             Assert.Contains("#def \"Lamp\"", Run("tap base_card", "#category \"Lighting\""));
 
-            phone.Run("tap bookmark_btn");
+            Phone.Run("tap bookmark_btn");
             Assert.Contains("POST /v3/Users/AddBookmark?name=sunrise", Log());
             Run("tap bindings_list 0", "#title \"Lamp\"");
-            phone.Run("back");
+            Phone.Run("back");
 
             Run("tap def", "#categoryTextView \"Lamps\"");
             Run("tap viewMoreContributorsButton", "#userProfileName \"Bob\"");
-            phone.Run("back");
+            Phone.Run("back");
             Run("tap softDeviceDetailsButton", "#row_name \"level\"");
         }
         [Fact]
@@ -128,28 +98,28 @@ namespace Talratix.Tests.Droid
         {
             Run("nav navigationShowRoom", "#title \"sunrise\"");
             Run("tap base_card", "#title_txt \"Great\"");
-            phone.Run("tap write_review_btn");
-            phone.Run("type titleTextEdit Lovely");
-            phone.Run("type messageEditText Wakes me gently");
-            phone.Run("menu sendReviewMenuItem");
+            Phone.Run("tap write_review_btn");
+            Phone.Run("type titleTextEdit Lovely");
+            Phone.Run("type messageEditText Wakes me gently");
+            Phone.Run("menu sendReviewMenuItem");
             Assert.Contains("\"title\":\"Lovely\",\"message\":\"Wakes me gently\"", Log());
 
             Run("show", "shwReviewPostSuccess");
-            phone.Run("tap comments_button");
-            phone.Run("type messageEditText Glad you like it");
-            phone.Run("menu sendReviewMenuItem");
+            Phone.Run("tap comments_button");
+            Phone.Run("type messageEditText Glad you like it");
+            Phone.Run("menu sendReviewMenuItem");
             Assert.Contains("\"type\":\"reply\",\"category\":null,\"title\":null,\"message\":\"Glad you like it\"", Log());
 
             Run("show", "shwReviewPostSuccess");
-            phone.Run("tap flag_button 1");
-            phone.Run("check spamCheckbox");
+            Phone.Run("tap flag_button 1");
+            Phone.Run("check spamCheckbox");
             Run("tap sendReportButton", "crdPostReportSuccess");
             Assert.Contains("{\"report\":{\"type\":\"postContentReport\"", Log());
             Assert.Contains("\"reportCategories\":[\"spamContent\"]", Log());
 
-            phone.Run("tap view_all_reviews_btn");
+            Phone.Run("tap view_all_reviews_btn");
             Run("menu action_showroom_sort", "shwSortBy");
-            phone.Run("tap list_item_text 1");
+            Phone.Run("tap list_item_text 1");
             Assert.Contains("GET /v3/Showroom/GetAppPosts?name=sunrise&sort=popular", Log());
         }
 
@@ -158,29 +128,30 @@ namespace Talratix.Tests.Droid
         {
             Run("nav navigationShowRoom", "#title \"sunrise\"");
             Run("tab 2", "#title \"blinds\"");
-            phone.Run("tap fab");
+            Phone.Run("tap fab");
             Run("tap list_config_dialog_create_maker_wanted_button", "#nameErrorText \"valSoftDeviceNameErrorBothEmpty\"");
-            phone.Run("type manufacturerEdit Brewco");
-            phone.Run("type modelEdit K2");
-            phone.Run("type descEdit A kettle that boils on command");
-            var cover = Path.Combine(dataDir, "cover.png");
+            Phone.Run("type manufacturerEdit Brewco");
+            Phone.Run("type modelEdit K2");
+            Phone.Run("type descEdit A kettle that boils on command");
+            var cover = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + "cover.png");
             File.WriteAllBytes(cover, new byte[] { 0x89, 0x50, 0x4e, 0x47 });
-            phone.Run("tap coverImageInvalidButton");
-            phone.Run("pick " + cover);
-            phone.Run("menu action_done");
+            Phone.Run("tap coverImageInvalidButton");
+            Phone.Run("pick " + cover);
+            Phone.Run("menu action_done");
             Run("show", "mwThanksTitle");
             Assert.Contains("\"name\":\"Brewco K2\",\"desc\":\"A kettle that boils on command\",\"productURI\":\"\",\"coverImageURI\":\"http://blobs/cover.png\"", Log());
 
             Run("back", "shwFeedPageTitle");
             Run("tab 2", "#title \"blinds\"");
             Run("tap base_card 1", "#btnReserve");
-            phone.Run("tap btnReserve");
-            phone.Run("button -1");
+            Phone.Run("tap btnReserve");
+            Phone.Run("button -1");
             Run("show", "#btnCancelReserve");
-            phone.Run("tap btnCancelReserve");
-            phone.Run("button -1");
+            Phone.Run("tap btnCancelReserve");
+            Phone.Run("button -1");
             Assert.Contains("POST /v3/MakerWanted/ReserveMakerWanted?name=blinds", Log());
             Assert.Contains("POST /v3/MakerWanted/CancelMakerWanted?name=blinds", Log());
+            File.Delete(cover);
         }
 
         [Fact]
@@ -196,9 +167,9 @@ namespace Talratix.Tests.Droid
             Assert.Contains("#title \"motion\"", bob);
             Assert.Contains("GET /v3/Showroom/GetUserPublicInfo?username=bob", Log());
 
-            phone.Run("back");
-            phone.Run("back");
-            phone.Run("nav nav_settings");
+            Phone.Run("back");
+            Phone.Run("back");
+            Phone.Run("nav nav_settings");
             Run("tap settings_my_profile", "#btn_go_to_public_profile");
             Run("tap btn_go_to_public_profile", "shwUserProfilePageTitle");
             Assert.Contains("GET /v3/Showroom/GetUserPublicInfo?username=sample", Log());

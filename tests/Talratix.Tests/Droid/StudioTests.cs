@@ -1,10 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using Android.App;
-using AndroidHost;
-using Cloud;
-using Newtonsoft.Json.Linq;
 using Xunit;
 
 namespace Talratix.Tests.Droid
@@ -14,7 +10,7 @@ namespace Talratix.Tests.Droid
     /// serving the sample data with two studio apps (one published, with six linked devices) and two studio devices.
     /// </summary>
     [Collection("AppContext")]
-    public class StudioTests : IDisposable
+    public class StudioTests : PhoneRun
     {
         const string Studio = @"{
  'homeMap': {'apps': [
@@ -30,43 +26,17 @@ namespace Talratix.Tests.Droid
  'Blobs/GetIconMap': {'badge': {'disabled': {'Creator': 'i', 'Maker': 'i', 'Innovation Circle': 'i', 'Early Access': 'i', 'Pioneer Club': 'i'}}}
 }";
 
-        readonly StringWriter log = new StringWriter();
-        readonly CloudServer cloud;
-        readonly string dataDir = Path.Combine(Path.GetTempPath(), "talratix-studio-" + Guid.NewGuid().ToString("N"));
-        readonly Phone phone = new Phone();
-
-        public StudioTests()
+        public StudioTests() : base(Studio)
         {
-            var dir = new DirectoryInfo(System.AppContext.BaseDirectory);
-            while (!File.Exists(Path.Combine(dir.FullName, "stubs", "Cloud", "sample.json")))
-                dir = dir.Parent;
-            var data = JObject.Parse(File.ReadAllText(Path.Combine(dir.FullName, "stubs", "Cloud", "sample.json")));
-            data.Merge(JObject.Parse(Studio));
-            cloud = new CloudServer(data, log);
-            Host.Killed = Host.EndApp;
-            phone.Start(cloud.Start(0), dataDir);
-            foreach (var command in new[] { "tap esv_actionbutton", "type editEmail sample@example.org", "tap loginButton", "type editPassword x", "tap loginButton" })
-                phone.Run(command);
+            LogIn();
         }
 
-        public void Dispose()
-        {
-            Host.EndApp();
-            cloud.Dispose();
-            Directory.Delete(dataDir, true);
-        }
-
-        string Log() { lock (log) return log.ToString(); }
-
-        /// <summary>
-        /// Runs the command; while the screen lacks what it should bring, looks again (a loaded machine may show it
-        /// after the start's idle wait).
-        /// </summary>
+        /// <summary>Runs the command and shows the screen until it holds what the command brings.</summary>
         string Run(string command, string expected)
         {
-            var screen = phone.Run(command);
-            for (int i = 0; !screen.Contains(expected) && i < 50; i++)
-                screen = phone.Run("show");
+            var screen = Phone.Run(command);
+            if (!screen.Contains(expected))
+                screen = ShowUntil(expected);
             Assert.Contains(expected, screen);
             return screen;
         }
@@ -80,12 +50,12 @@ namespace Talratix.Tests.Droid
             Assert.Contains("#simple_device_card_link_text \"D5\"", Run("tap expand_button_layout", "#extra_items_list"));
             Assert.Contains("#title \"MySensor\"", Run("tab 1", "#title \"MyLamp\""));
 
-            phone.Run("tab 0");
+            Phone.Run("tab 0");
             Run("tap edit_button 1", "#changeVideoButton \"acrpVideoAddLabel\"");
             Assert.Contains("GET /v3/Studio/GetStudioAppDetails?name=Doorwatch", Log());
 
-            phone.Run("back");
-            phone.Run("nav nav_settings");
+            Phone.Run("back");
+            Phone.Run("nav nav_settings");
             Assert.Contains("#illustration_clearer_text \"Sunrise\"", Run("tap settings_stats", "#pending \"15\""));
         }
 
@@ -96,20 +66,21 @@ namespace Talratix.Tests.Droid
             byte[] Box(string type, byte[] body) => BitConverter.GetBytes(8 + body.Length).Reverse().Concat(type.Select(c => (byte)c)).Concat(body).ToArray();
             var size = new byte[] { 7, 128, 0, 0, 4, 56, 0, 0 };
             var video = Box("moov", Box("trak", Box("tkhd", new byte[76].Concat(size).ToArray()))).Concat(Box("mdat", new byte[4000])).ToArray();
-            var path = Path.Combine(dataDir, "clip.mp4");
+            var path = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + "clip.mp4");
             File.WriteAllBytes(path, video);
 
             Run("nav nav_studio", "#title \"Doorwatch\"");
             Run("tap edit_button 1", "#changeVideoButton");
-            phone.Run("tap changeVideoButton");
-            phone.Run("pick " + path);
+            Phone.Run("tap changeVideoButton");
+            Phone.Run("pick " + path);
             Run("tap saveButton", "alert_title_save");
             Run("button -1", "acrpSaveSuccessNoteMobileVideo");
 
             Assert.Contains("POST /v3/Studio/GetUploadCredential?name=Doorwatch {\"mediaType\":\"coverVideo\",\"resolution\":\"1280x720\",\"rotation\":\"0\"}", Log());
             for (int i = 0; i < 100 && !Log().Contains("upload PUT"); i++)
-                phone.Run("show");
+                Phone.Run("show");
             Assert.Contains($"upload PUT /videos/sample/Doorwatch.mp4 {video.Length} bytes", Log());
+            File.Delete(path);
         }
     }
 }
