@@ -109,7 +109,6 @@ namespace Talratix.Droid.Fragments.DeviceDetail
         {
             _viewModel = new DeviceDetailSettingsViewModel(deviceName, ownerName);
             _deviceNameViewModel = new DeviceNameViewModel(deviceName, ownerName);
-            // Only used here for its ErrorSummary after a failed reset.
             _removeDeviceViewModel = new RemoveDeviceViewModel(deviceName, ownerName, true);
         }
 
@@ -343,9 +342,7 @@ namespace Talratix.Droid.Fragments.DeviceDetail
                 var alarmSuccess = await progressDialog.Show(_viewModel.ResetAdapterAsync(progressDialog.CancellationToken), 500);
                 if (!alarmSuccess)
                 {
-                    // The error text comes from _removeDeviceViewModel, not from the view model
-                    // that ran the reset.
-                    this.BuildSnackbar(_removeDeviceViewModel.ErrorSummary, Snackbar.LengthLong).Show();
+                    this.BuildSnackbar(_viewModel.ErrorSummary, Snackbar.LengthLong).Show();
                 }
             }
         }
