@@ -41,9 +41,35 @@ namespace Talratix.Droid.Activities
                 .Commit();
         }
 
+        /// <summary>
+        /// A page that keeps its own back stack of child pages (device detail and its settings)
+        /// goes back one child page; the page itself leaves once its child stack is empty.
+        /// </summary>
         public void PopBackStack()
         {
-            SupportFragmentManager.PopBackStack();
+            if (!PopShownChildPage())
+            {
+                SupportFragmentManager.PopBackStack();
+            }
+        }
+
+        public override void OnBackPressed()
+        {
+            if (!PopShownChildPage())
+            {
+                base.OnBackPressed();
+            }
+        }
+
+        private bool PopShownChildPage()
+        {
+            var shown = SupportFragmentManager.FindFragmentById(Resource.Id.fragment_container);
+            if (shown == null || !shown.IsAdded || shown.ChildFragmentManager.BackStackEntryCount == 0)
+            {
+                return false;
+            }
+            shown.ChildFragmentManager.PopBackStack();
+            return true;
         }
 
         public void PopBackStackHierarchical(string tag, PopBackStackFlags flags = PopBackStackFlags.None)

@@ -1,3 +1,4 @@
+using System.Linq;
 using Android.App;
 using Android.OS;
 using Android.Support.Design.Widget;
@@ -113,7 +114,7 @@ namespace Talratix.Droid.Activities
             // A section switch starts from an empty back stack.
             if (!addToBackstack)
             {
-                SupportFragmentManager.PopBackStackImmediate(null, (int) PopBackStackFlags.Inclusive);
+                SupportFragmentManager.PopBackStack(null, (int) PopBackStackFlags.Inclusive);
             }
 
             var transaction = SupportFragmentManager.BeginTransaction()
@@ -135,7 +136,13 @@ namespace Talratix.Droid.Activities
         public void PopBackStackHierarchical(BaseSectionRootFragment ancestorFragment, PopBackStackFlags flags = PopBackStackFlags.None)
         {
             // A root shown without a back stack entry is what remains once the stack is empty.
-            if (!SupportFragmentManager.PopBackStackImmediate(ancestorFragment.BackstackTag, (int) flags))
+            // Pops as Android does, after the caller's handler: the calling page can still show its
+            // snackbar and close its dialog.
+            if (Enumerable.Range(0, SupportFragmentManager.BackStackEntryCount).Any(i => SupportFragmentManager.GetBackStackEntryAt(i).Name == ancestorFragment.BackstackTag))
+            {
+                SupportFragmentManager.PopBackStack(ancestorFragment.BackstackTag, (int) flags);
+            }
+            else
             {
                 LaunchFragment(ancestorFragment);
             }
