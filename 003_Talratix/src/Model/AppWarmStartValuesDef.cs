@@ -33,7 +33,7 @@ namespace Talratix.Model
                 Pvars.Add(warmStartValue.Name, new StringVarDef(new JObject
                 {
                     ["desc"] = warmStartValue.Desc,
-                    ["access"] = "wr"
+                    ["acces"] = "wr"
                 }, new PVarFactory(), warmStartValue.Name, Constants.SERVICE_CUSTOMIZABLE_VALUES));
 
                 SortedElements.Add(Pvars[warmStartValue.Name]);
