@@ -56,6 +56,7 @@ namespace Talratix.Droid {
 			public const int btn_login = 2132934659;
 			public const int caret_down_icon = 2132934660;
 			public const int caret_up_icon = 2132934661;
+			public const int connected_state = 2135130000;
 			public const int control_carets_down = 2132934662;
 			public const int control_carets_up = 2132934663;
 			public const int cp_icon_add = 2132934664;
@@ -176,8 +177,10 @@ namespace Talratix.Droid {
 			public const int main_mywishlist_icon = 2132934779;
 			public const int menu_icon_sort_popular = 2132934780;
 			public const int menu_icon_sort_recent = 2132934781;
+			public const int protocol_status_label = 2135160000;
 			public const int round_joystick = 2132934782;
 			public const int search_no_results = 2132934783;
+			public const int session_label_background = 2135120000;
 			public const int talratix_logo_small = 2132934784;
 			public const int two_section_list_divider = 2132934785;
 		}
@@ -1084,8 +1087,6 @@ namespace Talratix.Droid {
 			public const int dashboard_ring_neutral_shared_64dp = 2133196807;
 			public const int edit_24dp = 2133196808;
 			public const int ic_edit_light16 = 2133196809;
-			public const int personal_delete_24dp0 = 2133196810;
-			public const int personal_share_24dp0 = 2133196811;
 			public const int remove_24dp = 2133196812;
 		}
 		

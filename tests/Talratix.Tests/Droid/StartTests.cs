@@ -49,7 +49,7 @@ namespace Talratix.Tests.Droid
         }
 
         [Fact]
-        public void LogsInEmailFirstAndHomeListsTheHomeMapsAppAlsoAfterARelaunch()
+        public void LogsInEmailFirstAndHomeListsTheHomeMapsAppAndDeviceAlsoAfterARelaunch()
         {
             var password = LogInScreen("sample@example.org");
 
@@ -57,12 +57,15 @@ namespace Talratix.Tests.Droid
             Assert.Contains("#editPassword", password);
             Assert.Contains("GET /v3/Users/GetAccountStatus?email=sample%40example.org", Log());
             Assert.DoesNotContain("Auth/Login", Log());
+            Assert.Contains("#TextInputLayout error \"loginPasswordInvalid\"", phone.Run("tap loginButton"));
+            Assert.DoesNotContain("Auth/Login", Log());
 
-            phone.Run("type editPassword x");
+            phone.Run("type editPassword sample-pass");
             var home = phone.Run("tap loginButton");
 
             Assert.StartsWith("== MainActivity", home);
             Assert.Contains("#title_text \"NightLight\"", home);
+            Assert.Contains("\"email\":\"sample@example.org\",\"password\":\"sample-pass\"", Log());
             Assert.Contains("session /v4 Bearer sample-token", Log());
 
             phone.Start(cloudUri, dataDir);
@@ -70,6 +73,7 @@ namespace Talratix.Tests.Droid
 
             Assert.StartsWith("== MainActivity", again);
             Assert.Contains("#title_text \"NightLight\"", again);
+            Assert.Contains("#title \"Lamp\"", phone.Run("tab 1"));
             Assert.Single(Log().Split('\n'), l => l.StartsWith("POST /v3/Auth/Login"));
         }
 
