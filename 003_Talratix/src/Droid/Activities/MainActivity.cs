@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using Android.App;
 using Android.Content;
 using Android.OS;
@@ -202,7 +203,7 @@ namespace Talratix.Droid.Activities
             // A section switch starts from an empty back stack.
             if (!addToBackstack)
             {
-                SupportFragmentManager.PopBackStackImmediate(null, (int) PopBackStackFlags.Inclusive);
+                SupportFragmentManager.PopBackStack(null, (int) PopBackStackFlags.Inclusive);
             }
 
             var transaction = SupportFragmentManager.BeginTransaction()
@@ -224,7 +225,13 @@ namespace Talratix.Droid.Activities
         public void PopBackStackHierarchical(BaseSectionRootFragment ancestorFragment, PopBackStackFlags flags = PopBackStackFlags.None)
         {
             // A root shown without a back stack entry is what remains once the stack is empty.
-            if (!SupportFragmentManager.PopBackStackImmediate(ancestorFragment.BackstackTag, (int) flags))
+            // Pops as Android does, after the caller's handler: the calling page can still show its
+            // snackbar and close its dialog.
+            if (Enumerable.Range(0, SupportFragmentManager.BackStackEntryCount).Any(i => SupportFragmentManager.GetBackStackEntryAt(i).Name == ancestorFragment.BackstackTag))
+            {
+                SupportFragmentManager.PopBackStack(ancestorFragment.BackstackTag, (int) flags);
+            }
+            else
             {
                 LaunchFragment(ancestorFragment);
             }
