@@ -10,13 +10,12 @@ using Talratix.SwaggerV2.Client;
 namespace Talratix.Tests.Cloud
 {
     /// <summary>
-    /// Test host for the app core: the platform (records login success and cloud errors), an
+    /// Test host for the app core: the platform (records cloud errors), an
     /// InitManager without a bridge, and key-value storage in memory. Points the REST client at a
     /// CloudListener through ClientDefaults.InitialCentralUri.
     /// </summary>
     internal sealed class TestHost : IPlatformApp
     {
-        public int LoginSuccessCount;
         public List<ApiException> CloudErrors { get; } = new List<ApiException>();
         public Init Manager { get; }
 
@@ -38,7 +37,7 @@ namespace Talratix.Tests.Cloud
         public void HandleNum(NewUserMessage.Key messageKey, object data = null) { }
         public string String(object key) => key.ToString();
         public string Format(object key, params object[] paramList) => key + string.Join(",", paramList);
-        public void HandleLoginSuccess() => LoginSuccessCount++;
+        public void HandleLoginSuccess() { }
         public bool HandleCloudError(ApiException error) { CloudErrors.Add(error); return false; }
         public Task RestartUserAppOnlyAsync() => Task.CompletedTask;
         public Task RestartBridgeAndUserAppAsync() => Task.CompletedTask;

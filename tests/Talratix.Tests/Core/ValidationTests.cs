@@ -17,12 +17,11 @@ namespace Talratix.Tests.Core
 
         static string Msg(object id) => AppContext.PlatformApp.String(id);
 
-        [Theory]
-        [InlineData("  My   Lamp ", "my lamp", true)]
-        [InlineData("Lamp", "Lamp 2", false)]
-        public void NamesCompareNormalizedAndWithoutCase(string a, string b, bool same)
+        [Fact]
+        public void NamesCompareNormalizedAndWithoutCase()
         {
-            Assert.Equal(same, Validation.IsSameName(a, b));
+            Assert.True(Validation.IsSameName("  My   Lamp ", "my lamp"));
+            Assert.False(Validation.IsSameName("Lamp", "Lamp 2"));
             Assert.Equal("My Lamp", Validation.NormalizeWhitespace("  My   Lamp "));
         }
 
@@ -82,22 +81,20 @@ namespace Talratix.Tests.Core
             Assert.True(ok.IsNameValid && ok.IsManufacturerValid && ok.IsModelValid);
         }
 
-        [Theory]
-        [InlineData("a@b.co", true)]
-        [InlineData("a@b", false)]
-        [InlineData("a b@c.de", false)]
-        public void EmailFormat(string email, bool valid)
+        [Fact]
+        public void EmailFormat()
         {
-            Assert.Equal(valid, Validation.ValidateEmail(email, 255));
+            Assert.True(Validation.ValidateEmail("a@b.co", 255));
+            Assert.False(Validation.ValidateEmail("a@b", 255));
+            Assert.False(Validation.ValidateEmail("a b@c.de", 255));
         }
 
-        [Theory]
-        [InlineData("+4915112345678", true)]
-        [InlineData("015112345678", false)]
-        [InlineData("+0123456789", false)]
-        public void PhoneNumbersAreE164(string phone, bool valid)
+        [Fact]
+        public void PhoneNumbersAreE164()
         {
-            Assert.Equal(valid, Validation.ValidatePhoneNumber(phone));
+            Assert.True(Validation.ValidatePhoneNumber("+4915112345678"));
+            Assert.False(Validation.ValidatePhoneNumber("015112345678"));
+            Assert.False(Validation.ValidatePhoneNumber("+0123456789"));
         }
     }
 }

@@ -10,27 +10,37 @@ namespace Talratix.Tests.Droid
     [Collection("AppContext")]
     public class AppDetailTests : DetailRun
     {
-        string OpenApp() => Run("tap card_view 0");
+        string OpenApp() => Phone.Run("tap card_view 0");
+
+        /// <summary>Pushes the home map's app with another status (and health).</summary>
+        void PushAppStatus(string status, string health)
+        {
+            var app = (JObject)Data["homeMap"]["apps"][0].DeepClone();
+            app["status"] = new JObject { ["value"] = status };
+            app["health"] = new JObject { ["value"] = health };
+            app["nameType"] = "app";
+            Push(new JObject { ["data"] = new JObject { ["type"] = "homeMapUpdate", ["name"] = "NightLight", ["model"] = app } }.ToString());
+        }
 
         [Fact]
         public void StartStopSwitchSendsStartAndStopAndFollowsTheHomeMapUpdates()
         {
             Assert.Contains("(DAppStartStopSwitch Switch #cs_toggle [ ])", OpenApp());
 
-            Run("check cs_toggle");
+            Phone.Run("check cs_toggle");
             Assert.Contains("\"type\":\"startApp\"", Sent("startApp"));
-            ScreenWith("-- dialog AlertDialog title \"adpConnectingDevicesDialogTitle\"");
+            ShowUntil("-- dialog AlertDialog title \"adpConnectingDevicesDialogTitle\"");
             PushAppStatus("starting", "ready");
             PushAppStatus("started", "running");
-            var started = ScreenWhere(s => !s.Contains("-- dialog"));
+            var started = ShowUntil(s => !s.Contains("-- dialog"));
             Assert.Contains("#cs_toggle [x])", started);
             Assert.DoesNotContain("-- dialog", started);
 
-            Run("check cs_toggle");
+            Phone.Run("check cs_toggle");
             Assert.Contains("\"type\":\"stopApp\"", Sent("stopApp"));
             PushAppStatus("stopping", "running");
             PushAppStatus("stopped", "ready");
-            Assert.Contains("#cs_toggle [ ])", ScreenWith("#cs_toggle [ ])"));
+            Assert.Contains("#cs_toggle [ ])", ShowUntil("#cs_toggle [ ])"));
         }
 
         [Fact]
@@ -38,17 +48,17 @@ namespace Talratix.Tests.Droid
         {
             var dashboard = OpenApp();
             Assert.Contains("TabLayout #tabs tabs 0 \"Main\"* | 1 \"Camera\"", dashboard);
-            Assert.Contains("TextView \"21.5\"", ScreenWith("TextView \"21.5\""));
+            Assert.Contains("TextView \"21.5\"", ShowUntil("TextView \"21.5\""));
             PushAppStatus("started", "running");
-            ScreenWith("#cs_toggle [x])");
+            ShowUntil("#cs_toggle [x])");
 
-            Run("check ToggleSwitchView");
+            Phone.Run("check ToggleSwitchView");
             Assert.Contains("\"appVarValues\":[[\"dusk\",\"1\"]]", Sent("setAppVarsCommand"));
-            Run("tap Button");
+            Phone.Run("tap Button");
             Assert.Contains("\"commandId\":\"blink\",\"commandArgs\":[[\"times\",2]]", Sent("execSoftPanelCmdCommand"));
 
             Push("{'src':'Lamp','srcOwnerName':'sample','data':{'type':'softPanelPVarUpdatesEvent','connectionId':1,'pVarValues':[['light','temp',23,1800000000000]]}}");
-            Assert.Contains("TextView \"23\"", ScreenWith("TextView \"23\""));
+            Assert.Contains("TextView \"23\"", ShowUntil("TextView \"23\""));
         }
 
         [Fact]
@@ -56,37 +66,37 @@ namespace Talratix.Tests.Droid
         {
             OpenApp();
             PushAppStatus("started", "running");
-            ScreenWith("#cs_toggle [x])");
-            Run("tab 1");
-            Run("tap button_buttonUp");
+            ShowUntil("#cs_toggle [x])");
+            Phone.Run("tab 1");
+            Phone.Run("tap button_buttonUp");
             Assert.Contains("\"appVarValues\":[[\"up\",1]]", Sent("setAppVarsCommand"));
 
-            var devices = Run("tab 2");
+            var devices = Phone.Run("tab 2");
             Assert.Contains("#bindingDeviceName \"lamp\"", devices);
             Assert.Contains("#selectionText \"Lamp\"", devices);
-            Assert.Contains("#description_text \"actAppStarted\"", Run("tab 4"));
+            Assert.Contains("#description_text \"actAppStarted\"", Phone.Run("tab 4"));
 
-            Run("tab 5");
-            Run("tap add_share_btn");
-            Run("type email_input pal@example.org");
-            Run("menu shareToCircle");
+            Phone.Run("tab 5");
+            Phone.Run("tap add_share_btn");
+            Phone.Run("type email_input pal@example.org");
+            Phone.Run("menu shareToCircle");
             Assert.Contains("POST /v3/Home/ShareApp?name=NightLight&email=pal%40example.org", Sent("ShareApp"));
-            Assert.Contains("-- snackbar \"settingsCircleShareSuccessful\"", ScreenWith("settingsCircleShareSuccessful"));
+            Assert.Contains("-- snackbar \"settingsCircleShareSuccessful\"", ShowUntil("settingsCircleShareSuccessful"));
         }
 
         [Fact]
         public void IoMappingEditorSavesTheTypedNotificationFilter()
         {
             OpenApp();
-            var mappings = Run("tab 3");
+            var mappings = Phone.Run("tab 3");
             Assert.Contains("#mappingDetails \"adpTriggerWhenNotificationLabel\"", mappings);
             Assert.Contains("#mappingDetails \"adpSendEmailLabel\"", mappings);
 
-            Assert.Contains("#et_appName \"Mail\"", Run("tap mappingEditButton 0"));
-            Run("type et_appName Calendar");
-            Run("check cb_use_title");
-            Run("type et_title Meeting");
-            Run("menu save");
+            Assert.Contains("#et_appName \"Mail\"", Phone.Run("tap mappingEditButton 0"));
+            Phone.Run("type et_appName Calendar");
+            Phone.Run("check cb_use_title");
+            Phone.Run("type et_title Meeting");
+            Phone.Run("menu save");
             Assert.Contains("\"appName\":\"Calendar\",\"notificationTitle\":\"Meeting\"", Sent("CustomizeAppInterface"));
         }
 
@@ -99,41 +109,40 @@ namespace Talratix.Tests.Droid
             detail["customizableValues"] = JArray.Parse("[{'name':'greeting','desc':'What it says'},{'name':'city'}]");
             Data["ws:openApp"] = JObject.Parse("{'events':[{'src':'NightLight','data':{'type':'appVarValuesEvent','appVarValues':[['greeting','hello',1700000000000],['city','Oslo',1700000000000]]}}]}");
             OpenApp();
-            Run("tab 1");
-            Assert.Contains("#pvarCollapsedValueTV \"hello\"", ScreenWith("#pvarCollapsedValueTV \"hello\""));
+            Run("tab 1", "#pvarCollapsedValueTV \"hello\"");
 
-            Assert.Contains("#pvarExpandedDescriptionTV \"What it says\"", Run("tap collapseSoftPanelLinearLayout 0"));
-            Run("type soft_panel_input_edit_text good evening");
-            Run("tap save_button");
+            Assert.Contains("#pvarExpandedDescriptionTV \"What it says\"", Phone.Run("tap collapseSoftPanelLinearLayout 0"));
+            Phone.Run("type soft_panel_input_edit_text good evening");
+            Phone.Run("tap save_button");
             Assert.Contains("\"appVarValues\":[[\"greeting\",\"good evening\"]]", Sent("setAppVarsCommand"));
 
             Push("{'src':'NightLight','srcOwnerName':'sample','data':{'type':'appVarUpdated','appVar':'city','value':'Bergen','timestamp':1800000000000}}");
-            Assert.Contains("#pvarCollapsedValueTV \"Bergen\"", ScreenWith("\"Bergen\""));
+            Assert.Contains("#pvarCollapsedValueTV \"Bergen\"", ShowUntil("\"Bergen\""));
         }
 
         [Fact]
         public void SettingsRenameNotificationsAndVersionUpdate()
         {
             OpenApp();
-            Assert.Contains("#versionLabel \"adsVersionUpdateAvailable\"", Run("menu menu_appdetail_settings"));
+            Assert.Contains("#versionLabel \"adsVersionUpdateAvailable\"", Phone.Run("menu menu_appdetail_settings"));
 
-            Run("tap nameBtn");
-            Assert.Contains("error \"validationNameNotEmpty\"", Run("type event_title_entry"));
-            Run("type event_title_entry DuskLight");
-            var renamed = Run("tap action_btn");
+            Phone.Run("tap nameBtn");
+            Assert.Contains("error \"validationNameNotEmpty\"", Phone.Run("type event_title_entry"));
+            Phone.Run("type event_title_entry DuskLight");
+            var renamed = Phone.Run("tap action_btn");
             Assert.Contains("POST /v3/Home/RenameApp?name=NightLight&newName=DuskLight", Log());
             Assert.Contains("-- snackbar \"adpAppRenameSuccess\"", renamed);
             Assert.DoesNotContain("-- dialog", renamed);
 
             OpenApp();
-            Run("menu menu_appdetail_settings");
-            Run("tap appNotificationView");
-            Run("check cs_toggle");
+            Phone.Run("menu menu_appdetail_settings");
+            Phone.Run("tap appNotificationView");
+            Phone.Run("check cs_toggle");
             Assert.Contains("{\"emailAlerts\":false,", Sent("ChangeAppNotifications"));
 
-            Run("back");
-            Assert.Contains("#changelog_text \"Dimmer\"", Run("tap versionView"));
-            Run("tap update_btn");
+            Phone.Run("back");
+            Assert.Contains("#changelog_text \"Dimmer\"", Phone.Run("tap versionView"));
+            Phone.Run("tap update_btn");
             Assert.Contains("POST /v3/Home/ChangeAppVersion?name=NightLight&version=1.1.0", Sent("ChangeAppVersion"));
         }
     }

@@ -1,11 +1,3 @@
-using System;
-using System.Diagnostics;
-using System.IO;
-using System.Linq;
-using System.Threading;
-using Android.App;
-using AndroidHost;
-using Cloud;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -15,7 +7,7 @@ namespace Talratix.Tests.Droid
     /// The app started as the example starts it, against the cloud stand-in serving the sample data plus an app with
     /// a dashboard, a panel, device links and message mappings and a device with a soft panel; logged in on start.
     /// </summary>
-    public abstract class DetailRun : IDisposable
+    public abstract class DetailRun : PhoneRun
     {
         const string Owner = "{'username':'sample','fullName':'Sample User'}";
         const string Links = "[{'linkName':'lamp','linkedDeviceName':'Lamp','linkedDeviceOwnerName':'sample','softDeviceName':'Lamp'},"
@@ -40,103 +32,39 @@ namespace Talratix.Tests.Droid
             + "],'presentation':{'controlPanel':{'pageDescriptors':[{'pageName':'Main','pageNumber':0,'pageHeight':400,'backgroundColor':'#FFFFFF'},"
             + "{'pageName':'Camera','pageNumber':1,'pageHeight':400,'backgroundColor':'#FFFFFF'}]}}}";
 
-        protected readonly StringWriter CloudLog = new StringWriter();
-        protected readonly Phone Phone = new Phone();
-        readonly CloudServer cloud;
-        readonly JObject data;
-        readonly string dataDir = Path.Combine(Path.GetTempPath(), "talratix-detail-" + Guid.NewGuid().ToString("N"));
-
         /// <param name="bridge">Whether the home map keeps the sample's bridge (the video widget reaches its camera through it).</param>
         protected DetailRun(bool bridge = false)
         {
-            var dir = new DirectoryInfo(System.AppContext.BaseDirectory);
-            while (!File.Exists(Path.Combine(dir.FullName, "stubs", "Cloud", "sample.json")))
-                dir = dir.Parent;
-            data = JObject.Parse(File.ReadAllText(Path.Combine(dir.FullName, "stubs", "Cloud", "sample.json")));
-            var map = (JObject)data["homeMap"];
+            var map = (JObject)Data["homeMap"];
             map["apps"][0]["deviceLinks"] = JArray.Parse(Links);
             var camera = (JObject)map["devices"][0].DeepClone();
             camera["name"] = camera["addr"] = camera["softDeviceName"] = "Camera";
             ((JArray)map["devices"]).Add(camera);
             if (!bridge)
                 map["bridges"] = new JArray();
-            data["Home/GetHomeAppDetail"] = JObject.Parse("{'name':'NightLight','owner':" + Owner + ",'releaseStatus':'production','apiVersion':3,'deviceLinks':" + Links
+            Data["Home/GetHomeAppDetail"] = JObject.Parse("{'name':'NightLight','owner':" + Owner + ",'releaseStatus':'production','apiVersion':3,'deviceLinks':" + Links
                 + ",'appInterfaceDef':{'name':'directional-app-interface','mapping':{'⇧':'up'}},'mapperDef':" + Mapper
                 + ",'shares':[],'currentVersion':{'version':'1.0.0'},'availableVersion':{'version':'1.1.0','changeLog':'Dimmer'},'notificationSettings':{'emailAlerts':true}}");
-            data["Home/GetHomeDeviceDetail"] = JObject.Parse("{'name':'Lamp','owner':" + Owner + ",'configService':'setup','softPanel':{"
+            Data["Home/GetHomeDeviceDetail"] = JObject.Parse("{'name':'Lamp','owner':" + Owner + ",'configService':'setup','softPanel':{"
                 + "'light':{'pVars':{'level':{'type':'integer','access':'rw','minimum':0,'maximum':100,'unit':'%'},'temp':{'type':'number','access':'r'}},"
                 + "'cmds':{'blink':{'params':{'times':{'type':'integer','minimum':1,'maximum':5}},'result':{'type':'string'}}}},"
                 + "'setup':{'pVars':{'room':{'type':'string','access':'rw'}}}},"
                 + "'currentVersion':{'version':'1.0.0','releaseStatus':'production','author':" + Owner + "},"
                 + "'availableVersions':[{'version':'1.1.0','releaseStatus':'production','changeLog':'Faster','author':" + Owner + "}],"
                 + "'notificationSettings':{'emailAlerts':false}}");
-            data["ws:openDevice"] = JObject.Parse("{'events':[{'src':'Lamp','srcOwnerName':'sample','data':{'type':'softPanelPVarValuesEvent','connectionId':1,"
+            Data["ws:openDevice"] = JObject.Parse("{'events':[{'src':'Lamp','srcOwnerName':'sample','data':{'type':'softPanelPVarValuesEvent','connectionId':1,"
                 + "'pVarValues':[['light','level',40,1700000000000],['light','temp',21.5,1700000000000],['setup','room','study',1700000000000]]}}]}");
-            data["ws:openApp"] = JObject.Parse("{'events':[{'src':'Camera','srcOwnerName':'sample','data':{'type':'softPanelPVarValuesEvent','connectionId':1,"
+            Data["ws:openApp"] = JObject.Parse("{'events':[{'src':'Camera','srcOwnerName':'sample','data':{'type':'softPanelPVarValuesEvent','connectionId':1,"
                 + "'pVarValues':[['camera','stream','rtsp://camera.local/cam',1700000000000]]}},"
                 + "{'src':'Lamp','srcOwnerName':'sample','data':{'type':'softPanelPVarValuesEvent','connectionId':1,'pVarValues':[['light','temp',21.5,1700000000000]]}}]}");
-            data["ws:execSoftPanelCmdCommand"] = JObject.Parse("{'result':'blinked'}");
-            data["Activities/FindAppActivityStream"] = JObject.Parse("{'activities':[" + Activity.Replace("TYPE", "appStarted").Replace("MODEL", "appProcess").Replace("NAME", "NightLight") + "]}");
-            data["Activities/FindDeviceActivityStream"] = JObject.Parse("{'activities':[" + Activity.Replace("TYPE", "deviceAdded").Replace("MODEL", "device").Replace("NAME", "Lamp") + "]}");
-            data["Circles/GetCircleUsers"] = JObject.Parse("{'circleUsers':[{'user':{'username':'friend','fullName':'Friend'},'email':'friend@example.org'}]}");
-            data["Home/CheckAppName"] = data["Home/CheckDeviceName"] = JObject.Parse("{'codes':[]}");
+            Data["ws:execSoftPanelCmdCommand"] = JObject.Parse("{'result':'blinked'}");
+            Data["Activities/FindAppActivityStream"] = JObject.Parse("{'activities':[" + Activity.Replace("TYPE", "appStarted").Replace("MODEL", "appProcess").Replace("NAME", "NightLight") + "]}");
+            Data["Activities/FindDeviceActivityStream"] = JObject.Parse("{'activities':[" + Activity.Replace("TYPE", "deviceAdded").Replace("MODEL", "device").Replace("NAME", "Lamp") + "]}");
+            Data["Circles/GetCircleUsers"] = JObject.Parse("{'circleUsers':[{'user':{'username':'friend','fullName':'Friend'},'email':'friend@example.org'}]}");
+            Data["Home/CheckAppName"] = Data["Home/CheckDeviceName"] = JObject.Parse("{'codes':[]}");
 
-            cloud = new CloudServer(data, CloudLog);
-            Host.Killed = Host.EndApp;
-            Phone.Start(cloud.Start(0), dataDir);
-            Run("tap esv_actionbutton");
-            Run("type editEmail sample@example.org");
-            Run("tap loginButton");
-            Run("type editPassword x");
-            Run("tap loginButton");
-            Assert.Contains("#title_text \"NightLight\"", ScreenWith("#title_text \"NightLight\""));
-        }
-
-        public void Dispose()
-        {
-            Host.EndApp();
-            cloud.Dispose();
-            Directory.Delete(dataDir, true);
-        }
-
-        /// <summary>The stand-in's data: it reads an entry when a request comes, so a test can change one before.</summary>
-        protected JObject Data => data;
-
-        protected string Log() { lock (CloudLog) return CloudLog.ToString(); }
-
-        /// <summary>Plays one command as the example does and returns the screen.</summary>
-        protected string Run(string command) => Phone.Run(command);
-
-        /// <summary>Pushes a frame as the stand-in's operator types it.</summary>
-        protected void Push(string frame) => cloud.Push(frame.Replace('\'', '"')).Wait();
-
-        /// <summary>Pushes the home map's app with another status (and health).</summary>
-        protected void PushAppStatus(string status, string health)
-        {
-            var app = (JObject)data["homeMap"]["apps"][0].DeepClone();
-            app["status"] = new JObject { ["value"] = status };
-            app["health"] = new JObject { ["value"] = health };
-            app["nameType"] = "app";
-            cloud.Push(new JObject { ["data"] = new JObject { ["type"] = "homeMapUpdate", ["name"] = "NightLight", ["model"] = app } }.ToString()).Wait();
-        }
-
-        /// <summary>The screen once it shows <paramref name="text"/>, or the last one after a generous bound.</summary>
-        protected string ScreenWith(string text) => ScreenWhere(s => s.Contains(text));
-
-        protected string ScreenWhere(Func<string, bool> shows)
-        {
-            var screen = Run("show");
-            for (var waited = Stopwatch.StartNew(); !shows(screen) && waited.Elapsed < TimeSpan.FromSeconds(30); screen = Run("show"))
-                Thread.Sleep(100);
-            return screen;
-        }
-
-        /// <summary>The cloud log once it holds a line containing <paramref name="text"/>.</summary>
-        protected string Sent(string text)
-        {
-            for (var waited = Stopwatch.StartNew(); !Log().Contains(text) && waited.Elapsed < TimeSpan.FromSeconds(30);)
-                Thread.Sleep(100);
-            return Log().Split('\n').LastOrDefault(l => l.Contains(text)) ?? Log();
+            LogIn();
+            Assert.Contains("#title_text \"NightLight\"", ShowUntil("#title_text \"NightLight\""));
         }
     }
 }

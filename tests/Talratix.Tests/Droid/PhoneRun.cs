@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -6,6 +7,7 @@ using Android.App;
 using AndroidHost;
 using Cloud;
 using Newtonsoft.Json.Linq;
+using Xunit;
 
 namespace Talratix.Tests.Droid
 {
@@ -28,7 +30,7 @@ namespace Talratix.Tests.Droid
         /// <summary>The cloud stand-in's data: a test may change an entry before the call it answers.</summary>
         protected readonly JObject Data;
 
-        protected PhoneRun(string entries)
+        protected PhoneRun(string entries = "{}")
         {
             var dir = new DirectoryInfo(System.AppContext.BaseDirectory);
             while (!File.Exists(Path.Combine(dir.FullName, "stubs", "Cloud", "sample.json")))
@@ -66,18 +68,41 @@ namespace Talratix.Tests.Droid
             return Phone.Run("tap loginButton");
         }
 
+        /// <summary>Pushes a frame as the stand-in's operator types it (single quotes stand for double ones).</summary>
+        protected void Push(string frame) => cloud.Push(frame.Replace('\'', '"')).Wait();
+
+        /// <summary>Runs the command and shows the screen until it holds what the command brings.</summary>
+        protected string Run(string command, string expected)
+        {
+            var screen = Phone.Run(command);
+            if (!screen.Contains(expected))
+                screen = ShowUntil(expected);
+            Assert.Contains(expected, screen);
+            return screen;
+        }
+
         /// <summary>Shows the screen until it holds the text (the app answers some taps only after a cloud call).</summary>
-        protected string ShowUntil(string text) => ShowWhile(s => !s.Contains(text));
+        protected string ShowUntil(string text) => ShowUntil(s => s.Contains(text));
 
         /// <summary>Shows the screen until the progress dialog of a cloud call has closed.</summary>
-        protected string Settled() => ShowWhile(s => s.Contains("FullscreenProgressDialog"));
+        protected string Settled() => ShowUntil(s => !s.Contains("FullscreenProgressDialog"));
 
-        string ShowWhile(Func<string, bool> waiting)
+        /// <summary>Shows the screen until it is as expected (answers and events that come over the session socket land
+        /// after a command's idle wait), or the last one after a generous bound.</summary>
+        protected string ShowUntil(Func<string, bool> shows)
         {
             var screen = Phone.Run("show");
-            for (int i = 0; i < 50 && waiting(screen); i++)
+            for (int i = 0; i < 50 && !shows(screen); i++)
                 screen = Phone.Run("show");
             return screen;
+        }
+
+        /// <summary>The last line of the cloud log that holds the text, once there is one (generous bound).</summary>
+        protected string Sent(string text)
+        {
+            for (var waited = Stopwatch.StartNew(); !Log().Contains(text) && waited.Elapsed < TimeSpan.FromSeconds(30);)
+                Thread.Sleep(100);
+            return Log().Split('\n').LastOrDefault(l => l.Contains(text)) ?? Log();
         }
     }
 }

@@ -4,8 +4,8 @@ using Xunit;
 namespace Talratix.Tests.Droid
 {
     /// <summary>
-    /// Every Settings screen of a logged-in user, from the start: what it shows from the cloud's data and what it
-    /// sends with the values typed.
+    /// Every Settings screen of a logged-in user, from the start (the stats screen with the studio's, in StudioTests):
+    /// what it shows from the cloud's data and what it sends with the values typed.
     /// </summary>
     [Collection("AppContext")]
     public class SettingsTests : PhoneRun
@@ -19,7 +19,6 @@ namespace Talratix.Tests.Droid
                 ""deviceOwnership"": {}, ""featured"": {}, ""makerWanted"": {}, ""newApps"": {""email"": true}, ""newDevices"": {},
                 ""newMakerWanted"": {}, ""newReview"": {}, ""publishing"": {}, ""questionAnswered"": {}},
             ""Blobs/GetIconMap"": {""badge"": {""disabled"": {""Creator"": ""c"", ""Maker"": ""m"", ""Innovation Circle"": ""i"", ""Early Access"": ""e""}}},
-            ""Studio/GetStudioStats"": {""appPublishedCount"": 2, ""appAddCount"": 5, ""appStats"": [{""name"": ""Lamp timer"", ""addCount"": 5}]},
             ""Sessions/FindSessions"": [{""id"": 1, ""name"": ""Sample phone"", ""status"": ""connected"", ""platform"": ""Android""},
                 {""id"": 8, ""name"": ""Laptop"", ""status"": ""disconnected"", ""platform"": ""web""}],
             ""Posts/CreatePost"": {""name"": {""username"": ""sample"", ""timestamp"": 1}}
@@ -86,15 +85,7 @@ namespace Talratix.Tests.Droid
 
             var saved = Requests("POST /v3/Auth/PutNotificationSettings").Single();
             Assert.Contains("\"newApps\":{\"email\":false", saved);
-        }
-
-        [Fact]
-        public void StatsShowThePublishedCountsAndTheirRows()
-        {
-            var stats = Phone.Run("tap settings_stats");
-
-            Assert.Contains("#published_txt \"2\"", stats);
-            Assert.Contains("#illustration_clearer_text \"Lamp timer\"", stats);
+            Assert.Contains("\"newDevices\":{\"email\":true", saved);
         }
 
         [Fact]

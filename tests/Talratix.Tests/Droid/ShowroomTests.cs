@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Linq;
 using Xunit;
 
 namespace Talratix.Tests.Droid
@@ -45,16 +44,6 @@ namespace Talratix.Tests.Droid
         public ShowroomTests() : base(Showroom)
         {
             LogIn();
-        }
-
-        /// <summary>Runs the command and shows the screen until it holds what the command brings.</summary>
-        string Run(string command, string expected)
-        {
-            var screen = Phone.Run(command);
-            if (!screen.Contains(expected))
-                screen = ShowUntil(expected);
-            Assert.Contains(expected, screen);
-            return screen;
         }
 
         [Fact]

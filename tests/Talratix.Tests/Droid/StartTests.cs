@@ -1,9 +1,3 @@
-using System;
-using System.IO;
-using Android.App;
-using AndroidHost;
-using Cloud;
-using Newtonsoft.Json.Linq;
 using Xunit;
 
 namespace Talratix.Tests.Droid
@@ -13,39 +7,14 @@ namespace Talratix.Tests.Droid
     /// serving the repository's sample data: login, the email-first branch, and the relaunch with the saved session.
     /// </summary>
     [Collection("AppContext")]
-    public class StartTests : IDisposable
+    public class StartTests : PhoneRun
     {
-        readonly StringWriter log = new StringWriter();
-        readonly CloudServer cloud;
-        readonly string cloudUri, dataDir = Path.Combine(Path.GetTempPath(), "talratix-start-" + Guid.NewGuid().ToString("N"));
-        readonly Phone phone = new Phone();
-
-        public StartTests()
-        {
-            var dir = new DirectoryInfo(System.AppContext.BaseDirectory);
-            while (!File.Exists(Path.Combine(dir.FullName, "stubs", "Cloud", "sample.json")))
-                dir = dir.Parent;
-            cloud = new CloudServer(JObject.Parse(File.ReadAllText(Path.Combine(dir.FullName, "stubs", "Cloud", "sample.json"))), log);
-            cloudUri = cloud.Start(0);
-            Host.Killed = Host.EndApp;
-            phone.Start(cloudUri, dataDir);
-        }
-
-        public void Dispose()
-        {
-            Host.EndApp();
-            cloud.Dispose();
-            Directory.Delete(dataDir, true);
-        }
-
-        string Log() { lock (log) return log.ToString(); }
-
         string LogInScreen(string email)
         {
-            Assert.Contains("#esv_actionbutton", phone.Run("show"));
-            Assert.StartsWith("== LoginActivity", phone.Run("tap esv_actionbutton"));
-            phone.Run("type editEmail " + email);
-            return phone.Run("tap loginButton");
+            Assert.Contains("#esv_actionbutton", Phone.Run("show"));
+            Assert.StartsWith("== LoginActivity", Phone.Run("tap esv_actionbutton"));
+            Phone.Run("type editEmail " + email);
+            return Phone.Run("tap loginButton");
         }
 
         [Fact]
@@ -57,24 +26,24 @@ namespace Talratix.Tests.Droid
             Assert.Contains("#editPassword", password);
             Assert.Contains("GET /v3/Users/GetAccountStatus?email=sample%40example.org", Log());
             Assert.DoesNotContain("Auth/Login", Log());
-            Assert.Contains("#TextInputLayout error \"loginPasswordInvalid\"", phone.Run("tap loginButton"));
+            Assert.Contains("#TextInputLayout error \"loginPasswordInvalid\"", Phone.Run("tap loginButton"));
             Assert.DoesNotContain("Auth/Login", Log());
 
-            phone.Run("type editPassword sample-pass");
-            var home = phone.Run("tap loginButton");
+            Phone.Run("type editPassword sample-pass");
+            var home = Phone.Run("tap loginButton");
 
             Assert.StartsWith("== MainActivity", home);
             Assert.Contains("#title_text \"NightLight\"", home);
             Assert.Contains("\"email\":\"sample@example.org\",\"password\":\"sample-pass\"", Log());
             Assert.Contains("session /v4 Bearer sample-token", Log());
 
-            phone.Start(cloudUri, dataDir);
-            var again = phone.Run("show");
+            Relaunch();
+            var again = Phone.Run("show");
 
             Assert.StartsWith("== MainActivity", again);
             Assert.Contains("#title_text \"NightLight\"", again);
-            Assert.Contains("#title \"Lamp\"", phone.Run("tab 1"));
-            Assert.Single(Log().Split('\n'), l => l.StartsWith("POST /v3/Auth/Login"));
+            Assert.Contains("#title \"Lamp\"", Phone.Run("tab 1"));
+            Assert.Single(Requests("POST /v3/Auth/Login"));
         }
 
         [Fact]

@@ -31,16 +31,6 @@ namespace Talratix.Tests.Droid
             LogIn();
         }
 
-        /// <summary>Runs the command and shows the screen until it holds what the command brings.</summary>
-        string Run(string command, string expected)
-        {
-            var screen = Phone.Run(command);
-            if (!screen.Contains(expected))
-                screen = ShowUntil(expected);
-            Assert.Contains(expected, screen);
-            return screen;
-        }
-
         [Fact]
         public void StudioListsTheUsersAppsAndDevicesAndOpensAnAppsDetailAndTheStats()
         {
@@ -56,7 +46,9 @@ namespace Talratix.Tests.Droid
 
             Phone.Run("back");
             Phone.Run("nav nav_settings");
-            Assert.Contains("#illustration_clearer_text \"Sunrise\"", Run("tap settings_stats", "#pending \"15\""));
+            var stats = Run("tap settings_stats", "#pending \"15\"");
+            Assert.Contains("#published_txt \"2\"", stats);
+            Assert.Contains("#illustration_clearer_text \"Sunrise\"", stats);
         }
 
         [Fact]
@@ -77,8 +69,7 @@ namespace Talratix.Tests.Droid
             Run("button -1", "acrpSaveSuccessNoteMobileVideo");
 
             Assert.Contains("POST /v3/Studio/GetUploadCredential?name=Doorwatch {\"mediaType\":\"coverVideo\",\"resolution\":\"1280x720\",\"rotation\":\"0\"}", Log());
-            for (int i = 0; i < 100 && !Log().Contains("upload PUT"); i++)
-                Phone.Run("show");
+            Sent("upload PUT");
             Assert.Contains($"upload PUT /videos/sample/Doorwatch.mp4 {video.Length} bytes", Log());
             File.Delete(path);
         }

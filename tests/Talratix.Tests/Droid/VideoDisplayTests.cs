@@ -25,16 +25,15 @@ namespace Talratix.Tests.Droid
         {
             using var camera = new Camera();
             Data["ws:getProxyMapCommand"] = new JObject { ["privateURL"] = "rtsp://127.0.0.1:" + camera.Port + "/cam" };
-            Run("tap card_view 0");
-            Assert.Contains("image cp_icon_play_arrow", Run("tab 1 1"));
+            Phone.Run("tap card_view 0");
+            Assert.Contains("image cp_icon_play_arrow", Phone.Run("tab 1 1"));
 
-            Run("tap control_panel_video_display_playerButton");
+            Phone.Run("tap control_panel_video_display_playerButton");
             Assert.Contains("\"publicURL\":\"rtsp://camera.local/cam\"", Sent("getProxyMapCommand"));
-            Assert.Contains("image cp_icon_stop", ScreenWith("image cp_icon_stop"));
+            Assert.Contains("image cp_icon_stop", ShowUntil("image cp_icon_stop"));
             Assert.True(camera.Saw("PLAY rtsp://127.0.0.1:" + camera.Port + "/cam"));
 
-            Run("tap control_panel_video_display_playerButton");
-            Assert.Contains("image cp_icon_play_arrow", ScreenWith("image cp_icon_play_arrow"));
+            Run("tap control_panel_video_display_playerButton", "image cp_icon_play_arrow");
             Assert.True(camera.Saw("TEARDOWN"));
         }
 
