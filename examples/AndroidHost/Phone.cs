@@ -84,6 +84,7 @@ namespace AndroidHost
                     break;
                 case "menu":
                     var item = Menu(activity).FirstOrDefault(m => Name(m.ItemId) == arg || m.ItemId.ToString() == arg) ?? throw new InvalidOperationException("no menu item " + arg);
+                    if (!item.IsEnabled) throw new InvalidOperationException(arg + " is disabled");
                     activity.SelectOptionsItem(item);
                     break;
                 case "nav":
@@ -162,7 +163,7 @@ namespace AndroidHost
 
         static string Name(int id) => id == -1 ? null : ResourceMap.Name("Id", id);
         static IEnumerable<Dialog> Dialogs() { lock (Dialog.Showing) return Dialog.Showing.Where(d => d.IsShowing).Reverse().ToList(); }
-        static IEnumerable<IMenuItem> Items(IMenu menu) => Enumerable.Range(0, menu?.Size() ?? 0).Select(menu.GetItem).Where(m => m.IsVisible);
+        static IEnumerable<IMenuItem> Items(IMenu menu) => Enumerable.Range(0, menu?.Size() ?? 0).Select(i => menu.GetItem(i)).Where(m => m.IsVisible);
         static IEnumerable<IMenuItem> Menu(Activity a) => Items(a?.OptionsMenu);
 
         /// <summary>What the user can touch: the top dialog (it is modal), else the activity (with its menu's action views)

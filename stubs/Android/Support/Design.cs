@@ -206,7 +206,8 @@ namespace Android.Support.Design.Widget
         public BottomNavigationView(Context c) : base(c) { }
         public BottomNavigationView(Context c, IAttributeSet a) : base(c, a) { }
         public IMenu Menu { get; } = new Android.Views.Menu();
-        public int SelectedItemId { get => _selected; set => Select(value); }
+        /// <summary>As on Android, the item checked last (by the user's tap or by the app) is the selected one.</summary>
+        public int SelectedItemId { get => ((Android.Views.Menu)Menu).Items.OfType<Android.Views.MenuItem>().Where(m => m.IsChecked).OrderBy(m => m.CheckedAt).LastOrDefault()?.ItemId ?? _selected; set => Select(value); }
         int _selected;
         public void InflateMenu(int resId) { new MenuInflater(Context).Inflate(resId, Menu); if (Menu.Size() > 0) _selected = Menu.GetItem(0).ItemId; }
         public event EventHandler<NavigationItemSelectedEventArgs> NavigationItemSelected;
@@ -215,10 +216,10 @@ namespace Android.Support.Design.Widget
         public void Select(int itemId)
         {
             var item = Menu.FindItem(itemId); if (item == null) return;
-            if (itemId == _selected) { NavigationItemReselected?.Invoke(this, new NavigationItemReselectedEventArgs(item)); return; }
+            if (itemId == SelectedItemId) { NavigationItemReselected?.Invoke(this, new NavigationItemReselectedEventArgs(item)); return; }
             var e = new NavigationItemSelectedEventArgs(true, item);
             NavigationItemSelected?.Invoke(this, e);
-            if (e.Handled) _selected = itemId;
+            if (e.Handled) { _selected = itemId; item.SetChecked(true); }
         }
         public class NavigationItemSelectedEventArgs : EventArgs { public NavigationItemSelectedEventArgs(bool handled, IMenuItem item) { Handled = handled; Item = item; } public bool Handled { get; set; } public IMenuItem Item { get; } }
         public class NavigationItemReselectedEventArgs : EventArgs { public NavigationItemReselectedEventArgs(IMenuItem item) { Item = item; } public IMenuItem Item { get; } }
