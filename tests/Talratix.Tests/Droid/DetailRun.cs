@@ -46,14 +46,14 @@ namespace Talratix.Tests.Droid
                 + ",'appInterfaceDef':{'name':'directional-app-interface','mapping':{'⇧':'up'}},'mapperDef':" + Mapper
                 + ",'shares':[],'currentVersion':{'version':'1.0.0'},'availableVersion':{'version':'1.1.0','changeLog':'Dimmer'},'notificationSettings':{'emailAlerts':true}}");
             Data["Home/GetHomeDeviceDetail"] = JObject.Parse("{'name':'Lamp','owner':" + Owner + ",'configService':'setup','softPanel':{"
-                + "'light':{'pVars':{'level':{'type':'integer','access':'rw','minimum':0,'maximum':100,'unit':'%'},'temp':{'type':'number','access':'r'}},"
+                + "'light':{'pVars':{'level':{'type':'integer','access':'rw','minimum':0,'maximum':100,'unit':'%'},'temp':{'type':'number','access':'r'},'power':{'type':'object','access':'r','elements':{'volts':{'type':'number','unit':'V'}}}},"
                 + "'cmds':{'blink':{'params':{'times':{'type':'integer','minimum':1,'maximum':5}},'result':{'type':'string'}}}},"
                 + "'setup':{'pVars':{'room':{'type':'string','access':'rw'}}}},"
                 + "'currentVersion':{'version':'1.0.0','releaseStatus':'production','author':" + Owner + "},"
                 + "'availableVersions':[{'version':'1.1.0','releaseStatus':'production','changeLog':'Faster','author':" + Owner + "}],"
                 + "'notificationSettings':{'emailAlerts':false}}");
             Data["ws:openDevice"] = JObject.Parse("{'events':[{'src':'Lamp','srcOwnerName':'sample','data':{'type':'softPanelPVarValuesEvent','connectionId':1,"
-                + "'pVarValues':[['light','level',40,1700000000000],['light','temp',21.5,1700000000000],['setup','room','study',1700000000000]]}}]}");
+                + "'pVarValues':[['light','level',40,1700000000000],['light','temp',21.5,1700000000000],['light','power',{'volts':230},1700000000000],['setup','room','study',1700000000000]]}}]}");
             Data["ws:openApp"] = JObject.Parse("{'events':[{'src':'Camera','srcOwnerName':'sample','data':{'type':'softPanelPVarValuesEvent','connectionId':1,"
                 + "'pVarValues':[['camera','stream','rtsp://camera.local/cam',1700000000000]]}},"
                 + "{'src':'Lamp','srcOwnerName':'sample','data':{'type':'softPanelPVarValuesEvent','connectionId':1,'pVarValues':[['light','temp',21.5,1700000000000]]}}]}");

@@ -36,7 +36,13 @@ namespace Talratix.Tests.Droid
             Push("{'src':'Lamp','srcOwnerName':'sample','data':{'type':'softPanelPVarUpdatesEvent','connectionId':1,'pVarValues':[['light','level',80,1800000000000]]}}");
             Assert.Contains("#pvarCollapsedValueTV \"80 %\"", ShowUntil("\"80 %\""));
 
-            Assert.Contains("#triggerButton", Phone.Run("tap collapseSoftPanelLinearLayout 2"));
+            Phone.Run("tap collapseSoftPanelLinearLayout 1");
+            var readOnly = Phone.Run("tap collapseSoftPanelLinearLayout 1");
+            Assert.Contains("#expanded_value_text_view \"21.5\"", readOnly);
+            Assert.Contains("#title_and_value \"volts: 230 V\"", readOnly);
+            Assert.Matches("#timestamp_text_view \"[^\"]+\"", readOnly);
+
+            Assert.Contains("#triggerButton", Phone.Run("tap collapseSoftPanelLinearLayout 1"));
             Phone.Run("type number_input_edit_text 3");
             Phone.Run("tap triggerButton");
             Assert.Contains("\"commandId\":\"blink\",\"commandArgs\":[[\"times\",3]]", Sent("execSoftPanelCmdCommand"));

@@ -23,14 +23,21 @@ namespace Talratix.Tests.Droid
                 'versionHistory': [{'version': '1.2.0', 'releaseStatus': 'production', 'releaseDate': 0, 'author': {'username': 'maker'}}]}");
             Data["ws:startDiscovery"] = JObject.Parse(@"{'events': [{'data': {'type': 'deviceDiscoveredEvent', 'devices': [{'discoveryId': 'd1',
                 'protocolId': 'com.dalvadex.lan', 'displayName': 'Plug 1', 'hwId': {'mac': 'aa'}, 'softDevices': [{'name': 'Plug', 'publicVersion': {'version': '1.2.0'}, 'vettingVersion': {'version': '1.3.0'}}]}]}}]}");
+            Data["Home/GetHomeAppDetail"] = JObject.Parse("{'name': 'NightLight', 'owner': {'username': 'sample'}, 'deviceLinks': [{'linkName': 'plug', 'softDeviceName': 'Plug', 'releaseStatus': 'production'}]}");
             Assert.StartsWith("== MainActivity", LogIn());
         }
 
-        /// <summary>The call of an add button (an app's device slot's by default), then the bridge, its config and the
-        /// scan's device, up to the screen after the scan.</summary>
-        string ScanAndPick(DdiScanSource source = DdiScanSource.Store)
+        /// <summary>The add button of the app's unlinked device slot, reached from Home's app card (or the call of another
+        /// source's add button), then the bridge, its config and the scan's device, up to the screen after the scan.</summary>
+        string ScanAndPick(DdiScanSource? source = null)
         {
-            new Handler(Looper.MainLooper).Post(() => UiUtil.StartDeviceDiscovery(ActivityHost.Current, (IFragmentController)ActivityHost.Current, "Plug", "production", source));
+            if (source == null)
+            {
+                Run("tap button_link", "#unlinkedAddDeviceBtn");
+                Phone.Run("tap unlinkedAddDeviceBtn");
+            }
+            else
+                new Handler(Looper.MainLooper).Post(() => UiUtil.StartDeviceDiscovery(ActivityHost.Current, (IFragmentController)ActivityHost.Current, "Plug", "production", source.Value));
             Assert.Contains("#bridge_name", Phone.Run("show"));
             Phone.Run("menu DeviceDiscoverySelectBridge");
             Assert.Contains("-- snackbar \"dccPleaseFillInConfig\"", Phone.Run("menu menu_next"));

@@ -9,6 +9,7 @@ using Talratix.ViewModel;
 using GalaSoft.MvvmLight.Helpers;
 using Newtonsoft.Json.Linq;
 using System.Linq;
+using Talratix.Droid.Fragments.Common.Abstract;
 
 namespace Talratix.Droid.Fragments.DeviceDetail.Views
 {
@@ -35,6 +36,30 @@ namespace Talratix.Droid.Fragments.DeviceDetail.Views
             _expandedTimeStamp = FindViewById<TextView>(Resource.Id.timestamp_text_view); 
             _expandedValue = FindViewById<TextView>(Resource.Id.expanded_value_text_view);
             _expandedRecyclerView = FindViewById<RecyclerView>(Resource.Id.expanded_recyclerview);
+            _expandedRecyclerView.SetLayoutManager(new LinearLayoutManager(Context));
+        }
+
+        /// <summary>
+        /// The expanded card shows the value as the collapsed card does, or an object's fields one a
+        /// line, and the update time.
+        /// </summary>
+        public override void SetVariable(VariableViewModel pvar, BaseSoftPanelViewModel softPanelViewModel, BaseFragment hostFragment, int position)
+        {
+            base.SetVariable(pvar, softPanelViewModel, hostFragment, position);
+            Bindings.Add(this.SetBinding(() => pvar.Timestamp).WhenSourceChanges(() => _expandedTimeStamp.Text = BindingHelpers.ConvertLongToTime(pvar.Timestamp)));
+            if (pvar.VariableDef is ObjectVarDef def)
+            {
+                _expandedValue.Hide();
+                _expandedRecyclerView.Show();
+                _expandedRecyclerView.SetAdapter(def.elements.ToList().GetRecyclerAdapter(BindViewHolder, Resource.Layout.soft_panel_readonly_param_layout));
+            }
+            else
+            {
+                _expandedRecyclerView.Hide();
+                _expandedValue.Show();
+                // The collapsed value's binding was added first, so its text is the new value's.
+                Bindings.Add(this.SetBinding(() => pvar.Value).WhenSourceChanges(() => _expandedValue.Text = CollapsedValue.Text));
+            }
         }
 
         /// <summary>
