@@ -265,7 +265,11 @@ namespace AndroidHost
                 case EditText e when e.Text == "": if (e.Hint != null) parts.Add("hint " + Quote(e.Hint)); break;
                 case TextView t: if (t.Text != "") parts.Add(Quote(t.Text)); break;
                 case TextInputLayout l: if (l.Hint != null) parts.Add("hint " + Quote(l.Hint)); if (l.Error != null) parts.Add("error " + Quote(l.Error)); break;
-                case Spinner s: if (s.SelectedItem != null) parts.Add("= " + Quote(s.SelectedItem.ToString())); parts.Add("items " + string.Join(" | ", Enumerable.Range(0, s.Adapter?.Count ?? 0).Select(i => Quote(s.Adapter.GetItem(i)?.ToString())))); break;
+                case Spinner s:
+                    // Each item as its view shows it (the adapter's GetView), as the user sees it.
+                    var items = Enumerable.Range(0, s.Adapter?.Count ?? 0).Select(i => s.Adapter.GetView(i, null, s) is View iv ? string.Join(" ", Visible(iv).OfType<TextView>().Select(t => t.Text).Where(t => t != "")) : null).ToList();
+                    if (s.SelectedItemPosition >= 0 && s.SelectedItemPosition < items.Count) parts.Add("= " + Quote(items[s.SelectedItemPosition]));
+                    parts.Add("items " + string.Join(" | ", items.Select(Quote))); break;
                 case BottomNavigationView b: parts.Add("items " + string.Join(" | ", Items(b.Menu).Select(m => Name(m.ItemId) + (m.ItemId == b.SelectedItemId ? "*" : "")))); break;
                 case TabLayout tl: parts.Add("tabs " + string.Join(" | ", Enumerable.Range(0, tl.TabCount).Select(i => i + " " + Quote(tl.GetTabAt(i).Text) + (tl.GetTabAt(i).IsSelected ? "*" : "")))); break;
                 case ViewPager p: parts.Add("page " + p.CurrentItem + " of " + (p.Adapter?.Count ?? 0)); break;
