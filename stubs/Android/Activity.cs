@@ -152,7 +152,9 @@ namespace Android.App
         static readonly List<Activity> Stack = new();
         public static Activity Current { get { lock (Stack) return Stack.LastOrDefault(); } }
         public static IReadOnlyList<Activity> Activities { get { lock (Stack) return Stack.ToList(); } }
-        static void OnMain(Action a) { if (Looper.MainLooper.IsCurrentThread) a(); else new Handler(Looper.MainLooper).Post(a); }
+        /// <summary>Finish's callbacks come through the main looper after what is queued already, as Android's do: an activity
+        /// started just before (a cleared task's new root) takes effect first, so the finish then resumes nothing below.</summary>
+        static void OnMain(Action a) => new Handler(Looper.MainLooper).Post(a);
 
         internal static void Start(Context from, Intent intent, int requestCode, Bundle options)
         {
