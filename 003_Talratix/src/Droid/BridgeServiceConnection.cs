@@ -49,7 +49,9 @@ namespace Talratix.Droid
             // Client must be set before binding, because OnServiceConnected treats a null Client
             // as an invalid state.
             Client = new Messenger(new BridgeMessageHandler(this));
-            ConnectionCompletionSource = new TaskCompletionSource<AsyncConnectionStatusArgs>();
+            // Set under _semaphor on the main thread: the waiting code continues once the callback has
+            // released it, not inline (where a failed connect's Disconnect would wait on it for good).
+            ConnectionCompletionSource = new TaskCompletionSource<AsyncConnectionStatusArgs>(TaskCreationOptions.RunContinuationsAsynchronously);
             ServiceConnection = new AndroidServiceConnection(this);
             var bound = Context.BindService(new Intent(Context, typeof(LanriLioService)),
                 ServiceConnection,
