@@ -35,7 +35,7 @@ internal abstract class ClientConnection : IMessageSession
     public abstract Task StopAsync();
     public abstract Task SendMessageAsync(Message message);
 
-    public Task ApplyConfigAsync(Config c)
+    public virtual Task ApplyConfigAsync(Config c)
     {
         IsEncrypted = c != null && !string.IsNullOrEmpty(c.AccessToken);
         return Task.CompletedTask;

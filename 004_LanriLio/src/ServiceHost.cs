@@ -313,7 +313,7 @@ internal class ServiceHost
         return request.CreateResponse();
     }
 
-    /// <summary>Takes a new configuration and hands it to the protocols, the UI connections and the edge.</summary>
+    /// <summary>Takes a new configuration and hands it to the protocols, discovery, the UI connections and the edge.</summary>
     async Task<Response2> ConfigureAsync(Request2 request)
     {
         var command = (ConfigureCommand)request;
@@ -321,6 +321,7 @@ internal class ServiceHost
         Config.Profile = ProfileInForce();
         Logger.SetBridgeId(Config.BridgeId);
         await Bridge.ApplyConfigAsync(Config);
+        await Discovery.ApplyConfigAsync(Config);
         await UiConnections.ApplyConfigAsync(Config);
         await ConnectEdgeAsync();
         return new ConfigureResponse(command) { IsFrozen = true };

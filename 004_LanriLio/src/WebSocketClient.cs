@@ -41,6 +41,13 @@ sealed class WebSocketClient : ClientConnection, IMessageSession
 		config = host.Config;
 	}
 
+	/// <summary>Takes the configuration the next connect reads its token and certificate from.</summary>
+	public override Task ApplyConfigAsync(LanriLio.Config c)
+	{
+		config = c;
+		return base.ApplyConfigAsync(c);
+	}
+
 	public override async Task RunAsync(CancellationToken cancellationToken)
 	{
 		using (await stateLock.LockAsync())
