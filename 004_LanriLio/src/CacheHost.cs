@@ -173,7 +173,7 @@ internal class CacheHost
 
         // The send is not awaited, so a failed send never throws out of the locked section that
         // calls this.
-        TaskExtensions2.ObserveExceptions(host.SendJsonAsync(msg), true);
+        TaskExtensions2.ObserveExceptions(host.SendJsonAsync(msg, ResourceStrings.Lookup(1000)), true);
     }
 
     internal class LocalInputServer

@@ -5,6 +5,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
 using LanriLio;
+using LanriLio.Network;
 using LanriLio.UiConnection;
 using LanriLio.Util;
 
@@ -75,6 +76,8 @@ internal class ServiceHost
         Edge = new WebSocketClient(this);
         Adapters = new AdapterHost(this);
         Edge.MessageArrived = e => Router.RouteAsync(ChannelRouter.ChannelType.UpperEdge, e.Message);
+        Edge.Reconnected = () => ReportEdgeStatusAsync(true);
+        Edge.ClientClosed = EdgeClosedAsync;
 
         Router.UiHandler = UiConnections.DispatchMessageAsync;
         Router.UiConnectionManagerHandler = UiConnections.EnqueueMessageAsync;
@@ -209,13 +212,13 @@ internal class ServiceHost
     public Task ShutdownAsync(ShutdownType type) => Terminate(type);
 
     /// <summary>Tells the edge the phone's push token.</summary>
-    public Task SendFirebaseToken(JObject token) => SendJsonAsync(token);
+    public Task SendFirebaseToken(JObject token) => SendJsonAsync(token, ResourceStrings.Lookup(740));
 
     /// <summary>A push message from the cloud: it is handled like a message from the edge.</summary>
     public Task UpdateFirebaseData(JObject data) => Router.RouteAsync(ChannelRouter.ChannelType.UpperEdge, new Message(data));
 
-    /// <summary>Sends a bare data object to the edge server.</summary>
-    public Task SendJsonAsync(JObject json) => SendToEdgeAsync(new Message(2, AndroidId, ServerId, null, json));
+    /// <summary>Sends a bare data object to the edge server under the given type.</summary>
+    public Task SendJsonAsync(JObject json, string type) => SendToEdgeAsync(new Message(2, AndroidId, ServerId, type, json));
 
     /// <summary>The edge server to connect to; the flag asks for a fresh look-up.</summary>
     public Task<Uri> ResolveUriAsync(bool refresh, CancellationToken cancellationToken) => Task.FromResult(Config.CentralUri);
@@ -229,6 +232,39 @@ internal class ServiceHost
         await Edge.StopAsync();
         if (Config.CentralUri != null)
             edgeTask = Edge.RunAsync(edgeCancellation.Token);
+    }
+
+    /// <summary>Tells the UI whether the edge session is up.</summary>
+    Task ReportEdgeStatusAsync(bool isConnected) =>
+        Router.RouteAsync(ChannelRouter.ChannelType.LanriLio, new EdgeConnectionStatusChangedEvent(AndroidId, isConnected) { Dst = ResourceStrings.Lookup(4976) });
+
+    /// <summary>
+    /// A session the server ended with a logout stays closed; any other close is reopened, once
+    /// at each retry delay while the connect fails. The reopening runs apart from the closing
+    /// session, which holds the edge's state lock while it reports the close.
+    /// </summary>
+    async Task EdgeClosedAsync(ClientClosedEventArgs e)
+    {
+        await ReportEdgeStatusAsync(false);
+        if (e.Code != ReasonCode.Logout)
+            TaskExtensions2.ObserveExceptions(Task.Run(ReconnectEdgeAsync), true);
+    }
+
+    async Task ReconnectEdgeAsync()
+    {
+        foreach (RetryDelay delay in new[] { RetryDelay.Immediate, RetryDelay.Short, RetryDelay.Long })
+        {
+            await Task.Delay((int)delay, edgeCancellation.Token);
+            try
+            {
+                await Edge.RunAsync(edgeCancellation.Token);
+                return;
+            }
+            catch (TransportException ex)
+            {
+                log.Warning("Edge reconnect failed: " + ex.Message);
+            }
+        }
     }
 
     bool IsFromUi(Message message) => message.Src != null && message.Src.StartsWith(ResourceStrings.Lookup(4976));
@@ -318,6 +354,7 @@ internal class ServiceHost
     {
         var command = (ConfigureCommand)request;
         Config = command.Adapter.ToObject<Config>();
+        ServerId = command.Src;
         Config.Profile = ProfileInForce();
         Logger.SetBridgeId(Config.BridgeId);
         await Bridge.ApplyConfigAsync(Config);
