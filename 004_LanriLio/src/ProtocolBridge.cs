@@ -470,9 +470,12 @@ internal sealed class ProtocolBridge : IProtocolController, IDeviceRegistryClien
         return reply;
     }
 
-    // No protocol offers calibration; the request is answered as unsupported.
+    // The protocol named by an invoke-protocol-action command runs its actions; an unknown
+    // protocol is answered as unsupported.
     public Task<Response2> RequestCalibrateAsync(Request2 request)
     {
+        if (protocols.TryGetValue(((InvokeProtocolActionCommand)request).protocolId, out var protocol))
+            return protocol.ExecuteCommandAsync(request);
         var reply = request.CreateResponse();
         reply.Error = new NetworkError(ResourceStrings.Get(24366) + request.Type, false);
         return Task.FromResult(reply);

@@ -37,6 +37,15 @@ internal class ServiceHost
     /// </summary>
     readonly Dictionary<string, (Func<Message, Request2> read, Func<Request2, Task<Response2>> answer, int responseId)> commands;
 
+    /// <summary>
+    /// The protocol bridge's and the discovery service's requests, read and answered as in
+    /// <see cref="commands"/>: the router's type id of each (those ChannelRouter sends to the
+    /// Bridge channel) and the one its answer travels under (taken from the Bridge channel). The
+    /// router's grouping of the ids is kept (discovery on/off, the protocol commands, the device
+    /// controller commands); within a group the pairing is this table's own.
+    /// </summary>
+    readonly Dictionary<string, (Func<Message, Request2> read, Func<Request2, Task<Response2>> answer, int responseId)> bridgeCommands;
+
     readonly string appVersion;
     readonly Dictionary<ModeVoter, ModeProfileId> modeVotes = new Dictionary<ModeVoter, ModeProfileId>();
     readonly CancellationTokenSource edgeCancellation = new CancellationTokenSource();
@@ -98,6 +107,27 @@ internal class ServiceHost
             [ResourceStrings.Lookup(8006)] = (m => new LoginCommand(m), LoginAsync, 708),
             [ResourceStrings.Lookup(8056)] = (m => new LogoutCommand(m), LogoutAsync, 759),
         };
+        bridgeCommands = new Dictionary<string, (Func<Message, Request2>, Func<Request2, Task<Response2>>, int)>
+        {
+            [ResourceStrings.Lookup(2286)] = (m => new EnableDiscoveryCommand(m), Discovery.GetConfigAsync, 3902),
+            [ResourceStrings.Lookup(2049)] = (m => new DisableDiscoveryCommand(m), Discovery.GetStateAsync, 3926),
+            [ResourceStrings.Lookup(2105)] = (m => new GetProtocolInfoCommand(m), Bridge.RequestWriteAsync, 3919),
+            [ResourceStrings.Lookup(2128)] = (m => new ConfigureProtocolCommand(m), Bridge.RequestExecAsync, 3939),
+            [ResourceStrings.Lookup(2121)] = (m => new UnconfigureProtocolCommand(m), Bridge.RequestSubscribeAsync, 155),
+            [ResourceStrings.Lookup(2148)] = (m => new StartPairingCommand(m), Bridge.RequestUnpairAsync, 177),
+            [ResourceStrings.Lookup(2456)] = (m => new StopPairingCommand(m), Bridge.RequestResetAsync, 173),
+            [ResourceStrings.Lookup(2444)] = (m => new StartUnpairingCommand(m), Bridge.RequestUpdateAsync, 198),
+            [ResourceStrings.Lookup(2467)] = (m => new StopUnpairingCommand(m), Bridge.RequestProbeAsync, 251),
+            [ResourceStrings.Lookup(2517)] = (m => new UnpairDeviceCommand(m), Bridge.RequestPairAsync, 239),
+            [ResourceStrings.Lookup(2510)] = (m => new InvokeProtocolActionCommand(m), Bridge.RequestCalibrateAsync, 6),
+            [ResourceStrings.Lookup(2530)] = (m => new EnableDeviceCommand(m), Bridge.RequestUnsubscribeAsync, 56),
+            [ResourceStrings.Lookup(2327)] = (m => new DisableDeviceCommand(m), Bridge.RequestEnumerateAsync, 45),
+            [ResourceStrings.Lookup(2308)] = (m => new StartScanCommand(m), Bridge.RequestReadAsync, 71),
+            [ResourceStrings.Lookup(2372)] = (m => new UpdateDeviceWatchListCommand(m), Discovery.GetInfoAsync, 406),
+            [ResourceStrings.Lookup(2401)] = (m => new SilenceDeviceDiscoveryCommand(m), Discovery.GetStatusAsync, 432),
+            [ResourceStrings.Lookup(2691)] = (m => new EnableReportControllerDevicesCommand(m), Discovery.GetHistoryAsync, 467),
+            [ResourceStrings.Lookup(2724)] = (m => new DisableReportControllerDevicesCommand(m), Discovery.GetSummaryAsync, 501),
+        };
     }
 
     /// <summary>Creates the host and starts everything it holds.</summary>
@@ -109,12 +139,19 @@ internal class ServiceHost
     }
 
     /// <summary>
-    /// A message for the protocol bridge: a panel command (under the type its class is sent with)
-    /// goes to the device it names, which answers it later; anything else is a reply to a request
-    /// the bridge sent.
+    /// A message for the protocol bridge: a request of the bridge or of discovery is answered by
+    /// its handler; a panel command (under the type its class is sent with) goes to the device it
+    /// names, which answers it later; anything else is a reply to a request the bridge sent.
     /// </summary>
     async Task HandleBridgeMessageAsync(Message message)
     {
+        if (bridgeCommands.TryGetValue(message.Type, out var command))
+        {
+            Response2 answer = await command.answer(command.read(message));
+            answer.Type = ResourceStrings.Lookup(command.responseId);
+            await Router.RouteAsync(ChannelRouter.ChannelType.Bridge, answer);
+            return;
+        }
         Request2 request = null;
         if (message.Type == ResourceStrings.Lookup(6226))
             request = new SetPanelPVarCommand(message);
