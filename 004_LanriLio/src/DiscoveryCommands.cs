@@ -78,7 +78,7 @@ internal sealed class EnableDiscoveryResponse : Response2
     protected override JObject ToJson()
     {
         JObject jo = base.ToJson();
-        JObject json = (JObject)jo["message"];
+        JObject json = (JObject)jo[FIELD_DATA];
         JArray discoveredLocally = new JArray();
         foreach (LocalDiscoveryInfo info in IsFrozen)
         {
