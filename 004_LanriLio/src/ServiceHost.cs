@@ -68,7 +68,7 @@ internal class ServiceHost
     {
         this.appVersion = appVersion;
         UiConnections = new CacheHost(this);
-        ProtocolHost = new ProtocolHost(this, null);
+        ProtocolHost = new ProtocolHost(this, new AsyncLocationProvider(new LocationService()));
         Bridge = new ProtocolBridge(ProtocolHost);
         Discovery = new BridgeDiscoveryService(ProtocolHost) { Controller = Bridge };
         Bridge.Status = Discovery;
