@@ -5,6 +5,7 @@ using System.Threading.Tasks;
 using Android.Content;
 using Android.Content.PM;
 using Android.OS;
+using Android.Support.V4.Content;
 using LanriLio;
 using Newtonsoft.Json.Linq;
 using LanriLio.Util;
@@ -181,6 +182,8 @@ class DroidDeviceHandler : AsyncDeviceBase
         
         Receiver = new ForwardingReceiver(this);
         Intent intent = AppHost.AppContext.RegisterReceiver(Receiver, intentFilter, null, (Protocol as HandlerProtocol).MessageHandler);
+        // The bridge's own services (the notification listener) broadcast locally, in this process.
+        LocalBroadcastManager.GetInstance(AppHost.AppContext).RegisterReceiver(Receiver, intentFilter);
 
         try
         {
@@ -199,6 +202,7 @@ class DroidDeviceHandler : AsyncDeviceBase
         if (Receiver != null)
         {
             AppHost.AppContext.UnregisterReceiver(Receiver);
+            LocalBroadcastManager.GetInstance(AppHost.AppContext).UnregisterReceiver(Receiver);
             Receiver = null;
         }
         return Task.FromResult<JToken>(JValue.CreateUndefined());
@@ -254,6 +258,7 @@ class DroidDeviceHandler : AsyncDeviceBase
         if (Receiver != null)
         {
             AppHost.AppContext.UnregisterReceiver(Receiver);
+            LocalBroadcastManager.GetInstance(AppHost.AppContext).UnregisterReceiver(Receiver);
             Receiver = null;
         }
         return Task.CompletedTask;
