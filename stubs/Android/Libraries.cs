@@ -75,7 +75,14 @@ namespace Android.Gms.Location
     }
     public class SettingsClient : Java.Lang.Object
     {
-        public Task<LocationSettingsResponse> CheckLocationSettingsAsync(LocationSettingsRequest request) => Task.FromResult(new LocationSettingsResponse());
+        /// <summary>Whether the phone's location setting is on, as the host reports; off unless the host (or a test) turns it on.</summary>
+        public static bool LocationEnabled { get; set; }
+        public Task<LocationSettingsResponse> CheckLocationSettingsAsync(LocationSettingsRequest request)
+        {
+            var response = new LocationSettingsResponse();
+            response.LocationSettingsStates.IsLocationUsable = LocationEnabled;
+            return Task.FromResult(response);
+        }
     }
 
     /// <summary>Keeps the listeners of location updates; a location reaches them when the host raises one.</summary>
