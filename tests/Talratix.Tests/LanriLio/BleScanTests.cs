@@ -14,6 +14,7 @@ using Xunit;
 
 namespace Talratix.Tests.LanriLio
 {
+    [Collection("AppContext")]
     public class BleScanTests
     {
         static readonly TimeSpan HangGuard = TimeSpan.FromSeconds(30);
