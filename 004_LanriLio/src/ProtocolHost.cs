@@ -25,6 +25,5 @@ internal class ProtocolHost
     /// <summary>Sends a message from the protocol side through the service's router.</summary>
     public Task PostMessageAsync(LanriLio.Message message) => Connection.Router.RouteAsync(ChannelRouter.ChannelType.Bridge, message);
 
-    /// <summary>The phone's location while the configuration asks for location reporting; else an empty one.</summary>
-    public Task<Location> GetLocationAsync() => location != null && Settings.LocationReporting ? location.GetLocationAsync() : Task.FromResult(new Location());
+    public Task<Location> GetLocationAsync() => location != null ? location.GetLocationAsync() : Task.FromResult(new Location());
 }
