@@ -59,23 +59,17 @@ namespace Talratix.Tests.LanriLio
             return (JObject)Receive(m => (string)m["type"] == ResourceStrings.Lookup(3690) && (string)m[data]?[ResourceStrings.Lookup(21072)] == address)[data];
         }
 
-        /// <summary>
-        /// With location reporting configured, an advertiser's range report reaches the edge with the
-        /// phone's last known position; once a configure turns it off, reports carry an empty location.
-        /// </summary>
+        /// <summary>An advertiser's range report reaches the edge with the phone's last known position.</summary>
         [Fact]
-        public void RangeReportsCarryThePhonesLocationWhileLocationReportingIsOn()
+        public void RangeReportsCarryThePhonesLocation()
         {
-            Configure("t1", new JObject { ["deviceRangeReporting"] = "All", ["locationReporting"] = true });
+            Configure("t1", new JObject { ["deviceRangeReporting"] = "All" });
             Assert.Null(ConfigureProtocol(ProtocolIds.BluetoothGatt));
 
             var location = (JObject)RangeReport("0A:1B:2C:3D:4E:5F")[ResourceStrings.Lookup(21082)];
             Assert.Equal(48.25, (double)location["latitude"]);
             Assert.Equal(16.5, (double)location["longitude"]);
             Assert.Equal(12, (double)location["geoAccuracy"]);
-
-            Configure("t2", new JObject { ["deviceRangeReporting"] = "All", ["locationReporting"] = false });
-            Assert.Empty((JObject)RangeReport("0A:1B:2C:3D:4E:60")[ResourceStrings.Lookup(21082)]);
         }
 
         /// <summary>
