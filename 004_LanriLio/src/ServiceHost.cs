@@ -12,7 +12,8 @@ using LanriLio.Util;
 /// The bridge service's host, made once by Instantiate when the Android service starts. It creates
 /// the channel router, the UI connection manager (CacheHost), the protocol bridge with its
 /// protocols, the media relay routes and the edge session, joins them through the router, and
-/// answers the messages addressed to the bridge itself (the LanriLio channel).
+/// answers the messages addressed to the bridge itself (the LanriLio channel) and the relay
+/// commands (the MediaProxy channel).
 /// </summary>
 internal class ServiceHost
 {
@@ -44,6 +45,15 @@ internal class ServiceHost
     LocalUiConnection localConnection;
     ConnectivityReceiver connectivity;
     Task edgeTask;
+
+    /// <summary>
+    /// The relay commands, read and answered as in <see cref="commands"/>: the router's type id of
+    /// each (the one its class's (source, destination) constructor gives; ChannelRouter sends them to
+    /// the MediaProxy channel) and the one its answer travels under (taken from the MediaProxy
+    /// channel). The router's grouping of the answer ids is kept (to the bridge, to the edge, to an
+    /// adapter or the edge); within a group the pairing is this table's own.
+    /// </summary>
+    readonly Dictionary<string, (Func<Message, Request2> read, Func<Request2, Task<Response2>> answer, int responseId)> proxyCommands;
 
     public Config Config { get; private set; } = new Config();
     public ChannelRouter Router { get; } = new ChannelRouter();
@@ -79,12 +89,22 @@ internal class ServiceHost
         Router.UiHandler = UiConnections.DispatchMessageAsync;
         Router.UiConnectionManagerHandler = UiConnections.EnqueueMessageAsync;
         Router.IsLocalClient = UiConnections.HasConnection;
-        Router.LanriLioHandler = HandleLanriLioMessageAsync;
+        Router.LanriLioHandler = m => AnswerAsync(ChannelRouter.ChannelType.LanriLio, commands, m);
         Router.BridgeHandler = HandleBridgeMessageAsync;
         Router.UpperEdgeHandler = SendToEdgeAsync;
         Router.AdapterManagerHandler = Adapters.HandleMessageAsync;
-        Router.MediaProxyHandler = SendToEdgeAsync;
+        Router.MediaProxyHandler = m => AnswerAsync(ChannelRouter.ChannelType.MediaProxy, proxyCommands, m);
         Router.IsKnownAdapter = Adapters.IsRunning;
+        proxyCommands = new Dictionary<string, (Func<Message, Request2>, Func<Request2, Task<Response2>>, int)>
+        {
+            [ResourceStrings.Lookup(2191)] = (m => new StartProxyCommand(m), StartProxyAsync, 619),
+            [ResourceStrings.Lookup(2237)] = (m => new StopProxyCommand(m), StopProxyAsync, 926),
+            [ResourceStrings.Lookup(2258)] = (m => new GetProxyMapCommand(m), GetProxyMapAsync, 908),
+            [ResourceStrings.Lookup(2241)] = (m => new AddProxyMapCommand(m), AddProxyMapAsync, 928),
+            [ResourceStrings.Lookup(2292)] = (m => new RemoveProxyMapCommand(m), RemoveProxyMapAsync, 980),
+            [ResourceStrings.Lookup(284)] = (m => new EnableProxyDeviceCommand(m), async r => { await Routes.StartAsync(); return r.CreateResponse(); }, 598),
+            [ResourceStrings.Lookup(309)] = (m => new DisableProxyDeviceCommand(m), async r => { await Routes.StopAsync(); return r.CreateResponse(); }, 588),
+        };
 
         commands = new Dictionary<string, (Func<Message, Request2>, Func<Request2, Task<Response2>>, int)>
         {
@@ -233,10 +253,10 @@ internal class ServiceHost
 
     bool IsFromUi(Message message) => message.Src != null && message.Src.StartsWith(ResourceStrings.Lookup(4976));
 
-    /// <summary>Answers a message addressed to the bridge itself and routes the answer back.</summary>
-    async Task HandleLanriLioMessageAsync(Message message)
+    /// <summary>Answers a message of a channel (the bridge itself, the relays) and routes the answer back.</summary>
+    async Task AnswerAsync(ChannelRouter.ChannelType channel, Dictionary<string, (Func<Message, Request2> read, Func<Request2, Task<Response2>> answer, int responseId)> table, Message message)
     {
-        if (!commands.TryGetValue(message.Type, out var command))
+        if (!table.TryGetValue(message.Type, out var command))
             throw new InvalidOperationException("No handler for " + message.Type);
         Request2 request = command.read(message);
         Response2 response;
@@ -250,7 +270,47 @@ internal class ServiceHost
             response.Error = e.Error;
         }
         response.Type = ResourceStrings.Lookup(command.responseId);
-        await Router.RouteAsync(ChannelRouter.ChannelType.LanriLio, response);
+        await Router.RouteAsync(channel, response);
+    }
+
+    /// <summary>
+    /// Starts a relay session (named by the client) on the route of the map it names, to the relay
+    /// given as its source host, reached with the bridge's certificate and token as the edge is.
+    /// </summary>
+    async Task<Response2> StartProxyAsync(Request2 request)
+    {
+        var command = (StartProxyCommand)request;
+        await Routes.AddEndpointAsync(command.ClientId, new Uri(command.TargetHost), new Uri(command.SourceHost), Config.Pfx, Config.AccessToken);
+        return request.CreateResponse();
+    }
+
+    async Task<Response2> StopProxyAsync(Request2 request)
+    {
+        await Routes.RemoveEndpointAsync(((StopProxyCommand)request).ClientId);
+        // The stop answer is made from a message, not a command: the plain answer to the command.
+        return new StopProxyResponse(new Response2(request));
+    }
+
+    /// <summary>Answers with the address a map relays (the camera).</summary>
+    async Task<Response2> GetProxyMapAsync(Request2 request)
+    {
+        var command = (GetProxyMapCommand)request;
+        ProxyInfo route = await Routes.GetRouteAsync(new Uri(command.MapId));
+        return new GetProxyMapResponse(command) { IsFrozen = route.SourceUri.ToString() };
+    }
+
+    /// <summary>A map from its id (the address relays are asked for) to the address it relays (the camera).</summary>
+    async Task<Response2> AddProxyMapAsync(Request2 request)
+    {
+        var command = (AddProxyMapCommand)request;
+        await Routes.AddRouteAsync(new Uri(command.MapId), new Uri(command.MapData));
+        return request.CreateResponse();
+    }
+
+    async Task<Response2> RemoveProxyMapAsync(Request2 request)
+    {
+        await Routes.RemoveRouteAsync(new Uri(((RemoveProxyMapCommand)request).MapId));
+        return request.CreateResponse();
     }
 
     Task<Response2> GetInfoAsync(Request2 request)

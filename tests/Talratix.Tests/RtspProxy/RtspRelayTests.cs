@@ -129,7 +129,7 @@ namespace Talratix.Tests.RtspProxy
         }
 
         /// <summary>A camera: answers each RTSP request on one TCP connection with what the test gives.</summary>
-        sealed class CameraPeer : IDisposable
+        internal sealed class CameraPeer : IDisposable
         {
             readonly TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
             public readonly List<string> Requests = new List<string>();
@@ -181,7 +181,7 @@ namespace Talratix.Tests.RtspProxy
         }
 
         /// <summary>The relay the proxy connects to by WebSocket, standing for the remote viewer.</summary>
-        sealed class ViewerRelay : IDisposable
+        internal sealed class ViewerRelay : IDisposable
         {
             readonly HttpListener http = new HttpListener();
             WebSocket socket;
