@@ -3,20 +3,22 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Net.WebSockets;
 using System.Reflection;
+using System.Text;
 using System.Threading;
+using System.Threading.Tasks;
 using Android.Content;
 using LanriLio.Droid;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using WebSocketSharp.Server;
 using Xunit;
 
 namespace Talratix.Tests.LanriLio
 {
     /// <summary>
     /// Base of the edge tests: starts the bridge service as Android does and plays the cloud edge
-    /// with a WebSocket server of its own on 127.0.0.1. The peer records the token each connection
+    /// with a WebSocket server of its own on 127.0.0.1 (HttpListener). The peer records the token each connection
     /// offers (the subprotocol entry after "access_token") and every text message the bridge sends.
     /// A configure reaches the bridge as a push does while its edge is not yet open: a Firebase data
     /// intent (OnStartCommand, messageType 1) whose message is the edge's configure command, which
@@ -27,10 +29,10 @@ namespace Talratix.Tests.LanriLio
         protected static readonly TimeSpan HangGuard = TimeSpan.FromSeconds(30);
         protected const string BridgeId = "bridge-1";
 
-        readonly WebSocketServer server;
+        readonly HttpListener server = new HttpListener();
         readonly List<string> tokens = new List<string>();
         readonly List<JObject> received = new List<JObject>();
-        Peer session;
+        WebSocket session;
 
         internal LanriLioService Service { get; } = new LanriLioService();
         internal ServiceHost Host { get; }
@@ -42,9 +44,9 @@ namespace Talratix.Tests.LanriLio
             probe.Start();
             Port = ((IPEndPoint)probe.LocalEndpoint).Port;
             probe.Stop();
-            server = new WebSocketServer(IPAddress.Loopback, Port);
-            server.AddWebSocketService<Peer>("/edge", () => new Peer(this));
+            server.Prefixes.Add($"http://127.0.0.1:{Port}/edge/");
             server.Start();
+            Task.Run(AcceptAsync);
 
             Service.OnCreate();
             var initialized = typeof(LanriLioService).GetField("_isInitialized", BindingFlags.NonPublic | BindingFlags.Instance);
@@ -74,7 +76,7 @@ namespace Talratix.Tests.LanriLio
             {
                 ["bridgeId"] = BridgeId,
                 ["bridgeAccessToken"] = token,
-                ["centralUri"] = $"ws://127.0.0.1:{Port}/edge",
+                ["centralUri"] = $"ws://127.0.0.1:{Port}/edge/",
             };
             if (extra != null)
                 adapter.Merge(extra);
@@ -101,11 +103,11 @@ namespace Talratix.Tests.LanriLio
         protected void Send(string type, JObject data)
         {
             Assert.True(WaitFor(() => session != null), "open edge session");
-            session.SendText(Message(type, data).ToString(Formatting.None));
+            session.SendAsync(Encoding.UTF8.GetBytes(Message(type, data).ToString(Formatting.None)), WebSocketMessageType.Text, true, CancellationToken.None).Wait(HangGuard);
         }
 
         /// <summary>Closes the open session from the edge's side with the given close code.</summary>
-        protected void CloseSession(ushort code) => session.Close(code);
+        protected void CloseSession(ushort code) => session.CloseOutputAsync((WebSocketCloseStatus)code, "test", CancellationToken.None).Wait(HangGuard);
 
         /// <summary>Waits for a message from the bridge (any received so far, or later) that matches.</summary>
         protected JObject Receive(Func<JObject, bool> match)
@@ -133,38 +135,59 @@ namespace Talratix.Tests.LanriLio
             server.Stop();
         }
 
-        class Peer : WebSocketBehavior
+        /// <summary>Takes each connection the bridge opens: its token, then its text messages until it closes.</summary>
+        async Task AcceptAsync()
         {
-            readonly EdgeRun run;
-
-            public Peer(EdgeRun run)
+            while (server.IsListening)
             {
-                this.run = run;
-                Protocol = "access_token";
+                HttpListenerContext context;
+                try
+                {
+                    context = await server.GetContextAsync();
+                }
+                catch (Exception) when (!server.IsListening)
+                {
+                    return;
+                }
+                var offered = (context.Request.Headers["Sec-WebSocket-Protocol"] ?? "").Split(',').Select(p => p.Trim());
+                WebSocket socket = (await context.AcceptWebSocketAsync("access_token")).WebSocket;
+                lock (tokens)
+                    tokens.Add(offered.SkipWhile(p => p != "access_token").Skip(1).FirstOrDefault());
+                session = socket;
+                _ = ReceiveAsync(socket);
             }
+        }
 
-            protected override void OnOpen()
+        async Task ReceiveAsync(WebSocket socket)
+        {
+            var buffer = new byte[1 << 16];
+            try
             {
-                lock (run.tokens)
-                    run.tokens.Add(Context.SecWebSocketProtocols.SkipWhile(p => p != "access_token").Skip(1).FirstOrDefault());
-                run.session = this;
+                while (true)
+                {
+                    var text = new StringBuilder();
+                    WebSocketReceiveResult result;
+                    do
+                    {
+                        result = await socket.ReceiveAsync(buffer, CancellationToken.None);
+                        text.Append(Encoding.UTF8.GetString(buffer, 0, result.Count));
+                    } while (!result.EndOfMessage);
+                    if (result.MessageType == WebSocketMessageType.Close)
+                        break;
+                    if (result.MessageType == WebSocketMessageType.Text)
+                        lock (received)
+                            received.Add(JObject.Parse(text.ToString()));
+                }
+                await socket.CloseOutputAsync(WebSocketCloseStatus.NormalClosure, null, CancellationToken.None);
             }
-
-            protected override void OnMessage(WebSocketSharp.MessageEventArgs e)
+            catch (Exception)
             {
-                if (e.IsText)
-                    lock (run.received)
-                        run.received.Add(JObject.Parse(e.Data));
+                // The bridge went away without a close.
             }
-
-            protected override void OnClose(WebSocketSharp.CloseEventArgs e)
+            finally
             {
-                Interlocked.CompareExchange(ref run.session, null, this);
+                Interlocked.CompareExchange(ref session, null, socket);
             }
-
-            public void SendText(string text) => Send(text);
-
-            public void Close(ushort code) => Sessions.CloseSession(ID, code, "test");
         }
     }
 }
