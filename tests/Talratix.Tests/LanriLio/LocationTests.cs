@@ -40,14 +40,12 @@ namespace Talratix.Tests.LanriLio
             SetUpPhone(false);
         }
 
-        /// <summary>The bridge's configure-protocol request for one protocol; gives the answer's error.</summary>
-        global::LanriLio.LanriLioError ConfigureProtocol(string protocolId)
+        /// <summary>The edge's configure-protocol request for one protocol; gives the answer's error.</summary>
+        JToken ConfigureProtocol(string protocolId)
         {
-            var configure = new ConfigureProtocolCommand(new global::LanriLio.Message(2, "edge", BridgeId, ConfigureProtocolCommand.ConfigureProtocolCommandName,
-                new JObject { ["protocolId"] = protocolId, ["config"] = new JObject() }));
-            var answer = Host.Bridge.RequestExecAsync(configure);
-            Assert.True(answer.Wait(HangGuard));
-            return answer.Result.Error;
+            Send(ResourceStrings.Lookup(2128), new JObject { ["requestId"] = "configure-" + protocolId, ["protocolId"] = protocolId, ["config"] = new JObject() });
+            var data = global::LanriLio.Constants.Field_Data;
+            return Receive(m => (string)m[data]?["responseId"] == "configure-" + protocolId)[data]["error"];
         }
 
         /// <summary>Waits for the range report of one advertiser while the adapter keeps reporting it.</summary>
