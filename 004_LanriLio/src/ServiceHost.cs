@@ -168,11 +168,9 @@ internal class ServiceHost
     /// </summary>
     async Task HandleBridgeMessageAsync(Message message)
     {
-        if (bridgeCommands.TryGetValue(message.Type, out var command))
+        if (bridgeCommands.ContainsKey(message.Type))
         {
-            Response2 answer = await command.answer(command.read(message));
-            answer.Type = ResourceStrings.Lookup(command.responseId);
-            await Router.RouteAsync(ChannelRouter.ChannelType.Bridge, answer);
+            await AnswerAsync(ChannelRouter.ChannelType.Bridge, bridgeCommands, message);
             return;
         }
         Request2 request = null;
