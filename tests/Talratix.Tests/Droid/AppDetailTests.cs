@@ -46,8 +46,8 @@ namespace Talratix.Tests.Droid
         [Fact]
         public void DashboardWidgetsSendTheirCommandsAndShowTheValuesPushed()
         {
-            var dashboard = OpenApp();
-            Assert.Contains("TabLayout #tabs tabs 0 \"Main\"* | 1 \"Camera\"", dashboard);
+            OpenApp();
+            Assert.Contains("TabLayout #tabs tabs 0 \"Main\"* | 1 \"Camera\"", ShowUntil("1 \"Camera\""));
             Assert.Contains("TextView \"21.5\"", ShowUntil("TextView \"21.5\""));
             PushAppStatus("started", "running");
             ShowUntil("#cs_toggle [x])");

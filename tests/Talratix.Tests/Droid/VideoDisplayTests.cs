@@ -25,7 +25,7 @@ namespace Talratix.Tests.Droid
         {
             using var camera = new Camera();
             Data["ws:getProxyMapCommand"] = new JObject { ["privateURL"] = "rtsp://127.0.0.1:" + camera.Port + "/cam" };
-            Phone.Run("tap card_view 0");
+            Run("tap card_view 0", "1 \"Camera\"");
             Assert.Contains("image cp_icon_play_arrow", Phone.Run("tab 1 1"));
 
             Phone.Run("tap control_panel_video_display_playerButton");
