@@ -125,6 +125,8 @@ namespace Android.Widget
             set
             {
                 var old = _text; var v = value ?? "";
+                // As Android's setText: each filter may replace the whole new text (null keeps it).
+                foreach (var f in _filters) v = f.FilterFormatted(new Java.Lang.String(v), 0, v.Length, new SpannableString(""), 0, 0)?.ToString() ?? v;
                 if (old == v) { _text = v; return; }
                 BeforeTextChanged?.Invoke(this, new TextChangedEventArgs(new Java.Lang.String(old), 0, old.Length, v.Length));
                 _text = v;

@@ -24,8 +24,9 @@ namespace Talratix.Tests.Droid
             Assert.Contains("RPvarItemView", Phone.Run("show"));
 
             Assert.Contains("#number_input_edit_text \"40\"", Phone.Run("tap collapseSoftPanelLinearLayout 0"));
+            Assert.DoesNotContain("#number_input_edit_text \"lots\"", Phone.Run("type number_input_edit_text lots"));
             var outOfRange = Phone.Run("type number_input_edit_text 150");
-            Assert.Contains("#error_text \"splInvalidNumberRange\"", outOfRange);
+            Assert.DoesNotContain("#number_input_edit_text \"150\"", outOfRange);
             Assert.Contains("#save_button (disabled)", outOfRange);
             Phone.Run("type number_input_edit_text 75");
             Phone.Run("tap save_button");

@@ -129,11 +129,13 @@ namespace Talratix.Tests.Droid
             Phone.Run("tap settings_feedback");
             Assert.Contains("settingsSendFeedbackEmptyValidationError", Phone.Run("menu actionSave") + ShowUntil("settingsSendFeedbackEmptyValidationError"));
             Phone.Run("type TitleText Crash");
+            Assert.Contains("settingsSendFeedbackEmptyValidationError", Phone.Run("menu actionSave") + ShowUntil("settingsSendFeedbackEmptyValidationError"));
+            Assert.Empty(Requests("POST /v3/Posts/CreatePost"));
             Phone.Run("type MessageEdit It crashed twice");
             Phone.Run("menu actionSave");
 
             Assert.Contains("settingsSendFeedbackSuccess", ShowUntil("settingsSendFeedbackSuccess"));
-            Assert.Contains("\"title\":\"Crash\",\"message\":\"It crashed twice", Requests("POST /v3/Posts/CreatePost").Single());
+            Assert.Matches("\"title\":\"Crash\",\"message\":\"It crashed twice\\\\n.*Ignoring Android Power Optimizations: ", Requests("POST /v3/Posts/CreatePost").Single());
         }
     }
 }

@@ -22,7 +22,8 @@ namespace Talratix.Tests.Droid
  'Studio/GetStudioAppDetails': {'name': 'Doorwatch', 'publicInfo': {'version': '0.1.0', 'summary': 'Door alerts', 'category': 'Lighting'}},
  'Studio/GetUploadCredential': {'uploadLocation': 's3://videos/sample/Doorwatch.mp4', 'credential': {'AccessKeyId': 'k', 'SecretAccessKey': 's', 'SessionToken': 't'}},
  'Studio/GetStudioStats': {'appPublishedCount': 2, 'appAddCount': 15, 'appStats': [{'name': 'Sunrise', 'addCount': 12}]},
- 'Studio/GetStudioReviews': {'reviews': []},
+ 'Studio/GetStudioReviews': {'reviews': [{'name': {'username': 'fan', 'timestamp': 1}, 'author': {'username': 'fan'}, 'message': 'Too bright'},
+   {'name': {'username': 'fan2', 'timestamp': 2}, 'author': {'username': 'fan2'}, 'message': 'Wakes me gently'}]},
  'Blobs/GetIconMap': {'badge': {'disabled': {'Creator': 'i', 'Maker': 'i', 'Innovation Circle': 'i', 'Early Access': 'i', 'Pioneer Club': 'i'}}}
 }";
 
@@ -49,6 +50,8 @@ namespace Talratix.Tests.Droid
             var stats = Run("tap settings_stats", "#pending \"15\"");
             Assert.Contains("#published_txt \"2\"", stats);
             Assert.Contains("#illustration_clearer_text \"Sunrise\"", stats);
+            Assert.Contains("#message_txt \"Too bright\"", stats);
+            Assert.DoesNotContain("#no_reviews_text", stats);
         }
 
         [Fact]

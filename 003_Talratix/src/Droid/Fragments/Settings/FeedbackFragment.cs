@@ -245,8 +245,9 @@ namespace Talratix.Droid.Fragments.Settings
             // SelectedTextFiles.
             await AndroidLogger.AttachAllLogsToReceiverAsync(logHolder, ctoken);
 
-            // The power-optimization state is added below a separator line after the user's text.
-            string feedbackMessage = string.Format(@"{0}
+            // The power-optimization state is added below a separator line after the user's text;
+            // an empty text is passed as is, so the view model's empty check sees it.
+            string feedbackMessage = string.IsNullOrEmpty(_messageEdit.Text) ? _messageEdit.Text : string.Format(@"{0}
 
                 --------------------------------
                 Ignoring Android Power Optimizations: {1}",
