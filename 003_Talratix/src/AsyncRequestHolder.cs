@@ -20,7 +20,8 @@ namespace Talratix {
 			timer = new Timer((state) => {
 				var ex = new AsyncMessageHandlerErrorException(AsyncErrorReason.Timeout, "timeout", "Request timed out");
 				((AsyncRequestHolder) state).Tcs.TrySetException(ex);
-				((AsyncRequestHolder) state).timer.Dispose();
+				var t = ((AsyncRequestHolder) state).timer;
+				if (t != null) t.Dispose();
 			}, this, timeout, -1);
 			// Token cancellation only cancels the task; the timer keeps running until a Set call
 			// or Dispose, but its late TrySetException is then a no-op.
