@@ -704,6 +704,9 @@ namespace Talratix.Cloud
                 });
 
                 var serverResult = await broker.ExecAsync (onError);
+                if (!serverResult.Succeeded) {
+                    return BoolResult (serverResult);
+                }
 
                 var apiResult = serverResult.Data as ApiResponse<object>;
                 var root = JsonConvert.DeserializeObject<JObject> ((string)apiResult?.Data);

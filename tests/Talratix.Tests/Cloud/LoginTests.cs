@@ -28,5 +28,19 @@ namespace Talratix.Tests.Cloud
                 Assert.Equal(1, AppContext.LocalDataModel.ErrorCount);
             }
         }
+
+        [Fact]
+        public async Task FailedVoteCheckIsAFailedResult()
+        {
+            using (var cloud = new CloudListener(c => (500, "{\"name\":\"Overloaded\"}")))
+            {
+                var host = new TestHost(cloud.BaseUri);
+                await host.Manager.InitializeAsync(CancellationToken.None);
+
+                var canVote = await new DataBroker().CanVoteVettingAsync(e => true, "Lamp", CancellationToken.None);
+
+                Assert.True(canVote.Failed);
+            }
+        }
     }
 }
