@@ -263,7 +263,7 @@ namespace Talratix
                 CloudBrokerPool.CompleteFetch(this);
                 return result;
             }
-            catch (TaskCanceledException)
+            catch (OperationCanceledException)
             {
                 CloudBrokerPool.CompleteFetch(this);
                 return new BrokerResult(BrokerResult.ResultStatus.Cancel, null);
@@ -278,10 +278,14 @@ namespace Talratix
                 }
 
                 bool? handled = null;
-                // The handler's return value decides whether the pool adds the error to the data
+                // The broker leaves the pool before the handler runs, so the handler may retry it.
+                // The handler's return value decides whether the error is added to the data
                 // model. A null handler, or a false result, means the error is added.
+                CloudBrokerPool.CompleteFetch(this);
                 handled = (onError != null ? onError(new DataErrorArgs { Ex = e }) : (bool?)null);
-                CloudBrokerPool.ErrorFetch(this, handled);
+                if (handled == null || !handled.Value)
+                    AppContext.LocalDataModel?.ActionAddError(e);
+                Util.LogEx(e);
                 return new BrokerResult(BrokerResult.ResultStatus.Error, null);
             }
             finally
@@ -322,18 +326,6 @@ namespace Talratix
         public static void CompleteFetch(CloudBroker broker)
         {
             brokers.Remove(broker.Id);
-        }
-
-        public static void ErrorFetch(CloudBroker broker, bool? handled)
-        {
-            brokers.Remove(broker.Id);
-            // Null means no handler was given. Both null and false add the error to the model, and
-            // only true suppresses that.
-            if (handled == null || !handled.Value)
-                AppContext.LocalDataModel?.ActionAddError(broker.Error);
-
-            Util.LogEx(broker.Error);
-
         }
 
         public static void CancelFetches()
