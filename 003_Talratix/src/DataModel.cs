@@ -1473,16 +1473,17 @@ namespace Talratix
                 this.appPvars[key] = sp;
                 // The handler is attached only when the panel is first stored. Later calls merge
                 // into the existing instance through UpdateStructure, so the handler keeps firing
-                // and is never attached twice. The lambda captures the key, though, so after a
-                // rename it still looks up handlers under the old name.
+                // and is never attached twice. The lambda looks up the panel's current key, so
+                // after a rename it finds handlers under the new name.
                 sp.PropertyChanged += (object sender, PropertyChangedEventArgs args) =>
                 {
                     // This event handler has to be added explicitly to these items, because they're the
                     // Pvars return values, which may need updates as a whole, rather than the pvars themselves
                     // being the things which need to update.
-                    if (AppPvarHandlers.ContainsKey(key))
+                    var currentKey = appPvars.Where(p => ReferenceEquals(p.Value, sp)).Select(p => p.Key).DefaultIfEmpty(key).First();
+                    if (AppPvarHandlers.ContainsKey(currentKey))
                     {
-                        NotifyPropertyChanged(AppPvarHandlers[key], sender, args);
+                        NotifyPropertyChanged(AppPvarHandlers[currentKey], sender, args);
                     }
                 };
             }
@@ -1607,9 +1608,10 @@ namespace Talratix
                     // This event handler has to be added explicitly to these items, because they're the device
                     // Pvars return values, which may need updates as a whole, rather than the pvars themselves
                     // being the things which need to update.
-                    if (DevicePvarHandlers.ContainsKey(key))
+                    var currentKey = devicePvars.Where(p => ReferenceEquals(p.Value, sp)).Select(p => p.Key).DefaultIfEmpty(key).First();
+                    if (DevicePvarHandlers.ContainsKey(currentKey))
                     {
-                        NotifyPropertyChanged(DevicePvarHandlers[key], sender, args);
+                        NotifyPropertyChanged(DevicePvarHandlers[currentKey], sender, args);
                     }
                 };
             }
@@ -1633,9 +1635,10 @@ namespace Talratix
                     // This event handler has to be added explicitly to these items, because they're the device
                     // SysVars return values, which may need updates as a whole, rather than the vars themselves
                     // being the things which need to update.
-                    if (DeviceSysVarHandlers.ContainsKey(key))
+                    var currentKey = deviceSysVars.Where(p => ReferenceEquals(p.Value, sp)).Select(p => p.Key).DefaultIfEmpty(key).First();
+                    if (DeviceSysVarHandlers.ContainsKey(currentKey))
                     {
-                        NotifyPropertyChanged(DeviceSysVarHandlers[key], sender, args);
+                        NotifyPropertyChanged(DeviceSysVarHandlers[currentKey], sender, args);
                     }
                 };
             }
@@ -1656,7 +1659,7 @@ namespace Talratix
             var key = new HomeObjectKey(deviceName, ownerName);
             if (!deviceSysVars.ContainsKey(key))
             {
-                this.deviceSysVars[key] = new SoftPanelData(HomeDeviceDetail.SysVarsDef);
+                ActionSetDeviceSysVars(deviceName, ownerName, new SoftPanelData(HomeDeviceDetail.SysVarsDef));
             }
             var sp = deviceSysVars[key];
             if (service == "$system")
@@ -1939,12 +1942,15 @@ namespace Talratix
 
         public async Task<bool> WaitForHomeMapAsync(CancellationToken ctoken)
         {
-            // The registration is never disposed, so each call adds another callback to the token.
-            ctoken.Register(() => { homeMapTCS.TrySetCanceled(); });
             // Returns true only when the home map arrives within HomeMapWaitTimeoutMs (30 s). A
-            // timeout returns false. Cancellation cancels homeMapTCS itself, so awaiting it throws
-            // for this caller and for any later waiter; the same shared task backs every call.
-            return await Task.WhenAny(homeMapTCS.Task, Task.Delay(HomeMapWaitTimeoutMs, ctoken)) == homeMapTCS.Task && (await homeMapTCS.Task);
+            // timeout returns false. Cancellation throws for this caller only; the shared task
+            // that backs every call is left untouched.
+            var winner = await Task.WhenAny(homeMapTCS.Task, Task.Delay(HomeMapWaitTimeoutMs, ctoken));
+            if (winner != homeMapTCS.Task)
+            {
+                ctoken.ThrowIfCancellationRequested();
+            }
+            return winner == homeMapTCS.Task && (await homeMapTCS.Task);
         }
 
         public void ActionSetHomeMap(List<HomeApp> apps, List<HomeDevice> devices, List<StudioSoftDevice> softDevices, List<HomeBridge> bridges)

@@ -121,6 +121,25 @@ namespace Talratix.Tests.Droid
         }
 
         [Fact]
+        public void ValuesTabFollowsTheAppVarsAfterTheAppIsRenamed()
+        {
+            var detail = (JObject)Data["Home/GetHomeAppDetail"];
+            detail.Remove("mapperDef");
+            detail.Remove("appInterfaceDef");
+            detail["customizableValues"] = JArray.Parse("[{'name':'city'}]");
+            Data["ws:openApp"] = JObject.Parse("{'events':[{'src':'NightLight','data':{'type':'appVarValuesEvent','appVarValues':[['city','Oslo',1700000000000]]}}]}");
+            OpenApp();
+            Run("tab 1", "#pvarCollapsedValueTV \"Oslo\"");
+
+            var app = (JObject)Data["homeMap"]["apps"][0].DeepClone();
+            app["name"] = "DuskLight";
+            app["nameType"] = "app";
+            Push(new JObject { ["data"] = new JObject { ["type"] = "homeMapUpdate", ["name"] = "NightLight", ["model"] = app } }.ToString());
+            Push("{'src':'DuskLight','srcOwnerName':'sample','data':{'type':'appVarUpdated','appVar':'city','value':'Bergen','timestamp':1800000000000}}");
+            Assert.Contains("#pvarCollapsedValueTV \"Bergen\"", ShowUntil("\"Bergen\""));
+        }
+
+        [Fact]
         public void SettingsRenameNotificationsAndVersionUpdate()
         {
             OpenApp();
