@@ -326,9 +326,14 @@ namespace Talratix
                 [ProtocolIdKey]   = new JValue(ProtocolId)
             };
 
-            // Attrs is always written empty, so the flags read in FromJsonInternal never appear in
-            // the serialized form.
-            JObject attrs = new JObject();
+            // Attrs carries the discovery flags, so FromJsonInternal reads them back from the
+            // serialized form.
+            JObject attrs = new JObject
+            {
+                [AutoDiscoverableKey] = AutoDiscoverable,
+                [IsUpnpKey]           = IsUpnp,
+                [IsDnssdKey]          = IsDnssd
+            };
             dev[AttrsKey] = attrs;
 
             return dev;
