@@ -374,6 +374,10 @@ namespace Talratix
             }
             else
             {
+                ShowNote = false;
+                NoteText = null;
+                HighlightNote = false;
+                ShowExtNote = false;
                 ActionText = I18N.String(I18N.DdiDialogButtonAdd);
             }
 
@@ -421,6 +425,7 @@ namespace Talratix
                 }
             }
 
+            IsDeveloper = false;
             // Unowned devices without a soft device match are treated as maker mode devices.
             if (!BridgeDevice.IsOwnedByOther && !BridgeDevice.HasSoftDeviceMatches)
             {
