@@ -41,7 +41,7 @@ namespace Talratix.Droid
 
         /// <summary>
         /// Resolves only after OnServiceConnected registers this client, or fails when
-        /// DisconnectLocked runs first. Flag 0 means the service is not auto-created, so the task
+        /// a disconnect comes first. Flag 0 means the service is not auto-created, so the task
         /// can stay pending while no service is running.
         /// </summary>
         internal override Task<AsyncConnectionStatusArgs> ConnectAsync()
@@ -133,6 +133,14 @@ namespace Talratix.Droid
                 if (IsBound)
                 {
                     DisconnectLocked(false);
+                }
+                else if (ServiceConnection != null)
+                {
+                    // A bind is still pending: fail the waiting ConnectAsync caller and drop the bind.
+                    ConnectionCompletionSource?.TrySetResult(new AsyncConnectionStatusArgs { success = false });
+                    Context.UnbindService(ServiceConnection);
+                    ServiceConnection = null;
+                    Client = null;
                 }
             }
             finally
