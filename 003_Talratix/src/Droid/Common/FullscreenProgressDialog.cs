@@ -46,7 +46,7 @@ namespace Talratix.Droid.Common
 
         /// <summary>
         /// Shows the spinner until both the task and the minimum delay finish, then dismisses. A
-        /// faulted task throws from the await, and then the dialog is not dismissed.
+        /// faulted task still throws from the await, after the dialog is dismissed.
         /// </summary>
         public async Task Show(Task task, int minDisplayDurationMs = DefaultMinDisplayDuration)
         {
@@ -62,8 +62,14 @@ namespace Talratix.Droid.Common
             this.SetOnDismissListener(this);
 
             this.Show();
-            await Task.WhenAll(new Task[]{task, Delay(minDisplayDurationMs)});
-            this.Dismiss();
+            try
+            {
+                await Task.WhenAll(new Task[]{task, Delay(minDisplayDurationMs)});
+            }
+            finally
+            {
+                this.Dismiss();
+            }
         }
 
         public void OnDismiss(IDialogInterface dialog)
@@ -120,8 +126,14 @@ namespace Talratix.Droid.Common
             this.SetOnDismissListener(this);
 
             this.Show();
-            await Task.WhenAll(new Task[]{task, Delay(minDisplayDurationMs)});
-            this.Dismiss();
+            try
+            {
+                await Task.WhenAll(new Task[]{task, Delay(minDisplayDurationMs)});
+            }
+            finally
+            {
+                this.Dismiss();
+            }
 
             // The task has completed by this point, so Result does not block.
             return task.Result;
