@@ -56,9 +56,9 @@ namespace Talratix.Droid.Common
             {
                 int start = text.GetSpanStart(link[0]);
                 int end = text.GetSpanEnd(link[0]);
-                // The span's visible text is used as the address, not the span's own target.
+                // The span's own target is used as the address; the visible text only when it has none.
                 ICharSequence url = text.SubSequenceFormatted(start, end);
-                PromptUser(url.ToString());
+                PromptUser(link[0] is Android.Text.Style.URLSpan urlSpan ? urlSpan.URL : url.ToString());
             }
             // The base view is never called on release, so a link opens only through the prompt.
             return false;
