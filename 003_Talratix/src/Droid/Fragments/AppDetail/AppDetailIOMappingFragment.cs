@@ -146,6 +146,7 @@ namespace Talratix.Droid.Fragments.AppDetail
                 mappingDetails.Text = I18N.String(I18N.AdpSendSMSLabel);
             }
 
+            mappingSwitch.SetOnCheckedChangeListener(null);
             var enabledBinding = new Binding<bool, bool>(rowVm, () => rowVm.SelectedMessage.Enabled, mappingSwitch, () => mappingSwitch.Checked);
             holder.SaveBinding(SwitchBindingKey, enabledBinding);
 
