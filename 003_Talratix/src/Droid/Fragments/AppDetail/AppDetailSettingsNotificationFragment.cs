@@ -79,7 +79,11 @@ namespace Talratix.Droid.Fragments.AppDetail
             {
                 // This uses the current View, which can be null if the view was torn down while
                 // loading was still running.
-                CreateView(View);
+                var view = View;
+                if (view != null)
+                {
+                    CreateView(view);
+                }
             }
         }
 
