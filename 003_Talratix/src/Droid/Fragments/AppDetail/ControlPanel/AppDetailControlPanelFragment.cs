@@ -120,14 +120,9 @@ namespace Talratix.Droid.Fragments.AppDetail.ControlPanel
             ImageButton headerControlButton = view.FindViewById<ImageButton>(Resource.Id.headerControlButton);
             
             var appDetailFragment = ParentFragment as AppDetailFragment;
-            // Each CreateView adds another Click handler to the button found in the view.
-            headerControlButton.Click += (sender, args) =>
-            {
-                appDetailFragment?.SetActionBarAndTabsVisibility(!appDetailFragment.GetActionBarAndTabsVisibility());
-                headerControlButton.SetImageResource(appDetailFragment.GetActionBarAndTabsVisibility()
-                    ? Resource.Drawable.caret_up_icon
-                    : Resource.Drawable.caret_down_icon);
-            };
+            // Removed before adding so repeated CreateView calls keep a single Click handler.
+            headerControlButton.Click -= OnHeaderControlButtonClick;
+            headerControlButton.Click += OnHeaderControlButtonClick;
 
             Bindings.Add(this.SetBinding(() => _viewModel.PanelEnabled).WhenSourceChanges(() =>
             {
@@ -147,9 +142,9 @@ namespace Talratix.Droid.Fragments.AppDetail.ControlPanel
         {
             await InitializeFragmentViewModelAsync(_viewModel);
 
-            // Unlike the parent fragment, this does not check whether the view still exists before
-            // building it.
-            CreateView(View);
+            // Builds the view only if it still exists after the load.
+            if (View != null)
+                CreateView(View);
 
             // Removed before adding so repeated loads keep a single Refresh handler.
             _viewModel.Refresh -= ViewModelOnRefresh;
@@ -165,8 +160,21 @@ namespace Talratix.Droid.Fragments.AppDetail.ControlPanel
         private async Task RefreshViewModel(CancellationToken cancellationToken)
         {
             await _viewModel.RefreshAsync(CancellationToken);
+
+            if (View == null)
+                return;
             
             ViewModelOnRefresh(this);
+        }
+
+        private void OnHeaderControlButtonClick(object sender, EventArgs args)
+        {
+            var appDetailFragment = ParentFragment as AppDetailFragment;
+            var headerControlButton = (ImageButton) sender;
+            appDetailFragment?.SetActionBarAndTabsVisibility(!appDetailFragment.GetActionBarAndTabsVisibility());
+            headerControlButton.SetImageResource(appDetailFragment.GetActionBarAndTabsVisibility()
+                ? Resource.Drawable.caret_up_icon
+                : Resource.Drawable.caret_down_icon);
         }
 
         private void OnViewPagerOnPageSelected(object sender, ViewPager.PageSelectedEventArgs args)
