@@ -39,6 +39,10 @@ namespace Talratix.Droid.Fragments.AppDetail.ControlPanel.Views
 
 			_spinner.ItemSelected += (sender, args) =>
 			{
+				// Selections set by the binding already match the view model value, so they are
+				// skipped.
+				if (_spinner.SelectedItem.ToString() == viewModel.Value?.ToString())
+					return;
 				// The view model receives the item's string, not the original value object, so
 				// Value holds a string after any user selection.
 				viewModel.Value = _spinner.SelectedItem.ToString();

@@ -59,10 +59,14 @@ namespace Talratix.Droid.Fragments.AppDetail.ControlPanel.Views
                 .StrokeWidth((int) (elementHeightInPixel * (1 - TrackToViewHeightRatio)))
                 .Build();
 
-            // Checked changes from the binding also fire this handler, so HandleUpdate also runs
-            // when the view model sets the value.
+            // Checked changes from the binding also fire this handler; they already match the
+            // view model value, so they are skipped.
             CheckedChange += (sender, args) =>
             {
+                if (element.Value == Checked)
+                {
+                    return;
+                }
                 element.Value = Checked;
                 element.HandleUpdate();
             };
