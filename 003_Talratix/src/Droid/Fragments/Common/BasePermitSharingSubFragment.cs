@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq.Expressions;
 using System.Threading.Tasks;
 using Android.OS;
@@ -62,6 +63,8 @@ namespace Talratix.Droid.Fragments.Common
 	    }
 
         protected abstract void AddShareClicked(object sender, System.EventArgs e);
+
+        private readonly Dictionary<View, Binding> _resendBindings = new Dictionary<View, Binding>();
         
         private void BindViewHolder(CachingViewHolder holder, BaseViewModel item, int pos)
         {
@@ -76,9 +79,16 @@ namespace Talratix.Droid.Fragments.Common
                 holder.FindCachedViewById<TextView>(Resource.Id.date_issue).Text = permit.IssueTime;
                 
                 var resendBtn = holder.FindCachedViewById<Button>(Resource.Id.btn_resend);
-                // Each bind adds another binding to the fragment's list, so a recycled row adds
-                // one more per bind.
-                Bindings.Add(this.SetBinding(() => permit.Pending, () => resendBtn.Visibility).ConvertSourceToTarget(BindingHelpers.ConvertBoolToViewState));
+                // Each bind replaces the binding held for this row's button, detaching the earlier one.
+                Binding oldBinding;
+                if (_resendBindings.TryGetValue(resendBtn, out oldBinding))
+                {
+                    oldBinding.Detach();
+                    Bindings.Remove(oldBinding);
+                }
+                var resendBinding = this.SetBinding(() => permit.Pending, () => resendBtn.Visibility).ConvertSourceToTarget(BindingHelpers.ConvertBoolToViewState);
+                _resendBindings[resendBtn] = resendBinding;
+                Bindings.Add(resendBinding);
                 resendBtn.SetOnClickListener(new ResendPermitClickListener(this, permit));
                 holder.FindCachedViewById<ImageView>(Resource.Id.btn_revoke).SetOnClickListener(new RevokePermitClickListener(this, permit));
             }
