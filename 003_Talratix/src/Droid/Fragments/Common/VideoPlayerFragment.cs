@@ -87,12 +87,11 @@ namespace Talratix.Droid.Fragments.Common
 			// source events are reported.
 			var mediaSource = new HlsMediaSource(Android.Net.Uri.Parse(_hlsManifestUrl), dataSourceFactory, new Handler(), null);
 
-			_player.Prepare(mediaSource);
 			_player.PlayWhenReady = _playWhenReady;
 			_player.AddListener(new PlayerEventListener(_loadingBar));
 			// Restores the position saved by ReleasePlayer, or 0/0 on first start.
 			_player.SeekTo(_currentWindow, _playbackPosition);
-			_player.Prepare(mediaSource, true, false);
+			_player.Prepare(mediaSource, false, false);
 		}
 
 		public override void OnStop()
