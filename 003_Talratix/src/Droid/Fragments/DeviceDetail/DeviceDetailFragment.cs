@@ -224,9 +224,8 @@ namespace Talratix.Droid.Fragments.DeviceDetail
             {
                 var shareTab = tabLayout.NewTab();
                 shareTab.SetText(I18N.String(I18N.DdsMenuSharing));
-                // Share tab is only added for owners, but the adapter always reports
-                // TOTAL_TAB_COUNT pages, so non-owners can still swipe to the third page with no
-                // tab for it.
+                // Share tab is only added for owners; the adapter only reports the share page
+                // for owners as well, so pages and tabs stay in step.
                 tabLayout.AddTab(shareTab, SHARE_TAB_INDEX);
             }
 
@@ -236,8 +235,8 @@ namespace Talratix.Droid.Fragments.DeviceDetail
 
             var viewPager = view.FindViewById<ViewPager>(Resource.Id.pager);
 
-            var adapter = new ViewPagerAdapter(ChildFragmentManager, _viewModel.Device.Name, _viewModel.Device.Owner.Username);
-            // Keeps every page alive offscreen (3 pages), so switching tabs does not recreate the
+            var adapter = new ViewPagerAdapter(ChildFragmentManager, _viewModel.Device.Name, _viewModel.Device.Owner.Username) { IncludeShare = _viewModel.IsOwner };
+            // Keeps every page alive offscreen (2 or 3 pages), so switching tabs does not recreate the
             // child fragments.
             viewPager.OffscreenPageLimit = adapter.Count;
             viewPager.Adapter = adapter;
@@ -297,7 +296,9 @@ namespace Talratix.Droid.Fragments.DeviceDetail
             private readonly string _deviceName;
             private readonly string _ownerName;
 
-            public override int Count => TOTAL_TAB_COUNT;
+            public bool IncludeShare { get; set; } = true;
+
+            public override int Count => IncludeShare ? TOTAL_TAB_COUNT : TOTAL_TAB_COUNT - 1;
 
             public ViewPagerAdapter(Android.Support.V4.App.FragmentManager fm, string name, string ownerName) : base(fm)
             {
