@@ -76,7 +76,7 @@ namespace Talratix.Droid.Fragments.DeviceDetail
         async Task BeginLoadingAsync()
         {
             var success = await InitializeFragmentViewModelAsync(_viewModel);
-            if (success)
+            if (success && View != null)
             {
                 // View is the fragment's current root view.
                 CreateView(View);
