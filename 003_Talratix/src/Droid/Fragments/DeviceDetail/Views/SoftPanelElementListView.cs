@@ -117,8 +117,8 @@ namespace Talratix.Droid.Fragments.DeviceDetail.Views
 
             if (showIfAdvanced)
             {
-                // Advanced rows follow EnableAdvanceOptions live; ordinary rows keep their current
-                // visibility.
+                // Advanced rows follow EnableAdvanceOptions live; ordinary rows are always
+                // shown.
                 var binding = this.SetBinding(() => ViewModel.EnableAdvanceOptions).WhenSourceChanges(() =>
                 {
                     if (ViewModel.EnableAdvanceOptions)
@@ -133,6 +133,10 @@ namespace Talratix.Droid.Fragments.DeviceDetail.Views
 
                 // Save Binding into holder to dispose later
                 holder.SaveBinding(AdvancedOptionsBindingKey, binding);
+            }
+            else
+            {
+                holder.Show();
             }
         }
 
