@@ -107,5 +107,17 @@ namespace Talratix.Tests.Droid
             Assert.Contains("POST /v3/Home/ResetDevice?name=Lamp&ownerName=sample", Log());
             Assert.Contains("-- snackbar \"errorDefault\"", ShowUntil("-- snackbar"));
         }
+
+        [Fact]
+        public void AMinusSignAloneInAnIntegerWithLimitsIsKeptAsTyped()
+        {
+            Data["Home/GetHomeDeviceDetail"]["softPanel"]["light"]["pVars"]["level"]["minimum"] = -10;
+            OpenLamp();
+            ShowUntil("\"40 %\"");
+            Phone.Run("tap collapseSoftPanelLinearLayout 0");
+            var typed = Phone.Run("type number_input_edit_text -");
+            Assert.DoesNotContain("FormatException", typed);
+            Assert.Contains("#number_input_edit_text \"-\"", typed);
+        }
     }
 }

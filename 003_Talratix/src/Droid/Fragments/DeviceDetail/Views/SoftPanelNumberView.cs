@@ -229,7 +229,7 @@ namespace Talratix.Droid.Fragments.DeviceDetail.Views
                                                          GalaSoft.MvvmLight.Helpers.BindingMode.TwoWay)
                                  .ConvertSourceToTarget(stringValue =>
                                  {
-                                     return string.IsNullOrEmpty(stringValue) ? DefaultValue : double.Parse(stringValue);
+                                     return string.IsNullOrEmpty(stringValue) ? DefaultValue : double.TryParse(stringValue, out double parsed) ? parsed : _slider.Value;
                                  })
                                  .ConvertTargetToSource(doubleVal => doubleVal.ToString(System.Globalization.CultureInfo.CurrentCulture)));
             }
@@ -273,8 +273,8 @@ namespace Talratix.Droid.Fragments.DeviceDetail.Views
                              .ConvertSourceToTarget(stringValue =>
                             {
                                 // Empty text moves the slider to DefaultValue; other text is
-                                // parsed with int.Parse.
-                                return string.IsNullOrEmpty(stringValue) ? DefaultValue : int.Parse(stringValue);
+                                // parsed with int.TryParse, and text that does not parse leaves the slider as it is.
+                                return string.IsNullOrEmpty(stringValue) ? DefaultValue : int.TryParse(stringValue, out int parsed) ? parsed : _slider.Value;
                             })
                              .ConvertTargetToSource(doubleValue => string.Format(string.Format(@"{0:0}", doubleValue))));
             }
