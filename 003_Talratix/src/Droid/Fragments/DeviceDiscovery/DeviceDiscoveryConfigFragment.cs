@@ -107,6 +107,11 @@ namespace Talratix.Droid.Fragments.DeviceDiscovery
 
         private void NextClicked()
         {
+            if (_configView == null)
+            {
+                return;
+            }
+
             // Stops at the first holder with an error; nothing is applied unless all are valid.
             bool allValid = true;
 
