@@ -88,8 +88,7 @@ namespace Talratix.Droid.Fragments.DeviceDiscovery
 
             public void OnClick(View v)
             {
-                // Connector gets a label above but no branch here, so tapping its button does
-                // nothing.
+                // Connector shares the Hue branch, matching the label it gets above.
                 if (_protocolId.Equals(ProtocolIds.BluetoothSpp) || _protocolId.Equals(ProtocolIds.BluetoothGatt))
                 {
                     _fragment.BluetoothSettingsClicked();
@@ -102,9 +101,9 @@ namespace Talratix.Droid.Fragments.DeviceDiscovery
                 {
                     _fragment.NotificationSettingsClicked();
                 }
-                else if (_protocolId.Equals(ProtocolIds.Hue))
+                else if (_protocolId.Equals(ProtocolIds.Hue) || _protocolId.Equals(ProtocolIds.Connector))
                 {
-                    // Hue settings live inside the app, so this opens the home screen's
+                    // Hue and Connector settings live inside the app, so this opens the home screen's
                     // connectivity tab rather than a system screen.
                     _fragment.HueSettingsClicked();
                 }
