@@ -60,11 +60,12 @@ namespace Talratix.Droid.Fragments.DeviceDiscovery
         {
             base.OnCreate(savedInstanceState);
 
-            // When recreated after discovery had already started, this entry point is removed from
-            // the back stack instead of running again.
+            // When recreated after discovery had already started, this entry point is marked
+            // started, so its next resume removes it from the back stack instead of running again.
             if (savedInstanceState != null && savedInstanceState.GetBoolean(StartedKey, false))
             {
-                FragmentController.PopBackStack();
+                _started = true;
+                return;
             }
 
             if (Arguments != null)
