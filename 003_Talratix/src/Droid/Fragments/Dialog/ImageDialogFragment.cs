@@ -19,12 +19,21 @@ namespace Talratix.Droid.Fragments.Dialog
         /// </summary>
         private const string FormatSrc = "<html><head></head><body><table style=\"width:100%; height:100%;\"><tr><td style=\"vertical-align:middle;\"><img src=\"{0}\"  width={1}></td></tr></table></body></html>";
 
+        private const string ArgImageUrl = "image_url";
+
         private readonly string _imageUrl;
         private WebView _imageWebView;
+
+        public ImageDialogFragment()
+        {
+        }
 
         public ImageDialogFragment(string imageUrl)
         {
             _imageUrl = imageUrl;
+            var args = new Android.OS.Bundle();
+            args.PutString(ArgImageUrl, imageUrl);
+            Arguments = args;
         }
 
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Android.OS.Bundle savedInstanceState)
@@ -41,7 +50,8 @@ namespace Talratix.Droid.Fragments.Dialog
                               / Context.Resources.DisplayMetrics.Density;
 
             // Example: 112 px at density 2.0 gives width 56.
-            var html = System.String.Format(FormatSrc, _imageUrl, tileWidth);
+            var imageUrl = _imageUrl ?? Arguments?.GetString(ArgImageUrl);
+            var html = System.String.Format(FormatSrc, imageUrl, tileWidth);
 
             _imageWebView.LoadDataWithBaseURL(null, html, "text/html", "utf-8", null);
 
