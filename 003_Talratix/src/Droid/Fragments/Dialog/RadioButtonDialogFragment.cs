@@ -85,8 +85,13 @@ namespace Talratix.Droid.Fragments.Dialog
                     var radioGroup = (RadioGroup)((AlertDialog)Dialog).FindViewById(Resource.Id.radiobutton_dialog_radiogroup);
                     // Position of the checked button among the group's children, which equals its
                     // index in both arrays because buttons are added in list order. With nothing
-                    // checked this is -1 and the array lookups fail.
+                    // checked this is -1 and no result is reported.
                     int length = radioGroup.IndexOfChild(radioGroup.FindViewById(radioGroup.CheckedRadioButtonId));
+                    if (length < 0)
+                    {
+                        Dismiss();
+                        return;
+                    }
                     string[] nameList = Arguments.GetStringArray(NameListKey);
                     string[] idList = Arguments.GetStringArray(IdListKey);
 
