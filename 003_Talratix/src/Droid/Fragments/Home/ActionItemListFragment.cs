@@ -63,7 +63,7 @@ namespace Talratix.Droid.Fragments.Home
 				_viewModel.StartObservingAsync(CancellationToken).ContinueWith((task) =>
 				{
                     AcceptItemIfNeeded();
-				});
+				}, System.Threading.Tasks.TaskScheduler.FromCurrentSynchronizationContext());
 			}
 
 			return view;
@@ -129,7 +129,7 @@ namespace Talratix.Droid.Fragments.Home
                 _viewModel.StartObservingAsync(CancellationToken).ContinueWith((task) =>
                 {
                     AcceptItemIfNeeded();
-                });
+                }, System.Threading.Tasks.TaskScheduler.FromCurrentSynchronizationContext());
             }
         }
 
