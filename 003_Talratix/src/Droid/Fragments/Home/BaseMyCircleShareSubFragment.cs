@@ -70,8 +70,11 @@ namespace Talratix.Droid.Fragments.Home
             // The result is not checked, so CreateView runs even when loading failed.
             await InitializeFragmentViewModelAsync(ViewModel);
 
-            // View is not checked for null here, unlike the settings fragments.
-            CreateView(View);
+            // View is checked for null here, as in the settings fragments.
+            if (View != null)
+            {
+                CreateView(View);
+            }
         }
 
         private void CreateView(View view)

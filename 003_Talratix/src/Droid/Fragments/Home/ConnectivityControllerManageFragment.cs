@@ -103,8 +103,11 @@ namespace Talratix.Droid.Fragments.Home
                 {
                     this.BuildSnackbar(msg, Snackbar.LengthLong).Show();
                 };
-                // Unlike HomeFragment this does not check View for null after the await.
-                CreateView(View);
+                // View is null if the fragment's view was destroyed while loading ran.
+                if (View != null)
+                {
+                    CreateView(View);
+                }
             }
         }
 

@@ -110,9 +110,12 @@ namespace Talratix.Droid.Fragments.Home
             // a null circle and the tabs start with nothing preselected.
             _itemViewModel = _viewModel.MyCircles.FirstOrDefault(c => (c is MyCircleListItemViewModel castedC && castedC.Circle.Matches(_email, _username))) as MyCircleListItemViewModel;
 
-            // Uses the fragment's current View, so this must run only after OnCreateView has
-            // returned a view.
-            CreateView(View);
+            // Uses the fragment's current View, which is null if the view was destroyed while
+            // loading ran.
+            if (View != null)
+            {
+                CreateView(View);
+            }
         }
 
         private void CreateView(View v)
