@@ -162,9 +162,12 @@ namespace Talratix.Droid.Fragments.Settings
 
         private async Task BeginLoadingAsync()
         {
-            // The result is not checked, and CreateView runs even if loading failed.
+            // CreateView runs only if loading succeeded and the fragment's view still exists.
             await InitializeFragmentViewModelAsync(_viewModel);
-            CreateView(View);
+            if (IsViewModelInitialized(_viewModel) && View != null)
+            {
+                CreateView(View);
+            }
         }
 
         /// <summary>
