@@ -52,17 +52,19 @@ namespace Talratix.Droid.Fragments.Showroom
         public override void OnPause()
         {
             base.OnPause();
-            // Observation stops on every pause. It restarts only through loading, which is skipped
-            // once the view model is initialized.
+            // Observation stops on every pause; BaseFragment.OnResume starts it again once the
+            // view model is loaded.
             _viewModel.StopObservingAsync(CancellationToken).FireAndForget();
         }
 
         private async Task BeginLoadingAsync()
         {
-            // Unlike the other fragments, the result and a null View are not checked, so
-            // CreateView runs even if initialization failed.
+            // CreateView runs only if initialization succeeded and the View still exists.
             await InitializeFragmentViewModelAsync(_viewModel).ConfigureAwait(true);
-            CreateView(View);
+            if (View != null && IsViewModelInitialized(_viewModel))
+            {
+                CreateView(View);
+            }
             // This runs after every load that reaches this point, not just the first one.
             NumService.Handle(NewUserMessage.Key.Bookmarks1);
         }
