@@ -106,7 +106,7 @@ namespace Talratix.Tests.Droid
             Assert.Contains("{\"report\":{\"type\":\"postContentReport\"", Log());
             Assert.Contains("\"reportCategories\":[\"spamContent\"]", Log());
 
-            Phone.Run("tap view_all_reviews_btn");
+            Run("tap view_all_reviews_btn", "title \"postAllReviewsGenericTitle\"");
             Run("menu action_showroom_sort", "shwSortBy");
             Phone.Run("tap list_item_text 1");
             Assert.Contains("GET /v3/Showroom/GetAppPosts?name=sunrise&sort=popular", Log());

@@ -136,8 +136,9 @@ namespace Talratix.Droid.Fragments.Showroom
             // fragment comes back.
             _viewModel.ClearError();
 
-            // Replaces the generic title set in OnCreate each time the fragment resumes.
-            ActionBarTitle = I18N.String(I18N.MrpTitle);
+            // Set again each time the fragment resumes: the user's own reviews get the my-reviews
+            // title, every other review type the generic one.
+            ActionBarTitle = I18N.String(_reviewType == PostListViewModel.TYPE_USER_REVIEWS ? I18N.MrpTitle : I18N.PostAllReviewsGenericTitle);
 
             if(!IsViewModelInitialized(_viewModel))
             {
