@@ -117,9 +117,12 @@ namespace Talratix.Droid.Fragments.Showroom
         {
             if(await InitializeFragmentViewModelAsync(_viewModel))
             {
-                // Unlike the other fragments, View is not checked for null here before the view is
+                // As in the other fragments, View is checked for null here before the view is
                 // built.
-                CreateView(View);
+                if(View != null)
+                {
+                    CreateView(View);
+                }
             }
         }
 
