@@ -18,7 +18,7 @@ namespace Talratix.Droid.Fragments.Showroom.Operations
 
     public override void Search(SearchView.QueryTextSubmitEventArgs args)
     {
-      var fragment = SearchFragment.NewInstance(args.NewText);
+      var fragment = SearchFragment.NewInstance(args.Query);
       // The fragment name is passed as the tag, so searches share one tag.
       FragmentController.LaunchFragment((SearchFragment)fragment, nameof(SearchFragment));
     }
