@@ -200,9 +200,10 @@ namespace Talratix.Droid.Fragments.Showroom
 		private async Task BeginLoadingAsync()
 		{
 			await InitializeFragmentViewModelAsync(_viewModel);
-			// Unlike the detail screen, this calls CreateView without checking success or View, so
-			// View must still exist when loading ends.
-			CreateView(View);
+			// Unlike the detail screen, this calls CreateView without checking success; if View is
+			// gone, OnCreateView builds it later.
+			if (View != null)
+				CreateView(View);
 		}
 
 		class ViewPagerAdapter : FragmentStatePagerAdapter
