@@ -140,10 +140,11 @@ namespace Talratix.Droid.Fragments.Showroom
             name.Text = command.Name;
             type.Text = I18N.String(I18N.ShwDeviceSoftPanelCommandType);
 
-            // The row stays hidden once set to Gone because this branch never sets it back to
-            // visible, which matters if the holder is reused for another command.
+            // The row is hidden when there is no description and made visible again otherwise,
+            // which matters if the holder is reused for another command.
             if (!string.IsNullOrEmpty(command.Desc))
             {
+                desc.Visibility = ViewStates.Visible;
                 desc.SetText(command.Desc);
             }
             else
