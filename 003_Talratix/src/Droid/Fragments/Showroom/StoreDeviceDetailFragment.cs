@@ -35,6 +35,7 @@ namespace Talratix.Droid.Fragments.Showroom
 		private string _releaseStatus;
 		private string _name;
 		private ShowroomDeviceDetailViewModel _viewModel;
+		private bool _isLoading;
 
 		protected override ShowroomFlagItemFragment FlagFragment => ShowroomFlagItemFragment.NewInstance(_viewModel);
 
@@ -109,14 +110,23 @@ namespace Talratix.Droid.Fragments.Showroom
 			ActionBarTitle = I18N.String(I18N.ShwDeviceDetailPage);
 
 			// Loading starts in OnResume rather than OnCreate, so a screen left before loading
-			// finished tries again when it is shown again.
-			if (!IsViewModelInitialized(_viewModel))
+			// finished tries again when it is shown again, unless that load is still running.
+			if (!_isLoading && !IsViewModelInitialized(_viewModel))
 				BeginLoadingAsync().FireAndForget();
 		}
 
 		private async Task BeginLoadingAsync()
 		{
-			var success = await InitializeFragmentViewModelAsync(_viewModel);
+			_isLoading = true;
+			bool success;
+			try
+			{
+				success = await InitializeFragmentViewModelAsync(_viewModel);
+			}
+			finally
+			{
+				_isLoading = false;
+			}
 
 			// View may be null if the fragment was left while the load was running; the new-user
 			// message is still handled on success.
