@@ -201,7 +201,7 @@ namespace Talratix.Droid.Utils
                         length = returnCursor.GetLong(returnCursor.GetColumnIndex(OpenableColumns.Size));
                         break;
                     case "file":
-                        imageStream = new FileStream(GetPathToImage(imageUri, context), FileMode.Open);
+                        imageStream = new FileStream(imageUri.Path, FileMode.Open);
                         length = imageStream.Length;
                         break;
                     default:
@@ -225,6 +225,7 @@ namespace Talratix.Droid.Utils
                     await rotatedImage.CompressAsync(Bitmap.CompressFormat.Jpeg, 95, outStream);
                     resizedImage.Recycle();
                     rotatedImage.Recycle();
+                    outStream.Position = 0;
                     return outStream;
                 }
 
@@ -234,6 +235,7 @@ namespace Talratix.Droid.Utils
                     var memstream = new MemoryStream();
                     imageStream.CopyTo(memstream);
                     imageStream.Dispose();
+                    memstream.Position = 0;
                     return memstream;
                 }
 
