@@ -26,11 +26,11 @@ namespace Talratix.Droid.Views
             Android.Content.Res.TypedArray attr =
                 context.ObtainStyledAttributes(attrs, Resource.Styleable.enhancedSeekBar, 0, 0);
 
-            // GetResourceId returns a resource id, or the default when the attribute is unset, so
+            // GetFloat returns the numeric value, or the default when the attribute is unset, so
             // an unset max gives 100.
-            _max = attr.GetResourceId(1, DefaultStepCount);
-            _min = attr.GetResourceId(0, 0);
-            _step = attr.GetResourceId(2, 1);
+            _max = attr.GetFloat(1, DefaultStepCount);
+            _min = attr.GetFloat(0, 0);
+            _step = attr.GetFloat(2, 1);
         }
 
         // getter method to return current value 
