@@ -97,9 +97,8 @@ namespace Talratix.Droid.Views
 		}
 
 		/// <summary>
-		/// The keys below are cleared on every rebind. StatusHolderVisibilityBindingKey,
-		/// ControllerNameBindingVisibilityKey, ControllerTypeBindingKey and
-		/// ControllerTypeBindingVisibilityKey are saved in BindViewHolder but are not in this list.
+		/// The keys below are cleared on every rebind. Every key saved in BindViewHolder is in
+		/// this list.
 		/// </summary>
 		readonly string[] _protocolItemBindingKeys =
 		{
@@ -110,7 +109,11 @@ namespace Talratix.Droid.Views
 			ConfigureButtonVisibilityBindingKey,
 			ControllerNameBindingKey,
 			ControllerVisibleBindingKey,
-			SettingsTextVisibleBindingKey
+			SettingsTextVisibleBindingKey,
+			StatusHolderVisibilityBindingKey,
+			ControllerNameBindingVisibilityKey,
+			ControllerTypeBindingKey,
+			ControllerTypeBindingVisibilityKey
 		};
 
 		void BindViewHolder(CachingViewHolder holder, BridgeProtocolVM protocol, int position)
