@@ -101,17 +101,20 @@ namespace Talratix.Droid.Views
             TextView pendingDesTxt = holder.FindCachedViewById<TextView>(Resource.Id.my_circle_card_item_pending_des);
             TextView resendTxt = holder.FindCachedViewById<TextView>(Resource.Id.my_circle_card_item_resend);
 
-            // Each branch hides only the text it does not use and never sets a view back to
-            // Visible. A recycled row that was Gone stays Gone.
+            // Each branch hides the text it does not use and sets the views it uses back to
+            // Visible, so a recycled row that was Gone is shown again.
             if (vm.Pending)
             {
                 pendingDesTxt.Text = vm.PendingText;
+                pendingDesTxt.Visibility = ViewStates.Visible;
+                resendTxt.Visibility = ViewStates.Visible;
                 desTxt.Visibility = ViewStates.Gone;
                 resendTxt.SetOnClickListener(new ResendClickListener(this, vm));
             }
             else
             {
                 desTxt.Text = vm.Shared;
+                desTxt.Visibility = ViewStates.Visible;
                 pendingDesTxt.Visibility = ViewStates.Gone;
                 resendTxt.Visibility = ViewStates.Gone;
             }
