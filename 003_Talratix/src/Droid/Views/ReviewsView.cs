@@ -36,6 +36,7 @@ namespace Talratix.Droid.Views
         bool _endlessScrolling;
         bool _showItemTitleAboveReview;
         CancellationToken _cancellationToken;
+        Common.LinearLayoutEndlessRecyclerViewScrollListener _endlessScrollListener;
 
         public string Title
         {
@@ -90,8 +91,8 @@ namespace Talratix.Droid.Views
             _reviewListView.Invalidate();
             if (endlessScrolling)
             {
-                // Each endless-mode call adds another scroll listener and none is removed, so
-                // repeated SetReviews or Refresh calls stack listeners that each fetch more items.
+                // Each endless-mode call replaces the previous scroll listener, so only one
+                // listener fetches more items.
                 AddEndlessScrollListener();
                 _viewAllLL.Hide();
                 _noReviewsText.Hide();
@@ -171,6 +172,8 @@ namespace Talratix.Droid.Views
 
         void AddEndlessScrollListener()
         {
+            if (_endlessScrollListener != null)
+                _reviewListView.RemoveOnScrollListener(_endlessScrollListener);
             var listener = new Common.LinearLayoutEndlessRecyclerViewScrollListener(
                 _reviewListView.GetLayoutManager() as LinearLayoutManager,
                 async () =>
@@ -182,6 +185,7 @@ namespace Talratix.Droid.Views
 
                     _reviewListView?.GetAdapter()?.NotifyDataSetChanged();
                 });
+            _endlessScrollListener = listener;
             _reviewListView.AddOnScrollListener(listener);
         }
 
