@@ -124,15 +124,14 @@ namespace Talratix {
 		public void ItemRemoved(HomeApp item, int index) { }
 
 		public void ItemReplaced(HomeApp newItem, HomeApp oldItem, int index) {
-			if (oldItem.Name == name && oldItem.Owner.Username == ownerName) {
+			if (newItem.Name == name && newItem.Owner.Username == ownerName) {
 				tcs.TrySetResult(true);
 			}
 		}
 
 		public void CollectionSet(System.Collections.Generic.List<HomeApp> items) {
-			// Only the name is compared here, not the owner; SingleOrDefault throws if more than
-			// one item has this name, which ends the wait as false.
-			if (items.SingleOrDefault(s => s.Name == name) != null) {
+			// Both the name and the owner are compared here.
+			if (items.Any(s => s.Name == name && s.Owner.Username == ownerName)) {
 				tcs.TrySetResult(true);
 			}
 		}
@@ -161,8 +160,8 @@ namespace Talratix {
 		}
 
 		public void ItemAdded(HomeDevice item, int index) {
-			// Only the name is matched; ownerName is used only by the initial Exists check.
-			if (item.Name == name) {
+			// Both the name and the owner are matched.
+			if (item.Name == name && item.Owner.Username == ownerName) {
 				tcs.TrySetResult(true);
 			}
 		}
@@ -170,13 +169,13 @@ namespace Talratix {
 		public void ItemRemoved(HomeDevice item, int index) { }
 
 		public void ItemReplaced(HomeDevice newItem, HomeDevice oldItem, int index) {
-			if (newItem.Name == name) {
+			if (newItem.Name == name && newItem.Owner.Username == ownerName) {
 				tcs.TrySetResult(true);
 			}
 		}
 
 		public void CollectionSet(System.Collections.Generic.List<HomeDevice> items) {
-			if (items.SingleOrDefault(s => s.Name == name) != null) {
+			if (items.Any(s => s.Name == name && s.Owner.Username == ownerName)) {
 				tcs.TrySetResult(true);
 			}
 		}
