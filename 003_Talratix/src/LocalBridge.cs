@@ -100,8 +100,9 @@ namespace Talratix
                             return true;
                         }, ctoken) == null)
                     {
-                        // On this failure path the pipe is left open, unlike the connect and
-                        // exception paths, which call TearDown.
+                        // On this failure path the pipe is torn down, like the connect and
+                        // exception paths, so a retry runs login again.
+                        TearDown();
                         return false;
                     }
                 }
