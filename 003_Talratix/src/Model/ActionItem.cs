@@ -121,9 +121,9 @@ namespace Talratix.Model
         public long ExpiresAt { get; private set; }
 
         /// <summary>
-        /// Every item reports as a request, whatever its Kind.
+        /// Only the request kinds report as a request; notification kinds do not.
         /// </summary>
-        public bool IsRequest => true;
+        public bool IsRequest => Type == Kind.DEVICE_ACCESS_REQUEST || Type == Kind.MAKER_WANTED_REQUEST;
 
         /// <summary>
         /// Throws if Receiver is null; the JSON constructor always sets it, and the private path
