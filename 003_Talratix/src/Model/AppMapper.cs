@@ -295,7 +295,8 @@ namespace Talratix.Model
             foreach (JToken token in (JArray) json[MappingsKey])
             {
                 var m = new MapperRule((JObject)token);
-                Mappings.Add(m);
+                if (m.Action != null)
+                    Mappings.Add(m);
             }
             // Loading requires mappings, highestMappingId and presentation to be present once the
             // schema matches.
