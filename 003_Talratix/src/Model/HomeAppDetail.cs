@@ -133,9 +133,9 @@ namespace Talratix.Model
                 }
             }
 
-            // Unlike the other checks this only tests for null, so an empty currentVersion object
-            // still builds a version with empty fields.
-            if (json[CurrentVersionKey] != null)
+            // Unlike the other checks this only tests for a missing or JSON null value, so an
+            // empty currentVersion object still builds a version with empty fields.
+            if (json[CurrentVersionKey] != null && json[CurrentVersionKey].Type != JTokenType.Null)
             {
                 CurrentVersion = new AppVersion((JObject)json[CurrentVersionKey]);
             }
