@@ -97,9 +97,9 @@ namespace Talratix.Model {
     }
 
     public override int GetHashCode() {
-      // The hash uses the dictionaries' reference hashes, so two services that compare equal can
-      // still hash differently.
-      return ((((17 * 29) + Pvars.GetHashCode()) * 29 + Cmds.GetHashCode()) * 29 + Name.GetHashCode()) * 29 + Desc.GetHashCode();
+      // The hash uses only the dictionary sizes, name and description, so two services that
+      // compare equal always hash the same.
+      return ((((17 * 29) + Pvars.Count) * 29 + Cmds.Count) * 29 + Name.GetHashCode()) * 29 + Desc.GetHashCode();
     }
   }
 }
