@@ -29,9 +29,9 @@ namespace Talratix.Model
 
         public string Name { get; }
         /// <summary>
-        /// Throws when Owner is null, which happens when the JSON has no "owner".
+        /// Owner is null when the JSON has no "owner", and then its fields are passed as null.
         /// </summary>
-        public string DisplayName => Util.GetHomeDisplayName(Name, Owner.Username, Owner.FullName);
+        public string DisplayName => Util.GetHomeDisplayName(Name, Owner?.Username, Owner?.FullName);
         public string LockType { get; }
         public string ReleaseStatus { get; }
         public HomeAppInterfaceDefOld AppInterfaceDefOld { get; }

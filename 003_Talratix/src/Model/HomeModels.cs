@@ -85,8 +85,8 @@ namespace Talratix.Model {
     public string Name { get; }
 
     public string DisplayName {
-      // Owner can be null when the cloud omits it, and then this property throws.
-      get { return Util.GetHomeDisplayName(Name, Owner.Username, Owner.DisplayName); }
+      // Owner can be null when the cloud omits it, and then its fields are passed as null.
+      get { return Util.GetHomeDisplayName(Name, Owner?.Username, Owner?.DisplayName); }
     }
 
     public string Addr { get; }
@@ -129,7 +129,7 @@ namespace Talratix.Model {
     public long SortTime {
       // Items the current user owns sort by creation time, and items shared with them sort by when
       // they were shared.
-      get { return (Owner.Username == AppContext.CurrentUserUsername) ? CreatedAt : SharedAt; }
+      get { return (Owner?.Username == AppContext.CurrentUserUsername) ? CreatedAt : SharedAt; }
     }
 
     public long SortOrder {
@@ -297,7 +297,7 @@ namespace Talratix.Model {
     public string Name { get; }
 
     public string DisplayName {
-      get { return Util.GetHomeDisplayName(Name, Owner.Username, Owner.DisplayName); }
+      get { return Util.GetHomeDisplayName(Name, Owner?.Username, Owner?.DisplayName); }
     }
 
     public string ProtocolId { get; }
@@ -348,7 +348,7 @@ namespace Talratix.Model {
     public long NumInUse { get; }
 
     public long SortTime {
-      get { return (Owner.Username == AppContext.CurrentUserUsername) ? CreatedAt : SharedAt; }
+      get { return (Owner?.Username == AppContext.CurrentUserUsername) ? CreatedAt : SharedAt; }
     }
 
     public long SortOrder {
