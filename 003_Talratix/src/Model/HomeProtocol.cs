@@ -90,9 +90,9 @@ namespace Talratix.Model
                 Config = null;
             }
 
-            // Controllers is not cleared and CurrentController is not reset before this loop, so
-            // calling FromJson again on the same instance adds the controllers a second time and
-            // can keep a stale current controller.
+            // Controllers and CurrentController are rebuilt on every load.
+            Controllers.Clear();
+            CurrentController = null;
             if (data[ControllersKey] != null && data[ControllersKey] is JObject)
             {
                 foreach (var entry in (JObject)data[ControllersKey])
