@@ -246,10 +246,13 @@ namespace Talratix.Model
         /* Deep copy constructor */
         public InterfaceElement(InterfaceElement other)
         {
-            // Only the interface kind, the static component kind and a duplicate of the properties
-            // are copied. WidgetType, MessageType, MappingId, MessageProperties and Enabled keep
+            // The interface kind, widget kind, static component kind, mapping id, enabled flag and
+            // a duplicate of the properties are copied. MessageType and MessageProperties keep
             // their defaults, and ElementProperties must not be null.
             InterfaceType = other.InterfaceType;
+            WidgetType = other.WidgetType;
+            MappingId = other.MappingId;
+            Enabled = other.Enabled;
             StaticComponentType = other.StaticComponentType;
             ElementProperties = other.ElementProperties.Duplicate();
         }
