@@ -109,11 +109,12 @@ namespace Talratix.Model
         }
 
         /// <summary>
-        /// Removes by mapping id, so it also removes another widget that took over the same id.
+        /// Removes by mapping id only while this widget still holds it, so another widget that took over the same id stays.
         /// </summary>
         public void Deregister(WidgetVM vm)
         {
-            MappingIdsToWidgetVms.Remove(vm.MappingId);
+            if (MappingIdsToWidgetVms.TryGetValue(vm.MappingId, out WidgetVM current) && ReferenceEquals(current, vm))
+                MappingIdsToWidgetVms.Remove(vm.MappingId);
         }
 
         /// <summary>
