@@ -178,7 +178,7 @@ namespace Talratix.Model
                 [NameKey] = new JObject
                 {
                     [UserNameKey] = UserName,
-                    [TimeStampKey] = ReplyToTimestamp
+                    [TimeStampKey] = Timestamp
                 },
                 [TargetTypeKey] = TargetType,
                 [TargetNameKey] = TargetName
