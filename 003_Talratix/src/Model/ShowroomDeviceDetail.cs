@@ -280,9 +280,9 @@ namespace Talratix.Model
 				}
 			}
 
-			// This requires a "softPanel" key; if it is absent, GetValue returns null and ToString
-			// throws.
-			SoftPanelJson = config.GetValue(SoftPanelKey).ToString();
+			// If the "softPanel" key is absent, GetValue returns null and SoftPanelJson stays
+			// null.
+			SoftPanelJson = config.GetValue(SoftPanelKey)?.ToString();
 			// ConfigServiceName is passed in so the panel definition knows which service is the
 			// config one; it is null when no config was found.
 			SoftPanel = new SoftPanelDef(config.GetValue(SoftPanelKey) as JObject, ConfigServiceName);

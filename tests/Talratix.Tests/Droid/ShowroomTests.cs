@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using Newtonsoft.Json.Linq;
 using Xunit;
 
 namespace Talratix.Tests.Droid
@@ -82,6 +83,16 @@ namespace Talratix.Tests.Droid
             Phone.Run("back");
             Run("tap softDeviceDetailsButton", "#row_name \"level\"");
         }
+
+        [Fact]
+        public void ADeviceWithoutASoftPanelOpensItsDetails()
+        {
+            ((JObject)Data["Showroom/GetDeviceDetail"]).Remove("softPanel");
+            Run("nav navigationShowRoom", "#title \"sunrise\"");
+            Run("tab 1", "#title \"huelamp\"");
+            Run("tap base_card", "#categoryTextView \"Lamps\"");
+        }
+
         [Fact]
         public void ReviewsAreWrittenRepliedFlaggedAndSorted()
         {
