@@ -66,7 +66,7 @@ namespace Talratix.Model
                 }
             }
             // The author is optional and stays null when absent.
-            if ((JObject)config.GetValue(AuthorKey) != null)
+            if (config.GetValue(AuthorKey)?.Type == JTokenType.Object)
             {
                 Author = new UserPublicInfo((JObject)config.GetValue(AuthorKey));
             }
