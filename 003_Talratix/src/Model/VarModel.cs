@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System;
+using System.Globalization;
 using Newtonsoft.Json.Linq;
 using Serilog;
 
@@ -43,11 +44,14 @@ namespace Talratix.Model
                             Log.Error("Unkown param type: " + type);
                             break;
                     }
-                    // An unknown param type still adds an entry with a null value, so CmdParams
-                    // and SortedParams can hold nulls. A duplicate key would throw here, but
-                    // JObject iteration yields each property name once.
-                    cmdParams.Add(param.Key, varParam);
-                    SortedParams.Add(varParam);
+                    // An unknown param type is logged and left out of CmdParams and SortedParams.
+                    // A duplicate key would throw here, but JObject iteration yields each property
+                    // name once.
+                    if (varParam != null)
+                    {
+                        cmdParams.Add(param.Key, varParam);
+                        SortedParams.Add(varParam);
+                    }
                 }
                 // Params come out of the JSON in document order; AscendingSorter fixes the order
                 // used wherever SortedParams is shown.
@@ -221,8 +225,7 @@ namespace Talratix.Model
         {
             Type = type;
             // With a null or empty JSON object only Type is set. Unit, Format, TypeEnum and
-            // TypeDecorator stay null, so Equals on such an instance throws when it reaches
-            // TypeDecorator.Equals.
+            // TypeDecorator stay null.
             if (var == null || !var.HasValues)
             {
                 return;
@@ -253,7 +256,7 @@ namespace Talratix.Model
 
                 if (this.Desc == varDef.Desc &&
                     this.Format == varDef.Format && 
-                    this.TypeDecorator.Equals(varDef.TypeDecorator) &&
+                    object.Equals(this.TypeDecorator, varDef.TypeDecorator) &&
                     this.Advanced == varDef.Advanced &&
                     this.Type == varDef.Type &&
                     this.Name == varDef.Name &&
@@ -467,17 +470,16 @@ namespace Talratix.Model
             String maxString = (String)pvar["maximum"];
             String defaultString = (String)pvar["suggest"];
             double doubleBuf = 0.0;
-            // Parsing uses the device's current culture, so "1.5" may fail or read differently
-            // where the decimal separator is a comma.
-            if (double.TryParse(defaultString, out doubleBuf))
+            // Parsing uses the invariant culture, matching the JSON number format.
+            if (double.TryParse(defaultString, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out doubleBuf))
             {
                 defaultValue = doubleBuf;
             }
-            if (Double.TryParse(minString, out doubleBuf))
+            if (Double.TryParse(minString, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out doubleBuf))
             {
                 min = doubleBuf;
             }
-            if (Double.TryParse(maxString, out doubleBuf))
+            if (Double.TryParse(maxString, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out doubleBuf))
             {
                 max = doubleBuf;
             }
