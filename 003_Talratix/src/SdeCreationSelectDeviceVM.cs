@@ -63,6 +63,7 @@ namespace Talratix
             // devices.
             Devices.Clear();
             SelectedDevice = null;
+            ShowEmptyState = false;
 
             bridgeName = AppContext.DataModel.LocalBridgeName();
             if (string.IsNullOrEmpty(bridgeName))
