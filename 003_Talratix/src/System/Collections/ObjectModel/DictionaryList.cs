@@ -392,7 +392,10 @@ internal class DictionaryList<TKey, TValue> : IDictionary<TKey, TValue>, IList<T
 
     IEnumerator<TValue> IEnumerable<TValue>.GetEnumerator()
     {
-        return internalDictionary.Values.GetEnumerator();
+        foreach (var key in internalList)
+        {
+            yield return internalDictionary[key];
+        }
     }
 
     IEnumerator IEnumerable.GetEnumerator()
@@ -496,7 +499,7 @@ internal class DictionaryList<TKey, TValue> : IDictionary<TKey, TValue>, IList<T
 
         IEnumerator IEnumerable.GetEnumerator()
         {
-            return ((IEnumerable)super).GetEnumerator();
+            return GetEnumerator();
         }
     }
 
