@@ -165,11 +165,18 @@ namespace Talratix
         {
             if (sender == sessionProxyConnection)
             {
-                // This takes the session proxy lock synchronously.
+                // A close raised from inside a disconnect is left to that disconnect. One raised
+                // during a connect, which holds the session proxy lock, disposes without it; any
+                // other takes the lock synchronously.
                 // DisconnectAndDisposeSessionProxyNoLock unhooks this handler and clears the
                 // field, so a later close event from the same connection no longer matches
                 // sessionProxyConnection.
-                DisconnectAndDisposeSessionProxy();
+                if (disconnectingSessionProxy)
+                    return;
+                if (IsSessionProxyConnecting)
+                    DisconnectAndDisposeSessionProxyNoLock();
+                else
+                    DisconnectAndDisposeSessionProxy();
                 TearDownTimer();
                 SessionProxyConnectionStateMessage.Send(SessionProxyConnectionStateMessage.Status.Disconnected);
                 if (AppContext.UserLoggedIn)
@@ -203,9 +210,9 @@ namespace Talratix
             {
                 Log.Information($"Bridge Socket closed: Code:{e.Code}; Reason: {e.Reason}");
                 // If no map entry holds this sender, SingleOrDefault yields a default pair with a
-                // null key, and TryRemove throws ArgumentNullException on that key.
+                // null key, so nothing is removed.
                 var kvp = bridgeMap.SingleOrDefault(p => p.Value == sender);
-                if (bridgeMap.TryRemove(kvp.Key, out var connection))
+                if (kvp.Value != null && bridgeMap.TryRemove(kvp.Key, out var connection))
                 {
                     DisposeBridgeConnection(connection);
                 }
