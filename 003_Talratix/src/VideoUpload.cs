@@ -19,7 +19,7 @@ namespace Talratix
 
         public static readonly List<String> SupportedFileTypes = new List<string>
         {
-            ".vmv", ".mp4", ".avi", ".mov", ".mpg", ".mpeg", ".mkv"
+            ".wmv", ".mp4", ".avi", ".mov", ".mpg", ".mpeg", ".mkv"
         };
 
         public static readonly List<String> SupportedVideoMimeTypes = new List<string>
