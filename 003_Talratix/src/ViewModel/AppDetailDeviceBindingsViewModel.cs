@@ -119,7 +119,7 @@ namespace Talratix.ViewModel
 
 				// Status is set only after the bindings are rebuilt, so CanEditBindings never
 				// enables editing over stale slots.
-				Status = homeApp.Status;
+				Status = homeApp?.Status ?? Status;
 
 				DisplaySelectedDevices();
 				OnAllPropertiesChanged();
@@ -237,7 +237,7 @@ namespace Talratix.ViewModel
 			int i = 0;
 			while (i < Bindings.Count)
 			{
-				Bindings[i].Update(App.DeviceLinks[i], homeApp.SharedByMe || homeApp.IsShared);
+				Bindings[i].Update(App.DeviceLinks[i], homeApp?.SharedByMe == true || homeApp?.IsShared == true);
 				i++;
 			}
 
@@ -245,7 +245,7 @@ namespace Talratix.ViewModel
 			{
 				// i continues from the update loop, so it equals Bindings.Count here and picks the
 				// next unmatched link.
-				var LinkInstance = new HomeDeviceLinkViewModel(app.DeviceLinks[i++], SaveBindingsAsync, IsOwner, homeApp.SharedByMe || homeApp.IsShared);
+				var LinkInstance = new HomeDeviceLinkViewModel(app.DeviceLinks[i++], SaveBindingsAsync, IsOwner, homeApp?.SharedByMe == true || homeApp?.IsShared == true);
 				if (await LinkInstance.InitAsync(cancellationToken))
 				{
 					Bindings.Add(LinkInstance);
