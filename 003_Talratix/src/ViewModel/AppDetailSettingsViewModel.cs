@@ -263,9 +263,9 @@ namespace Talratix.ViewModel
 
         public void ItemRemoved(HomeApp item, int index)
         {
-            // Only matched by name, so an app with the same name but another owner also triggers
-            // this.
-            if (item.Name == AppName && !this.deleting)
+            // Matched by name and owner, so an app with the same name but another owner does not
+            // trigger this.
+            if (item.Name == AppName && item.Owner.Username == ownerUsername && !this.deleting)
             {
                 OnAccessRemoved?.Invoke(this, new AccessRemovedEventArgs()
                 {
