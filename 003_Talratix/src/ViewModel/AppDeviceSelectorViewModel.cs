@@ -78,8 +78,8 @@ namespace Talratix.ViewModel
         protected override Task<bool> InitInternalAsync(CancellationToken cancellationToken)
         {
             List<HomeDevice> devs = CloudCache.GetHomeDeviceList();
-            // Preselected names are filtered out here, so they never appear in the list even
-            // though IsSelected is set below.
+            // Items shared with this user are filtered out here; preselected names stay in the
+            // list and get IsSelected set below.
             devs = filterDevicesForSharing(devs);
             DevicesList.Clear();
             foreach (HomeDevice dev in devs)
@@ -112,7 +112,7 @@ namespace Talratix.ViewModel
             // A dashboard view model is built per device only to read its SharedWithMe flag.
             var unsharedDevs = from device in devs
                                select new { device = device, ddVM = new DashboardDeviceViewModel(device, DefaultErrorHandler) } into a
-                               where !a.ddVM.SharedWithMe && !this.selectedDeviceNames.Contains(a.ddVM.Device.Name)
+                               where !a.ddVM.SharedWithMe
                                select a.device;
             return unsharedDevs.ToList();
         }
@@ -121,7 +121,7 @@ namespace Talratix.ViewModel
         {
             var unsharedApps = from dApp in dApps
                                select new { dApp = dApp, dappVM = new DashboardAppViewModel(dApp, DefaultErrorHandler) } into a
-                               where !a.dappVM.SharedWithMe && !this.selectedAppNames.Contains(a.dappVM.App.Name)
+                               where !a.dappVM.SharedWithMe
                                select a.dApp;
 
             return unsharedApps.ToList();
