@@ -196,7 +196,7 @@ namespace Talratix.ViewModel.AppInterface.ControlPanel
         {
             // Page numbers index these arrays directly, so every static element, widget and
             // descriptor must have a page number from 0 to NumPages - 1 or this throws. A page
-            // with no descriptor stays null in Pages.
+            // with no descriptor is left out of Pages.
             List<InterfaceElement>[] pageElements = new List<InterfaceElement>[controlPanelDef.NumPages];
             for(int i = 0; i < pageElements.Length; i++)
             {
@@ -236,7 +236,15 @@ namespace Talratix.ViewModel.AppInterface.ControlPanel
             Pages.Clear();
             foreach (var pageVM in pages)
             {
-                Pages.Add(pageVM);
+                if (pageVM != null)
+                {
+                    Pages.Add(pageVM);
+                }
+            }
+
+            if (CurrentPageIndex >= Pages.Count)
+            {
+                CurrentPageIndex = 0;
             }
 
             bool ret = true;
@@ -278,8 +286,15 @@ namespace Talratix.ViewModel.AppInterface.ControlPanel
                     // The name is taken from the new item before fetching, so a renamed app is
                     // still found in the cache.
                     AppName = newItem.Name;
-                    await FetchAsync(EventToken, force: false);
-                    Refresh?.Invoke(this);
+                    try
+                    {
+                        await FetchAsync(EventToken, force: false);
+                        Refresh?.Invoke(this);
+                    }
+                    catch (Exception ex)
+                    {
+                        Log.Warning(ex, "Control panel update after app replacement did not complete");
+                    }
                 }
             }
         }
