@@ -25,10 +25,9 @@ namespace Talratix.ViewModel.AppInterface.ControlPanel
                     {
                         switch (Action.GetDataType()){
                             case MapperAction.ValueDataType.Integer:
-                                // Integer values are parsed as int here but Values holds longs, so
-                                // a boxed int never equals an entry in Values when the two are
-                                // compared.
-                                this.value = int.Parse(value.ToString());
+                                // Integer values are parsed as long here so that they match the
+                                // long entries held in Values.
+                                this.value = long.Parse(value.ToString());
                                 break;
                             case MapperAction.ValueDataType.Number:
                                 this.value = double.Parse(value.ToString());
