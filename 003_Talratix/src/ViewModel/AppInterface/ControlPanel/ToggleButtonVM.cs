@@ -58,10 +58,10 @@ namespace Talratix.ViewModel.AppInterface.ControlPanel
                 // Label, size and weight are copied into Content* properties here, so they only
                 // refresh when Value is set.
                 Content = Value ? OnLabel : OffLabel;
-                // The pairing here is opposite to the labels: on uses TextSize/TextWeight, off
-                // uses the Secondary values.
-                ContentTextSize = Value ? TextSize : SecondaryTextSize;
-                ContentTextWeight = Value ? TextWeight : SecondaryTextWeight;
+                // The pairing here matches the labels: on uses the Secondary values, off
+                // uses TextSize/TextWeight.
+                ContentTextSize = Value ? SecondaryTextSize : TextSize;
+                ContentTextWeight = Value ? SecondaryTextWeight : TextWeight;
 
                 OnPropertyChanged("Value");
                 // The alignment getters depend on Value, so they must be re-announced on every
