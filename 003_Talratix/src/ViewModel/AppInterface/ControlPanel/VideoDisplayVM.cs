@@ -49,9 +49,13 @@ namespace Talratix.ViewModel.AppInterface.ControlPanel
                     return null;
                 }
 
-                // GetMappedUrlAsync returns null if the mapping request fails; new Uri(null) then
-                // throws here, so the caller sees an exception instead of null.
+                // GetMappedUrlAsync returns null if the mapping request fails; the caller then
+                // gets null as "unable to connect".
                 var mappedUrl = await GetMappedUrlAsync(videoUrl, ctoken);
+                if (mappedUrl == null)
+                {
+                    return null;
+                }
                 var pfx = AppContext.GetSessionPfx();
                 var authToken = AppContext.GetAuthToken();
                 var sessionId = AppContext.CurrentSessionId;
