@@ -23,7 +23,8 @@ namespace Talratix.ViewModel.AppInterface
                 else
                 {
                     if (model.Value == null || model.Value as string == "0" || model.Value is double d && d == 0 ||
-                        model.Value is long l && l == 0 || model.Value is string s && string.IsNullOrWhiteSpace(s))
+                        model.Value is long l && l == 0 || model.Value is int i && i == 0 ||
+                        model.Value is string s && string.IsNullOrWhiteSpace(s))
                     {
                         return false;
                     }
