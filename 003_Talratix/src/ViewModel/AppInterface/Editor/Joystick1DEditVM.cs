@@ -96,7 +96,7 @@ namespace Talratix.ViewModel.AppInterface.Editor
                 if (Double.IsNaN(this.CastElementProperties.SnapValue))
                 {
                     // Snap value not assigned yet. Assign a default.
-                    double mid = (this.Max - this.Min) / 2.0;
+                    double mid = (this.Max + this.Min) / 2.0;
                     this.CastElementProperties.SnapValue = Action.GetDataType() == Model.MapperAction.ValueDataType.Integer ? 
                                                             (int)mid : mid;
                 }
