@@ -324,7 +324,7 @@ namespace Talratix.ViewModel.AppInterface.Editor
                 if (SelectedActionDataType != DataType.Integer && SelectedActionDataType != DataType.Number)
                     return;
 
-                DataRangeMinValidator.Validate(DataRangeMin + "");
+                DataRangeMinValidator.Validate(value + "");
                 // The new minimum is compared with the current maximum. Equal bounds count as a
                 // valid range.
                 var rangeValid = value <= DataRangeMax;
@@ -354,7 +354,7 @@ namespace Talratix.ViewModel.AppInterface.Editor
                 if (SelectedActionDataType != DataType.Integer && SelectedActionDataType != DataType.Number)
                     return;
 
-                DataRangeMaxValidator.Validate(DataRangeMax + "");
+                DataRangeMaxValidator.Validate(value + "");
                 // The new maximum is compared with the current minimum. Equal bounds count as a
                 // valid range.
                 var rangeValid = DataRangeMin <= value;
@@ -504,7 +504,9 @@ namespace Talratix.ViewModel.AppInterface.Editor
                 case NotifyCollectionChangedAction.Remove:
                 case NotifyCollectionChangedAction.Reset:
                     var rowWasRemoved = false;
-                    foreach (var rule in e.OldItems)
+                    var removedRules = e.OldItems?.Cast<MapperRule>() ??
+                        Rows.Where(r => !MapperDef.Mappings.Any(m => m.MappingId == r.MappingId)).Select(r => r.GetModel()).ToList();
+                    foreach (var rule in removedRules)
                     {
                         var mr = rule as MapperRule;
                         foreach (var row in Rows)
