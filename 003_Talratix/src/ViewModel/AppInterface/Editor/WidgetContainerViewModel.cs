@@ -110,14 +110,14 @@ namespace Talratix.ViewModel.AppInterface.Editor
             if (String.IsNullOrEmpty(e.PropertyName) || e.PropertyName.Equals("Widget"))
             {
                 // This rewires the subscription even when the container is not observing, and it
-                // does not rebuild PageElement; that only happens on a later WidgetType change.
+                // rebuilds PageElement for the new widget.
                 if (Widget != null)
                     Widget.PropertyChanged -= Widget_PropertyChanged;
                 Widget = Rule.Widget;
                 if (Widget != null)
                     Widget.PropertyChanged += Widget_PropertyChanged;
 
-
+                UpdateWidget();
             }
         }
 
