@@ -45,6 +45,7 @@ namespace Talratix.ViewModel
                 val = value;
 				if ( changed ) {
 					OnPropertyChanged();
+					OnPropertyChanged(nameof(IsValidAndNotEmpty));
 				}
             }
         }
