@@ -294,9 +294,9 @@ namespace Talratix.ViewModel
 		    var jObject = new JObject {["recipients"] = recipients};
 		    
 			recipients.Add(new JObject { ["email"] = "onfile" });
-            // A null phone adds no phone recipient, while an entered one must be valid or nothing
-            // is sent.
-            if (PhoneNumberHolder.Value != null)
+            // A null or empty phone adds no phone recipient, while an entered one must be valid or
+            // nothing is sent.
+            if (!string.IsNullOrEmpty(PhoneNumberHolder.Value))
             {
 				PhoneNumberHolder.Validate(PhoneNumberHolder.Value);
                 if (!PhoneNumberHolder.IsValid)
