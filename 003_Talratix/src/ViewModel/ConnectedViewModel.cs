@@ -131,7 +131,8 @@ namespace Talratix.ViewModel
             if (InitTCS != null)
                 InitTCS.TrySetCanceled();
 
-            InitTCS = new TaskCompletionSource<bool>();
+            var tcs = new TaskCompletionSource<bool>();
+            InitTCS = tcs;
             using (await initLock.LockAsync())
             {
                 try
@@ -150,7 +151,7 @@ namespace Talratix.ViewModel
                 {
                     // Completes even on failure so pending StartObservingAsync or
                     // StopObservingAsync calls never wait forever; they see false and give up.
-                    InitTCS.TrySetResult(Initialized);
+                    tcs.TrySetResult(Initialized);
                 }
             }
         }
@@ -207,7 +208,7 @@ namespace Talratix.ViewModel
                             // observing is reloaded first.
                             if ((LastUpdatedTimestamp != 0) && (LastUpdatedTimestamp != GetLastUpdatedTimestamp()))
                             {
-                                if (!await RefreshAsync(cancellationToken))
+                                if (!await RefreshInternalAsync(cancellationToken, force: true))
                                     return false;
 
                                 LastUpdatedTimestamp = GetLastUpdatedTimestamp();
