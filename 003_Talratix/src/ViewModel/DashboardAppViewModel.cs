@@ -314,6 +314,8 @@ namespace Talratix.ViewModel
                     // Operation timed out. The app failed to get into a stopped state.
                     return new AsyncResult(AsyncResult.Status.Cancel, "");
                 }
+                AppStoppedTCS = null;
+                return new AsyncResult(true, "");
             }
 
             // A failed first stop request skips the wait and falls through to the second request.

@@ -69,6 +69,23 @@ namespace Talratix.Tests.Droid
         }
 
         [Fact]
+        public void StoppingAStartedAppSendsOneStopAndWaitsForTheStoppedStatus()
+        {
+            LogIn();
+            var app = (JObject)Data["homeMap"]["apps"][0].DeepClone();
+            app["nameType"] = "app";
+            app["status"] = new JObject { ["value"] = "started" };
+            PushUntil("{\"data\":{\"type\":\"homeMapUpdate\",\"name\":\"NightLight\",\"model\":" + app + "}}", s => s.Contains("#cs_toggle [x]"));
+
+            Phone.Run("check cs_toggle");
+            Assert.Contains("\"type\":\"stopApp\"", Sent("stopApp"));
+            app["status"] = new JObject { ["value"] = "stopped" };
+            Push("{\"data\":{\"type\":\"homeMapUpdate\",\"name\":\"NightLight\",\"model\":" + app + "}}");
+            Settled();
+            Assert.Single(Log().Split('\n').Where(l => l.Contains("\"type\":\"stopApp\"")));
+        }
+
+        [Fact]
         public void TheActivityFeedListsTheFeedAddsAPushedActivityAndShowsAlerts()
         {
             LogIn();
