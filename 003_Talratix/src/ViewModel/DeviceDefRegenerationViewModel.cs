@@ -62,8 +62,9 @@ namespace Talratix.ViewModel
             {
                 if (dev.SoftDeviceName == softDeviceName && dev.Owner.Username == AppContext.CurrentUserUsername)
                 {
-                    // A failed call is not checked here; Data is read directly from the result.
-                    bool same = (await DataBroker.GetMatchingSoftDeviceAsync(dev.Name, DefaultErrorHandler, ctoken)).Data.IsSame;
+                    // A failed call leaves the device out of the list; Data is read only on success.
+                    var matchResult = await DataBroker.GetMatchingSoftDeviceAsync(dev.Name, DefaultErrorHandler, ctoken);
+                    bool same = matchResult.Succeeded && matchResult.Data.IsSame;
 
                     if (same)
                     {
