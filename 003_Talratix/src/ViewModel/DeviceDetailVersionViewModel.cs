@@ -264,6 +264,10 @@ namespace Talratix.ViewModel {
 			if (AvailableVersions.Count == 0) {
 				ShowAvailableVersions = false;
 				CurrentVersion.IsLatest = true;
+				VersionHistory.Clear();
+				foreach (var version in device.VersionHistory) {
+					VersionHistory.Add(VersionViewModel.Construct(version, CurrentVersion.DeviceVersion));
+				}
 				SelectedVersion = CurrentVersion;
 				return;
 			}
