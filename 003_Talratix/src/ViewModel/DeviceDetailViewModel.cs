@@ -453,12 +453,13 @@ namespace Talratix.ViewModel
         }
 
         /// <summary>
-        /// The sys-var listener started in StartObserving is not stopped here.
+        /// The sys-var listener started in StartObserving is stopped here as well.
         /// </summary>
         protected override async Task<bool> StopObservingInternalAsync(bool sessionProxyDisconnection, CancellationToken ctoken) {
             EventRateExceededMessage.Unsubscribe(HandleEventRateExceeded);
             CloudCache.StopListenDeviceEventList(this, name, ownerUsername);
             CloudCache.StopListenDevicePvarPropertyChanged(this, name, ownerUsername);
+            CloudCache.StopListenDeviceSysVarPropertyChanged(this, name, ownerUsername);
 
             CloudCache.StopListenHomeDeviceList(this);
 
