@@ -29,18 +29,13 @@ namespace Talratix.ViewModel {
 		}
 
 		/// <summary>
-		/// A development release shows the fixed label "(Development)" in place of any given
-		/// version.
+		/// A development release keeps the given version, as for any other release status.
 		/// </summary>
 		public EditDeviceViewModel(string deviceName, string softDeviceName, string releaseStatus, string version = null) {
 			this.deviceName = deviceName;
 			this.softDeviceName = softDeviceName;
 			this.releaseStatus = releaseStatus;
-			if (releaseStatus == "development") {
-				this.version = "(Development)";
-			} else {
-				this.version = version;
-			}
+			this.version = version;
 		}
 
 		protected override async Task<bool> InitInternalAsync(CancellationToken cancellationToken) {
