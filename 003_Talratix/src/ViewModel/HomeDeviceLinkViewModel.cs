@@ -402,22 +402,21 @@ namespace Talratix.ViewModel
         void PopulateBindingList()
         {
             var displayNameToSet = Link.LinkedDeviceName;
+            this.Devices.Clear();
             if (!IsOwner)
             {
-                // Non-owners see the linked device from the link itself. The Clear below removes
-                // this entry again.
+                // Non-owners see the linked device from the link itself.
                 AddOrReplaceDevice(displayNameToSet, displayNameToSet, Link.LinkedDeviceOwnerName, Link.SoftDeviceName, Link.Icon, null);
             }
             var devices = CloudCache.GetHomeDeviceList().Where(d => d.VisibleToUserApp(IsOwner));
-            this.Devices.Clear();
             foreach (HomeDevice d in devices)
             {
                 this.AddOrReplaceDevice(d);
             }
             var cachedList = CloudCache.GetHomeDeviceList();
-            // If the linked device is no longer visible in the cache, an "access removed" entry
+            // If the owner's linked device is no longer visible in the cache, an "access removed" entry
             // keeps it in the list so the current link can still be shown.
-            if (!string.IsNullOrEmpty(displayNameToSet) && cachedList.Where(d => d.CompareForLink(Link) && d.SoftDeviceName == Link.SoftDeviceName && d.VisibleToUserApp(IsOwner)).Count() == 0)
+            if (IsOwner && !string.IsNullOrEmpty(displayNameToSet) && cachedList.Where(d => d.CompareForLink(Link) && d.SoftDeviceName == Link.SoftDeviceName && d.VisibleToUserApp(IsOwner)).Count() == 0)
             {
                 this.AddOrReplaceDevice(I18N.String(I18N.AdpDeviceAccessRemoved), displayNameToSet, Link.LinkedDeviceOwnerName, Link.SoftDeviceName, Link.Icon, null);
             }
@@ -462,10 +461,8 @@ namespace Talratix.ViewModel
             var foundItems = this.Devices.Where(d => item.CompareForLink(d.IdentifyingName, d.OwnerName)).Select(d => d);
             if (foundItems.Any())
             {
-                // The row stays but is relabelled as access removed, keyed by Name as
-                // IdentifyingName. For real devices, Name is the display name, so the key may not
-                // match.
-                AddOrReplaceDevice(I18N.String(I18N.AdpDeviceAccessRemoved), foundItems.First().Name, foundItems.First().OwnerName, Link.SoftDeviceName, Link.Icon, null);
+                // The row stays but is relabelled as access removed, keyed by its IdentifyingName.
+                AddOrReplaceDevice(I18N.String(I18N.AdpDeviceAccessRemoved), foundItems.First().IdentifyingName, foundItems.First().OwnerName, Link.SoftDeviceName, Link.Icon, null);
             }
         }
 
