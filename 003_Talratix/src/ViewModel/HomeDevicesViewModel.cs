@@ -108,9 +108,11 @@ namespace Talratix.ViewModel
             {
                 var vm = new DashboardDeviceViewModel(item, DefaultErrorHandler);
                 vm.InitAsync(EventToken).FireAndForget();
-                // The cache index is used directly, which assumes hidden devices don't shift
-                // positions relative to DeviceList.
-                DeviceList.Insert(index, vm);
+                // The cache index counts hidden devices too, so only visible devices before it
+                // are counted to find the position in DeviceList.
+                var cached = CloudCache.GetHomeDeviceList();
+                var position = cached == null ? DeviceList.Count : cached.Take(index).Count(d => d.VisibleToUser);
+                DeviceList.Insert(Math.Min(position, DeviceList.Count), vm);
             }
         }
 

@@ -57,6 +57,19 @@ namespace Talratix.Tests.Droid
         }
 
         [Fact]
+        public void ADeviceAddedBelowAHiddenOneIsListed()
+        {
+            ((JArray)Data["homeMap"]["devices"]).Add(JObject.Parse("{\"name\":\"Hub\",\"owner\":" + Me + ",\"contributors\":[" + Me + "],\"explicit\":false,\"createdAt\":1700000100000}"));
+            LogIn();
+            Assert.Contains("#title \"Lamp\"", Phone.Run("tab 1"));
+
+            var device = "{\"nameType\":\"device\",\"name\":\"Fan\",\"owner\":" + Me + ",\"contributors\":[" + Me + "],\"explicit\":true}";
+            var added = PushUntil("{\"data\":{\"type\":\"homeMapAdd\",\"model\":" + device + "}}", s => s.Contains("\"Fan\""));
+            Assert.Contains("#title \"Fan\"", added);
+            Assert.Contains("#title \"Lamp\"", added);
+        }
+
+        [Fact]
         public void StartingAnAppWhoseDeviceIsLockedShowsTheLockedDevicesDialog()
         {
             LogIn();
