@@ -31,10 +31,10 @@ namespace Talratix.ViewModel
         }
 
         /// <summary>
-        /// Throws if read while homeApp is null, which can happen before the first fetch or when
+        /// False while homeApp is null, which can happen before the first fetch or when
         /// the cache has no entry.
         /// </summary>
-        public bool Enabled => homeApp.Status == AppStatus.Started;
+        public bool Enabled => homeApp?.Status == AppStatus.Started;
         /// <summary>
         /// False until a fetch has found a mapper control panel with at least one row marked for
         /// this editor.
