@@ -61,8 +61,8 @@ namespace Talratix.ViewModel
 
         /// <summary>
         /// Gives the count beyond the first NUM_PROFILE_ICONS requesters, for fulfilled dialogs
-        /// only. For example, 8 requesters give 3. With 1 to 4 requesters the difference is
-        /// negative and is still formatted, because only zero returns null.
+        /// only. For example, 8 requesters give 3. With NUM_PROFILE_ICONS or fewer requesters
+        /// the difference is not positive and null is returned.
         /// </summary>
         public string AdditionalRequestersText
         {
@@ -77,7 +77,7 @@ namespace Talratix.ViewModel
                     return null;
                 }
                 var additional = NumTotalRequesters - NUM_PROFILE_ICONS;
-                if (additional != 0)
+                if (additional > 0)
                 {
                     return I18N.Format(I18N.MwThanksFulfillAdditionalRequestersText, additional);
                 }
