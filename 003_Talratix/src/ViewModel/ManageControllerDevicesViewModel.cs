@@ -279,6 +279,9 @@ namespace Talratix.ViewModel
 
             this.IsPairing = homeProtocol.IsPairing;
             this.IsUnpairing = homeProtocol.IsUnpairing;
+            OnPropertyChanged("IsPairingToggleEnabled");
+            OnPropertyChanged("IsUnpairingToggleEnabled");
+            OnPropertyChanged("SpinnerActive");
 
             // The controller can vanish after construction; when it does, the last known name and
             // status are kept rather than blanked.
