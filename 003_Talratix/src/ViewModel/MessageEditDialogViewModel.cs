@@ -253,6 +253,8 @@ namespace Talratix.ViewModel
             messageShouldHaveTitle = hasTitle;
             MessageTitle = title;
             Message = message;
+            titleValid = !hasTitle || (title != null && Regex.IsMatch(title, Util.MatchAnyCharRegex(1, 256)));
+            messageValid = message != null && Regex.IsMatch(message, Util.MatchAnyCharRegex(1, 3000));
             if (images != null)
             {
                 // The incoming collections are copied, so edits in the dialog do not touch the
