@@ -21,7 +21,7 @@ namespace Talratix.ViewModel
         /// <summary>
         /// Public readable name for the account.
         /// </summary>
-        public string Name { get { return IsAnonymousUser ? ANONYMOUS_USER_NAME : Util.GetPublicUserDisplayName(Circle.User.FullName, Circle.Email); } }
+        public string Name { get { return IsAnonymousUser ? ANONYMOUS_USER_NAME : Util.GetPublicUserDisplayName(Circle.User?.FullName, Circle.Email); } }
         /// <summary>
         /// Whether or not the user has an icon.
         /// </summary>
@@ -123,7 +123,7 @@ namespace Talratix.ViewModel
         public async Task<AsyncResult> DeleteUserAsync(CancellationToken ctoken)
         {
             string Error = "";
-            return new AsyncResult((await DataBroker.RemoveCircleAsync(Circle.User.Username, Circle.Email, args =>
+            return new AsyncResult((await DataBroker.RemoveCircleAsync(Circle.User?.Username, Circle.Email, args =>
             {
                 var result = Util.ExtractError(args.Ex, I18N.String(I18N.UtilGenericErrorSummary));
                 Error = result.Item1;
