@@ -139,6 +139,7 @@ namespace Talratix.ViewModel
 				// The server returns the display URL for the icon, which may differ from the
 				// uploaded source URL.
 				IconUrl = result.Data;
+				publicInfo = copyForEdit;
 			}
 
 			return result.Succeeded;
