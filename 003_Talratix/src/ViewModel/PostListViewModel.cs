@@ -195,6 +195,8 @@ namespace Talratix.ViewModel
 
         bool LocalModificationCheat = false;
 
+        private bool invalidateNextFetch = false;
+
         /// <summary>
         /// Creates a post with the given message and attachments and adds it to this post list. Can also set the post as a review for a
         /// specific hardware model.
@@ -260,6 +262,7 @@ namespace Talratix.ViewModel
             // Clearing first makes FetchMoreItemsAsync request from offset 0, because the offset
             // is the current Posts count.
             this.Posts.Clear();
+            if (invalidate) { this.invalidateNextFetch = true; }
             // Succeeds when the fetch returned a count, including 0 for an empty or null page;
             // only a failed post setup yields null.
             return (await this.FetchMoreItemsAsync(ctoken)).HasValue;
@@ -321,7 +324,9 @@ namespace Talratix.ViewModel
             {
                 // The offset is how many posts are already held, so with 20 loaded the next page
                 // starts at 20.
-                var fetchedPostModels = await this.InternalFetchPostsAsync(this.Posts.Count, ctoken);
+                var invalidateNow = this.invalidateNextFetch;
+                this.invalidateNextFetch = false;
+                var fetchedPostModels = await this.InternalFetchPostsAsync(this.Posts.Count, ctoken, invalidateNow);
                 var tempTotal = fetchedPostModels?.Total ?? 0;
                 // A zero total from the cloud right after the first local insert is kept out of
                 // TotalCount once, so the post just added does not make the list look empty; the
