@@ -145,10 +145,13 @@ namespace Talratix.ViewModel
                 if (IsOwner)
                 {
                     // The owner unfollows debugging first; if that fails, the deleting flag is
-                    // left set.
+                    // cleared.
                     var resultPublicInfo = await DataBroker.UnfollowDeviceDebugAsync(Name, ownerName, DefaultErrorHandler, ctoken);
                     if (!resultPublicInfo.Succeeded)
                     {
+                        state = DataModel.GetDevicePageState(Name, ownerName);
+                        state["deleting"] = false;
+                        DataModel.SaveDevicePageState(Name, ownerName, state);
                         return false;
                     }
                     var promiseResult = await DataBroker.RemoveDeviceAsync(Name, ownerName, DefaultErrorHandler, ctoken);
