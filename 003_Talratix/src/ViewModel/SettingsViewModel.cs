@@ -40,6 +40,8 @@ namespace Talratix.ViewModel
             emailHolder.EmptyEmailOkay = true;
             emailHolder.CurrentUserEmailOkay = false;
             InviteEmail = emailHolder;
+            OnPropertyChanged("InviteEmail");
+            OnPropertyChanged("EnableSendInvite");
         }
 
         private void EmailHolderChanged(object sender, PropertyChangedEventArgs e)
