@@ -76,7 +76,7 @@ class ShowroomAppDetailViewModel : ShowroomItemDetailViewModel
         
         // A null device link list gives a null result object here, not a failed one.
         var bindingsLoadResult = await ShowroomDeviceLinkViewModel.GetBindingInfoListAsync(AppModel.DeviceLinks, DataBroker, DefaultErrorHandler, cancellationToken);
-        if (!bindingsLoadResult.Success)
+        if (bindingsLoadResult?.Success != true)
             return false;
 
         Bindings = bindingsLoadResult.Data;
