@@ -129,6 +129,10 @@ namespace Talratix.ViewModel
                     // force-fetch the latest icon map and try again
                     if (!await FetchIconMap(true, cancellationToken).ConfigureAwait(false))
                         return false;
+
+                    iconMap = ItemType == ShowroomItemType.App
+                        ? AppContext.DataModel.GetAppCategoryIcons()
+                        : AppContext.DataModel.GetDeviceCategoryIcons();
                 }
 
                 CategoryIcon = iconMap[Category].DefaultIcon;
