@@ -58,6 +58,8 @@ namespace Talratix.ViewModel
         private ShowroomList listModel;
         private string description;
         private string selectedCategory;
+        private int previewRows;
+        private int previewCols;
 
         public string Title { get { return this.listModel?.Name; } }
         /// <summary>
@@ -213,7 +215,8 @@ namespace Talratix.ViewModel
                 var a = (c >> 24) & 0xFF;
                 var r = (c >> 16) & 0xFF;
                 var g = (c >> 8) & 0xFF;
-                return System.Drawing.Color.FromArgb(a, r, g);
+                var b = c & 0xFF;
+                return System.Drawing.Color.FromArgb(a, r, g, b);
             }
         }
 
@@ -302,11 +305,13 @@ namespace Talratix.ViewModel
             using (await this.SortOrderLock.LockAsync())
             {
                 // Clearing the cache makes the next fetch start again at offset zero. ItemList is
-                // not trimmed here.
+                // rebuilt from the cache afterwards.
                 this.CurrentSortOrder = sortOrder;
                 this.ItemCache.Clear();
+                this.ItemList.Clear();
                 this.AllLoaded = false;
                 await this.FetchMoreItemsAsync(ctoken).ConfigureAwait(false);
+                await this.UpdatePreviewListAsync(this.previewRows, this.previewCols, ctoken).ConfigureAwait(false);
             }
         }
 
@@ -319,8 +324,10 @@ namespace Talratix.ViewModel
             {
                 this.SelectedCategory = filterCategory;
                 this.ItemCache.Clear();
+                this.ItemList.Clear();
                 this.AllLoaded = false;
                 await this.FetchMoreItemsAsync(ctoken).ConfigureAwait(false);
+                await this.UpdatePreviewListAsync(this.previewRows, this.previewCols, ctoken).ConfigureAwait(false);
             }
         }
 
@@ -334,8 +341,10 @@ namespace Talratix.ViewModel
                 this.SelectedCategory = filterCategory;
                 this.CurrentSortOrder = sortOrder;
                 this.ItemCache.Clear();
+                this.ItemList.Clear();
                 this.AllLoaded = false;
                 await this.FetchMoreItemsAsync(ctoken).ConfigureAwait(false);
+                await this.UpdatePreviewListAsync(this.previewRows, this.previewCols, ctoken).ConfigureAwait(false);
             }
         }
 
@@ -393,6 +402,8 @@ namespace Talratix.ViewModel
         {
             using (await GetItemsLock.LockAsync())
             {
+                this.previewRows = numPreviewRows;
+                this.previewCols = numPreviewsPerRow;
                 if (!ShowPreview)
                 {
                     // Without a preview, the view binds to the cache itself, so later fetches
