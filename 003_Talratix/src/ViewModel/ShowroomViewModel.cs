@@ -205,7 +205,7 @@ namespace Talratix.ViewModel
 
         public async Task<bool> FetchFeedAsync(bool invalidate, CancellationToken cancellationToken)
         {
-            // When the user misc fetch fails, this returns false with Loading still true.
+            // When the user misc fetch fails, this returns false with Loading reset to false.
             Loading = true;
 
             if (AppContext.UserLoggedIn)
@@ -214,6 +214,7 @@ namespace Talratix.ViewModel
 
                 if (!umRes.Succeeded)
                 {
+                    Loading = false;
                     return false;
                 }
 
