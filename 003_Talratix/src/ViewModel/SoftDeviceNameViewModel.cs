@@ -119,7 +119,7 @@ namespace Talratix.ViewModel
             }
 
             var renameRes = await DataBroker.RenameSoftDeviceAsync(OriginalName, nameTrimmed,
-                Manufacturer.Value.Trim(), Model.Value.Trim(), DefaultErrorHandler, ctoken);
+                Manufacturer.Value?.Trim() ?? string.Empty, Model.Value?.Trim() ?? string.Empty, DefaultErrorHandler, ctoken);
             if (!renameRes.Succeeded)
                 return new AsyncResult<List<NameChangeError>>(null, false, ErrorSummary);
 
