@@ -375,7 +375,7 @@ namespace Talratix.ViewModel
                 {
                     return new PublicInfoSaveResult()
                     {
-                        CloudError = false
+                        CloudError = true
                     };
                 }
                 if (HasUpload)
@@ -493,6 +493,7 @@ namespace Talratix.ViewModel
                 // nothing is saved.
                 if (controlPanelPreviews != null)
                 {
+                    info.Attachments = new List<Attachment>(info.Attachments);
                     List<Attachment> exstingControlPreview = new List<Attachment>();
                     foreach (Attachment attch in info.Attachments)
                     {
@@ -522,6 +523,12 @@ namespace Talratix.ViewModel
                 if (!saveResult.Succeeded)
                 {
                     return false;
+                }
+
+                if (controlPanelPreviews != null)
+                {
+                    Attachments.Clear();
+                    Attachments.AddRange(info.Attachments);
                 }
 
                 Name.Trim();

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using Newtonsoft.Json.Linq;
 using Xunit;
 
 namespace Talratix.Tests.Droid
@@ -54,13 +55,18 @@ namespace Talratix.Tests.Droid
             Assert.DoesNotContain("#no_reviews_text", stats);
         }
 
+        /// <summary>A video file whose track header gives its picture size (1920 x 1080), then some data.</summary>
+        static byte[] Video()
+        {
+            byte[] Box(string type, byte[] body) => BitConverter.GetBytes(8 + body.Length).Reverse().Concat(type.Select(c => (byte)c)).Concat(body).ToArray();
+            var size = new byte[] { 7, 128, 0, 0, 4, 56, 0, 0 };
+            return Box("moov", Box("trak", Box("tkhd", new byte[76].Concat(size).ToArray()))).Concat(Box("mdat", new byte[4000])).ToArray();
+        }
+
         [Fact]
         public void APickedVideoIsTranscodedAndUploadedToTheStorageTheCredentialNames()
         {
-            // A video file whose track header gives its picture size (1920 x 1080), then some data.
-            byte[] Box(string type, byte[] body) => BitConverter.GetBytes(8 + body.Length).Reverse().Concat(type.Select(c => (byte)c)).Concat(body).ToArray();
-            var size = new byte[] { 7, 128, 0, 0, 4, 56, 0, 0 };
-            var video = Box("moov", Box("trak", Box("tkhd", new byte[76].Concat(size).ToArray()))).Concat(Box("mdat", new byte[4000])).ToArray();
+            var video = Video();
             var path = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + "clip.mp4");
             File.WriteAllBytes(path, video);
 
@@ -74,6 +80,23 @@ namespace Talratix.Tests.Droid
             Assert.Contains("POST /v3/Studio/GetUploadCredential?name=Doorwatch {\"mediaType\":\"coverVideo\",\"resolution\":\"1280x720\",\"rotation\":\"0\"}", Log());
             Sent("upload PUT");
             Assert.Contains($"upload PUT /videos/sample/Doorwatch.mp4 {video.Length} bytes", Log());
+            File.Delete(path);
+        }
+
+        [Fact]
+        public void AListingTheCloudFailsToSaveIsReportedAsNotSaved()
+        {
+            var path = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + "clip.mp4");
+            File.WriteAllBytes(path, Video());
+            Data["Studio/SaveAppPublicInfo"] = JObject.Parse("{\"status\": 400, \"body\": {\"name\": \"BadRequest\"}}");
+
+            Run("nav nav_studio", "#title \"Doorwatch\"");
+            Run("tap edit_button 1", "#changeVideoButton");
+            Phone.Run("tap changeVideoButton");
+            Phone.Run("pick " + path);
+            Run("tap saveButton", "alert_title_save");
+            Run("button -1", "acrpSaveFailureNoteMobile");
+            Assert.Single(Requests("POST /v3/Studio/SaveAppPublicInfo"));
             File.Delete(path);
         }
     }
