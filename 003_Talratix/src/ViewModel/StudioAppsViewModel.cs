@@ -103,15 +103,23 @@ namespace Talratix.ViewModel
 
 		public void ItemReplaced(HomeApp newItem, HomeApp oldItem, int index)
 		{
-			if (newItem.IsStudio && Apps.Count > 0)
+			// Looked up by the old name so that a rename still finds the item to replace.
+			BaseViewModel viewModel = oldItem.IsStudio ? Apps.FirstOrDefault(a => a is StudioAppItemViewModel && (a as StudioAppItemViewModel).Title == oldItem.Name) : null;
+			if (viewModel != null)
 			{
-				// Looked up by the old name so that a rename still finds the item to replace.
-				BaseViewModel viewModel = Apps.FirstOrDefault(a => a is StudioAppItemViewModel && (a as StudioAppItemViewModel).Title == oldItem.Name);
-				if (viewModel != null)
+				if (newItem.IsStudio)
 				{
 					int i = Apps.IndexOf(viewModel);
 					Apps[i] = new StudioAppItemViewModel(newItem);
 				}
+				else
+				{
+					Apps.Remove(viewModel);
+				}
+			}
+			else if (newItem.IsStudio)
+			{
+				Apps.Insert(0, new StudioAppItemViewModel(newItem));
 			}
 		}
 
