@@ -131,8 +131,7 @@ namespace Talratix.ViewModel
         }
 
         /// <summary>
-        /// Built from a detail object: RawVersion, releaseDate and currentUsername are left unset
-        /// here.
+        /// Built from a detail object: RawVersion and releaseDate are taken from the history item.
         /// </summary>
         public StudioDeviceHistoryViewModel(StudioSoftDeviceDetail item, StudioDeviceHistoryItem historyItem, bool isPublished)
         {
@@ -142,7 +141,10 @@ namespace Talratix.ViewModel
             Adapter = item.Adapter;
             PublicInfo = item.PublicInfo;
             HistoryItem = historyItem;
+            RawVersion = historyItem.Version;
             ReleaseStatus = item.ReleaseStatus;
+            releaseDate = historyItem.PublishedDate;
+            currentUsername = AppContext.CurrentUserUsername;
             SetAbandonReason(historyItem.AbandonReason);
             authorName = historyItem.PublishedBy.FullName;
             authorUsername = historyItem.PublishedBy.Username;
