@@ -366,9 +366,7 @@ namespace Talratix.ViewModel
                 var availableName = await CheckStudioAppNameAsync(false, ctoken);
                 if (!availableName.Success)
                 {
-                    // Despite the name, this marks a failed first name check; CloudError is set
-                    // true only for the second check.
-                    return new PublicInfoSaveResult { CloudError = false };
+                    return new PublicInfoSaveResult { CloudError = true };
                 }
 
                 if (!availableName.Data.Item1)
@@ -386,7 +384,7 @@ namespace Talratix.ViewModel
             {
                 if (!await SaveInternalAsync(forPublish, ctoken))
                 {
-                    return new PublicInfoSaveResult { CloudError = false };
+                    return new PublicInfoSaveResult { CloudError = true };
                 }
 
                 if (!forPublish)

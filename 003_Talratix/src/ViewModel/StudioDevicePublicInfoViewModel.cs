@@ -668,7 +668,7 @@ namespace Talratix.ViewModel
                 var nameChange = await CheckStudioDeviceNameAsync(false, ctoken);
                 if (!nameChange.Success)
                 {
-                    return new PublicInfoSaveResult { CloudError = false };
+                    return new PublicInfoSaveResult { CloudError = true };
                 }
                 if (!nameChange.Data.Item1)
                 {
@@ -687,7 +687,7 @@ namespace Talratix.ViewModel
             // save plugin data
             if (!await SaveInternalAsync(ctoken))
             {
-                return new PublicInfoSaveResult { CloudError = false };
+                return new PublicInfoSaveResult { CloudError = true };
             }
 
             // A plain save ends here; only a publish needs the second name check below.
@@ -700,7 +700,7 @@ namespace Talratix.ViewModel
             var nameAgain = await CheckStudioDeviceNameAsync(true, ctoken);
             if (!nameAgain.Success)
             {
-                return new PublicInfoSaveResult { CloudError = false };
+                return new PublicInfoSaveResult { CloudError = true };
             }
             return new PublicInfoSaveResult
             {
@@ -859,11 +859,10 @@ namespace Talratix.ViewModel
 
         private void DoValidateDriverAppId(string value)
         {
-            // A null value counts as valid, and only an empty string is rejected. Whitespace-only
-            // text passes here even though ToModel trims it to an empty string on save.
+            // A null, empty or whitespace-only value is rejected, since ToModel trims it on save.
             if (value != null)
             {
-                if (String.IsNullOrEmpty(value))
+                if (String.IsNullOrWhiteSpace(value))
                 {
                     DriverAppIdValid = false;
                     DriverAppIdError = I18N.String(I18N.DcrAndroidPackageNameRequired);
@@ -875,7 +874,8 @@ namespace Talratix.ViewModel
             }
             else
             {
-                DriverAppIdValid = true;
+                DriverAppIdValid = false;
+                DriverAppIdError = I18N.String(I18N.DcrAndroidPackageNameRequired);
             }
         }
 
@@ -984,8 +984,8 @@ namespace Talratix.ViewModel
                 Hostnames.Add(new DdeHostnameHolder(hostname));
             }
 
-            // Attachments are not cleared first, so each reload from details adds the same
-            // attachments again.
+            // Attachments are cleared first, so each reload from details replaces the list.
+            SelectedTextFiles.Clear();
             foreach (var attachment in info.Attachments)
             {
                 SelectedTextFiles.Add(attachment);

@@ -561,14 +561,14 @@ namespace Talratix.ViewModel
 		}
 
 		/// <summary>
-		/// forPublish is not read. A failed save reports CloudError false, and a success returns
+		/// forPublish is not read. A failed save reports CloudError true, and a success returns
 		/// all flags at their defaults.
 		/// </summary>
 		public async Task<PublicInfoSaveResult> SaveAsync(bool forPublish, CancellationToken ctoken)
 		{
 			if (!await SaveInternalAsync(ctoken))
 			{
-				return new PublicInfoSaveResult() { CloudError = false };
+				return new PublicInfoSaveResult() { CloudError = true };
 			}
 
 			return new PublicInfoSaveResult();
@@ -703,10 +703,10 @@ namespace Talratix.ViewModel
 
 		private void DoValidateDriverAppId(string value)
 		{
-			// A null value is treated as valid. Only a non-null empty string is rejected.
+			// A null, empty or whitespace-only value is rejected, since ToModel trims it on save.
 			if (value != null)
 			{
-				if (String.IsNullOrEmpty(value))
+				if (String.IsNullOrWhiteSpace(value))
 				{
 					DriverAppIdValid = false;
 					DriverAppIdError = I18N.String(I18N.DcrAndroidPackageNameRequired);
@@ -718,7 +718,8 @@ namespace Talratix.ViewModel
 					return;
 				}
 			}
-			DriverAppIdValid = true;
+			DriverAppIdValid = false;
+			DriverAppIdError = I18N.String(I18N.DcrAndroidPackageNameRequired);
 		}
 
 		private void ValidateVersion(SemVersion value)
