@@ -728,9 +728,9 @@ namespace Talratix.ViewModel
 
             if (ProtocolConfig.For(ProtocolId).Showroom.ShowShowroomLink)
             {
-                // Would throw if DriverAppId were null; PopulateFrom sets it from info.DriverAppId
-                // when the link is shown.
-                info.DriverAppId = DriverAppId.Trim();
+                // PopulateFrom sets it from info.DriverAppId when the link is shown, which may be
+                // null.
+                info.DriverAppId = DriverAppId?.Trim();
             }
 
             info.Description = Desc.Trim();

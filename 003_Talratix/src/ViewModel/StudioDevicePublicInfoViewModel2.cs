@@ -594,7 +594,7 @@ namespace Talratix.ViewModel
 			pi.CoverImageURI = CoverImageUrl;
 			if (ProtocolConfig.For(ProtocolId).Showroom.ShowShowroomLink)
 			{
-				pi.DriverAppId = DriverAppId.Trim();
+				pi.DriverAppId = DriverAppId?.Trim();
 			}
 			pi.Description = Desc.Trim();
 			pi.Summary = ShortDescription;
