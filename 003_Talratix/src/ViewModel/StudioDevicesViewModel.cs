@@ -52,6 +52,7 @@ namespace Talratix.ViewModel
 				return false;
             }
 			authorName = authorResult.Data.DisplayName;
+			Devices.Clear();
 			if (softDevices.Count > 0)
 			{
 				foreach (var device in softDevices)
