@@ -297,14 +297,14 @@ internal sealed class BleDeviceScanner : ActionProtocol
         {
             using (await this.adapterStateLock.LockAsync())
             {
-                // Leaving On calls StartScanningAsync, and leaving TurningOff calls ShutdownAsync.
+                // Turning On calls StartScanningAsync, and starting to turn off calls ShutdownAsync.
                 // StartScanningAsync returns at once unless the adapter reports enabled.
-                if (e.PreviousState == State.On && e.NewState != State.On)
+                if (e.NewState == State.On && e.PreviousState != State.On)
                 {
                     logger.Debug(ResourceStrings.Lookup(39084));
                     await this.StartScanningAsync();
                 }
-                else if (e.PreviousState == State.TurningOff && e.NewState != State.TurningOff)
+                else if (e.NewState == State.TurningOff && e.PreviousState != State.TurningOff)
                 {
                     logger.Debug(ResourceStrings.Lookup(40790));
                     await this.ShutdownAsync(null);

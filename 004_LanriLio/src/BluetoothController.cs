@@ -301,10 +301,10 @@ internal class BluetoothController : BroadcastReceiver
         if (Manager.Adapter.IsEnabled)
             return Task.FromResult(true);
 
-        // This task completes only when a state-changed broadcast reports On. The return value of
-        // Enable() is not checked.
+        // This task completes only when a state-changed broadcast reports On. When Enable()
+        // returns false, the method returns false at once.
         enableCompletion = new TaskCompletionSource<bool>();
-        Manager.Adapter.Enable();
+        if (!Manager.Adapter.Enable()) return Task.FromResult(false);
 
         return enableCompletion.Task;
     }
@@ -399,7 +399,7 @@ internal class BluetoothController : BroadcastReceiver
                         s2 = (Android.Bluetooth.State)intent.GetIntExtra(ExtraPreviousState, int.MinValue);
 
                         AdapterStateChanged
-                             ?.Invoke(this, new AdapterStateChangedEventArgs(s1, s2));
+                             ?.Invoke(this, new AdapterStateChangedEventArgs(s2, s1));
 
 
                         if (s1 == Android.Bluetooth.State.On)
@@ -469,9 +469,9 @@ internal class BluetoothController : BroadcastReceiver
                         if (sdpDevice.Type != BluetoothDeviceType.Dual && sdpDevice.Type != BluetoothDeviceType.Classic)
                             break;
 
-                        // sdpLock is separate from queueLock, so this dequeue is not guarded
-                        // against a concurrent EnqueueAsync or CancelAllAsync.
-                        using (await sdpLock.LockAsync())
+                        // queueLock guards this dequeue against a concurrent EnqueueAsync or
+                        // CancelAllAsync.
+                        using (await queueLock.LockAsync())
                         {
                             // A UUID broadcast completes a request only when its device equals the
                             // queue head. Broadcasts for any other device leave the queue

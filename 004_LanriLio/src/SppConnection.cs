@@ -211,15 +211,15 @@ internal class SppConnection : ProtocolDevice, IDisposable
                 {
                     return;
                 }
-                // Only the transitions away from On and away from TurningOff are acted on. All
+                // Only the transitions to On and to TurningOff are acted on. All
                 // other adapter changes are ignored.
-                if ( ( args.PreviousState == Android.Bluetooth.State.On )
-                  && ( args.NewState      != Android.Bluetooth.State.On ) )
+                if ( ( args.NewState      == Android.Bluetooth.State.On )
+                  && ( args.PreviousState != Android.Bluetooth.State.On ) )
                 {
                     _statusMonitor.Start();
                 }
-                else if ( ( args.PreviousState == Android.Bluetooth.State.TurningOff )
-                       && ( args.NewState      != Android.Bluetooth.State.TurningOff ) )
+                else if ( ( args.NewState      == Android.Bluetooth.State.TurningOff )
+                       && ( args.PreviousState != Android.Bluetooth.State.TurningOff ) )
                 {
                     await _statusMonitor.StopAsync();
                     await ReconnectAsync();
