@@ -46,7 +46,7 @@ internal class Bridge2
         
         try
         {
-            var contentString = await httpClient.FetchString(ConfigUri.ToString());
+            var contentString = await FetchWithinAsync(httpClient, ConfigUri, timeout, cancellationToken);
             Config = JsonConvert.DeserializeObject<BridgeConfig>(contentString);
         }
         catch (Exception)
@@ -70,7 +70,7 @@ internal class Bridge2
         
         try
         {
-            var contentString = await httpClient.FetchString(DescriptionUri.ToString());
+            var contentString = await FetchWithinAsync(httpClient, DescriptionUri, timeout, cancellationToken);
             
             var serializer = new XmlSerializer(typeof(HueDescription));
             using (var stream = new MemoryStream(Encoding.UTF8.GetBytes(contentString)))
@@ -84,6 +84,17 @@ internal class Bridge2
             return false;
         }
         return true;
+    }
+
+    private static async Task<string> FetchWithinAsync(NetworkHttpClient httpClient, Uri uri, TimeSpan timeout, CancellationToken cancellationToken)
+    {
+        using (var cts = CancellationTokenSource.CreateLinkedTokenSource(cancellationToken))
+        {
+            // A zero timeout, as UdpBridgeFinder passes, sets no time limit.
+            if (timeout > TimeSpan.Zero)
+                cts.CancelAfter(timeout);
+            return await httpClient.FetchStringAsync(uri.ToString(), cts.Token);
+        }
     }
 
     public override string ToString()
