@@ -487,9 +487,9 @@ internal partial class BridgeClient
 
     private async Task DeleteResource(string collection, string id, CancellationToken cancellationToken)
     {
-        // The request is made through GetText, so the bridge reply is still passed through
+        // The request is made through DeleteText, so the bridge reply is still passed through
         // LookForHueErrors.
-        var websiteLocation = await this.GetText(string.Format(ResourceStrings.Lookup(27724), IpAddress, Username, collection, id), cancellationToken);
+        var websiteLocation = await this.DeleteText(string.Format(ResourceStrings.Lookup(27724), IpAddress, Username, collection, id), cancellationToken);
         LookForHueErrors(websiteLocation);
     }
 
@@ -592,11 +592,11 @@ internal partial class BridgeClient
         }
     }
 
-    private async Task<string> GetText(string url, CancellationToken cancellationToken)
+    private async Task<string> DeleteText(string url, CancellationToken cancellationToken)
     {
         try
         {
-            var result = await restClient.FetchAsync(url, cancellationToken);
+            var result = await restClient.SendRequestAsync(new HttpRequest { Method = "DELETE", Url = new Uri(url) }, cancellationToken);
             return System.Text.Encoding.UTF8.GetString(result.Body);
         }
         catch (TaskCanceledException e)
