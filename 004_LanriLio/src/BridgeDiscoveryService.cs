@@ -302,6 +302,10 @@ internal sealed class BridgeDiscoveryService : IAdapterSession, IPeerManager
 		// either removed here first or seen as stopped.
 		using ( await this.releaseLock.LockAsync () )
 		{
+			if ( cancellationToken.IsCancellationRequested )
+			{
+				return;
+			}
 			device.SignalRange				= LanriLio.Bridge.DeviceRegistry.RegistryDevice.Range.Unknown;
 			PeriodicTaskRunner
 				timer							= null;
@@ -315,7 +319,8 @@ internal sealed class BridgeDiscoveryService : IAdapterSession, IPeerManager
 			{
 				return;
 			}
-			// The false argument is passed here, while a restart in ConnectPeerAsync passes true.
+			// The false argument is passed here and in ConnectPeerAsync: waiting for the run in
+			// flight would wait on this run or on one that waits for the release lock.
 			await timer.StopAsync ( false );
 			if ( !this.discoveryEnabled )
 			{
@@ -363,7 +368,8 @@ internal sealed class BridgeDiscoveryService : IAdapterSession, IPeerManager
 					timer							= null;
 				if ( this.releaseTimers.TryGetValue ( device.HwId, out timer ) )
 				{
-					await timer.StopAsync ( true );
+					// A run already waiting for the release lock sees its token cancelled and returns.
+					await timer.StopAsync ( false );
 				}
 				this.releaseTimers [ device.HwId ] = new PeriodicTaskRunner ( new PeriodicTaskRunner.WorkDelegate ( this.ReleaseDeviceAsync ), device, AppConstants.SessionTimeout, Timeout.InfiniteTimeSpan );
 			}
@@ -724,12 +730,13 @@ internal sealed class BridgeDiscoveryService : IAdapterSession, IPeerManager
 				};
 			}
 			// A remap target is accepted only when discovery names exactly that one protocol.
-			// Reaching this with no list uses discoveryProtocols from an earlier command, or null.
+			// Reaching this with no list uses discoveryProtocols from an earlier command, and is
+			// refused if there is none.
 			if ( command.Options != null )
 			{
 				string
 					targetProtocol				= (string)command.Options [ ResourceStrings.Lookup ( 7080 ) ] [ ResourceStrings.Lookup ( 11852 ) ];
-				if ( this.discoveryProtocols.Count != 1 || !this.discoveryProtocols.Contains ( targetProtocol ) )
+				if ( this.discoveryProtocols == null || this.discoveryProtocols.Count != 1 || !this.discoveryProtocols.Contains ( targetProtocol ) )
 				{
 					// Returning here leaves discovery enabled with the new filter but with no
 					// controller data set and no current devices listed.
