@@ -166,8 +166,9 @@ class BridgeHost
     public Uri BuildUri(IPAddress context, string path = null)
     {
         var ip = listener.Listener.LocalEndpoint as IPEndPoint;
+        var host = context.AddressFamily == AddressFamily.InterNetworkV6 ? "[" + context + "]" : context.ToString();
         return
-            new Uri(Uri.UriSchemeHttp + Uri.SchemeDelimiter + context + ":" + ip.Port + ServerPath +
+            new Uri(Uri.UriSchemeHttp + Uri.SchemeDelimiter + host + ":" + ip.Port + ServerPath +
                     (path == null ? "" : path));
     }
 
