@@ -14,7 +14,7 @@ internal static class BundleJsonConverter
         // such as int[], not boxed arrays such as Integer[], whose component class is not
         // assignable to the primitive one. A non-array object returns false before ComponentType
         // is read.
-        return cs2.Class.IsArray && cs.IsAssignableFrom(cs2.Class.ComponentType);
+        return !(cs2 is null) && cs2.Class.IsArray && cs.IsAssignableFrom(cs2.Class.ComponentType);
     }
     public static bool IsBooleanArray(Java.Lang.Object cs)
     {
@@ -42,7 +42,7 @@ internal static class BundleJsonConverter
     }
     public static bool IsCharSequenceArray(Java.Lang.Object cs)
     {
-        if (!cs.Class.IsArray)
+        if (cs is null || !cs.Class.IsArray)
             return false;
         // This is an exact canonical-name match, so only an array declared as CharSequence[]
         // qualifies. A String[] has a different name and is left for IsStringArray.
@@ -130,7 +130,7 @@ internal static class BundleJsonConverter
     }
     public static bool IsStringArray(Java.Lang.Object cs)
     {
-        if (!cs.Class.IsArray)
+        if (cs is null || !cs.Class.IsArray)
             return false;
         // This is an exact name match, like IsCharSequenceArray. A CharSequence[] that happens to
         // hold strings does not match.
@@ -210,7 +210,7 @@ internal static class BundleJsonConverter
             var byteArray = (JArray)dataToken;
             var byteVals = new byte[byteArray.Count];
             for (var i = 0; i < byteArray.Count; ++i) {
-                byteVals[i] = (byte)byteArray[i];
+                byteVals[i] = unchecked((byte)(long)byteArray[i]);
             }
             bundle.PutByteArray(key, byteVals);
             return;
