@@ -197,7 +197,7 @@ internal class PinnedCertificateValidator : CertificateValidator
         }
 
         if ((sslPolicyErrors & ~allowed) != 0 ||
-            flags != X509ChainStatusFlags.NoError)
+            flags != X509ChainStatusFlags.NoError || !equivExists)
         {
             return false;
         }
