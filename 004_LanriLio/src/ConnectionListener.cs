@@ -116,10 +116,16 @@ class ConnectionListener
             this.listener.Stop();
             // Waiting here lets the loop finish before the token source is disposed and before a
             // new start can replace the listener, so one start never overlaps a running loop.
-            await this.acceptTask;
-            this.cancellationSource.Dispose();
+            try
+            {
+                await this.acceptTask;
+            }
+            finally
+            {
+                this.cancellationSource.Dispose();
 
-            this.isActive = false;
+                this.isActive = false;
+            }
         }
     }
 
