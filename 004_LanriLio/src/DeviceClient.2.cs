@@ -129,14 +129,14 @@ internal partial class DeviceClient : DeviceBase
                 continue;
             JArray addresses = new JArray ();
             foreach (NetworkInterfaceInfo.AddressEntry entry in networkInterface.Addresses) {
-                // The "%" scope suffix is dropped from the address, but the last field below
-                // appends the untrimmed address.
+                // The "%" scope suffix is dropped from the address, and the last field below
+                // appends the prefix length to it.
                 string address = TrimAtPercent (entry.Address.ToString ());
                 JObject item = new JObject {
                     [ResourceStrings.Lookup (21660)] = address,
                     [ResourceStrings.Lookup (21828)] = entry.Address.AddressFamily == AddressFamily.InterNetworkV6 ? ResourceStrings.Lookup (21592) : ResourceStrings.Lookup (21597),
                     [ResourceStrings.Lookup (21839)] = entry.NetMask.ToString (),
-                    [ResourceStrings.Lookup (21879)] = address + ResourceStrings.Lookup (21880) + entry.Address
+                    [ResourceStrings.Lookup (21879)] = address + ResourceStrings.Lookup (21880) + entry.IPSubnet
                 };
                 addresses.Add (item);
             }
