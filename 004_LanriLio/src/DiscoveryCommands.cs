@@ -126,7 +126,7 @@ internal class LanriLioInfoUpdateEvent : Outgoing
     public const string EventName = "lanriLioInfoUpdateEvent";
     private JObject lanriLioInfo;
 
-    public LanriLioInfoUpdateEvent(string uid, JObject info) : base(uid, "$type")
+    public LanriLioInfoUpdateEvent(string uid, JObject info) : base(uid, EventName)
     {
         IsFrozen = info;
     }
