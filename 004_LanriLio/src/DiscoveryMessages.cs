@@ -30,7 +30,7 @@ internal class SsdpMessageParser
     private Dictionary<string, string> ParseMessage(string response)
     {
         Dictionary<string, string> originHeaderData = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
-        foreach (Match match in Regex.Matches(response, "^([^:]+):(.*)", RegexOptions.Multiline))
+        foreach (Match match in Regex.Matches(response, "^([^:\r\n]+):(.*)", RegexOptions.Multiline))
         {
             originHeaderData[match.Groups[1].Value] = match.Groups[2].Value.Trim();
         }
@@ -120,7 +120,8 @@ internal class SsdpMessageParser
 
         // Prefixes are compared case-insensitively and include the trailing space, so "M-SEARCHX"
         // is not matched.
-        if (aidenResponse.StartsWith("M-SEARCH ", StringComparison.OrdinalIgnoreCase))
+        if (aidenResponse.StartsWith("M-SEARCH ", StringComparison.OrdinalIgnoreCase)
+            || (aidenResponse.StartsWith("HTTP/", StringComparison.OrdinalIgnoreCase) && !originHeaderData.ContainsKey("NTS")))
         {
             SsdpSearchResponse outMessage = new SsdpSearchResponse();
             outMessage.Headers = originHeaderData;
