@@ -191,7 +191,8 @@ internal class EdgeClient : IDisposable {
 	/// </summary>
 	public async Task StopAsync () {
 		log.Info(ResourceStrings.Lookup(47428));
-		this.IsStarted = true;
+		this.IsStarted = false;
+		this.IsClosed = true;
 		await Transport.StopAsync();
 
 		this.CancelTimeout();
