@@ -1,3 +1,4 @@
+using System;
 using System.Runtime.InteropServices;
 
 partial class HttpParser
@@ -11,6 +12,11 @@ partial class HttpParser
     private delegate int DataCallback(ref ParserInfo request, [MarshalAs(UnmanagedType.LPArray, SizeParamIndex = 2)] byte[] data, uint len);
 
     [DllImport("HttpParser", EntryPoint = "http_method_str", CallingConvention = CallingConvention.Cdecl)]
-    static extern string http_method_str(ref ParserInfo request);
+    private static extern IntPtr http_method_str_native(ref ParserInfo request);
+
+    static string http_method_str(ref ParserInfo request)
+    {
+        return Marshal.PtrToStringAnsi(http_method_str_native(ref request));
+    }
     #endregion
 }
