@@ -38,6 +38,8 @@ internal partial class HttpParser
         _fieldIndex = _valueIndex = 0;
         _url = null;
         _status = null;
+        _body = null;
+        _finishedHeaders = false;
         return 0;
     }
 

@@ -31,6 +31,24 @@ namespace Talratix.Tests.LanriLio
         }
 
         [Fact]
+        public void SecondRequestOnAKeptAliveConnectionHasItsOwnLineAndBody()
+        {
+            var parser = new HttpParser(new object(), HttpParser.MessageKind.Kind0);
+            var targets = new System.Collections.Generic.List<string>();
+            var bodies = new System.Collections.Generic.List<string>();
+            parser.RequestLineComplete += (s, e) => targets.Add(e.Value.Item2);
+            parser.MessageComplete += (s, e) => bodies.Add(Encoding.ASCII.GetString(e.Value.Body));
+
+            byte[] requests = Encoding.ASCII.GetBytes(
+                "POST /a HTTP/1.1\r\nHost: 127.0.0.1\r\nContent-Length: 5\r\n\r\nhello" +
+                "POST /b HTTP/1.1\r\nHost: 127.0.0.1\r\nContent-Length: 5\r\n\r\nworld");
+            Assert.Equal(requests.Length, parser.Parse(requests, requests.Length));
+
+            Assert.Equal(new[] { "/a", "/b" }, targets);
+            Assert.Equal(new[] { "hello", "world" }, bodies);
+        }
+
+        [Fact]
         public void MalformedRequestIsRefused()
         {
             var parser = new HttpParser(new object(), HttpParser.MessageKind.Kind0);
