@@ -120,7 +120,7 @@ internal static class IntentJson
 			{
 				throw new ArgumentException("Type must be string, not " + section.Type);
 			}
-			intent.SetType((string)section);
+			intent.SetDataAndType(intent.Data, (string)section);
 		}
 		section = json["Flags"];
 		if (section != null)
