@@ -9,7 +9,10 @@ internal abstract class DeviceCommandBase : ProtocolMessageBase {
     String _hwId;
 
     public DeviceCommandBase(Message msg) : base(msg) {
-        _hwId = (String)msg.Data["hwId"];
+        Newtonsoft.Json.Linq.JToken hwIdToken = msg.Data["hwId"];
+        _hwId = hwIdToken is Newtonsoft.Json.Linq.JObject
+            ? hwIdToken.ToString(Newtonsoft.Json.Formatting.None)
+            : (String)hwIdToken;
     }
 
     public String hwId {
@@ -41,8 +44,8 @@ internal sealed class EnableDeviceCommand : DeviceCommandBase {
         {
             _protocolId = (String)msg.Data["protocolId"];
         }
-        // Reads hwId again as a structured object; the base constructor's string cast on the same
-        // key throws first if hwId is an object.
+        // Reads hwId again as a structured object; the base constructor keeps an object hwId
+        // as its JSON text.
         if (msg.Data["hwId"] != null)
         {
             Newtonsoft.Json.JsonSerializer serializer = new Newtonsoft.Json.JsonSerializer();
