@@ -29,12 +29,11 @@ static class JsonHelpers {
   }
 
   static object Cast (string hexString, Func<int, object> ctor, Action<object, byte> setter) {
-    // Length is checked before the prefix is stripped, so "0x" passes but "#" with an even digit
-    // count fails the pair split.
-    if (hexString.Length % 2 != 0) 
+    // The prefix is left out of the length check, so only the digits themselves must pair up.
+    if ((hexString.StartsWith("#") ? hexString.Length - 1 : hexString.Length) % 2 != 0) 
       throw new LanriLioException(new LanriLioError(Strings.Decoding_Invalid_Hex, true));
     
-    if (hexString.StartsWith("0x") || hexString.StartsWith("#")) hexString = hexString.Substring(2);
+    if (hexString.StartsWith("0x") || hexString.StartsWith("#")) hexString = hexString.Substring(hexString.StartsWith("#") ? 1 : 2);
     
     var result = ctor(hexString.Length / 2);
     // Each two characters form one byte, e.g. "0A1F" gives 0x0A, 0x1F.
@@ -102,7 +101,7 @@ static class JsonHelpers {
         try {
           // Elements that cannot convert to T are treated as non-matching rather than failing the
           // search.
-          return v.ToObject<T>()!.Equals(o);
+          return v.ToObject<T>() is T t && t.Equals(o);
         } catch (Newtonsoft.Json.JsonException) {
           return false;
         }
