@@ -116,9 +116,9 @@ internal static class JsonPathValidator
 		{
 			var prop_name = contract_element.Key;
 			var prop_value = contract_element.Value;
-			// Only fields not marked as required are collected when absent from the value, and any
+			// Only fields marked as required are collected when absent from the value, and any
 			// such field fails the whole call before the fields are checked.
-			if (prop_value["require"] == null || !(bool)prop_value["require"])
+			if (prop_value["require"] != null && (bool)prop_value["require"])
 			{
 				if (!val.ContainsKey(prop_name))
 					missing_properties.Add(prop_name);
