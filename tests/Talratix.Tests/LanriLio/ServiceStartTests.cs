@@ -1,6 +1,9 @@
 using System;
 using System.Collections.Concurrent;
+using System.Diagnostics;
 using System.Reflection;
+using System.Threading;
+using Android.App;
 using Android.OS;
 using LanriLio.Droid;
 using LanriLio.UiConnection;
@@ -61,6 +64,27 @@ namespace Talratix.Tests.LanriLio
 
             service.OnDestroy();
             clientThread.Quit();
+        }
+
+        /// <summary>
+        /// Android restarts the sticky service after its process was killed with a null intent;
+        /// once set up, the service takes that start as any other.
+        /// </summary>
+        [Fact]
+        public void StickyRestartWithNoIntentIsTaken()
+        {
+            var service = new LanriLioService();
+            service.OnCreate();
+            var initialized = typeof(LanriLioService).GetField("_isInitialized", BindingFlags.NonPublic | BindingFlags.Instance);
+            for (var clock = Stopwatch.StartNew(); !(bool)initialized.GetValue(service) && clock.Elapsed < HangGuard; Thread.Sleep(50)) { }
+            try
+            {
+                Assert.Equal(StartCommandResult.Sticky, service.OnStartCommand(null, StartCommandFlags.None, 1));
+            }
+            finally
+            {
+                service.OnDestroy();
+            }
         }
     }
 }

@@ -248,7 +248,7 @@ namespace LanriLio.Droid
             // id (-1) only announces.
             if (_isInitialized)
             {
-                switch (intent.GetIntExtra(Constants.Android.BUNDLE_INTENT_ID, -1))
+                switch (intent?.GetIntExtra(Constants.Android.BUNDLE_INTENT_ID, -1) ?? -1)
                 {
                     case INTENT_FIREBASE_TOKEN_UPDATE:
                         SendFirebaseToken();
