@@ -51,11 +51,23 @@ namespace LanriLio.Util
         }
 
         /// <summary>
-        /// This flushes the static Log logger only; loggers built by CreateLoggerImpl are never
-        /// assigned to it, so their async file buffers are not flushed here.
+        /// This flushes the static Log logger and disposes the loggers built by CreateLoggerImpl,
+        /// which flushes their async file buffers.
         /// </summary>
         public static void CloseAndFlush()
         {
+            lock (loggers)
+            {
+                foreach (ILogger l in loggers.Values)
+                {
+                    System.IDisposable d = l as System.IDisposable;
+                    if (d != null)
+                    {
+                        d.Dispose();
+                    }
+                }
+                loggers.Clear();
+            }
             Log.CloseAndFlush();
         }
 
