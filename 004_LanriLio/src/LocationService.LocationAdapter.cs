@@ -14,7 +14,7 @@ internal partial class LocationService
     /// <summary>
     /// Derives from Java.Lang.Object so the Java side can call it as a listener.
     /// </summary>
-    private class LocationListener : Java.Lang.Object, ILocationListener
+    private class LocationListener : Java.Lang.Object, Android.Gms.Location.ILocationListener
     {
         private LocationService _provider;
 

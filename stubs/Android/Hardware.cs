@@ -143,11 +143,6 @@ namespace Android.Locations
         public long Time { get; set; }
     }
 
-    public interface ILocationListener : IJavaObject
-    {
-        void OnLocationChanged(Location location);
-    }
-
     public class LocationManager : Java.Lang.Object
     {
         public const string GpsProvider = "gps";

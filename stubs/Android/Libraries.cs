@@ -85,6 +85,11 @@ namespace Android.Gms.Location
         }
     }
 
+    public interface ILocationListener : Android.Runtime.IJavaObject
+    {
+        void OnLocationChanged(Android.Locations.Location location);
+    }
+
     /// <summary>Keeps the listeners of location updates; a location reaches them when the host raises one.</summary>
     public class FusedLocationProviderApi : Java.Lang.Object
     {
