@@ -184,6 +184,8 @@ internal partial class LocationService : ILocationTracker
                 return;
             if (IsTracking)
                 return;
+            if (!_googleApiClient.IsConnected)
+                await Task.Run(() => _googleApiClient.BlockingConnect());
             StartUpdatingLocationNotifier();
         }
     }

@@ -36,6 +36,7 @@ namespace Android.Gms.Common.Apis
     {
         public bool IsConnected { get; private set; }
         public void Connect() => IsConnected = true;
+        public void BlockingConnect() => IsConnected = true;
         public void Disconnect() => IsConnected = false;
         public class Builder : Java.Lang.Object
         {
