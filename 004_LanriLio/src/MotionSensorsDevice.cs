@@ -477,7 +477,7 @@ internal class MotionSensorsDevice : PanelDevice {
     }
 
     private Task RefreshAccelerationEnabled() {
-        return SendValueAsync(ResourceStrings.Lookup(25858), ResourceStrings.Lookup(20846), GetAccelerationEnabled);
+        return SendValidatedValueAsync(ResourceStrings.Lookup(25858), ResourceStrings.Lookup(20846), accelerationSensor, GetAccelerationEnabled);
     }
 
     private JToken GetAccelerationEnabled() {
@@ -511,7 +511,7 @@ internal class MotionSensorsDevice : PanelDevice {
     }
 
     private Task RefreshAccelerationSecondThreshold() {
-        return SendValueAsync(ResourceStrings.Lookup(25858), ResourceStrings.Lookup(25909), GetAccelerationSecondThreshold);
+        return SendValidatedValueAsync(ResourceStrings.Lookup(25858), ResourceStrings.Lookup(25909), accelerationSensor, GetAccelerationSecondThreshold);
     }
 
     private JToken GetAccelerationSecondThreshold() {
