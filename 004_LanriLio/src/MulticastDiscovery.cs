@@ -231,9 +231,9 @@ class MulticastDiscovery
                 // stops its delay between rounds.
                 stopSource.Cancel();
 
-                // If the receive loop threw, this await rethrows the same exception out of the
-                // method, bypassing the cleanup below.
-                if (receiveTask != null)
+                // If the receive loop threw, its exception is already held in error and is
+                // rethrown only after the cleanup below.
+                if (receiveTask != null && error == null)
                     await receiveTask;
 
                 if (sendTask != null)
