@@ -104,7 +104,7 @@ internal class NetworkHttpClient : IDisposable
             }
 
             cancellationTokenRegisterClass.call = okHttpClient.NewCall(builder.Build());
-            cancellationToken.Register(cancellationTokenRegisterClass.Cancel);
+            var cancellationRegistration = cancellationToken.Register(cancellationTokenRegisterClass.Cancel);
 
             Response response = null;
             ResponseBody body = null;
@@ -138,12 +138,14 @@ internal class NetworkHttpClient : IDisposable
             }
             finally
             {
+                cancellationRegistration.Dispose();
                 if (response != null) response.Close();
                 if (body != null) body.Close();
             }
         }
         catch (IOException e)
         {
+            if (cancellationToken.IsCancellationRequested) throw new OperationCanceledException(cancellationToken);
             throw new HttpRequestException(e.Message);
         }
         catch (OperationCanceledException)
