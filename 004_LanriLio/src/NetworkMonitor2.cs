@@ -299,7 +299,7 @@ internal class NetworkMonitor2 : IServiceDiscoverySession
         }
 
         if (previous != null && current != null)
-            ServiceDiscovered?.Invoke(this, new NetworksChangedArgs(previous, current));
+            ServiceDiscovered?.Invoke(this, new NetworksChangedArgs(current, previous));
     }
 
     private void Core_OnRefreshed(object sender, EventArgs e)
