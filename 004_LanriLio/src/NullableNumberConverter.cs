@@ -31,9 +31,9 @@ internal class NullableNumberConverter : JsonConverter
         }
 
         double v = value is float ? (float) value : (double) value;
-        // Large whole values such as 1e300 pass this test, so the Int64 conversion below depends
-        // on the value fitting in a long.
-        if (v == Math.Truncate(v))
+        // Large whole values such as 1e300 pass this test, so the Int64 conversion below is only
+        // used when the value fits in a long.
+        if (v == Math.Truncate(v) && v >= long.MinValue && v < long.MaxValue)
         {
             writer.WriteRawValue(JsonConvert.ToString((long) Convert.ToInt64(v)));
         }
