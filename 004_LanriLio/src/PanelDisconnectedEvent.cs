@@ -68,7 +68,7 @@ internal sealed class PanelDisconnectedEvent : Outgoing
         JObject contents = json[ResourceStrings.Lookup(6174)] as JObject;
 
         contents[ResourceStrings.Lookup(6197)]  = new JValue(this.IsFrozen);
-        contents[ResourceStrings.Lookup(21044)] = new JValue(this.IsFrozen);
+        contents[ResourceStrings.Lookup(21044)] = new JValue(this.IsHomeKitPanelReachable);
 
         // The reason object is inserted as is. When no reason was given, its key is left out
         // entirely.
