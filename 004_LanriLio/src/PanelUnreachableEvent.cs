@@ -54,7 +54,7 @@ internal sealed class PanelUnreachableEvent : Outgoing
         JObject contents = json[ResourceStrings.Lookup(6174)] as JObject;
 
         contents[ResourceStrings.Lookup(6197)]  = new JValue(this.IsFrozen);
-        contents[ResourceStrings.Lookup(21044)] = new JValue(this.IsFrozen);
+        contents[ResourceStrings.Lookup(21044)] = new JValue(this.ContinueSearching);
 
         return json;
     }
