@@ -39,15 +39,15 @@ sealed class PeriodicTaskRunner {
 
   void TimerCallback (object? state) {
     var token = cancellation.Token;
-    // The rescheduling continuation is skipped once the token is cancelled, so a stopped runner
-    // never rearms its timer.
+    // The rescheduling continuation runs once the delegate has finished; a stopped runner
+    // never rearms its timer, since the timer is null by then.
     current = Task.Run(() => @delegate(state, token), token).ContinueWith((_, __) => {
       lock (gate) {
         // ReSharper disable once AccessToModifiedClosure - timer will be null by the time the next instance is invoked,
         //  check within lock will then be enough
         timer?.Change(timeout, System.Threading.Timeout.InfiniteTimeSpan);
       }
-    }, null, token);
+    }, null, CancellationToken.None);
   }    
 
   public async Task StopAsync (bool waitForCurrentTask = true) {
