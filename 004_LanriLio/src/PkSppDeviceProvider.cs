@@ -234,7 +234,7 @@ internal class PkSppDeviceProvider : ProtocolHost2
                     foreach (ProtocolDevice storedDevice in this.devices.Values)
                     {
                         SppConnection device = storedDevice as SppConnection;
-                        await device.ReconnectAsync();
+                        await device.DisconnectAsync(false);
                         device.Dispose();
                     }
 
@@ -362,12 +362,12 @@ internal class PkSppDeviceProvider : ProtocolHost2
         {
             using (await this.connectionLock.LockAsync())
             {
-                if (e.PreviousState == Android.Bluetooth.State.On && e.NewState != Android.Bluetooth.State.On)
+                if (e.PreviousState != Android.Bluetooth.State.On && e.NewState == Android.Bluetooth.State.On)
                 {
                     Logger.Debug(ResourceStrings.Get(39084));
                     await this.OpenBluetoothAdapterAsync();
                 }
-                else if (e.PreviousState == Android.Bluetooth.State.TurningOff && e.NewState != Android.Bluetooth.State.TurningOff)
+                else if (e.PreviousState == Android.Bluetooth.State.On && e.NewState != Android.Bluetooth.State.On)
                 {
                     Logger.Debug(ResourceStrings.Get(39107));
                     await this.CloseBluetoothAdapterAsync(null);
@@ -380,6 +380,8 @@ internal class PkSppDeviceProvider : ProtocolHost2
         }
     }
 
+    // Called only by SppConnection's status monitor loop (PollAsync), which retries until a
+    // connect succeeds; the device is therefore connected here, not disposed.
     public async Task DisposeDeviceAsync(SppConnection device)
     {
         using (await this.availableDevicesLock.LockAsync())
