@@ -654,9 +654,8 @@ internal sealed class ProtocolBridge : IProtocolController, IDeviceRegistryClien
         }
         catch (Exception e)
         {
-            // If ProtocolIds is null, string.Join throws ArgumentNullException here, inside the
-            // catch block.
-            reply.Error = new TimeoutError(string.Format(ResourceStrings.Get(20787), string.Join(ResourceStrings.Get(11552), protocolFilter), e), false);
+            // If ProtocolIds is null, the ids of all registered protocols are listed instead.
+            reply.Error = new TimeoutError(string.Format(ResourceStrings.Get(20787), string.Join(ResourceStrings.Get(11552), protocolFilter ?? (IEnumerable<string>)protocols.Keys), e), false);
         }
 
         return reply;
