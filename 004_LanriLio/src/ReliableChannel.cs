@@ -257,6 +257,10 @@ class ReliableChannel
 				log.Debug(ResourceStrings.Lookup(13990), sequence, lastSendSequence, message);
 				disconnectionCount++;
 			}
+			else if (distance < 0)
+			{
+				TaskExtensions2.ObserveExceptions(SendAcknowledge(), true);
+			}
 
 			// More than 3 out-of-window messages with no in-order or buffered message between them
 			// is reported as fatal.
@@ -585,6 +589,8 @@ class ReliableChannel
 
 	void AcknowledgeTimeoutCallback(object nil)
 	{
+		var timer = Interlocked.Exchange(ref acknowledgeTimer, null);
+		timer?.Dispose();
 		TaskExtensions2.ObserveExceptions(SendAcknowledge(), true);
 	}
 
