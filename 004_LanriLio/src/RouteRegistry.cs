@@ -66,7 +66,10 @@ internal class RouteRegistry
 			{
 				// Each session removal also deletes its entry from _endpoints, so the table ends
 				// up empty along with _routes.
-				await Task.WhenAll(_routes.Select(route => StopRouteSessionsAsync(route)));
+				foreach (ProxyInfo route in _routes)
+				{
+					await StopRouteSessionsAsync(route);
+				}
 				_routes.Clear();
 			}
 			_logger.Info(ResourceStrings.Lookup(4460));
@@ -231,7 +234,10 @@ internal class RouteRegistry
 
 	private async Task StopEndpointsAsync(List<RtspProxySession> sessions)
 	{
-		await Task.WhenAll(sessions.Select(session => RemoveSessionAsync(session)));
+		foreach (RtspProxySession session in sessions.ToList())
+		{
+			await RemoveSessionAsync(session);
+		}
 	}
 
 	private async Task RemoveEndpointCoreAsync(string name)

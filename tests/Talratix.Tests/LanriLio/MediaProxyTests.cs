@@ -48,6 +48,28 @@ namespace Talratix.Tests.LanriLio
             Assert.Null(await closed);
         }
 
+        /// <summary>Removing a map stops every proxy on it, however many there are.</summary>
+        [Fact]
+        public async Task RemovingAMapStopsEveryProxyOnIt()
+        {
+            using var camera = new CameraPeer(head => CameraPeer.Ok(head, "", head.StartsWith("DESCRIBE") ? Sdp : ""));
+            Configure("token-m");
+            Assert.Null(Ask(2241, "add", new JObject { [Key(9142)] = MapId, [Key(9148)] = $"rtsp://127.0.0.1:{camera.Port}/cam" })["error"]);
+
+            using var first = new ViewerRelay();
+            using var second = new ViewerRelay();
+            foreach (var (viewer, name) in new[] { (first, "viewer-1"), (second, "viewer-2") })
+            {
+                var accepting = Task.Run(viewer.AcceptAsync);
+                Assert.Null(Ask(2191, "start-" + name, new JObject { [Key(1427)] = name, [Key(9095)] = viewer.Uri.ToString(), [Key(9142)] = MapId })["error"]);
+                await accepting.WaitAsync(HangGuard);
+            }
+
+            Assert.Null(Ask(2292, "remove", new JObject { [Key(9142)] = MapId })["error"]);
+            Assert.Null(await first.ReceiveAsync());
+            Assert.Null(await second.ReceiveAsync());
+        }
+
         /// <summary>A map is found by its id until removed or until the proxy device is disabled; a second map of the same id and a proxy on an unknown map are refused.</summary>
         [Fact]
         public async Task ProxyMapsAreKeptByIdAndRefusedTwice()
