@@ -25,6 +25,7 @@ class RtspProxySession
     /// </summary>
     public async Task Start(string remoteAddress, string password)
     {
+        bool started = false;
         try
         {
             // The lock serializes Start and Stop2 so state changes cannot interleave.
@@ -37,6 +38,7 @@ class RtspProxySession
                 // Starting marks the session as not Idle, so a failure part-way still lets Stop2
                 // tear down.
                 status = SessionState.Starting;
+                started = true;
 
                 // The client must connect first because the server is built on top of it.
                 connectClientRtspServer();
@@ -50,7 +52,10 @@ class RtspProxySession
         {
             // Runs after the lock is released; it stops whichever parts were created, then
             // rethrows.
-            await Stop2();
+            if (started)
+            {
+                await Stop2();
+            }
             throw;
         }
     }
