@@ -332,7 +332,7 @@ internal class ServerSentEventsClient
                 }
                 throw;
             }
-            catch (TaskCanceledException)
+            catch (TaskCanceledException) when (_disposedToken.IsCancellationRequested)
             {
                 return;
             }
