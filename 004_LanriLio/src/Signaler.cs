@@ -10,8 +10,8 @@ internal static class CertificateUtil
         string passwd = System.Text.RegularExpressions.Regex.Replace(value, @"^-.*-[\s]*$|[\s]*", "");
             
         // State our headers
-        string header = string.Format(@"^-----BEGIN {0}-----$", sectionName);
-        string footer = string.Format(@"^-----END {0}-----$", sectionName);
+        string header = string.Format(@"-----BEGIN{0}-----", sectionName.Replace(" ", ""));
+        string footer = string.Format(@"-----END{0}-----", sectionName.Replace(" ", ""));
 
             
         // Find the header
