@@ -186,7 +186,7 @@ class SocketConnection2
 
             // Cancel first so a zero-byte read caused by the close below is treated as a local
             // stop and does not raise Disconnected.
-            _cancellationTokenSource.Cancel();
+            _cancellationTokenSource?.Cancel();
             try
             {
                 Transport.Close();
@@ -199,7 +199,8 @@ class SocketConnection2
             {
                 // Closing the transport before this await is what unblocks a pending ReadAsync, so
                 // the receive loop can end; awaiting first could hang while the lock is held.
-                await _receiveTask;
+                if (_receiveTask != null)
+                    await _receiveTask;
             }
             catch (InvalidOperationException)
             {
@@ -213,7 +214,8 @@ class SocketConnection2
             {
             }
 
-            _cancellationTokenSource.Dispose();
+            _cancellationTokenSource?.Dispose();
+            _cancellationTokenSource = null;
             _receiveTask = null;
             State = ConnectionState.Disconnected;
         }
