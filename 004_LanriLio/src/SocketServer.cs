@@ -52,13 +52,13 @@ internal class SocketServer
                         {
                             this.HandleRequest(request);
                         }
-                        catch (Exception)
+                        catch (Exception ex)
                         {
-                            // The error text goes out before rethrowing so the client still gets a
-                            // reply. The rethrown exception then reaches the general handler,
-                            // which logs it and rethrows it out of the loop.
+                            // The error text goes out so the client still gets a reply. The
+                            // failure is logged and the loop moves on to the next connection.
+                            Log.Error(ResourceStrings.Lookup(18138) + ex);
                             await this.SendAsync(acceptedSocket, ResourceStrings.Lookup(18053), token);
-                            throw;
+                            continue;
                         }
                         await this.SendAsync(acceptedSocket, ResourceStrings.Lookup(18086), token);
                     }

@@ -37,6 +37,34 @@ namespace Talratix.Tests.LanriLio
             return DeviceAdvertisement.Endpoint(record);
         }
 
+        static async Task<string> AskAsync(int port, string request)
+        {
+            using var tcp = new System.Net.Sockets.TcpClient();
+            await tcp.ConnectAsync(IPAddress.Loopback, port);
+            var stream = tcp.GetStream();
+            await stream.WriteAsync(System.Text.Encoding.UTF8.GetBytes(request));
+            tcp.Client.Shutdown(System.Net.Sockets.SocketShutdown.Send);
+            return await new System.IO.StreamReader(stream).ReadToEndAsync().WaitAsync(HangGuard);
+        }
+
+        /// <summary>The event server answers a request it cannot read with an error, and goes on serving the next one.</summary>
+        [Fact]
+        public async Task EventServerKeepsServingAfterAnUnreadableRequest()
+        {
+            var server = new SocketServer(new ResourceCache(new System.Net.Http.HttpClient()));
+            await server.StartAsync();
+            try
+            {
+                int port = ((IPEndPoint)server.Listener.LocalEndpoint).Port;
+                Assert.Equal(ResourceStrings.Lookup(18053), await AskAsync(port, "hello\r\n"));
+                Assert.Equal(ResourceStrings.Lookup(18053), await AskAsync(port, "hello\r\n"));
+            }
+            finally
+            {
+                await server.StopAsync();
+            }
+        }
+
         /// <summary>
         /// A device the DNS-SD discovery reports is registered with the LAN protocol at medium range;
         /// reported again at the same address with the same identity it stays the same device; lost,
