@@ -57,6 +57,7 @@ class SocketServer2
                     Listener = new TcpListener(System.Net.IPAddress.Any, Port);
                     Listener.Server.NoDelay = true;
                     _cancellationTokenSource = new System.Threading.CancellationTokenSource();
+                    Listener.Start();
                     ResponseTask = AcceptLoopAsync();
                 }
                 catch (Exception ex)
@@ -102,11 +103,17 @@ class SocketServer2
         // being awaited; WhenAll then waits for every client task that existed at this point.
         Task[] copy = new Task[connectedClients.Keys.Count];
         connectedClients.Keys.CopyTo(copy, 0);
-        await Task.WhenAll(copy);
-        connectedClients.Clear();
+        try
+        {
+            await Task.WhenAll(copy);
+        }
+        finally
+        {
+            connectedClients.Clear();
 
-        _cancellationTokenSource.Dispose();
-        _cancellationTokenSource = null;
+            _cancellationTokenSource.Dispose();
+            _cancellationTokenSource = null;
+        }
     }
 
     public async Task AcceptLoopAsync()
@@ -145,8 +152,8 @@ class SocketServer2
                 int recv = 0;
                 do
                 {
-                    // Cancellation is checked once per pass, before each Receive, so a client task
-                    // notices a stop only between reads.
+                    // Cancellation is checked once per pass, before each Receive; a stop during a
+                    // Receive closes the socket, which ends the blocked read.
                     CancellationToken cancellationToken = _cancellationTokenSource.Token;
                     if (cancellationToken.IsCancellationRequested)
                     {
@@ -176,7 +183,10 @@ class SocketServer2
                                 buffer = new byte[currSocket.Available];
                             }
                         }
-                        recv = currSocket.Receive(buffer, buffer.Length, SocketFlags.None);
+                        using (cancellationToken.Register(() => currSocket.Close()))
+                        {
+                            recv = currSocket.Receive(buffer, buffer.Length, SocketFlags.None);
+                        }
                     }
                     catch (Exception)
                     {
@@ -271,9 +281,9 @@ class SocketServer2
     {
         HttpMessage message = e.Value;
         Socket socket = e.Sender as Socket;
-        message.RemoteEndPoint = socket.LocalEndPoint as IPEndPoint;
-        message.LocalEndPoint = socket.RemoteEndPoint as IPEndPoint;
-        message.Uri = new Uri("http://" + message.RemoteEndPoint.Address + ":" + message.RemoteEndPoint.Port + message.RawText);
+        message.RemoteEndPoint = socket.RemoteEndPoint as IPEndPoint;
+        message.LocalEndPoint = socket.LocalEndPoint as IPEndPoint;
+        message.Uri = new Uri("http://" + message.LocalEndPoint.Address + ":" + message.LocalEndPoint.Port + message.RawText);
         message.Query = HttpUtility.ParseQueryString(message.Uri.Query);
         ClientConnected?.Invoke(this, e);
     }
