@@ -256,10 +256,11 @@ internal class SppConnection : ProtocolDevice, IDisposable
         // A one-shot timer guards the connect. After AppConstants.WriteTimeout, MonitorHandler
         // closes the socket, which ends the pending ConnectAsync. The period of -1 ms keeps the
         // timer from firing again.
+        Timer timer = null;
         try
         {
             // タイマー設定
-            var timer = new Timer(MonitorHandler, this, AppConstants.WriteTimeout, TimeSpan.FromMilliseconds(-1));
+            timer = new Timer(MonitorHandler, this, AppConstants.WriteTimeout, TimeSpan.FromMilliseconds(-1));
             // BT接続
             await this.Socket.ConnectAsync();
             // 一定時間でモニター解除
@@ -276,6 +277,7 @@ internal class SppConnection : ProtocolDevice, IDisposable
         }
         catch (Exception)
         {
+            timer?.Dispose();
             Logger.Debug(nameof(MonitorHandler) + " is called. {0}", this);
             // On any failure, including the timeout, the socket and receiver are torn down before
             // the exception is rethrown. The caller therefore never holds a half-open socket.
@@ -466,7 +468,10 @@ internal class SppConnection : ProtocolDevice, IDisposable
             }
 
             // 次の受信を行う
-            this.InputStream.BeginRead(_readBuffer, 0, _readBuffer.Length, onReadBytes, null);
+            if (bytes > 0)
+            {
+                this.InputStream.BeginRead(_readBuffer, 0, _readBuffer.Length, onReadBytes, null);
+            }
         }
     }
 }
