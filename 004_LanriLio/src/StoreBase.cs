@@ -341,12 +341,16 @@ internal abstract class StoreBase : DeviceBase
     }
 
     /// <summary>
-    /// Writes one typed value at offset. When output is null, a buffer of Flags bytes is allocated.
+    /// Writes one typed value at offset. When output is null or shorter than offset plus Flags
+    /// bytes, it is grown to that length.
     /// Integer types are stored little-endian over Flags bytes, whatever the platform byte order.
     /// </summary>
     private byte[] EncodeValue(ChannelSpec pushAttributeCacheInfo, JToken input, int offset, byte[] output)
     {
-        output = output ?? new byte[pushAttributeCacheInfo.Flags];
+        if (output == null || output.Length < offset + pushAttributeCacheInfo.Flags)
+        {
+            Array.Resize(ref output, offset + pushAttributeCacheInfo.Flags);
+        }
         string type = pushAttributeCacheInfo.Name;
         if (type == null)
         {
@@ -471,7 +475,10 @@ internal abstract class StoreBase : DeviceBase
     private byte[] EncodeBits(ChannelSpec pushAttributeCacheInfo, uint attributeValue, int offset, byte[] output)
     {
         ValueRange cacheTransform = pushAttributeCacheInfo.Range;
-        output = output ?? new byte[cacheTransform.Access];
+        if (output == null || output.Length < offset + cacheTransform.Access)
+        {
+            Array.Resize(ref output, offset + cacheTransform.Access);
+        }
         int bits = cacheTransform.Bits;
         // Builds a mask of Bits ones shifted left by Maximum. With Bits = 3 and Maximum = 4 this
         // gives 0b111 << 4 = 0x70. Writing ((1 << bits-1) - 1 << 1) + 1 rather than (1 << bits) -
@@ -512,8 +519,7 @@ internal abstract class StoreBase : DeviceBase
             {
                 string key = (string)current;
                 ChannelSpec spec = (ChannelSpec)cache.Options[current];
-                int attributeOffset = offsets[key];
-                if (!message.ContainsKey(key))
+                if (!offsets.TryGetValue(key, out int attributeOffset) || !message.ContainsKey(key))
                 {
                     continue;
                 }
@@ -1111,9 +1117,9 @@ internal abstract class StoreBase : DeviceBase
                     }
                     ChannelSpec spec = (ChannelSpec)pushCache.Options[(object)key];
                     // A value shorter than the layout stops decoding, so a truncated buffer yields
-                    // the leading fields only. An offset equal to Length still passes this check
-                    // and reaches the decoder with an empty slice.
-                    if (offset > value.Length)
+                    // the leading fields only. An offset equal to Length also stops decoding, so
+                    // the decoder never gets an empty slice.
+                    if (offset >= value.Length)
                     {
                         break;
                     }
