@@ -1,6 +1,7 @@
 using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 
 static class TokenConverter {
@@ -34,7 +35,7 @@ static class TokenConverter {
                     if (encoding == ResourceStrings.Lookup(18277)) {
                         // NaN and infinities are rejected because JSON has no way to write them;
                         // the string stays a string instead.
-                        if (!double.TryParse((string)token, out double result) || double.IsNaN(result) || double.IsPositiveInfinity(result) || double.IsNegativeInfinity(result)) { return token; }
+                        if (!double.TryParse((string)token, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out double result) || double.IsNaN(result) || double.IsPositiveInfinity(result) || double.IsNegativeInfinity(result)) { return token; }
                         return result;
                     }
                     if (encoding == ResourceStrings.Lookup(18301)) {
