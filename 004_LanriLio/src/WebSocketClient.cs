@@ -103,7 +103,11 @@ sealed class WebSocketClient : ClientConnection, IMessageSession
 			socket.OnError += OnError;
 			socket.OnMessage += OnMessage;
 
-			cancellationToken.ThrowIfCancellationRequested();
+			if (cancellationToken.IsCancellationRequested)
+			{
+				CloseSocket(socket);
+				cancellationToken.ThrowIfCancellationRequested();
+			}
 
 			// Continuations run asynchronously so that completing this from a socket event does
 			// not run the awaiting connect code inline on the socket's event thread.
