@@ -368,10 +368,17 @@ internal sealed class Inflate {
             this.bitBuffer = 0u;
         }
         internal void ReadBytes(byte[] buffer, int offset, int count) {
-            // Stream.Read may return fewer bytes than requested. Only the bytes actually read
-            // advance bitPosition.
-            int read = this.stream.Read(buffer, offset, count);
-            this.bitPosition += read << 3;
+            // Stream.Read may return fewer bytes than requested, so it is called until count
+            // bytes have arrived. Only the bytes actually read advance bitPosition.
+            while (count > 0) {
+                int read = this.stream.Read(buffer, offset, count);
+                if (read <= 0) {
+                    throw new global::System.IO.EndOfStreamException();
+                }
+                this.bitPosition += read << 3;
+                offset += read;
+                count -= read;
+            }
         }
     }
     /// <summary>
@@ -397,7 +404,7 @@ internal sealed class Inflate {
         internal void WriteBytes(byte[] source, int offset, int count) {
             this.totalWritten += count;
             if (count >= this.capacity) {
-                global::System.Array.Copy(source, offset, this.buffer, 0, this.capacity);
+                global::System.Array.Copy(source, offset + count - this.capacity, this.buffer, 0, this.capacity);
                 this.position = 0;
                 return;
             }
