@@ -100,15 +100,21 @@ namespace Talratix.Tests.Droid
             Assert.Contains("\"appName\":\"Calendar\",\"notificationTitle\":\"Meeting\"", Sent("CustomizeAppInterface"));
         }
 
-        [Fact]
-        public void ValuesTabSetsAValueAndShowsTheAppVarUpdated()
+        /// <summary>Opens the app with no control panel or mapper, the given customizable values, and their values pushed on open.</summary>
+        void OpenAppWithValues(string customizableValues, string appVarValues)
         {
             var detail = (JObject)Data["Home/GetHomeAppDetail"];
             detail.Remove("mapperDef");
             detail.Remove("appInterfaceDef");
-            detail["customizableValues"] = JArray.Parse("[{'name':'greeting','desc':'What it says'},{'name':'city'}]");
-            Data["ws:openApp"] = JObject.Parse("{'events':[{'src':'NightLight','data':{'type':'appVarValuesEvent','appVarValues':[['greeting','hello',1700000000000],['city','Oslo',1700000000000]]}}]}");
+            detail["customizableValues"] = JArray.Parse(customizableValues);
+            Data["ws:openApp"] = JObject.Parse("{'events':[{'src':'NightLight','data':{'type':'appVarValuesEvent','appVarValues':" + appVarValues + "}}]}");
             OpenApp();
+        }
+
+        [Fact]
+        public void ValuesTabSetsAValueAndShowsTheAppVarUpdated()
+        {
+            OpenAppWithValues("[{'name':'greeting','desc':'What it says'},{'name':'city'}]", "[['greeting','hello',1700000000000],['city','Oslo',1700000000000]]");
             Run("tab 1", "#pvarCollapsedValueTV \"hello\"");
 
             Assert.Contains("#pvarExpandedDescriptionTV \"What it says\"", Phone.Run("tap collapseSoftPanelLinearLayout 0"));
@@ -123,12 +129,7 @@ namespace Talratix.Tests.Droid
         [Fact]
         public void ValuesTabFollowsTheAppVarsAfterTheAppIsRenamed()
         {
-            var detail = (JObject)Data["Home/GetHomeAppDetail"];
-            detail.Remove("mapperDef");
-            detail.Remove("appInterfaceDef");
-            detail["customizableValues"] = JArray.Parse("[{'name':'city'}]");
-            Data["ws:openApp"] = JObject.Parse("{'events':[{'src':'NightLight','data':{'type':'appVarValuesEvent','appVarValues':[['city','Oslo',1700000000000]]}}]}");
-            OpenApp();
+            OpenAppWithValues("[{'name':'city'}]", "[['city','Oslo',1700000000000]]");
             Run("tab 1", "#pvarCollapsedValueTV \"Oslo\"");
 
             var app = (JObject)Data["homeMap"]["apps"][0].DeepClone();
