@@ -77,7 +77,7 @@ namespace Talratix
 
             // Continuations run asynchronously, so SetResult on the dispatched thread does not
             // resume this method inline.
-            var tcs = new TaskCompletionSource<bool>(TaskContinuationOptions.RunContinuationsAsynchronously);
+            var tcs = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
             var isAspectRatioError = false;
             var dispatch = new DispatchedFunc(async () =>
             {

@@ -30,7 +30,7 @@ class BackgroundDispatcher : IDisposable {
         killThread = false;
         // Continuations run asynchronously so that code awaiting shutdown does not run on the
         // worker thread when it signals completion.
-        threadDead = new TaskCompletionSource<int>(TaskContinuationOptions.RunContinuationsAsynchronously);
+        threadDead = new TaskCompletionSource<int>(TaskCreationOptions.RunContinuationsAsynchronously);
         thread = new Thread(ProcessQueue) {
             IsBackground = true,
             Priority = ThreadPriority.BelowNormal
