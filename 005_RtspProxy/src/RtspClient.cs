@@ -471,9 +471,14 @@ namespace RtspProxy
                         // Note that we don't actually care about the URL being imaged by SETUP.
                         ProcessAuthenticationHeader(receivedRtspResponse);
                     }
-                    // Every other non-OK response, not only 401 challenges, is resent once with
-                    // whatever authorization is currently known. If authType is still null, the
-                    // clone goes out again unchanged.
+                    else
+                    {
+                        // Any other non-OK response cannot be recovered by resending.
+                        Stop(true);
+                        return;
+                    }
+                    // A 401 challenge is answered by resending the request once with the
+                    // authorization built from it.
                     var resendRequest = receivedRtspResponse.OriginalRequest.Clone() as RtspMessage;
                     AddAuthorization(resendRequest, username, password, authType, realm, nonce, sourceUrl);
                     SendMessage(resendRequest);

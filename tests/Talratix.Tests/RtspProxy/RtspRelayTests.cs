@@ -110,6 +110,22 @@ namespace Talratix.Tests.RtspProxy
             }
         }
 
+        [Fact]
+        public async Task ACameraErrorThatIsNoChallengeEndsTheSessionWithoutResending()
+        {
+            using var camera = new CameraPeer(head => head.StartsWith("DESCRIBE")
+                ? $"RTSP/1.0 404 Not Found\r\nCSeq: {CameraPeer.Header(head, "CSeq")}\r\n\r\n"
+                : CameraPeer.Ok(head, ""));
+            var cameraUrl = $"rtsp://127.0.0.1:{camera.Port}/cam";
+            var (_, viewer) = await StartAsync(new Uri(cameraUrl));
+            using (viewer)
+            {
+                await viewer.SendAsync(Encoding.ASCII.GetBytes($"DESCRIBE {ProxyUrl} RTSP/1.0\r\nCSeq: 3\r\n\r\n"));
+                Assert.Null(await viewer.ReceiveAsync());
+                Assert.StartsWith($"TEARDOWN {cameraUrl} RTSP/1.0", await camera.NextRequestAsync(1));
+            }
+        }
+
         static string Md5(string text) => Convert.ToHexStringLower(MD5.HashData(Encoding.UTF8.GetBytes(text)));
 
         static void Log(string format, params object[] args) { }
