@@ -555,7 +555,7 @@ namespace RtspProxy
                         var originalExternalClientRequest = rtspServer.LookupReceivedRequestWithExternalCSeq(receivedRtspResponse.OriginalRequest.ExternalCSeq);
                         if (originalExternalClientRequest != null)
                         {
-                            var response = ((originalExternalClientRequest as RtspRequestPlay)).CreateResponse();
+                            var response = (originalExternalClientRequest as RtspRequestPlay).CreateResponse();
                             rtspServer.SendMessage(response.CloneExternalMessage(receivedRtspResponse));
                             return;
                         }
@@ -572,7 +572,7 @@ namespace RtspProxy
                         var originalExternalClientRequest = rtspServer.LookupReceivedRequestWithExternalCSeq(receivedRtspResponse.OriginalRequest.ExternalCSeq);
                         if (originalExternalClientRequest != null)
                         {
-                            var response = ((originalExternalClientRequest as RtspRequestTeardown)).CreateResponse();
+                            var response = (originalExternalClientRequest as RtspRequestTeardown).CreateResponse();
                             rtspServer.SendMessage(response.CloneExternalMessage(receivedRtspResponse));
                             return;
                         }
@@ -627,26 +627,10 @@ namespace RtspProxy
                 var method = message.Method;
                 // For Digest authentication, we need to construct the authorization header from a series of pieces and add it to the request each time, taking into account the method and url.
                 var md5 = MD5.Create();
-                string HA1;
-                {
-                    string tmp, HA1_pre;
-                    tmp = username + ":" + realm + ":" + password;
-                    HA1_pre = RtspUtils.CalculateMD5Hash(md5, tmp);
-                    HA1 = HA1_pre;
-                }
-                string HA2;
-                {
-                    string tmp;
-                    tmp = method + ":" + url;
-                    HA2 = RtspUtils.CalculateMD5Hash(md5, tmp);
-                }
-                {
-                    string tmp, response;
-                    tmp = HA1 + ":" + nonce + ":" + HA2;
-                    response = RtspUtils.CalculateMD5Hash(md5, tmp);
-                    var tmp1 = "Digest username=\"" + username + "\", realm=\"" + realm + "\", nonce=\"" + nonce + "\", uri=\"" + url + "\", response=\"" + response + "\"";
-                    message.Headers.Add(RtspHeaderNames.Authorization, tmp1);
-                }
+                string HA1 = RtspUtils.CalculateMD5Hash(md5, username + ":" + realm + ":" + password);
+                string HA2 = RtspUtils.CalculateMD5Hash(md5, method + ":" + url);
+                string response = RtspUtils.CalculateMD5Hash(md5, HA1 + ":" + nonce + ":" + HA2);
+                message.Headers.Add(RtspHeaderNames.Authorization, "Digest username=\"" + username + "\", realm=\"" + realm + "\", nonce=\"" + nonce + "\", uri=\"" + url + "\", response=\"" + response + "\"");
             }
         }
 
@@ -677,8 +661,7 @@ namespace RtspProxy
             }
             // Splitting on commas breaks quoted values that contain commas. Only realm and nonce
             // are read, and values from earlier challenges are kept unless new ones replace them.
-            var split = options.Split(',');
-            foreach (var s in split)
+            foreach (var s in options.Split(','))
             {
                 // Splits only at the first '=', so base64 padding in a nonce is kept.
                 var option = s.Trim().Split(new char[] { '=' }, 2);
