@@ -53,7 +53,7 @@ namespace AndroidHost
             _toasts = Toast.Shown.Count; _snackbars = Snackbar.Shown.Count;
         }
 
-        /// <summary>Runs one command line (START.md's table) and returns the screen that follows it.</summary>
+        /// <summary>Runs one command line (README's Start section lists the commands) and returns the screen that follows it.</summary>
         public string Run(string commandLine)
         {
             var parts = commandLine.Trim().Split(' ', 3, StringSplitOptions.RemoveEmptyEntries);
