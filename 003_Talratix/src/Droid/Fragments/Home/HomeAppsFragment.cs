@@ -99,14 +99,14 @@ namespace Talratix.Droid.Fragments.Home
         {
             if (!await _viewModel.InitAsync(CancellationToken))
             {
-                SetError(_viewModel.ErrorSummary, retryButtonTextResource: 2131231595);
+                SetError(_viewModel.ErrorSummary, retryButtonTextResource: Resource.String.CommonErrorRetryButton);
                 return false;
             }
 
             // Update app usage info even if no apps were loaded
             if (!await _viewModel.StartObservingAsync(CancellationToken))
             {
-                SetError(_viewModel.ErrorSummary, retryButtonTextResource: 2131231595);
+                SetError(_viewModel.ErrorSummary, retryButtonTextResource: Resource.String.CommonErrorRetryButton);
                 return false;
             }
 
@@ -154,7 +154,7 @@ namespace Talratix.Droid.Fragments.Home
 
         private void BindAppViewHolder(CachingViewHolder holder, BaseObservable vm, int position)
         {
-            holder.FindCachedViewById<HomeAppCardView>(2131493491)
+            holder.FindCachedViewById<HomeAppCardView>(Resource.Id.card_view)
                 .Initialize(HostCoordinatorLayout, vm as DashboardAppViewModel, this);
         }
 

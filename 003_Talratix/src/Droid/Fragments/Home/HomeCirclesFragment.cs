@@ -73,7 +73,7 @@ namespace Talratix.Droid.Fragments.Home
       
        private void BindCircleViewHolder(CachingViewHolder holder, BaseObservable vm, int position)
         {
-            holder.FindCachedViewById<MyCircleCardView>(2131493491)
+            holder.FindCachedViewById<MyCircleCardView>(Resource.Id.card_view)
                 .Initialize(HostCoordinatorLayout, vm as MyCircleListItemViewModel, this);
         }
 

@@ -112,7 +112,7 @@ namespace Talratix.Droid.Fragments.Home
 
         private void BindBridgeViewHolder(CachingViewHolder holder, BridgeVM vm, int position)
         {
-            holder.FindCachedViewById<HomeConnectivityBridgeCardView>(2131493491)
+            holder.FindCachedViewById<HomeConnectivityBridgeCardView>(Resource.Id.card_view)
                 .Initialize(HostCoordinatorLayout, vm, this);
 
             Button enableBatteryButton = holder.FindCachedViewById<Button>(Resource.Id.EnableBatteryButton);

@@ -101,13 +101,13 @@ namespace Talratix.Droid.Fragments.Home
         {
             if (!await _viewModel.InitAsync(CancellationToken))
             {
-                SetError(_viewModel.ErrorSummary, retryButtonTextResource: 2131231595);
+                SetError(_viewModel.ErrorSummary, retryButtonTextResource: Resource.String.CommonErrorRetryButton);
                 return false;
             }
 
             if (!await _viewModel.StartObservingAsync(CancellationToken))
             {
-                SetError(_viewModel.ErrorSummary, retryButtonTextResource: 2131231595);
+                SetError(_viewModel.ErrorSummary, retryButtonTextResource: Resource.String.CommonErrorRetryButton);
                 return false;
             }
 
@@ -154,7 +154,7 @@ namespace Talratix.Droid.Fragments.Home
 
         private void BindDeviceViewHolder(CachingViewHolder holder, BaseObservable vm, int position)
         {
-            holder.FindCachedViewById<HomeDeviceCardView>(2131493491)
+            holder.FindCachedViewById<HomeDeviceCardView>(Resource.Id.card_view)
                 .Initialize(HostCoordinatorLayout, vm as DashboardDeviceViewModel, this);
         }
 

@@ -14,7 +14,7 @@ namespace Talratix.Droid.Fragments.Showroom.Operations
     private readonly ShowroomItemDetailViewModel _viewModel;
 
     public override int Id => Resource.Id.action_share_link;
-    public override int TitleResource => 2131234361;
+    public override int TitleResource => Resource.String.shwShareTooltipText;
     public override int IconResource => Resource.Drawable.ic_action_submit;
     public override ShowAsAction ShowAsAction => ShowAsAction.Always;
     /// <summary>

@@ -19,7 +19,7 @@ namespace Talratix.Droid.Fragments.Showroom.Operations
   internal class ReserveMakerWantedOperation : BaseOperation
   {
     private readonly ShowroomMakerWantedViewModel _viewModel;
-    public override int Id => 2131492945;
+    public override int Id => Resource.Id.action_reserve_maker_wanted;
     public override int TitleResource => Resource.String.shw_mw_reservation_button;
     public override ShowAsAction ShowAsAction => ShowAsAction.Always;
     /// <summary>
