@@ -63,7 +63,7 @@ namespace Talratix.Droid.Fragments.Dialog
             var alert = Dialog as AlertDialog;
             alert?.GetButton((int)DialogButtonType.Negative).SetTextAppearance(Resource.Style.Warden_AlertDialog_ButtonNegative);
             alert?.GetButton((int)DialogButtonType.Positive).SetTextAppearance(Resource.Style.Warden_AlertDialog_ButtonPositive);
-            (alert?.Window.FindViewById((int)global::Android.Resource.Id.Message) as TextView)?.SetTextAppearance(Resource.Style.Warden_AlertDialog_Body);
+            (alert?.Window.FindViewById(global::Android.Resource.Id.Message) as TextView)?.SetTextAppearance(Resource.Style.Warden_AlertDialog_Body);
         }
 
         private static int GetTitleResource(Feature feature)

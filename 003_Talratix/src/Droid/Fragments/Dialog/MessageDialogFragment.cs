@@ -110,7 +110,7 @@ namespace Talratix.Droid.Fragments.Dialog
                 if (Arguments.GetString(NegativeButtonKey) != null)
                     alert?.GetButton((int)DialogButtonType.Negative)?.SetTextAppearance(Resource.Style.Warden_AlertDialog_ButtonNegative);
 
-            (alert?.Window.FindViewById((int)global::Android.Resource.Id.Message) as TextView)?.SetTextAppearance(Resource.Style.Warden_AlertDialog_Body);
+            (alert?.Window.FindViewById(global::Android.Resource.Id.Message) as TextView)?.SetTextAppearance(Resource.Style.Warden_AlertDialog_Body);
         }
     }
 }

@@ -67,9 +67,9 @@ namespace Talratix.Droid.Fragments.Home
 
             if (alertDialog != null)
             {
-                var positiveButton = (TextView)alertDialog.GetButton((int)DialogButtonType.Positive);
+                var positiveButton = alertDialog.GetButton((int)DialogButtonType.Positive);
                 positiveButton.SetTextAppearance(Resource.Style.textMonoRegularAccentDefaultInvert);
-                var negativeButton = (TextView)alertDialog.GetButton((int)DialogButtonType.Negative);
+                var negativeButton = alertDialog.GetButton((int)DialogButtonType.Negative);
                 negativeButton.SetTextAppearance(Resource.Style.textMonoRegularWhite);
                 // The message view is looked up by the platform id and may be missing, hence the
                 // null-conditional call.
