@@ -14,8 +14,7 @@ namespace Talratix.Droid.Fragments.Settings
 
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
         {
-            View view = WrapView(inflater, container, Resource.Layout.FScDefinition);
-            return view;
+            return WrapView(inflater, container, Resource.Layout.FScDefinition);
         }
 
         public override void OnResume()

@@ -121,8 +121,7 @@ namespace Talratix.Droid.Fragments.Showroom.Operations
 
     private async Task<string> CreateAppAsync(CancellationToken ctoken)
     {
-      var result = await _viewModel.CreateAppAsync(ctoken);
-      return result;
+      return await _viewModel.CreateAppAsync(ctoken);
     }
 
     /// <summary>
