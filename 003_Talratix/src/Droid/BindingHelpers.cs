@@ -201,12 +201,12 @@ namespace Talratix.Droid
             }
 
             // Every image request carries the app's User-Agent header.
-            GlideUrl glibUrl = new GlideUrl(Util.GetLocalUrl(iconUrl),
+            GlideUrl glideUrl = new GlideUrl(Util.GetLocalUrl(iconUrl),
                 new LazyHeaders.Builder()
                     .AddHeader("User-Agent", AppContext.PlatformApp.GetUserAgent())
                     .Build());
 
-            RequestBuilder glideLink = Glide.With(context).Load(glibUrl);
+            RequestBuilder glideLink = Glide.With(context).Load(glideUrl);
             RequestOptions requestoptions = new RequestOptions();
 
             if (bitmapTransforms != null)
