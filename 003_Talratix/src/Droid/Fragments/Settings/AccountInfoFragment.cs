@@ -214,8 +214,8 @@ namespace Talratix.Droid.Fragments.Settings
 
             dialog.Show(FragmentManager, TerminateAccountKey);
 
-            var test = sender as Switch;
-            test.Checked = true;
+            var hostingSwitch = sender as Switch;
+            hostingSwitch.Checked = true;
         }
 
         private void RequestDataClicked(object sender, EventArgs e)
