@@ -37,13 +37,13 @@ namespace Talratix.Droid.Fragments.AppDetail
 
         public static AppDetailDevicesFragment NewInstance(string appName, string ownerName)
         {
-            var b = new AppDetailDevicesFragment();
+            var fragment = new AppDetailDevicesFragment();
             var args = new Bundle();
             args.PutString(AppNameKey, appName);
             args.PutString(OwnerNameKey, ownerName);
-            b.Arguments = args;
+            fragment.Arguments = args;
 
-            return b;
+            return fragment;
         }
 
         public override void OnCreate(Bundle savedInstanceState)

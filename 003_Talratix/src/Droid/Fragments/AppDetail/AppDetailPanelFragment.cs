@@ -27,13 +27,13 @@ namespace Talratix.Droid.Fragments.AppDetail
 
         public static AppDetailPanelFragment NewInstance(string appName, string ownerName)
         {
-            var b = new AppDetailPanelFragment();
+            var fragment = new AppDetailPanelFragment();
             var args = new Bundle();
             args.PutString(AppNameKey, appName);
             args.PutString(OwnerNameKey, ownerName);
-            b.Arguments = args;
+            fragment.Arguments = args;
 
-            return b;
+            return fragment;
         }
 
         public override void OnCreate(Bundle savedInstanceState)

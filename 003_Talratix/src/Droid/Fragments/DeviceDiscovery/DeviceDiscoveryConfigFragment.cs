@@ -28,14 +28,14 @@ namespace Talratix.Droid.Fragments.DeviceDiscovery
 
         public static DeviceDiscoveryConfigFragment NewInstance(DdiState state)
         {
-            var b = new DeviceDiscoveryConfigFragment();
+            var fragment = new DeviceDiscoveryConfigFragment();
 
             var args = new Bundle();
             args.PutString(DdiStateKey, state.ToString());
 
-            b.Arguments = args;
+            fragment.Arguments = args;
 
-            return b;
+            return fragment;
         }
 
         public override void OnCreate(Bundle savedInstanceState)

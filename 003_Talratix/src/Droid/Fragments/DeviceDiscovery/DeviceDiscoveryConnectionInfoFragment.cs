@@ -27,15 +27,15 @@ namespace Talratix.Droid.Fragments.DeviceDiscovery
 
         public static DeviceDiscoveryConnectionInfoFragment NewInstance(DdiState state)
         {
-            var b = new DeviceDiscoveryConnectionInfoFragment();
+            var fragment = new DeviceDiscoveryConnectionInfoFragment();
 
             var args = new Bundle();
             // The state is passed as a string and parsed again by the view model in OnCreate.
             args.PutString(DdiStateKey, state.ToString());
 
-            b.Arguments = args;
+            fragment.Arguments = args;
 
-            return b;
+            return fragment;
         }
 
         public override void OnCreate(Bundle savedInstanceState)

@@ -35,14 +35,14 @@ namespace Talratix.Droid.Fragments.DeviceDiscovery
 
         public static DeviceDiscoverySelectBridgeFragment NewInstance(DdiState state)
         {
-            var b = new DeviceDiscoverySelectBridgeFragment();
+            var fragment = new DeviceDiscoverySelectBridgeFragment();
 
             var args = new Bundle();
             args.PutString(DdiStateKey, state.ToString());
 
-            b.Arguments = args;
+            fragment.Arguments = args;
 
-            return b;
+            return fragment;
         }
 
         public override void OnCreate(Bundle savedInstanceState)
