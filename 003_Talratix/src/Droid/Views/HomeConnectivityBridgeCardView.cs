@@ -81,7 +81,7 @@ namespace Talratix.Droid.Views
 			_protocolsList.SetLayoutManager(new LinearLayoutManager(Context));
 
 			_errorSection = FindViewById<LinearLayout>(Resource.Id.errorSection);
-			var restartButton = (View) FindViewById<Button>(Resource.Id.restartButton);
+			var restartButton = FindViewById<Button>(Resource.Id.restartButton);
 
 			// Removing the handler before adding it keeps each click from running the handler
 			// twice.

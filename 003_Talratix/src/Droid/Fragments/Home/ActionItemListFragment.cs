@@ -171,7 +171,7 @@ namespace Talratix.Droid.Fragments.Home
 			primaryActionView.Text = vm.PrimaryActionText;
 			primaryActionView.SetOnClickListener(new PrimaryActionClickListener(this, vm));
 
-			var secondaryActionView = (TextView)holder.FindCachedViewById<TextView>(Resource.Id.secondaryActionView);
+			var secondaryActionView = holder.FindCachedViewById<TextView>(Resource.Id.secondaryActionView);
             // The secondary button is shown only when text exists; otherwise it is Gone so it
             // takes no space.
             if (vm.SecondaryActionText != null)

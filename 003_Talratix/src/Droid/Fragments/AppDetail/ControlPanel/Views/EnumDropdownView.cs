@@ -32,7 +32,7 @@ namespace Talratix.Droid.Fragments.AppDetail.ControlPanel.Views
 
 			var items = viewModel.Values.Select(value => value.ToString()).ToArray();
 			_spinnerAdapter = new SpinnerAdapter(context, Resource.Layout.spinner_item, Resource.Id.item_text, items, viewModel.TextSize);
-			_spinner.Adapter = (ISpinnerAdapter) _spinnerAdapter;
+			_spinner.Adapter = _spinnerAdapter;
 			// Called after the adapter is set, since SetValue looks up the position through the
 			// adapter.
 			SetValue(viewModel.Value?.ToString());
