@@ -281,7 +281,7 @@ namespace Talratix.Droid.Fragments.DeviceDetail
         private static void ViewPager_PageSelected(object sender, ViewPager.PageSelectedEventArgs e)
         {
             // Position 2 is the share page (SHARE_TAB_INDEX).
-            if (e.Position == 2)
+            if (e.Position == SHARE_TAB_INDEX)
             {
                 NumService.Handle(NewUserMessage.Key.Sharing5);
             }

@@ -213,7 +213,7 @@ namespace Talratix.Droid.Fragments.Login
 
             // Request code 0 is the code this screen checks for; the main activity opens
             // regardless of whether permission was granted.
-            if (requestCode == 0)
+            if (requestCode == AllPermissionsRequest)
             {
                 ContinueToMainActivity();
             }
