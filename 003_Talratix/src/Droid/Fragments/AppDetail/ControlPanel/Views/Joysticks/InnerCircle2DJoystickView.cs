@@ -179,9 +179,9 @@ namespace Talratix.Droid.Fragments.AppDetail.ControlPanel.Views.Joysticks
 
             // A plain bitmap drawable is used as-is; it is replaced below whenever the drawable
             // reports a positive intrinsic size.
-            if (drawable is BitmapDrawable drawable1)
+            if (drawable is BitmapDrawable bitmapDrawable)
             {
-                _bitmap = drawable1.Bitmap;
+                _bitmap = bitmapDrawable.Bitmap;
             }
 
             if (drawable.IntrinsicWidth <= 0 || drawable.IntrinsicHeight <= 0) return;
