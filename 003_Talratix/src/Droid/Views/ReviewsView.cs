@@ -435,8 +435,8 @@ namespace Talratix.Droid.Views
         /// </summary>
         public static void BindImagesViewHolder(CachingViewHolder holder, ImageViewModel image, int position)
         {
-            var _imageView = holder.FindCachedViewById<ImageView>(Resource.Id.image_item);
-            BindingHelpers.ApplyIconUrl(holder.ItemView.Context, _imageView, image.URL);
+            var imageView = holder.FindCachedViewById<ImageView>(Resource.Id.image_item);
+            BindingHelpers.ApplyIconUrl(holder.ItemView.Context, imageView, image.URL);
         }
     }
 }
