@@ -43,7 +43,7 @@ namespace Talratix
 
                 foreach (var property in config)
                 {
-                    var config_entry = new DdiConfigEntry(configServiceName, (string)property.Key, (JObject)property.Value);
+                    var config_entry = new DdiConfigEntry(configServiceName, property.Key, (JObject)property.Value);
                     if (!config_entry.Hidden)
                     {
                         Configurations.Add(config_entry);

@@ -108,7 +108,7 @@ namespace Talratix
                             return;
                         case "edgeConnectionStatusChangedEvent":
                             // A missing or null "connected" field is treated as disconnected.
-                            bool edgeConnected = ((JToken)msg).Value<bool?>("connected") ?? false;
+                            bool edgeConnected = msg.Value<bool?>("connected") ?? false;
                             Log.Debug($"LocalBridge: Local edge connection status changed, edge connected={edgeConnected}");
                             return;
                         case "uiConnectionStatusChangeResponse":
@@ -1272,7 +1272,7 @@ namespace Talratix
             var pfx = AppContext.GetSessionPfx();
             var crtChain = AppContext.GetSessionCrtChain();
 
-            if ((((JToken)msg.data).Value<bool?>("rotateLogin") ?? false) || string.IsNullOrEmpty(pfx) || string.IsNullOrEmpty(crtChain))
+            if ((msg.data.Value<bool?>("rotateLogin") ?? false) || string.IsNullOrEmpty(pfx) || string.IsNullOrEmpty(crtChain))
             {
                 //rotate session PKI
                 Log.Debug("Upgrade session PKI");

@@ -139,7 +139,7 @@ namespace Talratix
         {
             // Inverse of ConvertFromCloudTime. A Local or Unspecified time is converted to UTC
             // first, and sub-millisecond ticks are truncated.
-            return (long)(time.ToUniversalTime() - new DateTime(1970, 1, 1)).Ticks / TimeSpan.TicksPerMillisecond;
+            return (time.ToUniversalTime() - new DateTime(1970, 1, 1)).Ticks / TimeSpan.TicksPerMillisecond;
         }
 
         public static string GenerateTimestampString(long timestamp)

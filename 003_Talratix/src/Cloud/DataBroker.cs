@@ -1080,7 +1080,7 @@ namespace Talratix.Cloud
                     if (apiResult.Data != null) {
                         // The body must be a JSON array of templates. A JSON object here makes the
                         // deserialization throw.
-                        return ((JArray)JsonConvert.DeserializeObject<JArray> ((string)apiResult.Data)).ToObject<List<DAppTemplate>> ();
+                        return JsonConvert.DeserializeObject<JArray> ((string)apiResult.Data).ToObject<List<DAppTemplate>> ();
                     }
                     throw new Exception ("DScriptDependencies data result is null");
                 });
@@ -1118,7 +1118,7 @@ namespace Talratix.Cloud
                         ctoken, invalidate
                     );
                     if (apiResult.Data != null) {
-                        return ((JObject)JsonConvert.DeserializeObject<JObject> ((string)apiResult.Data)).ToObject<DAppSoftDeviceDef> ();
+                        return JsonConvert.DeserializeObject<JObject> ((string)apiResult.Data).ToObject<DAppSoftDeviceDef> ();
                     }
                     throw new Exception ("DScriptSoftDeviceDetail data result is null");
                 });
@@ -1996,7 +1996,7 @@ namespace Talratix.Cloud
         {
             var apiResult = await CloudClient.CheckVersionAsync (ctx.CancelToken);
             if (apiResult.Data != null) {
-                return new CheckVersionResponse ((JObject)JObject.Parse ((string)apiResult.Data));
+                return new CheckVersionResponse (JObject.Parse ((string)apiResult.Data));
             }
             throw new Exception ("Check Version data response was null");
         }

@@ -598,15 +598,15 @@ namespace Talratix.Model
                 case InterfaceElement.MessageKind.AndroidNotificationIn:
                     // Fields are matched through the JsonProperty names of the derived class, such
                     // as "appName". Keys that are not recognized are ignored.
-                    return ((JToken) data).ToObject<AndroidNotifInProperties>();
+                    return data.ToObject<AndroidNotifInProperties>();
                 case InterfaceElement.MessageKind.EmailOut:
-                    return ((JToken) data).ToObject<EmailOutProperties>();
+                    return data.ToObject<EmailOutProperties>();
                 case InterfaceElement.MessageKind.SmsOut:
-                    return ((JToken) data).ToObject<SMSOutProperties>();
+                    return data.ToObject<SMSOutProperties>();
                 // Kinds not listed here fall back to the base class, which carries no message
                 // fields.
                 default:
-                    return ((JToken) data).ToObject<MapperMessageProperties>();
+                    return data.ToObject<MapperMessageProperties>();
             }
         }
 

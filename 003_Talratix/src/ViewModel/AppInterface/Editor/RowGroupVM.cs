@@ -189,7 +189,7 @@ namespace Talratix.ViewModel.AppInterface.Editor
                         row.SelectedWidget = null;
 
                     row.EditableAction.ValueConstraint.ValueDataType = 
-                        (MapperAction.ValueDataType)(value?.Type ?? MapperAction.ValueDataType.NoSelection);
+                        value?.Type ?? MapperAction.ValueDataType.NoSelection;
                 });
                 // Rebuilding the constraint options first may drop Range, so the selected
                 // constraint is checked against the new option list before anything else reads it.
@@ -249,7 +249,7 @@ namespace Talratix.ViewModel.AppInterface.Editor
                         row.SelectedWidget = null;
 
                     row.EditableAction.ValueConstraint.ConstraintType =
-                        (MapperAction.ConstraintType)value.Type;
+                        value.Type;
                     row.NotifyActionChanged();
                 });
                 OnAllPropertiesChanged();
@@ -508,12 +508,11 @@ namespace Talratix.ViewModel.AppInterface.Editor
                         Rows.Where(r => !MapperDef.Mappings.Any(m => m.MappingId == r.MappingId)).Select(r => r.GetModel()).ToList();
                     foreach (var rule in removedRules)
                     {
-                        var mr = rule as MapperRule;
                         foreach (var row in Rows)
                         {
                             // Rows are matched to removed rules by MappingId, and at most one row
                             // is removed per rule.
-                            if (row.MappingId == mr.MappingId) 
+                            if (row.MappingId == rule.MappingId) 
                             {
                                 RemoveRowVM(row);
                                 rowWasRemoved = true;
