@@ -48,8 +48,7 @@ namespace Talratix
 
 			// OriginalString keeps the base address exactly as the caller wrote it, with no
 			// normalization from Uri.
-			var uriString = uri.OriginalString;
-			client = new ApiClient(uriString);
+			client = new ApiClient(uri.OriginalString);
 			// CheckVersionAsync later sends this same user agent value to the server, so both must
 			// stay in step.
 			client.RestClient.UserAgent = userAgent;

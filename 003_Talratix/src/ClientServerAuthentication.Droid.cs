@@ -112,8 +112,7 @@ namespace Talratix
                     X509Certificate2Enumerator en = crtChainCollection.GetEnumerator();
                     while (en.MoveNext())
                     {
-                        var rootCert = en.Current;
-                        if (certInChain.Thumbprint == rootCert.Thumbprint)
+                        if (certInChain.Thumbprint == en.Current.Thumbprint)
                             gotChain = true;
                     }
                 }

@@ -1912,8 +1912,7 @@ namespace Talratix
                 listeners = new ListenerTopics();
                 appListeners.Add(key, listeners);
             }
-            var newTopics = listeners.AddTopics(topics);
-            return newTopics;
+            return listeners.AddTopics(topics);
         }
 
         public List<List<string>> ActionRemoveAppListener(string appName, string ownerName, IList<List<string>> topics, bool force = false)
@@ -2054,8 +2053,7 @@ namespace Talratix
 
         public HomeNameSet GetNameSet()
         {
-            var names = new HomeNameSet(this);
-            return names;
+            return new HomeNameSet(this);
         }
 
         public void ActionUpdateHomeApp(string oldName, HomeApp newApp)

@@ -146,8 +146,7 @@ namespace Talratix
         /// </summary>
         void OnDiscoveredDeviceCollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
-            var action = e.Action;
-            switch (action)
+            switch (e.Action)
             {
                 case NotifyCollectionChangedAction.Add:
                     var dev = (DdiDevice)e.NewItems[0];

@@ -40,8 +40,7 @@ namespace Talratix
             // A single version needs no version step and is taken as the default.
             if (SelectedSoftDevice.VersionCount == 1)
             {
-                var version = SelectedSoftDevice.DefaultVersion;
-                State.SelectedSoftDeviceVersion = version.Version;
+                State.SelectedSoftDeviceVersion = SelectedSoftDevice.DefaultVersion.Version;
                 return DdiStep.Add;
             }
 

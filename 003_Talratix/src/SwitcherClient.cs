@@ -980,8 +980,7 @@ namespace Talratix
 
         public async Task FollowDeviceDebugAsync(string deviceName, string ownerName, CancellationToken ctoken)
         {
-            var dbgTopic = DEVICE_DEBUG_TOPIC;
-            var usedDbg = new List<List<string>> { dbgTopic };
+            var usedDbg = new List<List<string>> { DEVICE_DEBUG_TOPIC };
             await FollowDeviceAsync(deviceName, ownerName, usedDbg, ctoken);
         }
 
@@ -1009,8 +1008,7 @@ namespace Talratix
 
         public async Task UnfollowDeviceDebugAsync(string deviceName, string ownerName, CancellationToken ctoken, bool silent)
         {
-            var dbgTopic = DEVICE_DEBUG_TOPIC;
-            var usedDbg = new List<List<string>> { dbgTopic };
+            var usedDbg = new List<List<string>> { DEVICE_DEBUG_TOPIC };
             await UnfollowDeviceAsync(deviceName, ownerName, usedDbg, ctoken, silent);
         }
 

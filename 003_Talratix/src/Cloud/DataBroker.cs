@@ -699,8 +699,7 @@ namespace Talratix.Cloud
         {
             using (var broker = CreateBroker (ctoken)) {
                 broker.Add (async (ctx, prevData) => {
-                    var res = await CloudClient.CanVoteVettingAsync (name, ctx.CancelToken, invalidate);
-                    return res;
+                    return await CloudClient.CanVoteVettingAsync (name, ctx.CancelToken, invalidate);
                 });
 
                 var serverResult = await broker.ExecAsync (onError);

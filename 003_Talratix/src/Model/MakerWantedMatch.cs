@@ -48,8 +48,7 @@ namespace Talratix.Model
                     {
                         foreach (var jToken in existingRequests)
                         {
-                            var request = jToken;
-                            Existing.Add(new ShowroomDevice((JObject)request));
+                            Existing.Add(new ShowroomDevice((JObject)jToken));
                         }
                     }
                     break;

@@ -405,8 +405,7 @@ namespace Talratix.Model
         internal MapperAction GetAction(int mappingId)
         {
             // Throws when no rule has this id.
-            var action = MapperTable.First(x => x.MappingId == mappingId).Action;
-            return action;
+            return MapperTable.First(x => x.MappingId == mappingId).Action;
         }
 
         /// <summary>

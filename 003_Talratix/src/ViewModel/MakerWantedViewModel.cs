@@ -224,8 +224,7 @@ namespace Talratix.ViewModel
 			var result = await DataBroker.UploadImageAsync(originalStream, DefaultErrorHandler, ctoken);
 			if (result.Succeeded)
 			{
-				var blob = result.Data;
-				CoverImageUrl = blob.Url;
+				CoverImageUrl = result.Data.Url;
 				return true;
 			}
 			return false;

@@ -262,8 +262,7 @@ class ShowroomDeviceDetailViewModel : ShowroomItemDetailViewModel
             var result = await DataBroker.CanVoteVettingAsync(DefaultErrorHandler, Name!, cancellationToken, force);
             if (result.Succeeded)
             {
-                var vote = result.Data;
-                CanVoteVetting = vote;
+                CanVoteVetting = result.Data;
                 OnPropertyChanged("CanVoteVetting");
                 return true;
             }

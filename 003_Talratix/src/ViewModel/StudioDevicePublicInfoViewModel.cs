@@ -503,8 +503,7 @@ namespace Talratix.ViewModel
                 // retried with the same stream.
                 if (result)
                 {
-                    var blob = icon.Data;
-                    IconSourceUrl = blob.Url;
+                    IconSourceUrl = icon.Data.Url;
                     IconSource.Dispose();
                     IconSource = null;
                 }

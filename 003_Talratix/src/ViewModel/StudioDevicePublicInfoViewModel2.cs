@@ -383,8 +383,7 @@ namespace Talratix.ViewModel
 			var res = await Client.UploadImageAsync(coverImage, ctoken);
 			if (res.Succeeded)
 			{
-				var blob = res.Data;
-				CoverImageUrl = blob.Url;
+				CoverImageUrl = res.Data.Url;
 				return true;
 			}
 
@@ -439,8 +438,7 @@ namespace Talratix.ViewModel
 				success = res.Succeeded;
 				if (success)
 				{
-					var blob = res.Data;
-					IconSourceUrl = blob.Url;
+					IconSourceUrl = res.Data.Url;
 					IconSource.Dispose();
 					IconSource = null;
 				}

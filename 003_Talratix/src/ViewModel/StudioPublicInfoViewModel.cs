@@ -407,8 +407,7 @@ namespace Talratix.ViewModel
             DataResult<Blob> blobUploadResult = await DataBroker.UploadImageAsync(coverImage, DefaultErrorHandler, ctoken);
 			if (blobUploadResult.Succeeded)
 			{
-                var blob = blobUploadResult.Data;
-				CoverImageUrl = blob.Url;
+				CoverImageUrl = blobUploadResult.Data.Url;
 				return true;
 			}
             return false;

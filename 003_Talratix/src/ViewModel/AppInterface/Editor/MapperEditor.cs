@@ -200,8 +200,7 @@ namespace Talratix.ViewModel.AppInterface.Editor
         /// </summary>
         public MapperRowGroupItem Add(MapperRule rule, MapperDef mapperDef)
         {
-            var target = rule.Action.Target;
-            int index = FindItem(target.ServiceName);
+            int index = FindItem(rule.Action.Target.ServiceName);
             return ((MapperServiceSection) Items[index]).Add(rule, mapperDef);
         }
 
@@ -246,8 +245,7 @@ namespace Talratix.ViewModel.AppInterface.Editor
         }
         public MapperRowGroupItem Add(MapperRule rule, MapperDef mapperDef)
         {
-            var target = rule.Action.Target;
-            if (FindItem(target.Name) == -1)
+            if (FindItem(rule.Action.Target.Name) == -1)
             {
                 RowGroupVM rowgroup = new RowGroupVM(rule, mapperDef);
                 rowgroup.RowsEmpty += RowGroupOnEmpty;
