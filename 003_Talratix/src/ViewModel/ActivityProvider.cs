@@ -271,7 +271,7 @@ namespace Talratix.ViewModel
 						vm.OnPropertyChanged( "Title" );
 					}
 				} );
-			}, null, 60000, 60000 );
+			}, null, Constants.TIMESTAMP_UPDATE_INTERVAL_MS, Constants.TIMESTAMP_UPDATE_INTERVAL_MS );
 
 			return Task.FromResult( true );
 		}

@@ -157,7 +157,7 @@ namespace Talratix.ViewModel {
 				AppContext.Dispatch(() => {
 					PVars.RefreshTimestamps();
 				});
-			}, null, 60000, 60000);
+			}, null, Constants.TIMESTAMP_UPDATE_INTERVAL_MS, Constants.TIMESTAMP_UPDATE_INTERVAL_MS);
 			DeviceLockChangedMessage.Subscribe(HandleDeviceLockChanged);
 			return Task.FromResult(true);
 		}

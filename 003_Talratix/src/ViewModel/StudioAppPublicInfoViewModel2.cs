@@ -269,7 +269,7 @@ namespace Talratix.ViewModel
                 Blob blob = result.Data;
                 // The blob is uploaded before the 25-file limit is checked, so a 26th file is
                 // uploaded but not attached, and false is returned.
-                if (SelectedTextFiles.Count < 25)
+                if (SelectedTextFiles.Count < MAX_TEXT_FILE_COUNT)
                 {
                     SelectedTextFiles.Add(new Attachment(fileName, "text", blob.Url));
                     return true;
@@ -288,7 +288,7 @@ namespace Talratix.ViewModel
                 Blob blob = result.Data;
                 // Returns null when this URL is already selected or 25 images are already
                 // selected. An upload that returns an existing URL is therefore not added twice.
-                if (SelectedImages.Where(i => i.URL == blob.Url).Count() == 0 && SelectedImages.Count < 25)
+                if (SelectedImages.Where(i => i.URL == blob.Url).Count() == 0 && SelectedImages.Count < MAX_IMAGE_COUNT)
                 {
                     return new ImageViewModel()
                     {

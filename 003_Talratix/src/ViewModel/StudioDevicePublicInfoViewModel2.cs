@@ -398,7 +398,7 @@ namespace Talratix.ViewModel
 				var blob = res.Data;
 				// The blob is uploaded before the 25-file cap is checked. At the cap the upload
 				// still happens but nothing is attached and false is returned.
-				if (SelectedTextFiles.Count < 25)
+				if (SelectedTextFiles.Count < MAX_TEXT_FILE_COUNT)
 				{
 					SelectedTextFiles.Add(new Attachment(fileName, "text", blob.Url));
 					return true;
@@ -418,7 +418,7 @@ namespace Talratix.ViewModel
 
 				// Returns null for a URL already selected or when 25 images are selected. The
 				// caller adds the returned image itself.
-				if (SelectedImages.Count(i => i.URL == blob.Url) == 0 && SelectedImages.Count < 25)
+				if (SelectedImages.Count(i => i.URL == blob.Url) == 0 && SelectedImages.Count < MAX_IMAGE_COUNT)
 				{
 					return new ImageViewModel() { URL = blob.Url };
 				}

@@ -29,7 +29,7 @@ namespace Talratix.ViewModel
 			if (!Validation.ValidateBio(value))
 			{
 				IsValid = false;
-				ErrorText = I18N.Format(I18N.SettingsProfileBioLengthError, 160);
+				ErrorText = I18N.Format(I18N.SettingsProfileBioLengthError, Validation.MAX_BIO_LENGTH);
 				return;
 			}
 

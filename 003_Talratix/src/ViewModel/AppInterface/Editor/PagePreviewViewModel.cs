@@ -21,7 +21,7 @@ namespace Talratix.ViewModel.AppInterface.Editor
         /// <summary>
         /// Fixed preview width; only the height comes from the page descriptor.
         /// </summary>
-        public int PageWidth => 360;
+        public int PageWidth => PageVM.DEFAULT_PAGE_WIDTH;
 
         public int PageHeight => pageDescriptor.Height;
 
