@@ -263,16 +263,16 @@ namespace Talratix.ViewModel.AppInterface.Editor
             {
                 // Parents are assumed to be section headers, so the cast throws for any other
                 // parent type.
-                var test = (MapperSectionHeaderItem) toRemove.Parent;                    
-                if (test.Items.Count ==1)
+                var parent = (MapperSectionHeaderItem) toRemove.Parent;                    
+                if (parent.Items.Count ==1)
                 {
-                    toRemove = test;
-                    if (test.Parent != null)
+                    toRemove = parent;
+                    if (parent.Parent != null)
                     {
-                        var test2 = (MapperSectionHeaderItem) test.Parent;
-                        if (test2.Items.Count == 1)
+                        var grandparent = (MapperSectionHeaderItem) parent.Parent;
+                        if (grandparent.Items.Count == 1)
                         {
-                            toRemove = test2;
+                            toRemove = grandparent;
                         }
                     }
                 }
