@@ -422,7 +422,7 @@ namespace Talratix.ViewModel
                     var ex = (AsyncMessageHandlerErrorException)error.Ex;
                     if (ex.ErrorName == "DeviceLocked")
                     {
-                        HandleDeviceLockedError?.Invoke(DevicesLockedViewModel.GetLockedAppListAsync(ex, async () => new AsyncResult(await StartAppAsync(HandleDeviceLockedError, true, "exclusive", ctoken), ""),
+                        HandleDeviceLockedError?.Invoke(DevicesLockedViewModel.GetLockedAppList(ex, async () => new AsyncResult(await StartAppAsync(HandleDeviceLockedError, true, "exclusive", ctoken), ""),
                                                                                                async () => new AsyncResult(await StartAppAsync(HandleDeviceLockedError, true, "shared", ctoken), "")));
                         return true;
                     }

@@ -276,7 +276,7 @@ namespace Talratix.ViewModel
                 {
                     var exception = (AsyncMessageHandlerErrorException)error.Ex;
 
-                    HandleDeviceLockedError?.Invoke(DevicesLockedViewModel.GetLockedAppListAsync(
+                    HandleDeviceLockedError?.Invoke(DevicesLockedViewModel.GetLockedAppList(
                         exception, 
                         async () =>
                         {

@@ -341,13 +341,13 @@ namespace Talratix.ViewModel
             this.ownerUsername = ownerName;
         }
 
-        private bool RebuildPvarsAsync() {
+        private bool RebuildPvars() {
             // Uses Device's name and owner, while SysVars uses the fields passed to the
             // constructor; these can differ after a rename until the fetch completes.
             PVars = new SoftPanelViewModel(CloudCache.GetDevicePVars(Device.Name, Device.Owner.Username), Device.SoftPanel, Device.Name);
             return true;
         }
-        private bool RebuildSysVarsAsync() {
+        private bool RebuildSysVars() {
             SysVars = new SoftPanelViewModel(CloudCache.GetDeviceSysVars(name, ownerUsername), HomeDeviceDetail.SysVarsDef, Device.Name);
             return true;
         }
@@ -493,10 +493,10 @@ namespace Talratix.ViewModel
         }
 
         private bool HandleFetchPvars() {
-            if (!RebuildSysVarsAsync()) {
+            if (!RebuildSysVars()) {
                 return false;
             }
-            return RebuildPvarsAsync();
+            return RebuildPvars();
         }
 
         /// <summary>

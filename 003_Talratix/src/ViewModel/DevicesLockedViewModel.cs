@@ -42,7 +42,7 @@ namespace Talratix.ViewModel
         /// Returns null for any error other than DeviceLocked, so callers must check before showing
         /// the dialog.
         /// </summary>
-        internal static DevicesLockedViewModel GetLockedAppListAsync(
+        internal static DevicesLockedViewModel GetLockedAppList(
             AsyncMessageHandlerErrorException lockException,
             System.Func<Task<AsyncResult>> stopAndRun,
             System.Func<Task<AsyncResult>> runTogether)
