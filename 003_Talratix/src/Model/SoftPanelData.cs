@@ -305,8 +305,7 @@ namespace Talratix.Model
                 }
                 else
                 {
-                    var var = new Variable(null) { Timestamp = timestamp, Value = pvarValue.Value.ToObject<Object>(), ConnectionId = connectionId };
-                    service.pvars.Add(pvarValue.Key, var);
+                    service.pvars.Add(pvarValue.Key, new Variable(null) { Timestamp = timestamp, Value = pvarValue.Value.ToObject<Object>(), ConnectionId = connectionId });
                 }
             }
 
@@ -342,8 +341,7 @@ namespace Talratix.Model
                 }
                 else
                 {
-                    var var = new Variable(null) { Timestamp = timestamp, Value = pvarValue.ToObject<Object>(), ConnectionId = connectionId };
-                    service.pvars.Add(pvarName, var);
+                    service.pvars.Add(pvarName, new Variable(null) { Timestamp = timestamp, Value = pvarValue.ToObject<Object>(), ConnectionId = connectionId });
                 }
             }
 
