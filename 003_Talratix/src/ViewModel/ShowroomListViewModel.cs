@@ -269,7 +269,7 @@ namespace Talratix.ViewModel
             // with no category and no offset.
             if (this.listModel == null)
             {
-                var result = await this.DataBroker.GetListAsync(DefaultErrorHandler, this.ListName, this.CurrentSortOrder, 20, this.SearchQuery,
+                var result = await this.DataBroker.GetListAsync(DefaultErrorHandler, this.ListName, this.CurrentSortOrder, Constants.Showroom.ITEM_PREVIEW_BATCH_SIZE, this.SearchQuery,
                         ForName, ForVersion, null, null, cancellationToken, invalidate: this.AlwaysInvalidateCache).ConfigureAwait(false);
                 if (!result.Succeeded)
                     return false;
@@ -362,7 +362,7 @@ namespace Talratix.ViewModel
                     category = new List<string> { SelectedCategory };
                 }
 
-                var result = await this.DataBroker.GetListAsync(DefaultErrorHandler, this.ListName, this.CurrentSortOrder, 20, this.SearchQuery,
+                var result = await this.DataBroker.GetListAsync(DefaultErrorHandler, this.ListName, this.CurrentSortOrder, Constants.Showroom.ITEM_PREVIEW_BATCH_SIZE, this.SearchQuery,
                                                                 this.ForName, this.ForVersion, category, this.ItemCache.Count, ctoken,
                                                                 invalidate: this.AlwaysInvalidateCache).ConfigureAwait(false);
 

@@ -224,7 +224,7 @@ namespace Talratix.ViewModel
             // The list is cleared before the request, so a failed feed fetch leaves it empty
             // rather than showing stale lists.
             ShowroomItemsLists.Clear();
-            DataResult<ShowroomFeed> res = await DataBroker.GetFeedAsync(DefaultErrorHandler, 20, sort: null, tag: null, ctoken: cancellationToken, invalidate: invalidate);
+            DataResult<ShowroomFeed> res = await DataBroker.GetFeedAsync(DefaultErrorHandler, Constants.Showroom.ITEM_PREVIEW_BATCH_SIZE, sort: null, tag: null, ctoken: cancellationToken, invalidate: invalidate);
 
             if (!res.Succeeded)
             {
@@ -257,7 +257,7 @@ namespace Talratix.ViewModel
             await SaveQueryToRecentAsync();
 
             Loading = true;
-            DataResult<ShowroomFeed> queryRes = await DataBroker.SearchAsync(DefaultErrorHandler, SearchQuery, CurrentSortOrder, 20, null, cancellationToken, true);
+            DataResult<ShowroomFeed> queryRes = await DataBroker.SearchAsync(DefaultErrorHandler, SearchQuery, CurrentSortOrder, Constants.Showroom.ITEM_PREVIEW_BATCH_SIZE, null, cancellationToken, true);
             
             if (!queryRes.Succeeded)
             {
