@@ -67,7 +67,7 @@ class ShowroomAppDetailViewModel : ShowroomItemDetailViewModel
 
         // The reviews view model must exist before the base refresh runs, and it is rebuilt on
         // every refresh.
-        PostListViewModel = new AppReviewsViewModel(Title, 5);
+        PostListViewModel = new AppReviewsViewModel(Title, REVIEW_PREVIEW_COUNT);
         
         if (!await base.RefreshInternalAsync(cancellationToken, force))
             return false;

@@ -162,9 +162,9 @@ class ShowroomDeviceDetailViewModel : ShowroomItemDetailViewModel
         // Early-access devices list early-access reviews; every other status lists ordinary device
         // reviews.
         if (IsEarlyAccess)
-            PostListViewModel = new EarlyAccessReviewsViewModel(Title, 5);
+            PostListViewModel = new EarlyAccessReviewsViewModel(Title, REVIEW_PREVIEW_COUNT);
         else
-            PostListViewModel = new DeviceReviewsViewModel(Title, 5);
+            PostListViewModel = new DeviceReviewsViewModel(Title, REVIEW_PREVIEW_COUNT);
 
         if (!await base.RefreshInternalAsync(cancellationToken, force))
             return false;

@@ -164,7 +164,7 @@ namespace Talratix.ViewModel
 
 			// The reviews list is rebuilt on every refresh with a preview of five posts, keyed by
 			// Title.
-			PostListViewModel = new FeatureRequestReviewsViewModel( Title, 5 );
+			PostListViewModel = new FeatureRequestReviewsViewModel( Title, REVIEW_PREVIEW_COUNT );
 			
 			bool initResult = await base.RefreshInternalAsync( cancellationToken, force );
 			if ( !initResult ) {
