@@ -194,7 +194,7 @@ namespace Talratix
 		{
 			Session.EdgeHost = host;
 		}
-		public object ActionGetCommandHistoryItemAsync(string key)
+		public object ActionGetCommandHistoryItem(string key)
 		{
 			// Keys are prefixed with "command." to keep history entries apart from other stored
 			// keys.

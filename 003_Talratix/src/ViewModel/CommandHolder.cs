@@ -67,7 +67,7 @@ namespace Talratix.ViewModel {
                 // the value for the key that the object in the data model will be stored in
                 var key = $"{keyPrefix}.{commandId}.{p.Name}";
                 // Load the last used value
-                var savedValue = DataModel.ActionGetCommandHistoryItemAsync(key);
+                var savedValue = DataModel.ActionGetCommandHistoryItem(key);
                 if (savedValue != null) {
 					h.ParseObject(savedValue);
                 }
@@ -117,7 +117,7 @@ namespace Talratix.ViewModel {
             foreach (var param in Params) {
 				param.Value.ParseObject(((CommandDef.Param) param.Value.VariableDef.TypeDecorator).DefaultValue);
                 var key = $"{KeyPrefix}.{CommandId}.{param.Key}";
-                var savedValue = DataModel.ActionGetCommandHistoryItemAsync(key);
+                var savedValue = DataModel.ActionGetCommandHistoryItem(key);
                 if (savedValue != null) {
 					param.Value.ParseObject(savedValue);
                 }
