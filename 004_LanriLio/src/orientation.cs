@@ -12,8 +12,6 @@ internal class DeviceContext : PanelProtocol
     private HandlerThread m_sensorThread;
     public Handler m_sensorHandler;
 
-    private SensorManager m_ => m_sensorManager;
-
 	public override bool ShouldPeriodicallyScan => true;
 
 	public DeviceContext(ProtocolHost manager)
