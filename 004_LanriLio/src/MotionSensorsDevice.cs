@@ -41,7 +41,7 @@ internal class MotionSensorsDevice : PanelDevice {
         }
     }
 
-    public MotionSensorsDevice(DeviceContext context)
+    public MotionSensorsDevice(SensorsProtocol context)
         : base(context, ResourceStrings.Lookup(7055), ResourceStrings.Lookup(25997)) {
         // Panel and pvar names come from ResourceStrings. The event handlers look up the same ids,
         // so a change to an id must be made in both places.
@@ -264,7 +264,7 @@ internal class MotionSensorsDevice : PanelDevice {
 
     protected override async Task StartAsync() {
         // The same handler is handed to every sensor created below.
-        Handler handler = ((DeviceContext)(object)Protocol).m_sensorHandler;
+        Handler handler = ((SensorsProtocol)Protocol).m_sensorHandler;
         // Each sensor object is created only when its support check passes. Every later access
         // therefore has to allow for the field still being null.
         if (SensorListener.IsSupported()) {

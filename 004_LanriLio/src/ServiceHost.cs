@@ -217,7 +217,7 @@ internal class ServiceHost
     {
         yield return new HandlerProtocol(ProtocolHost);
         yield return new HueProtocol(ProtocolHost);
-        yield return new DeviceContext(ProtocolHost);
+        yield return new SensorsProtocol(ProtocolHost);
         yield return new DeviceBridgeProtocol(ProtocolHost);
         // The Bluetooth protocols refuse to be made on a phone without the feature or an adapter.
         foreach (ProtocolBase protocol in new[] { IfSupported(() => new BleDeviceScanner(ProtocolHost)), IfSupported(() => new PkSppDeviceProvider(ProtocolHost)) })

@@ -4,7 +4,7 @@ using System;
 using System.Threading.Tasks;
 using System.Threading;
 
-internal class DeviceContext : PanelProtocol
+internal class SensorsProtocol : PanelProtocol
 {
     private readonly SensorManager m_sensorManager;
 
@@ -14,7 +14,7 @@ internal class DeviceContext : PanelProtocol
 
 	public override bool ShouldPeriodicallyScan => true;
 
-	public DeviceContext(ProtocolHost manager)
+	public SensorsProtocol(ProtocolHost manager)
 		: base(manager)
 	{
 		m_sensorManager = (SensorManager)AppHost.AppContext.GetSystemService(ResourceStrings.Lookup(28956));
