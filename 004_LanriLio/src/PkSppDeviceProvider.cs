@@ -16,7 +16,7 @@ using Nito.AsyncEx;
 /// Keeps paired Bluetooth SPP devices in the shared device map, keyed by upper-case address, and
 /// follows adapter, pairing and connection events to keep that map current.
 /// </summary>
-internal class PkSppDeviceProvider : ProtocolHost2
+internal class PkSppDeviceProvider : SppProtocol
 {
     private const string Tag = "DroidSppProtocol";
 

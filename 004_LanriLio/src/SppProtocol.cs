@@ -23,10 +23,10 @@ abstract class ProtocolDevice : DeviceBase
     }
 
     /// <summary>
-    /// The address doubles as DeviceId and as the key in ProtocolHost2.devices, so it must stay
+    /// The address doubles as DeviceId and as the key in SppProtocol.devices, so it must stay
     /// stable for the device's lifetime.
     /// </summary>
-    public ProtocolDevice(ProtocolHost2 proto, string address)
+    public ProtocolDevice(SppProtocol proto, string address)
         : base(proto, true)
     {
         DeviceId = address;
@@ -94,7 +94,7 @@ abstract class ProtocolDevice : DeviceBase
 }
 
 
-abstract class ProtocolHost2 : ProtocolBase
+abstract class SppProtocol : ProtocolBase
 {
     public sealed override string ProtocolId => LanriLio.Bridge.ProtocolIds.BluetoothSpp;
 
@@ -109,7 +109,7 @@ abstract class ProtocolHost2 : ProtocolBase
     protected Dictionary<string, ProtocolDevice> devices = new Dictionary<string, ProtocolDevice>();
     protected Nito.AsyncEx.AsyncLock deviceLock = new Nito.AsyncEx.AsyncLock();
 
-    public ProtocolHost2(ProtocolHost platform)
+    public SppProtocol(ProtocolHost platform)
         : base(platform)
     { }
 
