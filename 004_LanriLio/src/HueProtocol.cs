@@ -35,12 +35,12 @@ internal sealed class HueProtocol : ProtocolBase
     private ConnectionManager _connectionManager;
     private NetworkHttpClient _hueClient;
     private readonly AsyncLock _registryLock;
-    private Bridge2 _bridgeInfo;
+    private HueBridge _bridgeInfo;
 
     private static readonly System.Version minSupportedBridgeVersion = new System.Version(ResourceStrings.Lookup(30211));
     public NetworkMonitor2 Notifier;
 
-    private IEnumerable<Bridge2> _nupNPBridges;
+    private IEnumerable<HueBridge> _nupNPBridges;
     private readonly ConcurrentDictionary<string, HueDevice> _pairedDevices;
 
     private static List<string> _supportedSensorTypes = new List<string> { ResourceStrings.Lookup(30218), ResourceStrings.Lookup(30260), ResourceStrings.Lookup(30247), ResourceStrings.Lookup(30291), ResourceStrings.Lookup(30297) };
@@ -285,10 +285,10 @@ internal sealed class HueProtocol : ProtocolBase
         }
     }
 
-    private Dictionary<string, ProtocolControllerInfo> status_on_pairing_update(IEnumerable<Bridge2> bridges)
+    private Dictionary<string, ProtocolControllerInfo> status_on_pairing_update(IEnumerable<HueBridge> bridges)
     {
         var ret = new Dictionary<string, ProtocolControllerInfo>();
-        foreach (Bridge2 bridge in bridges)
+        foreach (HueBridge bridge in bridges)
         {
             ret.Add(bridge.BridgeId, new ProtocolControllerInfo()
             {
@@ -750,7 +750,7 @@ internal sealed class HueProtocol : ProtocolBase
         // caller forces a refresh.
         if (this._bridgeInfo == null | refresh)
         {
-            Bridge2 previous = this._bridgeInfo;
+            HueBridge previous = this._bridgeInfo;
             // findBridgeAsync also replaces _nupNPBridges as a side effect, so the controller list
             // built later reflects this discovery pass.
             this._bridgeInfo = await this.findBridgeAsync(this._hwFullId);
@@ -782,13 +782,13 @@ internal sealed class HueProtocol : ProtocolBase
         return new BridgeClient(this._hueClient, this._bridgeInfo.IPAddress, this._token);
     }
 
-    private async Task<Bridge2> findBridgeAsync(string bridgeId)
+    private async Task<HueBridge> findBridgeAsync(string bridgeId)
     {
         var discovery = new BridgeDiscovery(this._hueClient);
-        IEnumerable<Bridge2> bridges = await discovery.DiscoverAsync();
+        IEnumerable<HueBridge> bridges = await discovery.DiscoverAsync();
         this._nupNPBridges = bridges;
 
-        foreach (Bridge2 bridge in bridges)
+        foreach (HueBridge bridge in bridges)
         {
             if (bridge.BridgeId == bridgeId)
                 return bridge;

@@ -15,7 +15,7 @@ internal class BridgeDiscovery
 { 
     private readonly Logger _logger = Logger.GetInstance("Protocols.Hue.Client", "BridgeScan");
     private readonly NetworkHttpClient _httpClient;
-    public IEnumerable<Bridge2> Bridges { get; private set; }
+    public IEnumerable<HueBridge> Bridges { get; private set; }
 
     public BridgeDiscovery(NetworkHttpClient httpClient)
     {
@@ -26,10 +26,10 @@ internal class BridgeDiscovery
     /// Discover Hue bridges using the N-UPNP meta service
     /// </summary>
     /// <returns>List of Hue Bridges that answered with their config</returns>
-    public async Task<IEnumerable<Bridge2>> DiscoverAsync()
+    public async Task<IEnumerable<HueBridge>> DiscoverAsync()
     {
         // Written from several tasks at once, so every Add below runs under a lock on this list.
-        var hueBridges = new List<Bridge2>();
+        var hueBridges = new List<HueBridge>();
 
         // Null means the discovery call failed or returned nothing parseable; an empty result is
         // then returned and Bridges keeps its previous value.
@@ -40,7 +40,7 @@ internal class BridgeDiscovery
                 // Entries whose address is not a literal IP are logged and skipped rather than
                 // resolved.
                 if (IPAddress.TryParse(nUpnpBridge.InternalIPAddress, out var ipAddress)) {
-                    var hueBridge = new Bridge2(ipAddress);
+                    var hueBridge = new HueBridge(ipAddress);
                     // Each bridge is checked in parallel, so one slow hub does not hold up the
                     // others.
                     tasks.Add(Task.Run(async () => {

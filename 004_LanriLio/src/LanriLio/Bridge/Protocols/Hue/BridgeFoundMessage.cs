@@ -18,7 +18,7 @@ namespace LanriLio.Bridge.Protocols.Hue {
         /// <summary>
         /// Copies id and name once; later changes to the bridge are not reflected.
         /// </summary>
-        public BridgeFoundMessage(HueProtocol protocol, Bridge2 bridge) : base(protocol) {
+        public BridgeFoundMessage(HueProtocol protocol, HueBridge bridge) : base(protocol) {
             HueType = "bridgeFound";
             HueBridgeId = bridge.BridgeId;
             Name = bridge.Name;

@@ -12,7 +12,7 @@ using Newtonsoft.Json;
 /// <summary>
 /// A hub at one address; its config and description are fetched lazily and cached until refreshed.
 /// </summary>
-internal class Bridge2
+internal class HueBridge
 {
     private readonly IPAddress _ipAddress;
     private HueDescription _hueDescription;
@@ -26,7 +26,7 @@ internal class Bridge2
     public string ModelId => Config?.ModelId;
     public Version ApiVersion => Config?.ApiVersion;
     
-    public Bridge2(IPAddress ipAddress)
+    public HueBridge(IPAddress ipAddress)
     {
         _ipAddress = ipAddress;
     }
