@@ -5,7 +5,7 @@ using LanriLio.Bridge.Protocols;
 /// An async-handled action that names a device by its hardware id (the action data's "HwId"
 /// object, as HwIdAction reads it).
 /// </summary>
-internal class ActionCommandMessage : ActionCommand2
+internal class ActionCommandMessage : AsyncActionCommand
 {
     public new SortedJsonObject Command { get; }
 

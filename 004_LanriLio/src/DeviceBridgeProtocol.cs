@@ -93,9 +93,9 @@ sealed class DeviceBridgeProtocol : ProtocolBase {
 			// However, Display and Sound both have a single peripheral type of "Audio Receiver",
 			// so my hands are currently tied. We can use a different property once we get to the
 			// configure step.
-			return new ActionCommandMessage(new ActionCommand2.ActionHandler(this.GetHardwareInfoAsync), req, act);
+			return new ActionCommandMessage(new AsyncActionCommand.ActionHandler(this.GetHardwareInfoAsync), req, act);
 		} else if (action == ResourceStrings.Get(19361)) {
-			return new ActionCommand3(new ActionCommand2.ActionHandler(this.SyncManager.QueryDeviceAsync), req, act);
+			return new DeviceIdActionCommand(new AsyncActionCommand.ActionHandler(this.SyncManager.QueryDeviceAsync), req, act);
 		} else {
 			return new TargetedActionCommand(req, act);
 		}
@@ -218,9 +218,9 @@ sealed class DeviceBridgeProtocol : ProtocolBase {
 	}
 
 	public override async Task<InvokeProtocolActionResponse> ExecuteActionAsync(TargetedActionCommand action) {
-		// ActionCommand2 actions carry an async handler. All other actions go through the
+		// AsyncActionCommand actions carry an async handler. All other actions go through the
 		// synchronous path.
-		if (action is ActionCommand2 command) {
+		if (action is AsyncActionCommand command) {
 			return await command.CreateRequest();
 		}
 

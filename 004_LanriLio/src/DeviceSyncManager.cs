@@ -323,7 +323,7 @@ class DeviceSyncManager {
     }
 
     public async Task<InvokeProtocolActionResponse> QueryDeviceAsync(TargetedActionCommand query) {
-        var action = query as ActionCommand3;
+        var action = query as DeviceIdActionCommand;
         var response = action.CreateRequest();
         using (await receiverMutex.LockAsync()) {
             // The command text is used as the device id. An unknown id produces an error response

@@ -6,13 +6,13 @@ using LanriLio.Bridge.Protocols;
 /// (the base CreateRequest, reached through a TargetedActionCommand reference, makes the empty
 /// response the handler fills).
 /// </summary>
-internal class ActionCommand2 : TargetedActionCommand
+internal class AsyncActionCommand : TargetedActionCommand
 {
     public delegate Task<InvokeProtocolActionResponse> ActionHandler(TargetedActionCommand action);
 
     private readonly ActionHandler handler;
 
-    public ActionCommand2(ActionHandler handler, InvokeProtocolActionCommand req, ActionCommandData act) : base(req, act)
+    public AsyncActionCommand(ActionHandler handler, InvokeProtocolActionCommand req, ActionCommandData act) : base(req, act)
     {
         this.handler = handler;
     }
