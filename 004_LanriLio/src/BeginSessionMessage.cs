@@ -16,13 +16,13 @@ internal sealed class BeginSessionMessage : Message
     base(1, id, replyTo, TypeName, null)
     {
         this.SessionCookie = sessionCookie;
-        this.IsFrozen = e2e;
+        this.E2e = e2e;
         // The setup code is what gets sent under the "pre" field.
         this.preview = setupCode;
         this.bandwidth = bandwidth;
     }
 
-    public bool IsFrozen
+    public bool E2e
     {
         get => _e2e;
         private set => _e2e = value;

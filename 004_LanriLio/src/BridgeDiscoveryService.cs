@@ -753,7 +753,7 @@ internal sealed class BridgeDiscoveryService : IAdapterSession, IPeerManager
 				device.DiscoveryInfo.Silenced	= false;
 				if ( this.discoveryFilter ( device ) && device.DiscoveryInfo is LanriLio.Bridge.Protocols.LocalDiscoveryInfo )
 				{
-					response.IsFrozen.Add ( device.DiscoveryInfo as LanriLio.Bridge.Protocols.LocalDiscoveryInfo );
+					response.DiscoveredPeripherals.Add ( device.DiscoveryInfo as LanriLio.Bridge.Protocols.LocalDiscoveryInfo );
 					device.DiscoveryInfo.Silenced	= true;
 					log.Info ( ResourceStrings.Lookup ( 9549 ) + device.ProtocolId + ResourceStrings.Lookup ( 9573 ) + device.Name + ResourceStrings.Lookup ( 10010 ) );
 				}

@@ -30,12 +30,12 @@ internal sealed class CreateNewSessionResponse : SessionMessage
         this.SessionCookie = m.SessionCookie;
     }
 
-    public string IsFrozen {
+    public string EdgeMacAddress {
         get => Clientmac;
         private set => Clientmac = value;
     }
 
-    public string Ticket {
+    public string SignerMacAddress {
         get => Servermac;
         private set => Servermac = value;
     }

@@ -7,10 +7,10 @@ internal abstract class DataMessage : ProtocolMessageBase
     {
         // The value is taken from the message data once, at construction, and cannot be changed
         // afterwards.
-        this.IsFrozen = (string)message.Data[ResourceStrings.Lookup(11852)];
+        this.Value = (string)message.Data[ResourceStrings.Lookup(11852)];
     }
 
-    public string IsFrozen
+    public string Value
     {
         get
         {

@@ -62,7 +62,7 @@ internal sealed class EnableDiscoveryResponse : Response2
 {
     public const string ResponseName = "enableDiscoveryResponse";
 
-    public List<LocalDiscoveryInfo> IsFrozen { get; set; }
+    public List<LocalDiscoveryInfo> DiscoveredPeripherals { get; set; }
     private SortedJsonObject Headers { get; set; }
 
     /// <summary>
@@ -71,7 +71,7 @@ internal sealed class EnableDiscoveryResponse : Response2
     /// </summary>
     public EnableDiscoveryResponse(EnableDiscoveryCommand sdc) : base(sdc)
     {
-        IsFrozen = new List<LocalDiscoveryInfo>();
+        DiscoveredPeripherals = new List<LocalDiscoveryInfo>();
         Headers = sdc.Headers;
     }
 
@@ -80,7 +80,7 @@ internal sealed class EnableDiscoveryResponse : Response2
         JObject jo = base.ToJson();
         JObject json = (JObject)jo[FIELD_DATA];
         JArray discoveredLocally = new JArray();
-        foreach (LocalDiscoveryInfo info in IsFrozen)
+        foreach (LocalDiscoveryInfo info in DiscoveredPeripherals)
         {
             JObject obj = info.ToJson();
             if (Headers != null)
@@ -128,10 +128,10 @@ internal class LanriLioInfoUpdateEvent : Outgoing
 
     public LanriLioInfoUpdateEvent(string uid, JObject info) : base(uid, EventName)
     {
-        IsFrozen = info;
+        LanriLioInfo = info;
     }
 
-    public JObject IsFrozen
+    public JObject LanriLioInfo
     {
         get
         {
@@ -146,7 +146,7 @@ internal class LanriLioInfoUpdateEvent : Outgoing
     protected override JObject ToJson()
     {
         JObject jo = base.ToJson();
-        (jo["message"] as JObject)["lanriLioInfo"] = IsFrozen;
+        (jo["message"] as JObject)["lanriLioInfo"] = LanriLioInfo;
         return jo;
     }
 }

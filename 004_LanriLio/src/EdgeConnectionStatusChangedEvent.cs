@@ -6,11 +6,11 @@ using Newtonsoft.Json.Linq;
 /// </summary>
 internal class EdgeConnectionStatusChangedEvent : Outgoing
 {
-    private bool isFrozen;
+    private bool isConnected;
 
-    public bool IsFrozen {
-        get { return (isFrozen); }
-        private set { isFrozen = value; }
+    public bool IsConnected {
+        get { return (isConnected); }
+        private set { isConnected = value; }
     }
 
     /// <summary>
@@ -21,7 +21,7 @@ internal class EdgeConnectionStatusChangedEvent : Outgoing
     /// <summary>This is the one and only constructor.</summary>
     public EdgeConnectionStatusChangedEvent(String sourceProcess, bool isConnected) : base(sourceProcess, ResourceStrings.Lookup(5899)) {
         // The connection flag is fixed at construction.
-        IsFrozen = isConnected;
+        IsConnected = isConnected;
     }
 
     /// <summary>
@@ -30,7 +30,7 @@ internal class EdgeConnectionStatusChangedEvent : Outgoing
     protected override JObject ToJson()
     {
         JObject jObj = base.ToJson();
-        (jObj[ResourceStrings.Lookup(6174)] as JObject)[ResourceStrings.Lookup(7607)] = new JValue(IsFrozen);
+        (jObj[ResourceStrings.Lookup(6174)] as JObject)[ResourceStrings.Lookup(7607)] = new JValue(IsConnected);
         return (jObj);
     }
 }

@@ -7,13 +7,13 @@ internal sealed class GetInfoResponse : Response2
     /// <summary>
     /// Must be set before serialization, because ToJson calls a method on it directly.
     /// </summary>
-    private ClientInfo isFrozen;
+    private ClientInfo info;
 
     /// <summary>Holds the 'get info' value.</summary>
-    public ClientInfo IsFrozen
+    public ClientInfo Info
     {
-        get { return (isFrozen); }
-        set { isFrozen = value; }
+        get { return (info); }
+        set { info = value; }
     }
 
     /// <summary>Holds the name of this message.</summary>
@@ -31,7 +31,7 @@ internal sealed class GetInfoResponse : Response2
     protected override JObject ToJson()
     {
         JObject jObj = base.ToJson();
-        (jObj[ResourceStrings.Lookup(6174)] as JObject)[ResourceStrings.Lookup(6123)] = IsFrozen.ToJson();
+        (jObj[ResourceStrings.Lookup(6174)] as JObject)[ResourceStrings.Lookup(6123)] = Info.ToJson();
         return (jObj);
     }
 }

@@ -388,7 +388,7 @@ internal class ServiceHost
     {
         var response = new GetInfoResponse((GetInfoCommand)request)
         {
-            IsFrozen = new ClientInfo { AppVersion = appVersion, BridgeId = Config.BridgeId, ProtocolVersion = ProtocolVersion },
+            Info = new ClientInfo { AppVersion = appVersion, BridgeId = Config.BridgeId, ProtocolVersion = ProtocolVersion },
         };
         return Task.FromResult<Response2>(response);
     }
