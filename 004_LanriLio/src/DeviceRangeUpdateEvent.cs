@@ -3,7 +3,7 @@ using LanriLio.Bridge.DeviceRegistry;
 
 /// <summary>
 /// Outgoing range update for one functional unit. The constructor arguments map in order to
-/// IsFrozen, DeviceName, DeviceStatus, DesiredRange, CurrentRawDistance, ObserverLocation and
+/// FunctionalUnitId, DeviceName, DeviceStatus, DesiredRange, CurrentRawDistance, ObserverLocation and
 /// FunctionalUnitHeading.
 /// </summary>
 internal sealed class DeviceRangeUpdateEvent : Outgoing
@@ -29,7 +29,7 @@ internal sealed class DeviceRangeUpdateEvent : Outgoing
         : base( sender
               , ResourceStrings.Lookup(3690))
     {
-        this.IsFrozen = functionalUnitId;
+        this.FunctionalUnitId = functionalUnitId;
         this.DeviceName = homeKitPanelId;
         this.DeviceStatus = observerId;
         this.DesiredRange = desiredRange;
@@ -38,7 +38,7 @@ internal sealed class DeviceRangeUpdateEvent : Outgoing
         this.mFunctionalUnitHeading = functionalUnitHeading;
     }
 
-    public string IsFrozen
+    public string FunctionalUnitId
     {
         get 
         {
@@ -135,9 +135,9 @@ internal sealed class DeviceRangeUpdateEvent : Outgoing
         // conversion.
         contents[ResourceStrings.Lookup(21059)] = JToken.FromObject(this.DesiredRange);
 
-        if (null != this.IsFrozen)
+        if (null != this.FunctionalUnitId)
         {
-            contents[ResourceStrings.Lookup(6197)]  = new JValue(this.IsFrozen);
+            contents[ResourceStrings.Lookup(6197)]  = new JValue(this.FunctionalUnitId);
         }
 
         if (null != this.DeviceName)
