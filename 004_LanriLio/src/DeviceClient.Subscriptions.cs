@@ -89,7 +89,7 @@ internal partial class DeviceClient : DeviceBase
         // Repeated calls are no-ops once running, so the receive loop is started only once.
         if (this.isRunning)
             return;
-        this.logger = new KeyedTaskRunner ();
+        this.taskRunner = new KeyedTaskRunner ();
         this.receiveCancellation = new CancellationTokenSource ();
         // The queue holds at most 100 packets; producers wait when it is full.
         this.incomingQueue = new AsyncCollection<PacketMessage> (new ConcurrentQueue<PacketMessage> (), 100);

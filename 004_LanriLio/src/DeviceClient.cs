@@ -16,12 +16,12 @@ internal partial class DeviceClient : DeviceBase
 	private Task runTask;
 	private CancellationTokenSource runCancellation;
 	private IServiceBrowserFactory config;
-	private IServiceBrowser state;
+	private IServiceBrowser browser;
 	private PeriodicTaskRunner scheduler;
 	private CancellationTokenSource receiveCancellation;
 	private Task receiveTask;
 	private AsyncCollection<PacketMessage> incomingQueue;
-	private KeyedTaskRunner logger;
+	private KeyedTaskRunner taskRunner;
 
 	public NetworkHttpClient Transport
 	{
@@ -119,11 +119,11 @@ internal partial class DeviceClient : DeviceBase
 	{
 		get
 		{
-			return state;
+			return browser;
 		}
 		set
 		{
-			state = value;
+			browser = value;
 		}
 	}
 
