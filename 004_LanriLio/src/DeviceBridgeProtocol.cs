@@ -142,13 +142,13 @@ sealed class DeviceBridgeProtocol : ProtocolBase {
 				await this.resourceHost.StopAsync();
 
 				foreach(var device in this.devicesByHwId.Values) {
-					await device.ConnectAsync();
+					await device.CloseAsync();
 				}
 
 				this.devicesByHwId.Clear();
 
 				foreach(var device in this.devicesById.Values) {
-					await device.ConnectAsync();
+					await device.CloseAsync();
 				}
 
 				this.devicesById.Clear();
@@ -310,20 +310,20 @@ sealed class DeviceBridgeProtocol : ProtocolBase {
 	}
 
 	/// <summary>
-	/// ConnectAsync runs only for a map entry this call actually removed. A device present in both
+	/// CloseAsync runs only for a map entry this call actually removed. A device present in both
 	/// maps gets it twice.
 	/// </summary>
 	public override async Task RemoveDevice(DeviceBase device_) {
 		var device = device_ as DeviceClient;
 		if (device.HwId != null) {
 			if (devicesByHwId.TryRemove(device.HwId, out _)) {
-				await device.ConnectAsync();
+				await device.CloseAsync();
 			}
 		}
 
 		if (device.DeviceId != null) {
 			if (devicesById.TryRemove(device.DeviceId, out _)) {
-				await device.ConnectAsync();
+				await device.CloseAsync();
 			}
 		}
 	}

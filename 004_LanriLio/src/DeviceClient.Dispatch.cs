@@ -105,7 +105,7 @@ internal partial class DeviceClient
     /// Ends the device's LAN work: the receive loop stops, pending requests are cancelled and
     /// every subscription route is removed. A later start begins afresh.
     /// </summary>
-    public async Task ConnectAsync()
+    public async Task CloseAsync()
     {
         if (this.isRunning) {
             this.isRunning = false;
