@@ -313,8 +313,7 @@ internal partial class BridgeClient
 
         try
         {
-            var entity = Newtonsoft.Json.JsonConvert.DeserializeObject<T>(websiteLocation);
-            return entity;
+            return Newtonsoft.Json.JsonConvert.DeserializeObject<T>(websiteLocation);
         }
         catch (Newtonsoft.Json.JsonSerializationException)
         {
@@ -332,8 +331,7 @@ internal partial class BridgeClient
 
         try
         {
-            var entity = Newtonsoft.Json.JsonConvert.DeserializeObject<T>(websiteLocation);
-            return entity;
+            return Newtonsoft.Json.JsonConvert.DeserializeObject<T>(websiteLocation);
         }
         catch (Newtonsoft.Json.JsonSerializationException)
         {

@@ -62,8 +62,7 @@ internal class SsdpMessageParser
         {
             var added = requestMessage.Headers.TryAddWithoutValidation("Cache-Control", cacheControl);
             var cacheControlValue = requestMessage.Headers.CacheControl;
-            var maxCacheTime = cacheControlValue?.MaxAge ?? TimeSpan.FromSeconds(1800);
-            return maxCacheTime;
+            return cacheControlValue?.MaxAge ?? TimeSpan.FromSeconds(1800);
         }
     }
 

@@ -293,8 +293,7 @@ internal class EdgeClient : IDisposable {
 		using (CancellationTokenSource cancellation = new CancellationTokenSource(AppConstants.StartupDelay)) {
 			cancellation.Token.Register(OnTimeout);
 			await this.SendAsync(request);
-			Response2 result = await completion.Task;
-			return result;
+			return await completion.Task;
 		}
 	}
 
