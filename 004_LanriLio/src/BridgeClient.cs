@@ -271,13 +271,13 @@ internal partial class BridgeClient
     private async Task<IEnumerable<T>> FetchDevices<T>(string path, string username, CancellationToken cancellationToken)
         where T : Model.GenericDevice
     {
-        string websiteLocation = await ReadText(string.Format(ResourceStrings.Lookup(27788), IpAddress, username, path), cancellationToken);
+        string responseText = await ReadText(string.Format(ResourceStrings.Lookup(27788), IpAddress, username, path), cancellationToken);
 
-        LookForHueErrors(websiteLocation);
+        LookForHueErrors(responseText);
 
         var entities = new List<T>();
 
-        var json = JToken.Parse(websiteLocation);
+        var json = JToken.Parse(responseText);
         // If the reply is an array or a scalar rather than an object, the result is an empty list
         // and no exception is thrown.
         if (json.Type == JTokenType.Object)
@@ -307,35 +307,35 @@ internal partial class BridgeClient
 
     private async Task<T> FetchDevice<T>(string path, string username, CancellationToken cancellationToken)
     {
-        string websiteLocation = await ReadText(string.Format(ResourceStrings.Lookup(27788), IpAddress, username, path), cancellationToken);
+        string responseText = await ReadText(string.Format(ResourceStrings.Lookup(27788), IpAddress, username, path), cancellationToken);
 
-        LookForHueErrors(websiteLocation);
+        LookForHueErrors(responseText);
 
         try
         {
-            return Newtonsoft.Json.JsonConvert.DeserializeObject<T>(websiteLocation);
+            return Newtonsoft.Json.JsonConvert.DeserializeObject<T>(responseText);
         }
         catch (Newtonsoft.Json.JsonSerializationException)
         {
             // The raw reply is logged before rethrowing, so the exception is never swallowed.
-            Log.Warning("Could not parse " + path + " from " + websiteLocation);
+            Log.Warning("Could not parse " + path + " from " + responseText);
             throw;
         }
     }
 
     private async Task<T> RequestDevice<T>(string path, string body, string username, CancellationToken cancellationToken)
     {
-        string websiteLocation = await SendRequest(string.Format(ResourceStrings.Lookup(27788), IpAddress, username, path), body, cancellationToken);
+        string responseText = await SendRequest(string.Format(ResourceStrings.Lookup(27788), IpAddress, username, path), body, cancellationToken);
 
-        LookForHueErrors(websiteLocation);
+        LookForHueErrors(responseText);
 
         try
         {
-            return Newtonsoft.Json.JsonConvert.DeserializeObject<T>(websiteLocation);
+            return Newtonsoft.Json.JsonConvert.DeserializeObject<T>(responseText);
         }
         catch (Newtonsoft.Json.JsonSerializationException)
         {
-            Log.Warning("Could not parse " + path + " from " + websiteLocation);
+            Log.Warning("Could not parse " + path + " from " + responseText);
             throw;
         }
     }
@@ -346,9 +346,9 @@ internal partial class BridgeClient
     /// </summary>
     private async Task<string> FetchRaw(string path, CancellationToken cancellationToken)
     {
-        string websiteLocation = await ReadText(string.Format(ResourceStrings.Lookup(27884), IpAddress, Username, path), cancellationToken);
-        LookForHueErrors(websiteLocation);
-        return websiteLocation;
+        string responseText = await ReadText(string.Format(ResourceStrings.Lookup(27884), IpAddress, Username, path), cancellationToken);
+        LookForHueErrors(responseText);
+        return responseText;
     }
 
     private Task<string> GetLightsXml(CancellationToken cancellationToken)
@@ -374,14 +374,14 @@ internal partial class BridgeClient
     public async Task<IEnumerable<T>> FetchAll<T>(Func<CancellationToken, Task<string>> urlGenerator, Func<CancellationToken, Task<IEnumerable<T>>> listGetter, CancellationToken cancellationToken)
         where T : Model.GenericDevice
     {
-        string websiteLocation = await urlGenerator(cancellationToken);
+        string responseText = await urlGenerator(cancellationToken);
 
-        LookForHueErrors(websiteLocation);
+        LookForHueErrors(responseText);
 
         var entities = new List<T>();
 
         // Using Newtonsoft.Json.Linq because there is no way to map Dynamic data to a class structure.
-        var json = JToken.Parse(websiteLocation);
+        var json = JToken.Parse(responseText);
         if (json.Type == JTokenType.Object)
         {
             foreach (var element in ((JObject)json).Properties())
@@ -463,14 +463,14 @@ internal partial class BridgeClient
         }
 
         // Unlike the device calls, this has no Username null check.
-        var websiteLocation = await this.PostText(string.Format(ResourceStrings.Lookup(27707), IpAddress, Username), tempObject.ToString(Newtonsoft.Json.Formatting.None), cancellationToken);
-        LookForHueErrors(websiteLocation);
+        var responseText = await this.PostText(string.Format(ResourceStrings.Lookup(27707), IpAddress, Username), tempObject.ToString(Newtonsoft.Json.Formatting.None), cancellationToken);
+        LookForHueErrors(responseText);
     }
 
     public async Task DeleteUser(CancellationToken cancellationToken)
     {
-        var websiteLocation = await this.PostText(string.Format(ResourceStrings.Lookup(27729), IpAddress, Username), "", cancellationToken);
-        LookForHueErrors(websiteLocation);
+        var responseText = await this.PostText(string.Format(ResourceStrings.Lookup(27729), IpAddress, Username), "", cancellationToken);
+        LookForHueErrors(responseText);
     }
 
     public Task DeleteLight(string id, CancellationToken cancellationToken)
@@ -487,8 +487,8 @@ internal partial class BridgeClient
     {
         // The request is made through DeleteText, so the bridge reply is still passed through
         // LookForHueErrors.
-        var websiteLocation = await this.DeleteText(string.Format(ResourceStrings.Lookup(27724), IpAddress, Username, collection, id), cancellationToken);
-        LookForHueErrors(websiteLocation);
+        var responseText = await this.DeleteText(string.Format(ResourceStrings.Lookup(27724), IpAddress, Username, collection, id), cancellationToken);
+        LookForHueErrors(responseText);
     }
 
     private void LookForHueErrors(string response)
