@@ -36,17 +36,17 @@ internal class BuiltinTestDevice : PanelDevice {
     {
         // Only one "0x" or "0X" prefix is removed; "0x0x12" keeps the second and fails to parse.
         // An empty string after the prefix yields an empty sequence.
-        var hailInGodsMostMajestieCreature = hexString;
-        if (hailInGodsMostMajestieCreature.StartsWith("0x", StringComparison.OrdinalIgnoreCase))
-            hailInGodsMostMajestieCreature = hailInGodsMostMajestieCreature.Substring(2);
+        var hex = hexString;
+        if (hex.StartsWith("0x", StringComparison.OrdinalIgnoreCase))
+            hex = hex.Substring(2);
 
         // Only even offsets start a pair, so "0A1B" yields 0x0A, 0x1B. An odd-length string makes
         // the last Substring(x, 2) throw, and a non-hex pair makes Convert.ToByte throw; both
         // surface only when the sequence is enumerated.
         return Enumerable.Range(0,
-                hailInGodsMostMajestieCreature.Length)
+                hex.Length)
             .Where(x => x % 2 == 0)
-            .Select(x => Convert.ToByte(hailInGodsMostMajestieCreature.Substring(x, 2), 16));
+            .Select(x => Convert.ToByte(hex.Substring(x, 2), 16));
     }
 
     public BuiltinTestDevice(ProtocolBase protocol)

@@ -111,16 +111,16 @@ internal class SsdpMessageParser
     /// </summary>
     public SsdpMessage Parse(byte[] rawResponse)
     {
-        var aidenResponse = System.Text.Encoding.UTF8.GetString(rawResponse);
+        var responseText = System.Text.Encoding.UTF8.GetString(rawResponse);
 
         // Parse the response and create the appropriate message type
 
-        var originHeaderData = ParseMessage(aidenResponse);
+        var originHeaderData = ParseMessage(responseText);
 
         // Prefixes are compared case-insensitively and include the trailing space, so "M-SEARCHX"
         // is not matched.
-        if (aidenResponse.StartsWith("M-SEARCH ", StringComparison.OrdinalIgnoreCase)
-            || (aidenResponse.StartsWith("HTTP/", StringComparison.OrdinalIgnoreCase) && !originHeaderData.ContainsKey("NTS")))
+        if (responseText.StartsWith("M-SEARCH ", StringComparison.OrdinalIgnoreCase)
+            || (responseText.StartsWith("HTTP/", StringComparison.OrdinalIgnoreCase) && !originHeaderData.ContainsKey("NTS")))
         {
             SsdpSearchResponse outMessage = new SsdpSearchResponse();
             outMessage.Headers = originHeaderData;
@@ -153,7 +153,7 @@ internal class SsdpMessageParser
             return outMessage;
         }
 
-        else if (aidenResponse.StartsWith("NOTIFY ", StringComparison.OrdinalIgnoreCase))
+        else if (responseText.StartsWith("NOTIFY ", StringComparison.OrdinalIgnoreCase))
         {
             SsdpAnnouncement outMessage = new SsdpAnnouncement();
             outMessage.Headers = originHeaderData;
@@ -169,7 +169,7 @@ internal class SsdpMessageParser
             return outMessage;
         }
 
-        else if (aidenResponse.StartsWith("HTTP/", StringComparison.OrdinalIgnoreCase))
+        else if (responseText.StartsWith("HTTP/", StringComparison.OrdinalIgnoreCase))
         {
             string protocol;
             if (!originHeaderData.TryGetValue("NTS", out protocol))
