@@ -80,8 +80,8 @@ internal enum ToggleState
   On,
 }
 
-internal struct Coordinates
+internal struct HuffmanCode
 {
-  public int X;
-  public int Y;
+  public int Code;
+  public int Length;
 }

@@ -119,14 +119,14 @@ internal sealed class Inflate {
                 this.blockDone = true;
             } else if (this.blockType == FixedBlock) {
                 this.storedRemaining = 0;
-                this.trees = HuffmanTables.c;
+                this.trees = HuffmanTables.FixedTrees;
                 this.blockDone = false;
             } else if (this.blockType == DynamicBlock) {
-                Coordinates[] literalLengths;
-                Coordinates[] distanceLengths;
+                HuffmanCode[] literalLengths;
+                HuffmanCode[] distanceLengths;
                 this.ReadDynamicTrees(this.reader, out literalLengths, out distanceLengths);
                 this.storedRemaining = 0;
-                this.trees = HuffmanTables.a(literalLengths, distanceLengths);
+                this.trees = HuffmanTables.BuildTrees(literalLengths, distanceLengths);
                 this.blockDone = false;
             }
             return true;
@@ -236,7 +236,7 @@ internal sealed class Inflate {
         }
         private static int ReadLength(Inflate.BitReader bits, int symbol) {
             int baseValue, extraBits;
-            HuffmanTables.a(symbol, out baseValue, out extraBits);
+            HuffmanTables.LengthBaseAndExtra(symbol, out baseValue, out extraBits);
             if (extraBits > 0) {
                 return baseValue + bits.ReadBits(extraBits);
             }
@@ -244,40 +244,40 @@ internal sealed class Inflate {
         }
         private static int ReadDistance(Inflate.BitReader bits, HuffmanNode tree) {
             int symbol = DecodeSymbol(bits, tree);
-            int baseValue = HuffmanTables.g[symbol];
-            int extraBits = HuffmanTables.h[symbol];
+            int baseValue = HuffmanTables.DistanceBase[symbol];
+            int extraBits = HuffmanTables.DistanceExtra[symbol];
             if (extraBits <= 0) {
                 return baseValue;
             }
             return baseValue + bits.ReadBits(extraBits);
         }
-        private void ReadDynamicTrees(Inflate.BitReader bits, out Coordinates[] literalLengths, out Coordinates[] distanceLengths) {
+        private void ReadDynamicTrees(Inflate.BitReader bits, out HuffmanCode[] literalLengths, out HuffmanCode[] distanceLengths) {
             // Header counts are stored with an offset. For example, 5 bits of 0 give 257 literal
             // lengths and 1 distance length, and 4 bits of 15 give 19 code-length entries.
             int literalCount = bits.ReadBits(5) + 257;
             int distanceCount = bits.ReadBits(5) + 1;
             int codeLengthCount = bits.ReadBits(4) + 4;
-            int[] order = HuffmanTables.d;
+            int[] order = HuffmanTables.CodeLengthOrder;
             int[] codeLengths = new int[19];
-            // Code-length code lengths arrive in the permuted order from HuffmanTables.d. Entries
+            // Code-length code lengths arrive in the permuted order from HuffmanTables.CodeLengthOrder. Entries
             // not sent stay 0.
             for (int i = 0; i < codeLengthCount; i++) {
                 codeLengths[order[i]] = bits.ReadBits(3);
             }
-            HuffmanNode codeTree = HuffmanTables.gtt(HuffmanTables.a(codeLengths));
+            HuffmanNode codeTree = HuffmanTables.BuildTree(HuffmanTables.CodesFromLengths(codeLengths));
             // Literal and distance lengths are read as one run, so a repeat may cross from the
             // literal part into the distance part. They are split afterwards.
             int[] lengths = ReadCodeLengths(bits, codeTree, literalCount + distanceCount);
-            literalLengths = new Coordinates[literalCount];
+            literalLengths = new HuffmanCode[literalCount];
             for (int i = 0; i < literalCount; i++) {
-                literalLengths[i].Y = lengths[i];
+                literalLengths[i].Length = lengths[i];
             }
-            HuffmanTables.a(literalLengths);
-            distanceLengths = new Coordinates[distanceCount];
+            HuffmanTables.AssignCodes(literalLengths);
+            distanceLengths = new HuffmanCode[distanceCount];
             for (int i = 0; i < distanceCount; i++) {
-                distanceLengths[i].Y = lengths[i + literalCount];
+                distanceLengths[i].Length = lengths[i + literalCount];
             }
-            HuffmanTables.a(distanceLengths);
+            HuffmanTables.AssignCodes(distanceLengths);
         }
         private static int[] ReadCodeLengths(Inflate.BitReader bits, HuffmanNode tree, int count) {
             int[] lengths = new int[count];
