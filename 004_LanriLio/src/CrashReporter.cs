@@ -11,7 +11,7 @@ static class CrashReporter
 {
     public static string UserId;
 
-    public static string Contact2;
+    public static string Contact;
 
     private class CrashListener : CrashManagerListener
     {
@@ -33,7 +33,7 @@ static class CrashReporter
         {
             get
             {
-                return CrashReporter.Contact2 ?? base.Contact;
+                return CrashReporter.Contact ?? base.Contact;
             }
         }
 
@@ -156,6 +156,6 @@ static class CrashReporter
     public static void SetUserAndContact(string userId, string contact)
     {
         UserId = userId;
-        Contact2 = contact;
+        Contact = contact;
     }
 }
