@@ -95,12 +95,9 @@ internal static class AngleConvertor
 	/// </summary>
 	const double RADIANS_TO_DEGREES = 57.29577951308232;
 
-	/// <summary>
-	/// The parameter holds radians despite its name.
-	/// </summary>
-	public static double RadiansToDegrees(double degrees)
+	public static double RadiansToDegrees(double radians)
 	{
-		return degrees * RADIANS_TO_DEGREES;
+		return radians * RADIANS_TO_DEGREES;
 	}
 }
 
