@@ -1,16 +1,16 @@
 /// <summary>
-/// Base of the parts of an adapter session that act for its EdgeClient (f), each under its own
+/// Base of the parts of an adapter session that act for its EdgeClient (Client), each under its own
 /// name.
 /// </summary>
 internal abstract class AdapterBase
 {
-    protected readonly EdgeClient f;
+    protected readonly EdgeClient Client;
 
     private readonly string name;
 
-    protected AdapterBase(EdgeClient policy, string name)
+    protected AdapterBase(EdgeClient client, string name)
     {
-        f = policy;
+        Client = client;
         this.name = name;
     }
 
@@ -20,6 +20,6 @@ internal abstract class AdapterBase
     /// </summary>
     public Newtonsoft.Json.Linq.JObject GetPermissions()
     {
-        return (Newtonsoft.Json.Linq.JObject)f.Metadata[name];
+        return (Newtonsoft.Json.Linq.JObject)Client.Metadata[name];
     }
 }

@@ -43,7 +43,7 @@ internal class AdapterSession : AdapterBase
 	{
 		IsStarted = false;
 		IsConnecting = false;
-		f.CancelTimeout();
+		Client.CancelTimeout();
 		return Task.CompletedTask;
 	}
 
@@ -58,20 +58,20 @@ internal class AdapterSession : AdapterBase
 		Message report;
 		if (connected)
 		{
-			report = new SoftPanelConnectedEvent(f.TopicRoot, f.Prefix) { Timestamp = ts };
-			f.RestartTimeout();
+			report = new SoftPanelConnectedEvent(Client.TopicRoot, Client.Prefix) { Timestamp = ts };
+			Client.RestartTimeout();
 		}
 		else
 		{
-			report = new SoftPanelConnectionFailedEvent(f.TopicRoot, f.Prefix) { Timestamp = ts };
-			f.CancelTimeout();
+			report = new SoftPanelConnectionFailedEvent(Client.TopicRoot, Client.Prefix) { Timestamp = ts };
+			Client.CancelTimeout();
 		}
-		TaskExtensions2.ObserveExceptions(Task.Run(() => f.SendAsync(report)), true);
+		TaskExtensions2.ObserveExceptions(Task.Run(() => Client.SendAsync(report)), true);
 	}
 
 	public string GetStringOption()
 	{
-		return (string)f.Options?[PanelOptionKey];
+		return (string)Client.Options?[PanelOptionKey];
 	}
 
 	public PVarValue GetSubscription(string panelId, string pvarName)
@@ -89,22 +89,22 @@ internal class AdapterSession : AdapterBase
 		Subscriptions.Set(panelId, pvarName, value, ts);
 		if (!fromScript)
 		{
-			TaskExtensions2.ObserveExceptions(f.Transport.InvokeAsync(EventNames.PVarUpdate, new JToken[] { panelId, pvarName, value }), true);
+			TaskExtensions2.ObserveExceptions(Client.Transport.InvokeAsync(EventNames.PVarUpdate, new JToken[] { panelId, pvarName, value }), true);
 		}
 		if (!notify)
 		{
 			return;
 		}
-		foreach (string id in f.Subscriptions.IdsOf(new[] { "md", panelId, pvarName }))
+		foreach (string id in Client.Subscriptions.IdsOf(new[] { "md", panelId, pvarName }))
 		{
-			ValueChangedEvent changed = new ValueChangedEvent(f.TopicRoot, id) {
+			ValueChangedEvent changed = new ValueChangedEvent(Client.TopicRoot, id) {
 				PanelId = panelId,
 				PVarName = pvarName,
 				PVarValue = value,
 				Value = value,
 				Timestamp = ts
 			};
-			TaskExtensions2.ObserveExceptions(f.SendAsync(new Outgoing(id, changed)), true);
+			TaskExtensions2.ObserveExceptions(Client.SendAsync(new Outgoing(id, changed)), true);
 		}
 	}
 
@@ -114,11 +114,11 @@ internal class AdapterSession : AdapterBase
 	/// </summary>
 	public async Task SubscribeAsync(string command, string operation, JObject arguments, SubscriptionHandler handler)
 	{
-		CallbackToken callback = f.Transport.Subscribe(args => {
+		CallbackToken callback = Client.Transport.Subscribe(args => {
 			JToken error = args.Length > 0 ? args[0] : null;
 			JToken result = args.Length > 1 ? args[1] : null;
 			handler(JsonTokenHelper.IsMissing(error) ? null : new LanriLioError(error.ToString(), true), result);
 		});
-		await f.Transport.InvokeAsync(command, new JToken[] { operation, arguments, callback.Token });
+		await Client.Transport.InvokeAsync(command, new JToken[] { operation, arguments, callback.Token });
 	}
 }

@@ -28,23 +28,23 @@ internal class ConnectionHandler : AdapterBase
         // above instead of starting a second session.
         IsStarted = true;
         IsBusy = true;
-        f.RestartTimeout();
+        Client.RestartTimeout();
 
         try
         {
-            if (f.Name == ResourceStrings.Lookup(4570))
+            if (Client.Name == ResourceStrings.Lookup(4570))
             {
-                await f.Transport.InvokeAsync(ResourceStrings.Lookup(48280), new JToken[] { new JObject() });
+                await Client.Transport.InvokeAsync(ResourceStrings.Lookup(48280), new JToken[] { new JObject() });
                 // Reading the id assumes a non-null request; in this branch a null request throws
                 // before the catch-free cast is reached inside the try.
                 var id = (string)request[ResourceStrings.Lookup(21902)];
-                await f.Transport.InvokeAsync(ResourceStrings.Lookup(48264) + id, Array.Empty<JToken>());
+                await Client.Transport.InvokeAsync(ResourceStrings.Lookup(48264) + id, Array.Empty<JToken>());
             }
             else
             {
                 // A null request is replaced with an empty object so the transport always receives
                 // one argument.
-                await f.Transport.InvokeAsync(ResourceStrings.Lookup(48280), new JToken[] { request ?? new JObject() });
+                await Client.Transport.InvokeAsync(ResourceStrings.Lookup(48280), new JToken[] { request ?? new JObject() });
             }
         }
         catch {}
@@ -58,11 +58,11 @@ internal class ConnectionHandler : AdapterBase
         // The flag is cleared before any transport call, so a second call returns early even while
         // this teardown is still in flight.
         IsStarted = false;
-        f.CancelTimeout();
+        Client.CancelTimeout();
 
         try
         {
-            await f.Transport.InvokeAsync(ResourceStrings.Lookup(48294), Array.Empty<JToken>());
+            await Client.Transport.InvokeAsync(ResourceStrings.Lookup(48294), Array.Empty<JToken>());
         }
         catch {}
 
@@ -72,17 +72,17 @@ internal class ConnectionHandler : AdapterBase
         {
             try
             {
-                await f.Transport.InvokeAsync(ResourceStrings.Lookup(48351), Array.Empty<JToken>());
+                await Client.Transport.InvokeAsync(ResourceStrings.Lookup(48351), Array.Empty<JToken>());
 
-                if (f.Name == ResourceStrings.Lookup(4570))
+                if (Client.Name == ResourceStrings.Lookup(4570))
                 {
                     var id = (string)request[ResourceStrings.Lookup(21902)];
                     var data = request[ResourceStrings.Lookup(5712)];
 
                     if (data != null && data.Type == JTokenType.Object)
-                        await f.Transport.InvokeAsync(ResourceStrings.Lookup(48370) + id, new JToken[] { (JObject)request[ResourceStrings.Lookup(5712)] });
+                        await Client.Transport.InvokeAsync(ResourceStrings.Lookup(48370) + id, new JToken[] { (JObject)request[ResourceStrings.Lookup(5712)] });
                     else
-                        await f.Transport.InvokeAsync(ResourceStrings.Lookup(48361) + id, Array.Empty<JToken>());
+                        await Client.Transport.InvokeAsync(ResourceStrings.Lookup(48361) + id, Array.Empty<JToken>());
                 }
             }
             catch {}
@@ -111,7 +111,7 @@ internal class ConnectionHandler : AdapterBase
 
             try
             {
-                await f.Transport.InvokeAsync(ResourceStrings.Lookup(48132), Array.Empty<JToken>());
+                await Client.Transport.InvokeAsync(ResourceStrings.Lookup(48132), Array.Empty<JToken>());
             }
             catch {}
             return;
@@ -126,7 +126,7 @@ internal class ConnectionHandler : AdapterBase
         {
             try
             {
-                await f.Transport.InvokeAsync(ResourceStrings.Lookup(48186), Array.Empty<JToken>());
+                await Client.Transport.InvokeAsync(ResourceStrings.Lookup(48186), Array.Empty<JToken>());
             }
             catch {}
         }
@@ -157,13 +157,13 @@ internal class ConnectionHandler : AdapterBase
         TaskExtensions2.ObserveExceptions(Task.Run(
             async () =>
             {
-                var command = new RefreshPanelPVarsCommand(this.f.TopicRoot, ResourceStrings.Lookup(6178))
+                var command = new RefreshPanelPVarsCommand(this.Client.TopicRoot, ResourceStrings.Lookup(6178))
                 {
-                    PanelId = this.f.ClientId,
+                    PanelId = this.Client.ClientId,
                     PanelId4 = panelId,
                     PVarNames = pvarNames,
                 };
-                var response = (RefreshPanelPVarsResponse)await this.f.RequestAsync(command);
+                var response = (RefreshPanelPVarsResponse)await this.Client.RequestAsync(command);
 
                 if (callback != null)
                     await callback.Invoke(response.Error, null);
@@ -174,7 +174,7 @@ internal class ConnectionHandler : AdapterBase
     {
         // The value is converted and written to the local model before sending; a conversion or
         // write failure throws synchronously and no command is sent.
-        var converted = TokenConverter.ValueFromClPar(this.f.Metadata, panelId, pvarName, value, true);
+        var converted = TokenConverter.ValueFromClPar(this.Client.Metadata, panelId, pvarName, value, true);
         JsonPathValidator.RequireStringContaining(GetPermissions(), panelId, pvarName, 'w');
 
         try
@@ -184,27 +184,27 @@ internal class ConnectionHandler : AdapterBase
         catch (LanriLioException e)
         {
             // The error is logged with the caller's original value, then rethrown unchanged.
-            ErrorLogger.a(e.Error, value);
+            ErrorLogger.LogError(e.Error, value);
             throw;
         }
 
         TaskExtensions2.ObserveExceptions(Task.Run(
             async () =>
             {
-                var command = new SetPanelPVarCommand(this.f.TopicRoot, ResourceStrings.Lookup(6178))
+                var command = new SetPanelPVarCommand(this.Client.TopicRoot, ResourceStrings.Lookup(6178))
                 {
-                    PanelId = this.f.ClientId,
+                    PanelId = this.Client.ClientId,
                     PanelId2 = panelId,
                     PVarName = pvarName,
                     PVarValue = converted,
                 };
-                var response = (SetPanelPVarResponse)(await this.f.RequestAsync(command));
+                var response = (SetPanelPVarResponse)(await this.Client.RequestAsync(command));
 
                 if (callback != null)
                 {
                     // Device errors are logged only when a callback is supplied; without one the
                     // response is dropped.
-                    ErrorLogger.a(response.Error, value);
+                    ErrorLogger.LogError(response.Error, value);
                     await callback.Invoke(response.Error, null);
                 }
             }), true);
@@ -214,7 +214,7 @@ internal class ConnectionHandler : AdapterBase
     {
         // A null parameter set is sent as an empty object, never as null.
         parameters = parameters ?? new JObject();
-        var converted = TokenConverter.ValueFromPar(this.f.Metadata, panelId, cmdName, parameters);
+        var converted = TokenConverter.ValueFromPar(this.Client.Metadata, panelId, cmdName, parameters);
 
         try
         {
@@ -222,21 +222,21 @@ internal class ConnectionHandler : AdapterBase
         }
         catch (LanriLioException e)
         {
-            ErrorLogger.a(e.Error, parameters);
+            ErrorLogger.LogError(e.Error, parameters);
             throw;
         }
 
         TaskExtensions2.ObserveExceptions(Task.Run(
             async () =>
             {
-                var command = new ExecPanelCmdCommand(this.f.TopicRoot, ResourceStrings.Lookup(6178))
+                var command = new ExecPanelCmdCommand(this.Client.TopicRoot, ResourceStrings.Lookup(6178))
                 {
-                    PanelId = this.f.ClientId,
+                    PanelId = this.Client.ClientId,
                     PanelId3 = panelId,
                     CmdName = cmdName,
                     CmdParams = converted,
                 };
-                var response = (ExecPanelCmdResponse)(await this.f.RequestAsync(command));
+                var response = (ExecPanelCmdResponse)(await this.Client.RequestAsync(command));
 
                 if (callback == null)
                     return;
@@ -249,7 +249,7 @@ internal class ConnectionHandler : AdapterBase
                         // and any exception here is reported through the callback instead of being
                         // lost in the background task.
                         JsonPathValidator.SetValueIfTyped(GetPermissions(), panelId, cmdName, response.Result);
-                        response.Result = TokenConverter.ValueFrom(this.f.Metadata, panelId, cmdName, response.Result);
+                        response.Result = TokenConverter.ValueFrom(this.Client.Metadata, panelId, cmdName, response.Result);
                         await callback.Invoke(null, response.Result);
                     }
                     catch (Exception e)
@@ -257,13 +257,13 @@ internal class ConnectionHandler : AdapterBase
                         // Library exceptions keep their own error; any other exception is wrapped
                         // using its message.
                         var error = e is LanriLioException vex ? vex.Error : new LanriLioError(e.Message, false);
-                        ErrorLogger.a(error, parameters);
+                        ErrorLogger.LogError(error, parameters);
                         await callback.Invoke(error, null);
                     }
                 }
                 else
                 {
-                    ErrorLogger.a(response.Error, parameters);
+                    ErrorLogger.LogError(response.Error, parameters);
                     await callback.Invoke(response.Error, null);
                 }
             }), true);
@@ -282,14 +282,14 @@ internal class ConnectionHandler : AdapterBase
         TaskExtensions2.ObserveExceptions(Task.Run(
             async () =>
             {
-                var command = new UpdatePanelPVarPolicyCommand(this.f.TopicRoot, ResourceStrings.Lookup(6178))
+                var command = new UpdatePanelPVarPolicyCommand(this.Client.TopicRoot, ResourceStrings.Lookup(6178))
                 {
-                    PanelId = this.f.ClientId,
+                    PanelId = this.Client.ClientId,
                     PanelId5 = panelId,
                     PVarNames = pvarName == null ? null : new [] { pvarName },
                     Policy = policy,
                 };
-                var response = (UpdatePanelPVarPolicyResponse)(await this.f.RequestAsync(command));
+                var response = (UpdatePanelPVarPolicyResponse)(await this.Client.RequestAsync(command));
 
                 if (callback != null)
                     await callback.Invoke(response.Error, null);

@@ -8,7 +8,7 @@ internal static class ErrorLogger
 {
 	private static readonly LanriLio.Util.Logger log = LanriLio.Util.Logger.GetInstance(nameof(ErrorLogger), ResourceStrings.Lookup(7670));
 
-	public static void a(LanriLio.LanriLioError error, JToken value)
+	public static void LogError(LanriLio.LanriLioError error, JToken value)
 	{
 		if (error == null)
 			return;
