@@ -200,7 +200,7 @@ internal sealed class RunAdapterCommand : CommandBase2
 		JObject json = base.ToJson();
 		JObject jobject = (JObject)json[FIELD_DATA];
 		jobject["name"] = this.AdapterId;
-		jobject["info"] = (JToken)this.Device;
+		jobject["info"] = this.Device;
 		// "socket" is always written, even when Index and Label were never set. In that case it
 		// holds port 0 and pid null.
 		jobject["socket"] = new JObject

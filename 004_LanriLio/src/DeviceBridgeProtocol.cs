@@ -81,7 +81,7 @@ sealed class DeviceBridgeProtocol : ProtocolBase {
 			return Task.FromResult(response);
 		}
 		var result = new JObject();
-		result[ResourceStrings.Get(19333)] = (JToken)device.CreateHardwareInfo();
+		result[ResourceStrings.Get(19333)] = device.CreateHardwareInfo();
 		response.result = result;
 		return Task.FromResult(response);
 	}

@@ -463,7 +463,7 @@ internal class GattConnection : Android.Bluetooth.BluetoothGattCallback
 	{
 		// The indexer throws if the characteristic was not mapped by the last service discovery.
 		GattCharacteristicEntry entry = this.Characteristics[GattKeys.CharacteristicKeyOf(characteristic)];
-		this.CharacteristicChanged?.Invoke((object) this, new CharacteristicChangedEventArgs(entry, characteristic.GetValue()));
+		this.CharacteristicChanged?.Invoke(this, new CharacteristicChangedEventArgs(entry, characteristic.GetValue()));
 	}
 
 	public override void OnDescriptorRead(Android.Bluetooth.BluetoothGatt gatt, Android.Bluetooth.BluetoothGattDescriptor descriptor, Android.Bluetooth.GattStatus status)
@@ -565,7 +565,7 @@ internal class GattConnection : Android.Bluetooth.BluetoothGattCallback
 				this.servicesDiscovered.Set();
 				this.SetState(ConnectionState.Connected);
 				this.connectCompletion?.TrySetResult(true);
-				this.ConnectionChanged?.Invoke((object) this, true);
+				this.ConnectionChanged?.Invoke(this, true);
 			}
 		}), true);
 	}
@@ -672,7 +672,7 @@ internal class GattConnection : Android.Bluetooth.BluetoothGattCallback
 	{
 		if (state == this.State)
 			return;
-		logger.Debug(this.Device.Address + ": " + (object) this.State + " => " + (object) state);
+		logger.Debug(this.Device.Address + ": " + this.State + " => " + state);
 		this.State = state;
 	}
 
