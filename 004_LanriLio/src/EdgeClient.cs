@@ -31,7 +31,7 @@ internal class EdgeClient : IDisposable {
 	public readonly ConnectionHandler Commands;
 	public readonly IAdapterRuntime Transport;
 	public readonly PendingCallTable HeartbeatTimer;
-	public readonly JsonCache MessageCache;
+	public readonly JsonCache Storage;
 	public readonly SubscriptionHub Subscriptions;
 	private readonly HashSet<TokenValidator> handlers;
 	private MessageQueueService queue;
@@ -146,9 +146,9 @@ internal class EdgeClient : IDisposable {
 		}
 		HeartbeatTimer = new PendingCallTable(this);
 		// The store is loaded only after the cache exists. A null store leaves the cache empty.
-		MessageCache = new JsonCache(this, 131072);
+		Storage = new JsonCache(this, 131072);
 		if (!(store is null)) {
-			MessageCache.Load(store);
+			Storage.Load(store);
 		}
 		this.handlers = new HashSet<TokenValidator> {
 			new FileWriteHandler(this),

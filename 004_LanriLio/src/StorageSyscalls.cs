@@ -22,20 +22,20 @@ internal class StorageSyscalls : TokenValidator
 
     private JToken Clear(object self, JToken[] args)
     {
-        context.MessageCache.Clear();
+        context.Storage.Clear();
         return JValue.CreateUndefined();
     }
 
     private JToken Get(object self, JToken[] args)
     {
         RequireKey(Arg(args, 0));
-        return context.MessageCache.Get((string)args[0]);
+        return context.Storage.Get((string)args[0]);
     }
 
     private JToken Remove(object self, JToken[] args)
     {
         RequireKey(Arg(args, 0));
-        context.MessageCache.Remove((string)args[0]);
+        context.Storage.Remove((string)args[0]);
         return JValue.CreateUndefined();
     }
 
@@ -43,7 +43,7 @@ internal class StorageSyscalls : TokenValidator
     {
         RequireKey(Arg(args, 0));
         RequireValue(Arg(args, 1));
-        context.MessageCache.Set((string)args[0], (string)args[1]);
+        context.Storage.Set((string)args[0], (string)args[1]);
         return JValue.CreateUndefined();
     }
 }
