@@ -62,14 +62,14 @@ class BridgeHost
     }
 
     private SocketServer2 listener;
-    private RouteTable listeners;
+    private RouteTable routes;
     private const string ServerPath = "/talratix";
 
     public int Port => listener.Port;
 
     public BridgeHost(int port = 0)
     {
-        this.listeners = new RouteTable();
+        this.routes = new RouteTable();
         this.listener = new SocketServer2(port);
         this.listener.ClientConnected += OnClientConnected;
         this.listener.DataReceived += OnRouteRequested;
@@ -122,9 +122,9 @@ class BridgeHost
 
     public void ClearRoutes()
     {
-        lock (this.listeners)
+        lock (this.routes)
         {
-            listeners.Clear();
+            routes.Clear();
         }
     }
 
@@ -140,9 +140,9 @@ class BridgeHost
             filePath = "/" + filePath;
         }
 
-        lock (this.listeners)
+        lock (this.routes)
         {
-            return listeners.Register(methodType, ServerPath + filePath, events);
+            return routes.Register(methodType, ServerPath + filePath, events);
         }
     }
 
@@ -153,9 +153,9 @@ class BridgeHost
             filePath = "/" + filePath;
         }
 
-        lock (this.listeners)
+        lock (this.routes)
         {
-            return listeners.Unregister(methodType, ServerPath + filePath);
+            return routes.Unregister(methodType, ServerPath + filePath);
         }
     }
 
@@ -178,9 +178,9 @@ class BridgeHost
     /// </summary>
     private void OnMethodRequested(object sender, HttpParser.EventArgs2<SlotIndex> e)
     {
-        lock (this.listeners)
+        lock (this.routes)
         {
-            if (!this.listeners.HasMethod(e.Value))
+            if (!this.routes.HasMethod(e.Value))
             {
                 e.Continue = false;
                 var socket = e.Sender as Socket;
@@ -194,9 +194,9 @@ class BridgeHost
     /// </summary>
     private void OnRouteRequested(object sender, HttpParser.EventArgs2<Tuple<SlotIndex, string>> e)
     {
-        lock (this.listeners)
+        lock (this.routes)
         {
-            var listenerFunc = this.listeners.FindHandler(e.Value.Item1, e.Value.Item2);
+            var listenerFunc = this.routes.FindHandler(e.Value.Item1, e.Value.Item2);
             if (listenerFunc == null)
             {
                 e.Continue = false;
@@ -226,9 +226,9 @@ class BridgeHost
             Func<HttpParser.EventArgs2<HttpMessage>, Task> listenerFunc;
             // The handler is looked up under the lock but awaited outside it, so a slow handler
             // does not block route changes or other requests.
-            lock (this.listeners)
+            lock (this.routes)
             {
-                listenerFunc = this.listeners.FindHandler(request.Request, request.Uri.LocalPath);
+                listenerFunc = this.routes.FindHandler(request.Request, request.Uri.LocalPath);
                 if (listenerFunc == null)
                 {
                     this.CloseWithStatus(ref socket, 404);
