@@ -3,27 +3,27 @@ using LanriLio;
 using Newtonsoft.Json.Linq;
 
 /// <summary>
-/// Base for proxy responses that carries the IsFrozen value from the command or from the message
+/// Base for proxy responses that carries the ProxyId value from the command or from the message
 /// data.
 /// </summary>
 internal abstract class ProxyResponseBase : Response2
 {
-    public string IsFrozen { get; set; }
+    public string ProxyId { get; set; }
 
     /// <summary>
-    /// Copies IsFrozen from the command so the response reports the same value it was asked with.
+    /// Copies ProxyId from the command so the response reports the same value it was asked with.
     /// </summary>
     public ProxyResponseBase(ProxyCommandBase command) : base(command)
     {
-        IsFrozen = command.IsFrozen;
+        ProxyId = command.ProxyId;
     }
 
     /// <summary>
-    /// Reads IsFrozen from the message data; the cast yields null when the key is absent.
+    /// Reads ProxyId from the message data; the cast yields null when the key is absent.
     /// </summary>
     public ProxyResponseBase(Message message) : base(message)
     {
-        IsFrozen = (string)message.Data[ResourceStrings.Lookup(6197)];
+        ProxyId = (string)message.Data[ResourceStrings.Lookup(6197)];
     }
 }
 
@@ -143,24 +143,23 @@ internal sealed class GetProxyMapResponse : ProxyResponseBase
     public const string ResponseName = "getProxyMapResponse";
 
     /// <summary>
-    /// Hides the inherited IsFrozen; the base constructors set the base property, so this one stays
-    /// null until assigned.
+    /// Stays null until assigned.
     /// </summary>
-    public new string IsFrozen { get; set; }
+    public string MapData { get; set; }
 
     public GetProxyMapResponse(GetProxyMapCommand command) : base(command) { }
 
     public GetProxyMapResponse(Message message) : base(message) { }
 
     /// <summary>
-    /// Adds this type's IsFrozen into the nested object under the data key written by the base
+    /// Adds this type's MapData into the nested object under the data key written by the base
     /// serializer.
     /// </summary>
     protected override JObject ToJson()
     {
         JObject json = base.ToJson();
 
-        ((JObject)json[ResourceStrings.Lookup(6174)])[ResourceStrings.Lookup(9148)] = IsFrozen;
+        ((JObject)json[ResourceStrings.Lookup(6174)])[ResourceStrings.Lookup(9148)] = MapData;
 
         return json;
     }

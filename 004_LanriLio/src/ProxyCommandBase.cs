@@ -3,11 +3,11 @@ using LanriLio;
 
 /// <summary>
 /// Base of the proxy commands: each carries the id
-/// of the proxy it is about (IsFrozen), which its response reports back.
+/// of the proxy it is about (ProxyId), which its response reports back.
 /// </summary>
 internal abstract class ProxyCommandBase : Request2
 {
-    public new string IsFrozen => (string)Data[ResourceStrings.Lookup(6197)];
+    public string ProxyId => (string)Data[ResourceStrings.Lookup(6197)];
 
     protected ProxyCommandBase(Message message) : base(message) { }
 

@@ -367,7 +367,7 @@ internal class ServiceHost
     {
         var command = (GetProxyMapCommand)request;
         ProxyInfo route = await Routes.GetRouteAsync(new Uri(command.MapId));
-        return new GetProxyMapResponse(command) { IsFrozen = route.SourceUri.ToString() };
+        return new GetProxyMapResponse(command) { MapData = route.SourceUri.ToString() };
     }
 
     /// <summary>A map from its id (the address relays are asked for) to the address it relays (the camera).</summary>
