@@ -78,8 +78,8 @@ internal class SensorsProtocol : PanelProtocol
 
 internal class TextToSpeechDevice : SpeechSession
 {
-	const string TemperatureName = "Android";
-	const string TemperatureAddress = "Text To Speech";
+	const string RootName = "Android";
+	const string ExtName = "Text To Speech";
 
 	public override string DeviceName => ResourceStrings.Lookup(25684);
 
