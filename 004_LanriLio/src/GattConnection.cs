@@ -503,7 +503,7 @@ internal class GattConnection : Android.Bluetooth.BluetoothGattCallback
 				// service with a UUID gets 0, the next one with the same UUID gets 1.
 				// Characteristics and descriptors are numbered the same way within their parent.
 				Dictionary<Guid, int> source = new Dictionary<Guid, int>();
-				foreach (Android.Bluetooth.BluetoothGattService service in (IEnumerable<Android.Bluetooth.BluetoothGattService>)gatt.Services)
+				foreach (Android.Bluetooth.BluetoothGattService service in gatt.Services)
 				{
 					int num;
 					Guid guid = UuidExtensions.ToGuid(service.Uuid);
@@ -512,8 +512,8 @@ internal class GattConnection : Android.Bluetooth.BluetoothGattCallback
 					source[guid] = num + 1;
 					var list1 = new List<DescriptorSet>();
 					GattServiceEntry serviceEntry = new GattServiceEntry(service, num);
-					((GattService) serviceEntry).Characteristics = (IReadOnlyList<DescriptorSet>) list1;
-					this.Services.Add(((ServiceIdentity) serviceEntry).Id, serviceEntry);
+					serviceEntry.Characteristics = list1;
+					this.Services.Add(serviceEntry.Id, serviceEntry);
 					this.ServicesByGattKey.Add(GattKeys.ServiceKeyOf(service), serviceEntry);
 
 					Dictionary<Guid, int> source1 = new Dictionary<Guid, int>();
@@ -526,10 +526,10 @@ internal class GattConnection : Android.Bluetooth.BluetoothGattCallback
 						source1[guid1] = num2 + 1;
 						var list2 = new List<Descriptor>();
 						GattCharacteristicEntry characteristicEntry = new GattCharacteristicEntry(characteristic, num2);
-						((DescriptorSet) characteristicEntry).Service = (GattService) serviceEntry;
-						((DescriptorSet) characteristicEntry).Capabilities = (Capabilities)characteristic.Properties;
-						((DescriptorSet) characteristicEntry).Descriptors = (IReadOnlyList<Descriptor>) list2;
-						list1.Add((DescriptorSet) characteristicEntry);
+						characteristicEntry.Service = serviceEntry;
+						characteristicEntry.Capabilities = (Capabilities)characteristic.Properties;
+						characteristicEntry.Descriptors = list2;
+						list1.Add(characteristicEntry);
 						this.Characteristics.Add(GattKeys.CharacteristicKeyOf(characteristic), characteristicEntry);
 						Dictionary<Guid, int> source2 = new Dictionary<Guid, int>();
 						foreach (BluetoothGattDescriptor descriptor in characteristic.Descriptors)
@@ -540,24 +540,24 @@ internal class GattConnection : Android.Bluetooth.BluetoothGattCallback
 								num3 = 0;
 							source2[guid2] = num3 + 1;
 							GattDescriptorEntry descriptorEntry = new GattDescriptorEntry(descriptor, num3){Characteristic = characteristicEntry};
-							list2.Add((Descriptor) descriptorEntry);
+							list2.Add(descriptorEntry);
 						}
 					}
 				}
 				// Included services are linked in a second pass because one may refer to a service
 				// that appears later in the list. The indexer throws if an included service was
 				// not registered in the first pass.
-				foreach (BluetoothGattService service in (IEnumerable<Android.Bluetooth.BluetoothGattService>) gatt.Services)
+				foreach (BluetoothGattService service in gatt.Services)
 				{
 					GattServiceEntry serviceEntry = this.ServicesByGattKey[GattKeys.ServiceKeyOf(service)];
 					List<GattServiceEntry> includedList = new List<GattServiceEntry>();
-					foreach (Android.Bluetooth.BluetoothGattService includedService in (IEnumerable<Android.Bluetooth.BluetoothGattService>) service.IncludedServices)
+					foreach (Android.Bluetooth.BluetoothGattService includedService in service.IncludedServices)
 					{
 						var includedEntry = this.ServicesByGattKey[GattKeys.ServiceKeyOf(includedService)];
 						includedList.Add(includedEntry);
 					}
 
-					((GattService) serviceEntry).IncludedServices = (IReadOnlyList<GattService>) includedList;
+					serviceEntry.IncludedServices = includedList;
 				}
 				// Order matters. Waiters on servicesDiscovered and connectCompletion see the maps
 				// already filled and the state already Connected before ConnectionChanged is
