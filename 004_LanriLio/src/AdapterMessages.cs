@@ -144,8 +144,7 @@ internal sealed class RunAdapterCommand : CommandBase2
 		else
 		{
 			JTokenType? type = (jtoken != null) ? new JTokenType?(jtoken.Type) : null;
-			JTokenType jtokenType = JTokenType.Object;
-			flag = (type.GetValueOrDefault() == jtokenType & type != null);
+			flag = (type.GetValueOrDefault() == JTokenType.Object & type != null);
 		}
 		if (flag)
 		{
@@ -444,8 +443,7 @@ internal sealed class EmitDeviceStatusCommand : DeviceCommandBase2
 		// "types" is required. If it is missing, enumerating null throws.
 		foreach (JToken jtoken in data["types"])
 		{
-			string item = (string)jtoken;
-			this.Devices.Add(item);
+			this.Devices.Add((string)jtoken);
 		}
 	}
 
@@ -490,8 +488,7 @@ internal abstract class PVarSubscriptionCommandBase : DeviceCommandBase2
 		else
 		{
 			JTokenType? type = (jtoken != null) ? new JTokenType?(jtoken.Type) : null;
-			JTokenType jtokenType = JTokenType.Array;
-			flag = (type.GetValueOrDefault() == jtokenType & type != null);
+			flag = (type.GetValueOrDefault() == JTokenType.Array & type != null);
 		}
 		// A missing or non-array "varPs" leaves Variables empty rather than failing.
 		if (flag)
@@ -628,8 +625,7 @@ internal sealed class SetSoftPanelPVarsCommand : DeviceCommandBase2
 		else
 		{
 			JTokenType? type = (jtoken != null) ? new JTokenType?(jtoken.Type) : null;
-			JTokenType jtokenType = JTokenType.Array;
-			flag = (type.GetValueOrDefault() == jtokenType & type != null);
+			flag = (type.GetValueOrDefault() == JTokenType.Array & type != null);
 		}
 		if (flag)
 		{
@@ -706,8 +702,7 @@ internal sealed class GetSoftPanelPVarsCommand : DeviceCommandBase2
 		else
 		{
 			JTokenType? type = (jtoken != null) ? new JTokenType?(jtoken.Type) : null;
-			JTokenType jtokenType = JTokenType.Array;
-			flag = (type.GetValueOrDefault() == jtokenType & type != null);
+			flag = (type.GetValueOrDefault() == JTokenType.Array & type != null);
 		}
 		if (flag)
 		{
@@ -818,8 +813,7 @@ internal sealed class ExecSoftPanelCmdCommand : DeviceCommandBase2
 		else
 		{
 			JTokenType? type = (jtoken != null) ? new JTokenType?(jtoken.Type) : null;
-			JTokenType jtokenType = JTokenType.Array;
-			flag = (type.GetValueOrDefault() == jtokenType & type != null);
+			flag = (type.GetValueOrDefault() == JTokenType.Array & type != null);
 		}
 		if (flag)
 		{

@@ -33,8 +33,7 @@ internal sealed class EnableDiscoveryCommand : DiscoveryCommandBase
 
         // UID is read unconditionally; the other selector fields are optional and stay null when
         // absent.
-        string uid = (string)message.Data["UID"];
-        UID = uid;
+        UID = (string)message.Data["UID"];
         var peripherals = message.Data["peripheralSelector"];
         if (peripherals != null)
         {

@@ -57,10 +57,9 @@ static class JsonHelpers {
   public static string ToHex (byte[] arr) {
     var builder = new StringBuilder(arr.Length * 2);
 
-    foreach (var tmp in arr)
+    foreach (var value in arr)
     {
-      var v = tmp;
-      builder.AppendFormat("{0:X2}", v);
+      builder.AppendFormat("{0:X2}", value);
     }
 
     return builder.ToString();
