@@ -17,7 +17,7 @@ internal class ConnectionHandler : AdapterBase
     private bool _isPaused;
     private bool _isClosing;
 
-    public ConnectionHandler(EdgeClient policy) : base(policy, ResourceStrings.Lookup(21004)) { }
+    public ConnectionHandler(EdgeClient client) : base(client, ResourceStrings.Lookup(21004)) { }
 
     public async Task InitializeAsync(JObject request)
     {
