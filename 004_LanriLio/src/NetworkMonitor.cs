@@ -73,12 +73,6 @@ class NetworkMonitor : IServiceAdvertiser
         }
     }
 
-    private bool Limited
-    {
-        get => limited;
-        set => limited = value;
-    }
-
     /// <summary>
     /// Both maps are keyed by network handle, so a repeated Available for the same network
     /// overwrites it and never counts twice.
@@ -133,7 +127,7 @@ class NetworkMonitor : IServiceAdvertiser
 
             // In limited mode only one passive callback is registered, and GetAdvertised looks at
             // the active network alone.
-            Limited = true;
+            limited = true;
             NetworkRequest request = new NetworkRequest.Builder().Build();
             connectivityManager.RegisterNetworkCallback(request, wifiCallback);
         }
@@ -214,7 +208,7 @@ class NetworkMonitor : IServiceAdvertiser
 
         // In limited mode the main callback was never registered, so unregistering it here would
         // throw.
-        if (Limited)
+        if (limited)
 
             return;
 
@@ -240,7 +234,7 @@ class NetworkMonitor : IServiceAdvertiser
         IList<NetworkInterfaceInfo> platformNetworks = new List<NetworkInterfaceInfo>();
         global::Android.Net.Network[] networks;
 
-        if (Limited)
+        if (limited)
         {
             global::Android.Net.Network activeNetwork = connectivityManager.ActiveNetwork;
             networks = activeNetwork != null ? new global::Android.Net.Network[] { activeNetwork } : new global::Android.Net.Network[0];

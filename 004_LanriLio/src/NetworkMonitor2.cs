@@ -186,19 +186,9 @@ internal class NetworkMonitor2 : IServiceDiscoverySession
     private readonly List<NetworkInterfaceInfo> _cache = new List<NetworkInterfaceInfo>();
     private readonly object _lock = new object();
 
-    private IServiceAdvertiser Core
-    {
-        get => _core;
-    }
-
     public event EventHandler<NetworksChangedArgs> ServiceDiscovered;
 
     public event EventHandler<EventArgs> SearchCompleted;
-
-    private object CacheLock
-    {
-        get => this._lock;
-    }
 
     public bool IsListening
     {
@@ -236,28 +226,28 @@ internal class NetworkMonitor2 : IServiceDiscoverySession
 
     public bool IsAvailable()
     {
-        return Core.IsAdvertising();
+        return _core.IsAdvertising();
     }
 
     public IList<NetworkInterfaceInfo> GetServices()
     {
-        return Core.GetAdvertised();
+        return _core.GetAdvertised();
     }
 
     public void StartSearch()
     {
         // Under the lock, a repeated start or stop cannot subscribe twice or tear down twice.
-        lock (CacheLock)
+        lock (_lock)
         {
             if (IsListening)
                 return;
 
             // Handlers are attached before Advertise, because Advertise may raise the first list
             // at once.
-            Core.ServicesChanged += Core_OnServicesChanged;
-            Core.Refreshed += Core_OnRefreshed;
+            _core.ServicesChanged += Core_OnServicesChanged;
+            _core.Refreshed += Core_OnRefreshed;
 
-            Core.Advertise();
+            _core.Advertise();
 
             IsListening = true;
         }
@@ -265,15 +255,15 @@ internal class NetworkMonitor2 : IServiceDiscoverySession
 
     public void StopSearch()
     {
-        lock (CacheLock)
+        lock (_lock)
         {
             if (!IsListening)
                 return;
 
-            Core.Refreshed -= Core_OnRefreshed;
-            Core.ServicesChanged -= Core_OnServicesChanged;
+            _core.Refreshed -= Core_OnRefreshed;
+            _core.ServicesChanged -= Core_OnServicesChanged;
 
-            Core.Withdraw();
+            _core.Withdraw();
 
             // The cache is cleared so the next start reports all interfaces as new against an
             // empty previous list.

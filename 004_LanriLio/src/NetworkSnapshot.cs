@@ -23,7 +23,7 @@ class NetworkSnapshot : NetworkInterfaceInfo
         // The network handle is unique per network while it exists, so its text form serves as the
         // interface name.
         id = network.NetworkHandle.ToString();
-        Connected = networkInfo.IsConnected;
+        connected = networkInfo.IsConnected;
         // Throws if the network has already gone, so callers must be ready for an exception from
         // the constructor.
         networkType = ClassifyNetwork(network);
@@ -40,13 +40,7 @@ class NetworkSnapshot : NetworkInterfaceInfo
 
     public override string Name => id;
 
-    private bool Connected
-    {
-        get => connected;
-        set => connected = value;
-    }
-
-    public override bool IsActive => Connected;
+    public override bool IsActive => connected;
 
     public override IList<AddressEntry> Addresses => addressRanges.AsReadOnly();
 

@@ -51,7 +51,6 @@ class RemoteDocument
 class ResourceCache
 {
     private readonly HttpClient _httpClient;
-    private HttpClient Http => _httpClient;
 
     /// <summary>
     /// This is a cache in the sense that the same object can be retrieved over and over
@@ -93,7 +92,7 @@ class ResourceCache
                 // at this moment, the entry is built with a null parent and keeps it.
                 _matchDictionary.TryGetValue(parentName, out givenMatch);
             }
-            return new CatalogClient(Http, value, moduleUri, document, xmlElement, givenMatch, lastUpdated);
+            return new CatalogClient(_httpClient, value, moduleUri, document, xmlElement, givenMatch, lastUpdated);
         };
     }
     /// <summary>

@@ -32,9 +32,6 @@ internal class SensorListener : Java.Lang.Object, ISensorEventListener
 
     private SensorStatus mSensorStatus;
 
-    private SensorManager SensorManager => mSensorManager;
-    private Sensor Accelerometer => mAccelerometer;
-    private Sensor MagneticField => mMagneticField;
 
     public event EventHandler<AccuracyChangedEventArgs> AccuracyChanged;
 
@@ -61,8 +58,8 @@ internal class SensorListener : Java.Lang.Object, ISensorEventListener
     public SensorListener()
     {
         mSensorManager = (SensorManager)(Android.App.Application.Context.GetSystemService(Context.SensorService) );
-        mAccelerometer = SensorManager.GetDefaultSensor(SensorType.Accelerometer);
-        mMagneticField = SensorManager.GetDefaultSensor(SensorType.MagneticField);
+        mAccelerometer = mSensorManager.GetDefaultSensor(SensorType.Accelerometer);
+        mMagneticField = mSensorManager.GetDefaultSensor(SensorType.MagneticField);
     }
 
     public static bool IsSupported()

@@ -420,7 +420,6 @@ internal class SppConnection : ProtocolDevice, IDisposable
     {
         public event EventHandler<byte[]> Received;
 
-        private System.IO.Stream InputStream => _inputStreamImpl;
         private readonly System.IO.Stream _inputStreamImpl;
         private byte[] _readBuffer;
 
@@ -433,7 +432,7 @@ internal class SppConnection : ProtocolDevice, IDisposable
         {
             _inputStreamImpl = inputStream;
             _readBuffer = new byte[bufferSize];
-            this.InputStream.BeginRead(_readBuffer, 0, _readBuffer.Length, onReadBytes, null);
+            this._inputStreamImpl.BeginRead(_readBuffer, 0, _readBuffer.Length, onReadBytes, null);
         }
 
         /// <summary>
@@ -445,7 +444,7 @@ internal class SppConnection : ProtocolDevice, IDisposable
             var bytes = 0;
             try
             {
-                bytes = this.InputStream.EndRead(ar);
+                bytes = this._inputStreamImpl.EndRead(ar);
             }
             catch (Exception)
             {
@@ -470,7 +469,7 @@ internal class SppConnection : ProtocolDevice, IDisposable
             // 次の受信を行う
             if (bytes > 0)
             {
-                this.InputStream.BeginRead(_readBuffer, 0, _readBuffer.Length, onReadBytes, null);
+                this._inputStreamImpl.BeginRead(_readBuffer, 0, _readBuffer.Length, onReadBytes, null);
             }
         }
     }

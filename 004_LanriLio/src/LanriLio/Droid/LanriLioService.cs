@@ -40,12 +40,6 @@ namespace LanriLio.Droid
         private readonly object _clientTokenAccessLock = new object();
         private readonly object _initLock = new object();
 
-        private Messenger Messenger
-        {
-            get => _messenger;
-            set => _messenger = value;
-        }
-
         // intent IDs used in onStartCommand. If none is passed, -1 is used.
         public const int INTENT_FIREBASE_TOKEN_UPDATE = 0;
         public const int INTENT_FIREBASE_DATA = 1;
@@ -75,7 +69,7 @@ namespace LanriLio.Droid
 
             // A non-null Messenger means the handler thread, Messenger and client map already
             // exist, so none of them are built twice.
-            if (Messenger != null)
+            if (_messenger != null)
             {
                 return;
             }
@@ -84,14 +78,14 @@ namespace LanriLio.Droid
             _handlerThread.Start();
             _messageHandler = new MessageHandler(this, _handlerThread.Looper);
 
-            Messenger = new Messenger(_messageHandler);
+            _messenger = new Messenger(_messageHandler);
 
             // The comparer makes keys match by Java equality rather than by wrapper reference, so
             // the same remote Messenger maps to one entry.
             Clients = new Dictionary<Messenger, LanriLioServiceDeathRecipient>(new ClientComparer());
 
             // Queues the first message (what 0) on the handler thread right after setup.
-            Messenger.Send(global::Android.OS.Message.Obtain(null, 0));
+            _messenger.Send(global::Android.OS.Message.Obtain(null, 0));
         }
 
         private void CurrentDomainOnUnhandledException(object sender, UnhandledExceptionEventArgs e)
@@ -198,7 +192,7 @@ namespace LanriLio.Droid
             }
 
             ForegroundServiceManager.StopAll();
-            Messenger = null;
+            _messenger = null;
 
             _log.Info("OnDestroy() finished");
         }
@@ -217,7 +211,7 @@ namespace LanriLio.Droid
 
         public override global::Android.OS.IBinder OnBind(Intent intent)
         {
-            return Messenger.Binder;
+            return _messenger.Binder;
         }
 
         public override StartCommandResult OnStartCommand(Intent intent, StartCommandFlags flags, int startId)

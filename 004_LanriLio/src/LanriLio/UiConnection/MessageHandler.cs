@@ -19,8 +19,6 @@ namespace LanriLio.UiConnection
 
         private readonly LanriLioService _lanriLioService;
 
-        private LanriLioService LanriLioService => _lanriLioService;
-
         public MessageHandler(LanriLioService service, Looper looper)
             : base(looper)
         {
@@ -32,19 +30,19 @@ namespace LanriLio.UiConnection
             switch (message.What)
             {
                 case MSG_INITIALIZE:
-                    LanriLioService.Initialize();
+                    _lanriLioService.Initialize();
                     break;
                 case MSG_REGISTER_CLIENT:
-                    LanriLioService.AddClient(message.ReplyTo);
+                    _lanriLioService.AddClient(message.ReplyTo);
                     break;
                 case MSG_UNREGISTER_CLIENT:
-                    LanriLioService.RemoveClient(message.ReplyTo);
+                    _lanriLioService.RemoveClient(message.ReplyTo);
                     break;
                 case MSG_REQUEST:
                     // The payload travels as a JSON string under BUNDLE_REQUEST, the same key
                     // SendAsync writes.
                     var requestString = message.Data.GetString(Constants.BUNDLE_REQUEST);
-                    LanriLioService.UiTransportAndroidService.Receive(new Message(requestString));
+                    _lanriLioService.UiTransportAndroidService.Receive(new Message(requestString));
                     break;
                 default:
                     // Unknown message codes fall through to the base Handler.
