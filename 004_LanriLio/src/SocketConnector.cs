@@ -19,7 +19,7 @@ class SocketConnector : SocketConnection
     {
         // The socket is created for the endpoint's address family before connecting, and replaces
         // any existing ConnectedSocket.
-        base.ConnectedSocket = SocketFactory2.CreateSocket(endPoint);
+        base.ConnectedSocket = TcpSocketFactory.CreateSocket(endPoint);
         return base.ConnectedSocket.ConnectAsync(endPoint);
     }
 }

@@ -9,7 +9,7 @@ class SocketListener
 
     public SocketListener(EndPoint endpoint)
     {
-        socket = SocketFactory2.CreateSocket(endpoint);
+        socket = TcpSocketFactory.CreateSocket(endpoint);
         socket.Bind(endpoint);
     }
 
