@@ -61,7 +61,7 @@ class BridgeHost
         }
     }
 
-    private SocketServer2 listener;
+    private HttpSocketServer listener;
     private RouteTable routes;
     private const string ServerPath = "/talratix";
 
@@ -70,7 +70,7 @@ class BridgeHost
     public BridgeHost(int port = 0)
     {
         this.routes = new RouteTable();
-        this.listener = new SocketServer2(port);
+        this.listener = new HttpSocketServer(port);
         this.listener.ClientConnected += OnClientConnected;
         this.listener.DataReceived += OnRouteRequested;
         this.listener.SlotReceived += OnMethodRequested;

@@ -8,7 +8,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Web;
 
-class SocketServer2
+class HttpSocketServer
 {
     private static readonly Logger _logger = Logger.GetInstance("TcpListenerService", "com.dorridor.wifipower");
     public TcpListener Listener;
@@ -37,7 +37,7 @@ class SocketServer2
     /// With port 0 the system picks a free port; the chosen one is logged when the loop starts,
     /// while Port keeps returning 0.
     /// </summary>
-    public SocketServer2(int port = 0)
+    public HttpSocketServer(int port = 0)
     {
         _port = port;
     }
