@@ -113,7 +113,7 @@ internal abstract class EventBase : Outgoing
 
 internal sealed class RunAdapterCommand : CommandBase2
 {
-	protected override Type IsFrozen
+	protected override Type ResponseType
 	{
 		get
 		{
@@ -300,7 +300,7 @@ internal sealed class RunAdapterResponse : ResponseBase
 
 internal sealed class StopAdapterCommand : CommandBase2
 {
-	protected override Type IsFrozen
+	protected override Type ResponseType
 	{
 		get
 		{
@@ -352,7 +352,7 @@ internal sealed class EnableSoftPanelCommand : DeviceCommandBase2
 {
 	public const string CommandName = "enableSoftPanelCommand";
 
-	protected override Type IsFrozen
+	protected override Type ResponseType
 	{
 		get
 		{
@@ -386,7 +386,7 @@ internal sealed class DisableSoftPanelCommand : DeviceCommandBase2
 {
 	public const string CommandName = "disableSoftPanelCommand";
 
-	protected override Type IsFrozen
+	protected override Type ResponseType
 	{
 		get
 		{
@@ -420,7 +420,7 @@ internal sealed class EmitDeviceStatusCommand : DeviceCommandBase2
 {
 	public const string CommandName = "emitDeviceStatusCommand";
 
-	protected override Type IsFrozen
+	protected override Type ResponseType
 	{
 		get
 		{
@@ -529,7 +529,7 @@ internal sealed class SubscribeSoftPanelPVarUpdatesCommand : PVarSubscriptionCom
 {
 	public const string CommandName = "subscribeSoftPanelPVarUpdatesCommand";
 
-	protected override Type IsFrozen
+	protected override Type ResponseType
 	{
 		get
 		{
@@ -563,7 +563,7 @@ internal sealed class UnsubscribeSoftPanelPVarUpdatesCommand : PVarSubscriptionC
 {
 	public const string CommandName = "unsubscribeSoftPanelPVarUpdatesCommand";
 
-	protected override Type IsFrozen
+	protected override Type ResponseType
 	{
 		get
 		{
@@ -597,7 +597,7 @@ internal sealed class SetSoftPanelPVarsCommand : DeviceCommandBase2
 {
 	public const string CommandName = "setSoftPanelPVarsCommand";
 
-	protected override Type IsFrozen
+	protected override Type ResponseType
 	{
 		get
 		{
@@ -677,7 +677,7 @@ internal sealed class GetSoftPanelPVarsCommand : DeviceCommandBase2
 {
 	public const string CommandName = "getSoftPanelPVarsCommand";
 
-	protected override Type IsFrozen
+	protected override Type ResponseType
 	{
 		get
 		{
@@ -786,7 +786,7 @@ internal sealed class ExecSoftPanelCmdCommand : DeviceCommandBase2
 {
 	public const string CommandName = "execSoftPanelCmdCommand";
 
-	protected override Type IsFrozen
+	protected override Type ResponseType
 	{
 		get
 		{

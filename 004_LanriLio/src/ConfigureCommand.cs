@@ -18,7 +18,7 @@ internal sealed class ConfigureCommand : RequestBase
     /// <summary>
     /// Names the reply type this command produces; it must stay paired with ConfigureResponse.
     /// </summary>
-    protected override Type IsFrozen {
+    protected override Type ResponseType {
         get { return (typeof(ConfigureResponse)); }
     }
 

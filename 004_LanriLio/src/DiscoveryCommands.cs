@@ -24,7 +24,7 @@ internal sealed class EnableDiscoveryCommand : DiscoveryCommandBase
     public SortedJsonObject Options { get; private set; }
     public SortedJsonObject Headers { get; private set; }
 
-    protected override System.Type IsFrozen => typeof(EnableDiscoveryResponse);
+    protected override System.Type ResponseType => typeof(EnableDiscoveryResponse);
 
     public EnableDiscoveryCommand(Message message) : base(message)
     {
@@ -104,7 +104,7 @@ internal sealed class DisableDiscoveryCommand : DiscoveryCommandBase
 {
     public const string CommandName = "disableDiscoveryCommand";
 
-    protected override System.Type IsFrozen => typeof(DisableDiscoveryResponse);
+    protected override System.Type ResponseType => typeof(DisableDiscoveryResponse);
 
     public DisableDiscoveryCommand(Message message) : base(message)
     {

@@ -14,7 +14,7 @@ sealed class ExecPanelCmdCommand : PanelCommandBase
     public string CmdName;
     public JObject CmdParams;
 
-    protected override Type IsFrozen { get; } = typeof(ExecPanelCmdResponse);
+    protected override Type ResponseType { get; } = typeof(ExecPanelCmdResponse);
 
     public ExecPanelCmdCommand(string src, string dst)
         : base(src, dst, ResourceStrings.Lookup(6550))

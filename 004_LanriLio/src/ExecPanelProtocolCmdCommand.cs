@@ -13,7 +13,7 @@ sealed class ExecPanelProtocolCmdCommand : PanelCommandBase
     public string CmdName;
     public JObject CmdParams;
 
-    protected override Type IsFrozen { get; } = typeof(ExecPanelProtocolCmdResponse);
+    protected override Type ResponseType { get; } = typeof(ExecPanelProtocolCmdResponse);
 
     public ExecPanelProtocolCmdCommand(string src, string dst)
         : base(src, dst, ResourceStrings.Lookup(6488))

@@ -7,7 +7,7 @@ internal sealed class GetInfoCommand : RequestBase
     /// <summary>
     /// Ties this command to GetInfoResponse; the command carries no data of its own.
     /// </summary>
-    protected override Type IsFrozen {
+    protected override Type ResponseType {
         get { return (typeof(GetInfoResponse)); }
     }
 

@@ -7,7 +7,7 @@ internal sealed class HintReconnectEdgeCommand : RequestBase
     /// <summary>
     /// Ties this command to HintReconnectEdgeResponse; the command carries only its base fields.
     /// </summary>
-    protected override Type IsFrozen {
+    protected override Type ResponseType {
         get { return (typeof(HintReconnectEdgeResponse)); }
     }
 

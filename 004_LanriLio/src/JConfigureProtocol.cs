@@ -9,7 +9,7 @@ internal sealed class ConfigureProtocolCommand : ProtocolMessageBase {
     public const String ConfigureProtocolCommandName = "configureProtocolCommand";
     String _protocolId;
     Newtonsoft.Json.Linq.JObject _config;
-    protected override Type IsFrozen { get { return typeof(ConfigureProtocolResponse); } }
+    protected override Type ResponseType { get { return typeof(ConfigureProtocolResponse); } }
 
     public ConfigureProtocolCommand(Message msg) : base(msg) {
         _protocolId = (String)msg.Data["protocolId"];

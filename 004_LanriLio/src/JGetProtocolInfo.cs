@@ -11,7 +11,7 @@ internal sealed class GetProtocolInfoCommand : ProtocolMessageBase {
     /// <summary>
     /// Names the response type paired with this command.
     /// </summary>
-    protected override Type IsFrozen { get { return typeof(GetProtocolInfoResponse); } }
+    protected override Type ResponseType { get { return typeof(GetProtocolInfoResponse); } }
 
     public GetProtocolInfoCommand(Message msg) : base(msg) {
         _protocolId = (String)msg.Data["protocolId"];

@@ -8,7 +8,7 @@ using LanriLio;
 internal sealed class InvokeProtocolActionCommand : ProtocolActionRequestBase {
     public const String InvokeProtocolActionCommandName = "invokeProtocolActionCommand";
     String _protocolId;
-    protected override Type IsFrozen { get { return typeof(InvokeProtocolActionResponse); } }
+    protected override Type ResponseType { get { return typeof(InvokeProtocolActionResponse); } }
 
     public InvokeProtocolActionCommand(Message msg) : base(msg) {
         _protocolId = (String)msg.Data["protocolId"];

@@ -30,7 +30,7 @@ internal sealed class EnableDeviceCommand : DeviceCommandBase {
     Newtonsoft.Json.Linq.JObject _info;
     String _protocolId;
     SortedJsonObject _hwId;
-    protected override Type IsFrozen { get { return typeof(EnableDeviceResponse); } }
+    protected override Type ResponseType { get { return typeof(EnableDeviceResponse); } }
 
     /// <summary>
     /// Every field is optional; each key absent from the data leaves its property null.
@@ -95,7 +95,7 @@ internal sealed class EnableDeviceResponse : Response2 {
 
 internal sealed class DisableDeviceCommand : DeviceCommandBase {
     public const String DisableDeviceCommandName = "disableDeviceCommand";
-    protected override Type IsFrozen { get { return typeof(DisableDeviceResponse); } }
+    protected override Type ResponseType { get { return typeof(DisableDeviceResponse); } }
 
     public DisableDeviceCommand(Message msg) : base(msg) { }
 }

@@ -36,14 +36,14 @@ internal abstract class PairingRequestBase : ProtocolMessageBase {
 
 internal sealed class StartPairingCommand : PairingRequestBase {
     public const String StartPairingCommandName = "startPairingCommand";
-    protected override Type IsFrozen { get { return typeof(StartPairingResponse); } }
+    protected override Type ResponseType { get { return typeof(StartPairingResponse); } }
 
     public StartPairingCommand(Message msg) : base(msg) { }
 }
 
 internal sealed class StartUnpairingCommand : PairingRequestBase {
     public const String StartUnpairingCommandName = "startUnpairingCommand";
-    protected override Type IsFrozen { get { return typeof(StartUnpairingResponse); } }
+    protected override Type ResponseType { get { return typeof(StartUnpairingResponse); } }
 
     public StartUnpairingCommand(Message msg) : base(msg) { }
 }

@@ -12,7 +12,7 @@ using LanriLio;
 internal sealed class StartScanCommand : DiscoveryCommandBase {
     public const String StartScanCommandName = "startScanCommand";
     List<String> _protocolIds;
-    protected override Type IsFrozen { get { return typeof(StartScanResponse); } }
+    protected override Type ResponseType { get { return typeof(StartScanResponse); } }
 
     public StartScanCommand(Message msg) : base(msg) {
         // A missing key leaves protocolIds null rather than an empty list.

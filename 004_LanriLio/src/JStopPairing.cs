@@ -24,14 +24,14 @@ internal abstract class StopRequestBase : ProtocolMessageBase {
 
 internal sealed class StopPairingCommand : StopRequestBase {
     public const String StopPairingCommandName = "stopPairingCommand";
-    protected override Type IsFrozen { get { return typeof(StopPairingResponse); } }
+    protected override Type ResponseType { get { return typeof(StopPairingResponse); } }
 
     public StopPairingCommand(Message msg) : base(msg) { }
 }
 
 internal sealed class StopUnpairingCommand : StopRequestBase {
     public const String StopUnpairingCommandName = "stopUnpairingCommand";
-    protected override Type IsFrozen { get { return typeof(StopUnpairingResponse); } }
+    protected override Type ResponseType { get { return typeof(StopUnpairingResponse); } }
 
     public StopUnpairingCommand(Message msg) : base(msg) { }
 }

@@ -8,7 +8,7 @@ using LanriLio;
 internal sealed class UnconfigureProtocolCommand : ProtocolMessageBase {
     public const String UnconfigureProtocolCommandName = "unconfigureProtocolCommand";
     String _protocolId;
-    protected override Type IsFrozen { get { return typeof(UnconfigureProtocolResponse); } }
+    protected override Type ResponseType { get { return typeof(UnconfigureProtocolResponse); } }
 
     public UnconfigureProtocolCommand(Message msg) : base(msg) {
         _protocolId = (String)msg.Data["protocolId"];

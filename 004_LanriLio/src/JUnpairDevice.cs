@@ -6,7 +6,7 @@ internal sealed class UnpairDeviceCommand : ProtocolMessageBase {
     public const String UnpairDeviceCommandName = "unpairDeviceCommand";
     String _protocolId;
     SortedJsonObject _hwId;
-    protected override Type IsFrozen { get { return typeof(UnpairDeviceResponse); } }
+    protected override Type ResponseType { get { return typeof(UnpairDeviceResponse); } }
 
     /// <summary>
     /// hwId is required: a missing key makes the ToObject call throw.

@@ -20,7 +20,7 @@ internal sealed class LoginCommand : RequestBase
     /// <summary>
     /// Ties this command to LoginResponse.
     /// </summary>
-    protected override Type IsFrozen {
+    protected override Type ResponseType {
         get { return (typeof(LoginResponse)); }
     }
 

@@ -7,7 +7,7 @@ internal sealed class LogoutCommand : RequestBase
     /// <summary>
     /// Ties this command to LogoutResponse; no payload is read.
     /// </summary>
-    protected override Type IsFrozen {
+    protected override Type ResponseType {
         get { return (typeof(LogoutResponse)); }
     }
 

@@ -13,7 +13,7 @@ sealed class PanelConnectCommand : PanelCommandBase
 
     public JObject Options;
 
-    protected override Type IsFrozen { get; } = typeof(PanelConnectResponse);
+    protected override Type ResponseType { get; } = typeof(PanelConnectResponse);
 
     public PanelConnectCommand(string src, string dst)
         : base(src, dst, ResourceStrings.Lookup(6871))

@@ -12,7 +12,7 @@ sealed class PanelDisconnectCommand : PanelCommandBase
 
     public JObject Options;
 
-    protected override Type IsFrozen { get; } = typeof(PanelDisconnectResponse);
+    protected override Type ResponseType { get; } = typeof(PanelDisconnectResponse);
 
     public PanelDisconnectCommand(string src, string dst)
         : base(src, dst, ResourceStrings.Lookup(6891))

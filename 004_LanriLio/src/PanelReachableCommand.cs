@@ -10,7 +10,7 @@ sealed class PanelReachableCommand : PanelCommandBase
 {
     public const string CommandName = "hwPanelReachableCommand";
 
-    protected override Type IsFrozen { get; } = typeof(PanelReachableResponse);
+    protected override Type ResponseType { get; } = typeof(PanelReachableResponse);
 
     public PanelReachableCommand(string src, string dst)
         : base(src, dst, ResourceStrings.Lookup(6718))

@@ -10,7 +10,7 @@ sealed class PanelUnreachableCommand : PanelCommandBase
 {
     public const string CommandName = "hwPanelUnreachableCommand";
 
-    protected override Type IsFrozen { get; } = typeof(PanelUnreachableResponse);
+    protected override Type ResponseType { get; } = typeof(PanelUnreachableResponse);
 
     public PanelUnreachableCommand(string src, string dst)
         : base(src, dst, ResourceStrings.Lookup(6735))

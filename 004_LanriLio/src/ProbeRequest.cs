@@ -9,7 +9,7 @@ internal class ProbeRequest : Request2
 {
     public string Reason { get; }
 
-    protected override Type IsFrozen => typeof(ProbeResponse);
+    protected override Type ResponseType => typeof(ProbeResponse);
 
     public ProbeRequest(Message message, string reason) : base(message)
     {

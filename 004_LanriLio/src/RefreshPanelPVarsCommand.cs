@@ -13,7 +13,7 @@ sealed class RefreshPanelPVarsCommand : PanelCommandBase
     public string PanelId4;
     public string[] PVarNames;
 
-    protected override Type IsFrozen { get; } = typeof(RefreshPanelPVarsResponse);
+    protected override Type ResponseType { get; } = typeof(RefreshPanelPVarsResponse);
 
     public RefreshPanelPVarsCommand(string src, string dst)
         : base(src, dst, ResourceStrings.Lookup(6615))

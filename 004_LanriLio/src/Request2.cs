@@ -5,7 +5,7 @@ using Newtonsoft.Json.Linq;
 using LanriLio;
 
 /// <summary>
-/// A request: a message that carries a request id and is answered by a Response2. IsFrozen names
+/// A request: a message that carries a request id and is answered by a Response2. ResponseType names
 /// the response class (built with the request as its only argument); Handler is what SendAsync runs.
 /// </summary>
 public class Request2 : Message
@@ -15,9 +15,7 @@ public class Request2 : Message
     public RequestHandler Handler { get; set; }
 
     /// <summary>The response class for this request; Response2 when not overridden.</summary>
-    protected virtual Type IsFrozen => null;
-
-    protected virtual Type ResponseType => IsFrozen;
+    protected virtual Type ResponseType => null;
 
     public string RequestId
     {

@@ -13,7 +13,7 @@ internal sealed class SetMinModeCommand : RequestBase
     /// <summary>
     /// Ties this command to SetMinModeResponse.
     /// </summary>
-    protected override Type IsFrozen {
+    protected override Type ResponseType {
         get { return (typeof(SetMinModeResponse)); }
     }
 

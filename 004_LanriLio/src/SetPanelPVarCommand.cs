@@ -18,7 +18,7 @@ sealed class SetPanelPVarCommand : PanelCommandBase
     /// <summary>
     /// Declares the reply type that pairs with this command.
     /// </summary>
-    protected override Type IsFrozen { get; } = typeof(SetPanelPVarResponse);
+    protected override Type ResponseType { get; } = typeof(SetPanelPVarResponse);
 
     public SetPanelPVarCommand(string src, string dst)
         : base(src, dst, ResourceStrings.Lookup(6226))

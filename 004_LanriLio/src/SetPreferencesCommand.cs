@@ -20,7 +20,7 @@ internal sealed class SetPreferencesCommand : RequestBase
     /// <summary>
     /// Ties this command to SetPreferencesResponse.
     /// </summary>
-    protected override Type IsFrozen {
+    protected override Type ResponseType {
         get { return (typeof(SetPreferencesResponse)); }
     }
 

@@ -10,7 +10,7 @@ class SetUiCapabilitiesCommand : MessageCommand
     /// <summary>
     /// Null here means no response type is expected for this command.
     /// </summary>
-    protected override Type IsFrozen => null;
+    protected override Type ResponseType => null;
 
     public long UUID { get; private set; }
     public HashSet<string> Capabilities { get; private set; }

@@ -9,7 +9,7 @@ internal sealed class ShutdownCommand : RequestBase
     /// </summary>
     public ShutdownType ShutdownMode;
 
-    protected override Type IsFrozen {
+    protected override Type ResponseType {
         get { return (typeof(ShutdownResponse)); }
     }
 

@@ -8,7 +8,7 @@ class StartLocalConnectionCommand : MessageCommand
     /// <summary>
     /// The expected reply is StartLocalConnectionResponse.
     /// </summary>
-    protected override Type IsFrozen => typeof(StartLocalConnectionResponse);
+    protected override Type ResponseType => typeof(StartLocalConnectionResponse);
 
     public long UUID { get; private set; }
 

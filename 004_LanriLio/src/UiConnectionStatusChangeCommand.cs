@@ -11,7 +11,7 @@ internal class UiConnectionStatusChangeCommand : RequestBase
     /// <summary>
     /// Ties this command to UiConnectionStatusChangeResponse.
     /// </summary>
-    protected override Type IsFrozen {
+    protected override Type ResponseType {
         get { return (typeof(UiConnectionStatusChangeResponse)); }
     }
 

@@ -31,7 +31,7 @@ class UpdateLocalInputCapabilitiesCommand : MessageCommand
     /// <summary>
     /// Names the response type this command expects in return.
     /// </summary>
-    protected override System.Type IsFrozen => typeof(UpdateLocalInputCapabilitiesResponse);
+    protected override System.Type ResponseType => typeof(UpdateLocalInputCapabilitiesResponse);
 
     public string UUID { get; private set; }
     public HashSet<string> Capabilities { get; private set; }

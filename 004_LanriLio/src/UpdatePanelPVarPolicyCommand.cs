@@ -15,7 +15,7 @@ sealed class UpdatePanelPVarPolicyCommand : PanelCommandBase
 	public string[] PVarNames;
 	public HwPanelPVarPolicy Policy;
 
-	protected override Type IsFrozen { get; } = typeof(UpdatePanelPVarPolicyResponse);
+	protected override Type ResponseType { get; } = typeof(UpdatePanelPVarPolicyResponse);
 
 	public UpdatePanelPVarPolicyCommand(string src, string dst)
 		: base(src, dst, ResourceStrings.Lookup(6422))
