@@ -19,12 +19,12 @@ internal sealed class PanelDisconnectedEvent : Outgoing
         : base( sender
               , ResourceStrings.Lookup(3601))
     {
-        this.IsFrozen = homeKitPanelId;
+        this.HomeKitPanelId = homeKitPanelId;
         this.UnreachableReason = unreachableReason;
         this.IsHomeKitPanelReachable = isHomeKitPanelReachable;
     }
 
-    public string IsFrozen
+    public string HomeKitPanelId
     {
         get 
         {
@@ -67,7 +67,7 @@ internal sealed class PanelDisconnectedEvent : Outgoing
         // The base JSON must already hold this contents object, or the writes below throw.
         JObject contents = json[ResourceStrings.Lookup(6174)] as JObject;
 
-        contents[ResourceStrings.Lookup(6197)]  = new JValue(this.IsFrozen);
+        contents[ResourceStrings.Lookup(6197)]  = new JValue(this.HomeKitPanelId);
         contents[ResourceStrings.Lookup(21044)] = new JValue(this.IsHomeKitPanelReachable);
 
         // The reason object is inserted as is. When no reason was given, its key is left out

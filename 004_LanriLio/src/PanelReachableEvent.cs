@@ -15,10 +15,10 @@ internal sealed class PanelReachableEvent : Outgoing
         : base( sender
               , ResourceStrings.Lookup(3598))
     {
-        this.IsFrozen = homeKitPanelId;
+        this.HomeKitPanelId = homeKitPanelId;
     }
 
-    public string IsFrozen
+    public string HomeKitPanelId
     {
         get 
         {
@@ -37,7 +37,7 @@ internal sealed class PanelReachableEvent : Outgoing
         // Relies on the base JSON already having this contents object.
         JObject contents = json[ResourceStrings.Lookup(6174)] as JObject;
 
-        contents[ResourceStrings.Lookup(6197)] = new JValue(this.IsFrozen);
+        contents[ResourceStrings.Lookup(6197)] = new JValue(this.HomeKitPanelId);
 
         return json;
     }

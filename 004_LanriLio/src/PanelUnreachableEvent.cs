@@ -17,11 +17,11 @@ internal sealed class PanelUnreachableEvent : Outgoing
         : base( sender
               , ResourceStrings.Lookup(3616))
     {
-        this.IsFrozen = homeKitPanelId;
+        this.HomeKitPanelId = homeKitPanelId;
         this.ContinueSearching = continueSearching;
     }
 
-    public string IsFrozen
+    public string HomeKitPanelId
     {
         get 
         {
@@ -53,7 +53,7 @@ internal sealed class PanelUnreachableEvent : Outgoing
         // throw.
         JObject contents = json[ResourceStrings.Lookup(6174)] as JObject;
 
-        contents[ResourceStrings.Lookup(6197)]  = new JValue(this.IsFrozen);
+        contents[ResourceStrings.Lookup(6197)]  = new JValue(this.HomeKitPanelId);
         contents[ResourceStrings.Lookup(21044)] = new JValue(this.ContinueSearching);
 
         return json;
