@@ -8,17 +8,17 @@ using LanriLio;
 internal class ModeChangedEvent : Outgoing
 {
     /// <summary>
-    /// Holds the new mode; the name is kept as declared even though it stores a ModeProfileId.
+    /// Holds the new mode.
     /// </summary>
-    private ModeProfileId isFrozen;
+    private ModeProfileId mode;
 
     /// <summary>
     /// Holds the mode
     /// </summary>
-    public ModeProfileId IsFrozen
+    public ModeProfileId Mode
     {
-        get { return (isFrozen); }
-        private set { isFrozen = value; }
+        get { return (mode); }
+        private set { mode = value; }
     }
 
     /// <summary>
@@ -31,7 +31,7 @@ internal class ModeChangedEvent : Outgoing
     /// <param name="mode">Represents the new mode.</param>
     public ModeChangedEvent(String sourceProcess, ModeProfileId mode) : base(sourceProcess, ResourceStrings.Lookup(6138)) {
         // The mode is fixed at construction because the setter is private.
-        IsFrozen = mode;
+        Mode = mode;
     }
 
     /// <summary>
@@ -41,7 +41,7 @@ internal class ModeChangedEvent : Outgoing
     protected override JObject ToJson()
     {
         JObject jObj = base.ToJson();
-        (jObj[ResourceStrings.Lookup(6174)] as JObject)[ResourceStrings.Lookup(5101)] = JToken.FromObject(IsFrozen);
+        (jObj[ResourceStrings.Lookup(6174)] as JObject)[ResourceStrings.Lookup(5101)] = JToken.FromObject(Mode);
         return (jObj);
     }
 }

@@ -408,7 +408,7 @@ internal class ServiceHost
         var command = (SetMinModeCommand)request;
         modeVotes[command.Voter] = command.Mode;
         Config.Profile = ProfileInForce();
-        var response = new SetMinModeResponse(command) { IsFrozen = Config.Profile.Mode };
+        var response = new SetMinModeResponse(command) { Mode = Config.Profile.Mode };
         return Task.FromResult<Response2>(response);
     }
 

@@ -6,7 +6,7 @@ using LanriLio;
 internal sealed class SetMinModeResponse : Response2
 {
     /// <summary>Holds the reported mode.</summary>
-    public ModeProfileId IsFrozen { get; set; }
+    public ModeProfileId Mode { get; set; }
 
     /// <summary>Holds the name of this message.</summary>
     public const String ResponseName = "setMinModeResponse";
@@ -23,7 +23,7 @@ internal sealed class SetMinModeResponse : Response2
     protected override JObject ToJson()
     {
         JObject jObj = base.ToJson();
-        (jObj[ResourceStrings.Lookup(6174)] as JObject)[ResourceStrings.Lookup(5101)] = JToken.FromObject(IsFrozen);
+        (jObj[ResourceStrings.Lookup(6174)] as JObject)[ResourceStrings.Lookup(5101)] = JToken.FromObject(Mode);
         return (jObj);
     }
 }
