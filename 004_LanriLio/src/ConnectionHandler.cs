@@ -160,7 +160,7 @@ internal class ConnectionHandler : AdapterBase
                 var command = new RefreshPanelPVarsCommand(this.Client.TopicRoot, ResourceStrings.Lookup(6178))
                 {
                     PanelId = this.Client.ClientId,
-                    PanelId4 = panelId,
+                    HwPanelId = panelId,
                     PVarNames = pvarNames,
                 };
                 var response = (RefreshPanelPVarsResponse)await this.Client.RequestAsync(command);
@@ -194,7 +194,7 @@ internal class ConnectionHandler : AdapterBase
                 var command = new SetPanelPVarCommand(this.Client.TopicRoot, ResourceStrings.Lookup(6178))
                 {
                     PanelId = this.Client.ClientId,
-                    PanelId2 = panelId,
+                    HwPanelId = panelId,
                     PVarName = pvarName,
                     PVarValue = converted,
                 };
@@ -232,7 +232,7 @@ internal class ConnectionHandler : AdapterBase
                 var command = new ExecPanelCmdCommand(this.Client.TopicRoot, ResourceStrings.Lookup(6178))
                 {
                     PanelId = this.Client.ClientId,
-                    PanelId3 = panelId,
+                    HwPanelId = panelId,
                     CmdName = cmdName,
                     CmdParams = converted,
                 };
@@ -285,7 +285,7 @@ internal class ConnectionHandler : AdapterBase
                 var command = new UpdatePanelPVarPolicyCommand(this.Client.TopicRoot, ResourceStrings.Lookup(6178))
                 {
                     PanelId = this.Client.ClientId,
-                    PanelId5 = panelId,
+                    HwPanelId = panelId,
                     PVarNames = pvarName == null ? null : new [] { pvarName },
                     Policy = policy,
                 };

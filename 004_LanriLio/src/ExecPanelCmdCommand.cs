@@ -10,7 +10,7 @@ sealed class ExecPanelCmdCommand : PanelCommandBase
 {
     public const string CommandName = "execHwPanelCmdCommand";
 
-    public string PanelId3;
+    public string HwPanelId;
     public string CmdName;
     public JObject CmdParams;
 
@@ -24,7 +24,7 @@ sealed class ExecPanelCmdCommand : PanelCommandBase
     public ExecPanelCmdCommand(Message message)
         : base(message)
     {
-        PanelId3 = (string)message.Data[Constants.Requests_SetHwPanelPVarCommand_Fields_Membrane];
+        HwPanelId = (string)message.Data[Constants.Requests_SetHwPanelPVarCommand_Fields_Membrane];
         CmdName = (string)message.Data[Constants.Requests_ExecHwPanelCmdCommand_Fields_Path];
         // Arguments are kept only when they form a JSON object. An array or scalar leaves
         // CmdParams null instead of failing the cast.
@@ -37,7 +37,7 @@ sealed class ExecPanelCmdCommand : PanelCommandBase
         var message = base.ToJson();
         var data = (JObject)message[Constants.Field_Data];
 
-        data[Constants.Requests_SetHwPanelPVarCommand_Fields_Membrane] = PanelId3;
+        data[Constants.Requests_SetHwPanelPVarCommand_Fields_Membrane] = HwPanelId;
         data[Constants.Requests_ExecHwPanelCmdCommand_Fields_Path] = CmdName;
         // A null CmdParams is still written as the args field, as a JSON null.
         data[Constants.Requests_ExecHwPanelCmdCommand_Fields_Args] = CmdParams;

@@ -251,9 +251,9 @@ internal sealed class LightDevice : HueDevice
     {
         // Commands aimed at any other panel are rejected with the panel id and command name in the
         // message.
-        if (command.PanelId3 != ResourceStrings.Lookup(28935))
+        if (command.HwPanelId != ResourceStrings.Lookup(28935))
         {
-            throw new LanriLioException(new TimeoutError(ResourceStrings.Lookup(29783) + command.PanelId3 + ResourceStrings.Lookup(29770) + command.CmdName, true));
+            throw new LanriLioException(new TimeoutError(ResourceStrings.Lookup(29783) + command.HwPanelId + ResourceStrings.Lookup(29770) + command.CmdName, true));
         }
 
         var name = command.CmdName;
@@ -278,7 +278,7 @@ internal sealed class LightDevice : HueDevice
         }
 
         // Unknown command names get the same error as a panel mismatch.
-        throw new LanriLioException(new TimeoutError(ResourceStrings.Lookup(29783) + command.PanelId3 + ResourceStrings.Lookup(29770) + command.CmdName, true));
+        throw new LanriLioException(new TimeoutError(ResourceStrings.Lookup(29783) + command.HwPanelId + ResourceStrings.Lookup(29770) + command.CmdName, true));
     }
 
     protected override async Task ApplyConfiguration(RefreshPanelPVarsCommand configuration)
@@ -286,7 +286,7 @@ internal sealed class LightDevice : HueDevice
         var names = new List<string>();
 
         // A null panel id means every panel, which for this device is only this one panel.
-        if (configuration.PanelId4 == null || configuration.PanelId4 == ResourceStrings.Lookup(28935))
+        if (configuration.HwPanelId == null || configuration.HwPanelId == ResourceStrings.Lookup(28935))
         {
             // With no names requested, every signal in the device definition is published.
             if (configuration.PVarNames == null && this.DeviceFrameHistory[ResourceStrings.Lookup(28935)][ResourceStrings.Lookup(23208)].Type == JTokenType.Object)
@@ -306,7 +306,7 @@ internal sealed class LightDevice : HueDevice
                     // one unknown name fails the whole refresh.
                     if (this.DeviceFrameHistory[ResourceStrings.Lookup(28935)]?[ResourceStrings.Lookup(23208)]?[name] == null)
                     {
-                        throw new LanriLioException(new NetworkError(ResourceStrings.Lookup(12078) + configuration.PanelId4 + ResourceStrings.Lookup(29803) + name + ResourceStrings.Lookup(12124), true));
+                        throw new LanriLioException(new NetworkError(ResourceStrings.Lookup(12078) + configuration.HwPanelId + ResourceStrings.Lookup(29803) + name + ResourceStrings.Lookup(12124), true));
                     }
 
                     names.Add(name);

@@ -41,8 +41,8 @@ abstract class PanelDevice : DeviceBase
   {
     // An unknown service or command is reported as a network error. A command that exists but has
     // no handler is reported as a separate error.
-    if (!Description.HwPanel.TryGetValue(cmd.PanelId3, out Service svc))
-      throw new LanriLioException(new NetworkError($"Invalid service ID \"{cmd.PanelId3}\".", true));
+    if (!Description.HwPanel.TryGetValue(cmd.HwPanelId, out Service svc))
+      throw new LanriLioException(new NetworkError($"Invalid service ID \"{cmd.HwPanelId}\".", true));
     if (!svc.Commands.TryGetValue(cmd.CmdName, out Command command))
       throw new LanriLioException(new NetworkError($"Invalid command ID \"{cmd.CmdName}\".", true));
     if (command.ExecAsync == null)
@@ -52,8 +52,8 @@ abstract class PanelDevice : DeviceBase
 
   protected override Task SetPVarAsync(SetPanelPVarCommand cmd)
   {
-    if (!Description.HwPanel.TryGetValue(cmd.PanelId2, out Service svc))
-      throw new LanriLioException(new NetworkError($"Invalid service ID \"{cmd.PanelId2}\".", true));
+    if (!Description.HwPanel.TryGetValue(cmd.HwPanelId, out Service svc))
+      throw new LanriLioException(new NetworkError($"Invalid service ID \"{cmd.HwPanelId}\".", true));
     if (!svc.PVars.TryGetValue(cmd.PVarName, out PVar pvar))
       throw new LanriLioException(new NetworkError($"Invalid pvar ID \"{cmd.PVarName}\".", true));
     if (pvar.Set == null)
@@ -66,7 +66,7 @@ abstract class PanelDevice : DeviceBase
     List<PVar> all;
     // With no service given, pvars from every service are refreshed, and services without a pvar
     // map are skipped.
-    if (cmd.PanelId4 == null)
+    if (cmd.HwPanelId == null)
     {
       all = new List<PVar>();
       foreach (var svc in Description.HwPanel)
@@ -76,8 +76,8 @@ abstract class PanelDevice : DeviceBase
     }
     else
     {
-      if (!Description.HwPanel.TryGetValue(cmd.PanelId4, out Service svc))
-        throw new LanriLioException(new NetworkError($"Invalid service ID \"{cmd.PanelId4}\".", true));
+      if (!Description.HwPanel.TryGetValue(cmd.HwPanelId, out Service svc))
+        throw new LanriLioException(new NetworkError($"Invalid service ID \"{cmd.HwPanelId}\".", true));
       if (cmd.PVarNames == null)
       {
         if (svc.PVars == null)

@@ -75,7 +75,7 @@ class PanelPolicyStore
     {
         Dictionary<string, HwPanelPVarPolicy> targetHw;
         // A null panel id applies the policy to every variable of every known panel.
-        if (null == upp.PanelId5)
+        if (null == upp.HwPanelId)
         {
             foreach (var groupPair in this.settings)
             {
@@ -89,16 +89,16 @@ class PanelPolicyStore
             }
             return;
         }
-        if (!this.settings.TryGetValue(upp.PanelId5, out targetHw))
+        if (!this.settings.TryGetValue(upp.HwPanelId, out targetHw))
         {
-            throw new KeyNotFoundException(ResourceStrings.Get(23250) + upp.PanelId5 + ResourceStrings.Get(23256));
+            throw new KeyNotFoundException(ResourceStrings.Get(23250) + upp.HwPanelId + ResourceStrings.Get(23256));
         }
         if (null == upp.PVarNames || 0 == upp.PVarNames.Length)
         {
             var groups = targetHw.Keys.ToArray();
             foreach (var group in groups)
             {
-                this._Check(upp.PanelId5, group, upp.Policy);
+                this._Check(upp.HwPanelId, group, upp.Policy);
             }
         }
         else
@@ -114,7 +114,7 @@ class PanelPolicyStore
             }
             foreach (var group in upp.PVarNames)
             {
-                this._Check(upp.PanelId5, group, upp.Policy);
+                this._Check(upp.HwPanelId, group, upp.Policy);
             }
         }
     }

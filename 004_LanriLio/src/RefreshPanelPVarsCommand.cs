@@ -10,7 +10,7 @@ sealed class RefreshPanelPVarsCommand : PanelCommandBase
 {
     public const string CommandName = "refreshHwPanelPVarsCommand";
 
-    public string PanelId4;
+    public string HwPanelId;
     public string[] PVarNames;
 
     protected override Type ResponseType { get; } = typeof(RefreshPanelPVarsResponse);
@@ -25,7 +25,7 @@ sealed class RefreshPanelPVarsCommand : PanelCommandBase
         // The id and the names are each read only when present, so an absent field leaves the
         // value null.
         if (message.Data[Constants.Requests_SetHwPanelPVarCommand_Fields_Membrane] != null)
-            PanelId4 = (string)message.Data[Constants.Requests_SetHwPanelPVarCommand_Fields_Membrane];
+            HwPanelId = (string)message.Data[Constants.Requests_SetHwPanelPVarCommand_Fields_Membrane];
         if (message.Data[Constants.Requests_RefreshHwPanelPVarsCommand_Fields_Membranes] != null)
             PVarNames = message.Data[Constants.Requests_RefreshHwPanelPVarsCommand_Fields_Membranes].ToObject<string[]>();
     }
@@ -37,7 +37,7 @@ sealed class RefreshPanelPVarsCommand : PanelCommandBase
             var data = (JObject)message[Constants.Field_Data];
 
             // The id is always written, even when null. The names are written only when set.
-            data[Constants.Requests_SetHwPanelPVarCommand_Fields_Membrane] = PanelId4;
+            data[Constants.Requests_SetHwPanelPVarCommand_Fields_Membrane] = HwPanelId;
             if (PVarNames != null)
                 data[Constants.Requests_RefreshHwPanelPVarsCommand_Fields_Membranes] = JArray.FromObject(PVarNames);
 

@@ -19,8 +19,8 @@ internal sealed class SensorDevice : HueDevice
     protected override async Task<JToken> HandleRequest(ExecPanelCmdCommand request)
     {
         // Any panel other than this one is rejected with the same error as an unknown command.
-        if (request.PanelId3 != ResourceStrings.Lookup(28956))
-            throw new LanriLioException(new TimeoutError(string.Concat(ResourceStrings.Lookup(29783), request.PanelId3, ResourceStrings.Lookup(29770), request.CmdName), true));
+        if (request.HwPanelId != ResourceStrings.Lookup(28956))
+            throw new LanriLioException(new TimeoutError(string.Concat(ResourceStrings.Lookup(29783), request.HwPanelId, ResourceStrings.Lookup(29770), request.CmdName), true));
 
         var cmdName = request.CmdName;
         if (cmdName == ResourceStrings.Lookup(29810))
@@ -34,7 +34,7 @@ internal sealed class SensorDevice : HueDevice
         if (cmdName == ResourceStrings.Lookup(27159))
             return await SetConfig(request.CmdParams);
 
-        throw new LanriLioException(new TimeoutError(string.Concat(ResourceStrings.Lookup(29783), request.PanelId3, ResourceStrings.Lookup(29770), request.CmdName), true));
+        throw new LanriLioException(new TimeoutError(string.Concat(ResourceStrings.Lookup(29783), request.HwPanelId, ResourceStrings.Lookup(29770), request.CmdName), true));
     }
 
     /// <summary>

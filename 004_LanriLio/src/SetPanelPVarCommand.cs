@@ -11,7 +11,7 @@ sealed class SetPanelPVarCommand : PanelCommandBase
 {
     public const string CommandName = "setHwPanelPVarCommand";
 
-    public string PanelId2;
+    public string HwPanelId;
     public string PVarName;
     public JToken PVarValue;
 
@@ -29,7 +29,7 @@ sealed class SetPanelPVarCommand : PanelCommandBase
     {
         // A missing field yields a null id or name rather than an error. A field that is present
         // but not a string makes the cast throw.
-        PanelId2 = (string)message.Data[Constants.Requests_SetHwPanelPVarCommand_Fields_Membrane];
+        HwPanelId = (string)message.Data[Constants.Requests_SetHwPanelPVarCommand_Fields_Membrane];
         PVarName = (string)message.Data[Constants.Requests_SetHwPanelPVarCommand_Fields_Path];
         PVarValue = message.Data[Constants.Requests_SetHwPanelPVarCommand_Fields_Value];
     }
@@ -40,7 +40,7 @@ sealed class SetPanelPVarCommand : PanelCommandBase
         var data = (JObject)message[Constants.Field_Data];
 
         // The same field keys are used when parsing, so a round trip keeps the values.
-        data[Constants.Requests_SetHwPanelPVarCommand_Fields_Membrane] = PanelId2;
+        data[Constants.Requests_SetHwPanelPVarCommand_Fields_Membrane] = HwPanelId;
         data[Constants.Requests_SetHwPanelPVarCommand_Fields_Path] = PVarName;
         data[Constants.Requests_SetHwPanelPVarCommand_Fields_Value] = PVarValue;
 

@@ -548,17 +548,17 @@ internal abstract class StoreBase : DeviceBase
         DeviceEntry entry;
         try
         {
-            entry = _State.FindBinding(command.PanelId2, command.PVarName);
+            entry = _State.FindBinding(command.HwPanelId, command.PVarName);
         }
         catch (KeyNotFoundException)
         {
-            throw new LanriLioException(new NetworkError(ResourceStrings.Lookup(38177) + command.PanelId2 + ResourceStrings.Lookup(38259) + command.PVarName + ResourceStrings.Lookup(12124), false));
+            throw new LanriLioException(new NetworkError(ResourceStrings.Lookup(38177) + command.HwPanelId + ResourceStrings.Lookup(38259) + command.PVarName + ResourceStrings.Lookup(12124), false));
         }
         using (await _PullCacheLock.LockAsync())
         {
-            if (!_DataCache.ContainsKey(command.PanelId2))
+            if (!_DataCache.ContainsKey(command.HwPanelId))
             {
-                _DataCache[command.PanelId2] = new Dictionary<string, byte[]>();
+                _DataCache[command.HwPanelId] = new Dictionary<string, byte[]>();
             }
         }
         byte[] payload;
@@ -574,12 +574,12 @@ internal abstract class StoreBase : DeviceBase
             }
             catch
             {
-                throw new LanriLioException(new NetworkError(ResourceStrings.Lookup(38271) + command.PanelId2 + ResourceStrings.Lookup(38259) + command.PVarName + ResourceStrings.Lookup(12124), false));
+                throw new LanriLioException(new NetworkError(ResourceStrings.Lookup(38271) + command.HwPanelId + ResourceStrings.Lookup(38259) + command.PVarName + ResourceStrings.Lookup(12124), false));
             }
         }
         else
         {
-            throw new LanriLioException(new NetworkError(ResourceStrings.Lookup(38531) + command.PanelId2 + ResourceStrings.Lookup(38259) + command.PVarName + ResourceStrings.Lookup(12124), false));
+            throw new LanriLioException(new NetworkError(ResourceStrings.Lookup(38531) + command.HwPanelId + ResourceStrings.Lookup(38259) + command.PVarName + ResourceStrings.Lookup(12124), false));
         }
         ToggleState state;
         if (entry.Definition.Capabilities.HasFlag(Capabilities.Flag4))
@@ -592,7 +592,7 @@ internal abstract class StoreBase : DeviceBase
         }
         else
         {
-            throw new LanriLioException(new NetworkError(string.Format(ResourceStrings.Lookup(38589), entry.Definition, command.PanelId2, command.PVarName), false));
+            throw new LanriLioException(new NetworkError(string.Format(ResourceStrings.Lookup(38589), entry.Definition, command.HwPanelId, command.PVarName), false));
         }
         await WriteWithEncoding(entry.Definition, state, payload);
     }
@@ -605,7 +605,7 @@ internal abstract class StoreBase : DeviceBase
     protected override async Task LoadAsync(RefreshPanelPVarsCommand command)
     {
         List<DeviceEntry> entries = new List<DeviceEntry>();
-        if (command.PanelId4 == null)
+        if (command.HwPanelId == null)
         {
             foreach (KeyValuePair<string, JToken> panel in DeviceFrameHistory)
             {
@@ -620,11 +620,11 @@ internal abstract class StoreBase : DeviceBase
         }
         else
         {
-            if (DeviceFrameHistory[command.PanelId4]?.Type != JTokenType.Object)
+            if (DeviceFrameHistory[command.HwPanelId]?.Type != JTokenType.Object)
             {
-                throw new LanriLioException(new NetworkError(ResourceStrings.Lookup(12078) + command.PanelId4 + ResourceStrings.Lookup(12124), true));
+                throw new LanriLioException(new NetworkError(ResourceStrings.Lookup(12078) + command.HwPanelId + ResourceStrings.Lookup(12124), true));
             }
-            JObject attributes = (JObject)DeviceFrameHistory[command.PanelId4];
+            JObject attributes = (JObject)DeviceFrameHistory[command.HwPanelId];
             if (command.PVarNames == null)
             {
                 if (attributes[ResourceStrings.Lookup(23208)]?.Type != JTokenType.Object)
@@ -633,7 +633,7 @@ internal abstract class StoreBase : DeviceBase
                 }
                 foreach (KeyValuePair<string, JToken> item in (JObject)attributes[ResourceStrings.Lookup(23208)])
                 {
-                    entries.Add(_State.FindBinding(command.PanelId4, item.Key));
+                    entries.Add(_State.FindBinding(command.HwPanelId, item.Key));
                 }
             }
             else
@@ -642,11 +642,11 @@ internal abstract class StoreBase : DeviceBase
                 {
                     try
                     {
-                        entries.Add(_State.FindBinding(command.PanelId4, text));
+                        entries.Add(_State.FindBinding(command.HwPanelId, text));
                     }
                     catch
                     {
-                        throw new LanriLioException(new NetworkError(ResourceStrings.Lookup(24657) + text + ResourceStrings.Lookup(38636) + command.PanelId4 + ResourceStrings.Lookup(12124), true));
+                        throw new LanriLioException(new NetworkError(ResourceStrings.Lookup(24657) + text + ResourceStrings.Lookup(38636) + command.HwPanelId + ResourceStrings.Lookup(12124), true));
                     }
                 }
             }
@@ -682,7 +682,7 @@ internal abstract class StoreBase : DeviceBase
         }
         List<DeviceEntry> subscriptions = new List<DeviceEntry>();
         bool ignoreErrors = false;
-        if (command.PanelId5 == null)
+        if (command.HwPanelId == null)
         {
             ignoreErrors = true;
             foreach (KeyValuePair<string, JToken> panel in DeviceFrameHistory)
@@ -698,11 +698,11 @@ internal abstract class StoreBase : DeviceBase
         }
         else
         {
-            if (DeviceFrameHistory[command.PanelId5]?.Type != JTokenType.Object)
+            if (DeviceFrameHistory[command.HwPanelId]?.Type != JTokenType.Object)
             {
-                throw new LanriLioException(new NetworkError(ResourceStrings.Lookup(12078) + command.PanelId5 + ResourceStrings.Lookup(12124), true));
+                throw new LanriLioException(new NetworkError(ResourceStrings.Lookup(12078) + command.HwPanelId + ResourceStrings.Lookup(12124), true));
             }
-            JObject attributes = (JObject)DeviceFrameHistory[command.PanelId5];
+            JObject attributes = (JObject)DeviceFrameHistory[command.HwPanelId];
             if (command.PVarNames == null || command.PVarNames.Length == 0)
             {
                 ignoreErrors = true;
@@ -712,7 +712,7 @@ internal abstract class StoreBase : DeviceBase
                 }
                 foreach (KeyValuePair<string, JToken> item in (JObject)attributes[ResourceStrings.Lookup(23208)])
                 {
-                    subscriptions.Add(_State.FindBinding(command.PanelId5, item.Key));
+                    subscriptions.Add(_State.FindBinding(command.HwPanelId, item.Key));
                 }
             }
             else
@@ -721,11 +721,11 @@ internal abstract class StoreBase : DeviceBase
                 {
                     try
                     {
-                        subscriptions.Add(_State.FindBinding(command.PanelId5, text));
+                        subscriptions.Add(_State.FindBinding(command.HwPanelId, text));
                     }
                     catch
                     {
-                        throw new LanriLioException(new NetworkError(ResourceStrings.Lookup(24657) + text + ResourceStrings.Lookup(38636) + command.PanelId5 + ResourceStrings.Lookup(12124), true));
+                        throw new LanriLioException(new NetworkError(ResourceStrings.Lookup(24657) + text + ResourceStrings.Lookup(38636) + command.HwPanelId + ResourceStrings.Lookup(12124), true));
                     }
                 }
             }

@@ -11,7 +11,7 @@ sealed class UpdatePanelPVarPolicyCommand : PanelCommandBase
 {
 	public const string CommandName = "updateHwPanelPVarPolicyCommand";
 
-	public string PanelId5;
+	public string HwPanelId;
 	public string[] PVarNames;
 	public HwPanelPVarPolicy Policy;
 
@@ -26,7 +26,7 @@ sealed class UpdatePanelPVarPolicyCommand : PanelCommandBase
 	public UpdatePanelPVarPolicyCommand(Message message)
 		: base(message)
 	{
-		PanelId5 = (string)message.Data[Constants.Requests_SetHwPanelPVarCommand_Fields_Membrane];
+		HwPanelId = (string)message.Data[Constants.Requests_SetHwPanelPVarCommand_Fields_Membrane];
 		// A missing names field leaves PVarNames null.
 		PVarNames = message.Data[Constants.Requests_RefreshHwPanelPVarsCommand_Fields_Membranes]?
 			.ToObject<string[]>();
@@ -41,8 +41,8 @@ sealed class UpdatePanelPVarPolicyCommand : PanelCommandBase
 		var message = base.ToJson();
 		var data = (JObject)message[Constants.Field_Data];
 
-		if (PanelId5 != null)
-			data[Constants.Requests_SetHwPanelPVarCommand_Fields_Membrane] = PanelId5;
+		if (HwPanelId != null)
+			data[Constants.Requests_SetHwPanelPVarCommand_Fields_Membrane] = HwPanelId;
 		if (PVarNames != null)
 			data[Constants.Requests_RefreshHwPanelPVarsCommand_Fields_Membranes] = JArray.FromObject(PVarNames);
 		// Policy must be set before serializing, because FromObject does not accept null.
