@@ -248,7 +248,7 @@ internal class RouteRegistry
 		{
 			return;
 		}
-		// Unhook before stopping so that a Stopped event raised by Stop2 does not call
+		// Unhook before stopping so that a Stopped event raised by Stop does not call
 		// RemoveEndpointAsync. That call would wait on _routesLock, which this path already holds,
 		// and AsyncLock is not reentrant.
 		session.Stopped -= OnSessionStopped;
@@ -265,7 +265,7 @@ internal class RouteRegistry
 		// others.
 		try
 		{
-			await session.Stop2();
+			await session.Stop();
 		}
 		catch (Exception ex)
 		{

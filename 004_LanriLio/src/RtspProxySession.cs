@@ -28,14 +28,14 @@ class RtspProxySession
         bool started = false;
         try
         {
-            // The lock serializes Start and Stop2 so state changes cannot interleave.
+            // The lock serializes Start and Stop so state changes cannot interleave.
             using (await rtspLock.LockAsync())
             {
                 if (status != SessionState.Idle)
                 {
                     throw new InvalidOperationException(ResourceStrings.Lookup(14821));
                 }
-                // Starting marks the session as not Idle, so a failure part-way still lets Stop2
+                // Starting marks the session as not Idle, so a failure part-way still lets Stop
                 // tear down.
                 status = SessionState.Starting;
                 started = true;
@@ -54,7 +54,7 @@ class RtspProxySession
             // rethrows.
             if (started)
             {
-                await Stop2();
+                await Stop();
             }
             throw;
         }
@@ -63,7 +63,7 @@ class RtspProxySession
     /// <summary>
     /// プロキシを停止する
     /// </summary>
-    public async Task Stop2()
+    public async Task Stop()
     {
         using (await rtspLock.LockAsync())
         {
@@ -77,7 +77,7 @@ class RtspProxySession
 
             rtspServerThread?.Stop(false);
             rtspClientThread?.Stop(false);
-            // Raised while the lock is held, so a handler calling Start or Stop2 would wait on it.
+            // Raised while the lock is held, so a handler calling Start or Stop would wait on it.
             Stopped?.Invoke(this, EventArgs.Empty);
         }
     }
