@@ -21,7 +21,7 @@ internal interface IWebSocketConnection
   /// <summary>
   /// The close code and reason go to the peer in the close frame.
   /// </summary>
-  void Close2(WebSocketCloseCode code, string reason, CancellationToken cancellationToken);
+  void Close(WebSocketCloseCode code, string reason, CancellationToken cancellationToken);
 }
 
 /// <summary>

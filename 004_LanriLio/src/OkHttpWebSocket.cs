@@ -371,13 +371,13 @@ class OkHttpWebSocket : IWebSocketConnection
     /// <param name="status">Status for the WebSocket close frame.</param>
     /// <param name="statusDescription">Reason for the WebSocket close frame.</param>
     /// <param name="cancellationToken">Token that can cancel the operation.</param>
-    public void Close2(WebSocketCloseCode status, string statusDescription, CancellationToken cancellationToken)
+    public void Close(WebSocketCloseCode status, string statusDescription, CancellationToken cancellationToken)
     {
         lock (_lock)
         {
             try
             {
-                // Close2 does not pass on exceptions from closing, including the one thrown when
+                // Close does not pass on exceptions from closing, including the one thrown when
                 // this instance is already cleaned up.
                 CloseAsync(status, statusDescription, cancellationToken);
             }
