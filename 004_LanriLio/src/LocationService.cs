@@ -62,7 +62,7 @@ internal partial class LocationService : ILocationTracker
     public async Task<bool> RequestPermissionAsync()
     {
         bool hasLocationRequirements = await IsPlayServicesAvailableAsync() && await HasLocationPermissionAsync();
-        return hasLocationRequirements && await CheckLocationSettingsAsync2();
+        return hasLocationRequirements && await CheckLocationSettingsAsync();
     }
 
     public static Task<bool> IsPlayServicesAvailableAsync()
@@ -79,7 +79,7 @@ internal partial class LocationService : ILocationTracker
     /// Returns false whenever the settings check throws, so callers cannot tell a disabled setting
     /// from another failure.
     /// </summary>
-    public static async Task<bool> CheckLocationSettingsAsync2()
+    public static async Task<bool> CheckLocationSettingsAsync()
     {
         try
         {
