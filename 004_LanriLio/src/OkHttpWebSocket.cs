@@ -413,7 +413,7 @@ class OkHttpWebSocket : IWebSocketConnection
         messageReceived?.Invoke(this, new FrameEventArgs(PayloadKind.Text, args.Bytes));
     }
 
-    private void OnSocketClosing(object sender, ListenerAdapter.CloseEventArgs2 args)
+    private void OnSocketClosing(object sender, ListenerAdapter.CloseEventArgs args)
     {
         try
         {
@@ -481,7 +481,7 @@ class OkHttpWebSocket : IWebSocketConnection
         errorOccurred?.Invoke(this, new SessionEventArgs(WebSocketCloseCode.AbnormalClosure, "", false));
     }
 
-    private void OnSocketClosed(object sender, ListenerAdapter.CloseEventArgs2 args)
+    private void OnSocketClosed(object sender, ListenerAdapter.CloseEventArgs args)
     {
         bool cleaned;
         lock (_lock)
@@ -560,8 +560,8 @@ class OkHttpWebSocket : IWebSocketConnection
         private readonly AsyncLock asyncLock = new AsyncLock();
 
         public event EventHandler<FailureEventArgs> Failure;
-        public event EventHandler<CloseEventArgs2> Closing;
-        public event EventHandler<CloseEventArgs2> Closed;
+        public event EventHandler<CloseEventArgs> Closing;
+        public event EventHandler<CloseEventArgs> Closed;
         public event EventHandler<OpenEventArgs> Open;
         public event EventHandler<BinaryMessageEventArgs> BinaryMessage;
         public event EventHandler<TextMessageEventArgs> TextMessage;
@@ -574,7 +574,7 @@ class OkHttpWebSocket : IWebSocketConnection
                 {
                     try
                     {
-                        Closing?.Invoke(this, new CloseEventArgs2(websocket, code, reason));
+                        Closing?.Invoke(this, new CloseEventArgs(websocket, code, reason));
                     }
                     catch (Exception e)
                     {
@@ -592,7 +592,7 @@ class OkHttpWebSocket : IWebSocketConnection
                 {
                     try
                     {
-                        Closed?.Invoke(this, new CloseEventArgs2(websocket, code, reason));
+                        Closed?.Invoke(this, new CloseEventArgs(websocket, code, reason));
                     }
                     catch (Exception e)
                     {
@@ -680,13 +680,13 @@ class OkHttpWebSocket : IWebSocketConnection
             }
         }
 
-        public class CloseEventArgs2 : EventArgs
+        public class CloseEventArgs : EventArgs
         {
             public IWebSocket Socket;
             public int Code;
             public string Reason;
 
-            public CloseEventArgs2(IWebSocket socket, int code, string reason)
+            public CloseEventArgs(IWebSocket socket, int code, string reason)
             {
                 this.Socket = socket;
                 this.Code = code;
