@@ -751,131 +751,131 @@ internal abstract class StoreBase : DeviceBase
     /// little-endian. Odd widths are padded to the next native size: zero-filled when unsigned, and
     /// filled with copies of the top data byte's sign bit when signed.
     /// </summary>
-    private object DecodeValue(ChannelSpec pushAttributeCacheInfo, byte[] byte0)
+    private object DecodeValue(ChannelSpec pushAttributeCacheInfo, byte[] raw)
     {
         string type = pushAttributeCacheInfo.Name;
         if (type == null)
         {
-            return byte0;
+            return raw;
         }
         if (IsType(type, 18284))
         {
             // Any nonzero first byte decodes as true.
-            return BitConverter.ToBoolean(byte0, 0);
+            return BitConverter.ToBoolean(raw, 0);
         }
         if (IsType(type, 37720, 37725, 37700, 37705, 38041))
         {
-            return byte0[0];
+            return raw[0];
         }
         if (IsType(type, 37747, 38018, 37754, 38020))
         {
-            byte0 = FromLittleEndian(byte0.Take(2).ToArray());
-            return BitConverter.ToUInt16(byte0, 0);
+            raw = FromLittleEndian(raw.Take(2).ToArray());
+            return BitConverter.ToUInt16(raw, 0);
         }
         if (IsType(type, 37757, 38030))
         {
-            byte0 = FromLittleEndian(new byte[] { byte0[0], byte0[1], byte0[2], 0 });
-            return BitConverter.ToUInt32(byte0, 0);
+            raw = FromLittleEndian(new byte[] { raw[0], raw[1], raw[2], 0 });
+            return BitConverter.ToUInt32(raw, 0);
         }
         if (IsType(type, 37732, 38064))
         {
-            byte0 = FromLittleEndian(byte0.Take(4).ToArray());
-            return BitConverter.ToUInt32(byte0, 0);
+            raw = FromLittleEndian(raw.Take(4).ToArray());
+            return BitConverter.ToUInt32(raw, 0);
         }
         if (IsType(type, 37743, 38074))
         {
-            byte0 = FromLittleEndian(new byte[] { byte0[0], byte0[1], byte0[2], byte0[3], byte0[4], 0, 0, 0 });
-            return BitConverter.ToUInt64(byte0, 0);
+            raw = FromLittleEndian(new byte[] { raw[0], raw[1], raw[2], raw[3], raw[4], 0, 0, 0 });
+            return BitConverter.ToUInt64(raw, 0);
         }
         if (IsType(type, 38038, 38076))
         {
-            byte0 = FromLittleEndian(new byte[] { byte0[0], byte0[1], byte0[2], byte0[3], byte0[4], byte0[5], 0, 0 });
-            return BitConverter.ToUInt64(byte0, 0);
+            raw = FromLittleEndian(new byte[] { raw[0], raw[1], raw[2], raw[3], raw[4], raw[5], 0, 0 });
+            return BitConverter.ToUInt64(raw, 0);
         }
         if (IsType(type, 38054, 38082, 38097))
         {
-            return byte0.Take(8).ToArray();
+            return raw.Take(8).ToArray();
         }
         if (IsType(type, 38057, 38085, 38107))
         {
-            return byte0.Take(16).ToArray();
+            return raw.Take(16).ToArray();
         }
         if (IsType(type, 38121))
         {
-            return (sbyte)byte0[0];
+            return (sbyte)raw[0];
         }
         if (IsType(type, 37907))
         {
-            byte0 = byte0.Take(2).ToArray();
+            raw = raw.Take(2).ToArray();
             // Keeps only 12 bits and extends bit 11 as the sign. Bytes 0xFF 0x0F decode to -1.
-            byte0[1] = (byte)(byte0[1] & 15);
-            if ((byte0[1] & 8) != 0)
+            raw[1] = (byte)(raw[1] & 15);
+            if ((raw[1] & 8) != 0)
             {
-                byte0[1] |= 240;
+                raw[1] |= 240;
             }
-            byte0 = FromLittleEndian(byte0);
-            return BitConverter.ToInt16(byte0, 0);
+            raw = FromLittleEndian(raw);
+            return BitConverter.ToInt16(raw, 0);
         }
         if (IsType(type, 37914))
         {
-            byte0 = FromLittleEndian(byte0.Take(2).ToArray());
-            return BitConverter.ToInt16(byte0, 0);
+            raw = FromLittleEndian(raw.Take(2).ToArray());
+            return BitConverter.ToInt16(raw, 0);
         }
         if (IsType(type, 37917))
         {
             // Extends the 24-bit sign. The bytes 00 00 80 decode to -8388608.
-            byte fill = (byte)((byte0[2] & 128) == 0 ? 0 : 255);
-            byte0 = FromLittleEndian(new byte[] { byte0[0], byte0[1], byte0[2], fill });
-            return BitConverter.ToInt32(byte0, 0);
+            byte fill = (byte)((raw[2] & 128) == 0 ? 0 : 255);
+            raw = FromLittleEndian(new byte[] { raw[0], raw[1], raw[2], fill });
+            return BitConverter.ToInt32(raw, 0);
         }
         if (IsType(type, 37892))
         {
-            byte0 = FromLittleEndian(byte0.Take(4).ToArray());
-            return BitConverter.ToInt32(byte0, 0);
+            raw = FromLittleEndian(raw.Take(4).ToArray());
+            return BitConverter.ToInt32(raw, 0);
         }
         if (IsType(type, 37903))
         {
-            byte fill = (byte)((byte0[4] & 128) == 0 ? 0 : 255);
-            byte0 = FromLittleEndian(new byte[] { byte0[0], byte0[1], byte0[2], byte0[3], byte0[4], fill, fill, fill });
-            return BitConverter.ToInt64(byte0, 0);
+            byte fill = (byte)((raw[4] & 128) == 0 ? 0 : 255);
+            raw = FromLittleEndian(new byte[] { raw[0], raw[1], raw[2], raw[3], raw[4], fill, fill, fill });
+            return BitConverter.ToInt64(raw, 0);
         }
         if (IsType(type, 37942))
         {
-            byte fill = (byte)((byte0[5] & 128) == 0 ? 0 : 255);
-            byte0 = FromLittleEndian(new byte[] { byte0[0], byte0[1], byte0[2], byte0[3], byte0[4], byte0[5], fill, fill });
-            return BitConverter.ToInt64(byte0, 0);
+            byte fill = (byte)((raw[5] & 128) == 0 ? 0 : 255);
+            raw = FromLittleEndian(new byte[] { raw[0], raw[1], raw[2], raw[3], raw[4], raw[5], fill, fill });
+            return BitConverter.ToInt64(raw, 0);
         }
         if (IsType(type, 37945))
         {
-            byte0 = FromLittleEndian(byte0.Take(4).ToArray());
-            return BitConverter.ToSingle(byte0, 0);
+            raw = FromLittleEndian(raw.Take(4).ToArray());
+            return BitConverter.ToSingle(raw, 0);
         }
         if (IsType(type, 37921))
         {
-            byte0 = FromLittleEndian(byte0.Take(8).ToArray());
-            return BitConverter.ToDouble(byte0, 0);
+            raw = FromLittleEndian(raw.Take(8).ToArray());
+            return BitConverter.ToDouble(raw, 0);
         }
         if (IsType(type, 38093))
         {
-            return byte0.Take(4).ToArray();
+            return raw.Take(4).ToArray();
         }
         if (IsType(type, 38132))
         {
-            return byte0.Take(8).ToArray();
+            return raw.Take(8).ToArray();
         }
         if (IsType(type, 38142))
         {
-            return byte0.Take(4).ToArray();
+            return raw.Take(4).ToArray();
         }
         if (IsType(type, 37929))
         {
-            return new UTF8Encoding().GetString(byte0);
+            return new UTF8Encoding().GetString(raw);
         }
         if (IsType(type, 37971))
         {
-            return new UnicodeEncoding().GetString(byte0);
+            return new UnicodeEncoding().GetString(raw);
         }
-        return byte0;
+        return raw;
     }
 
     /// <summary>
@@ -1274,9 +1274,9 @@ internal abstract class StoreBase : DeviceBase
         int setInstance = command.CmdParams[ResourceStrings.Lookup(6381)].ToObject<int>();
         Guid descriptorId = command.CmdParams[ResourceStrings.Lookup(38729)].ToObject<Guid>();
         int descriptorInstance = command.CmdParams[ResourceStrings.Lookup(38770)].ToObject<int>();
-        byte[] byte0 = Convert.FromBase64String(command.CmdParams[ResourceStrings.Lookup(6174)].ToObject<string>());
+        byte[] raw = Convert.FromBase64String(command.CmdParams[ResourceStrings.Lookup(6174)].ToObject<string>());
         Descriptor descriptor = GetDescriptor(serviceId, serviceInstance, setId, setInstance, descriptorId, descriptorInstance);
-        await WriteValue(descriptor, byte0);
+        await WriteValue(descriptor, raw);
         return JValue.CreateUndefined();
     }
 
@@ -1297,9 +1297,9 @@ internal abstract class StoreBase : DeviceBase
         Guid setId = command.CmdParams[ResourceStrings.Lookup(6376)].ToObject<Guid>();
         int setInstance = command.CmdParams[ResourceStrings.Lookup(6381)].ToObject<int>();
         ToggleState state = command.CmdParams[ResourceStrings.Lookup(38783)].ToObject<ToggleState>();
-        byte[] byte0 = Convert.FromBase64String(command.CmdParams[ResourceStrings.Lookup(6174)].ToObject<string>());
+        byte[] raw = Convert.FromBase64String(command.CmdParams[ResourceStrings.Lookup(6174)].ToObject<string>());
         DescriptorSet set = GetDescriptorSet(serviceId, serviceInstance, setId, setInstance);
-        await WriteWithEncoding(set, state, byte0);
+        await WriteWithEncoding(set, state, raw);
         return JValue.CreateUndefined();
     }
 
