@@ -36,7 +36,6 @@ partial class ScriptHost
 
     private bool IsUserCallbackPushOk(string userCallbackName)
     {
-        bool isOk = duk.PushUserCallbackFromStore(userCallbackName);
-        return isOk;
+        return duk.PushUserCallbackFromStore(userCallbackName);
     }
 }

@@ -250,8 +250,7 @@ partial class ScriptHost
         {
             logger.Info(string.Format(ResourceStrings.Get(45129), cbId, e.Message));
 
-            int rc = HandleScriptException(e);
-            return rc;
+            return HandleScriptException(e);
         }
 
         return 0;

@@ -41,7 +41,6 @@ sealed class StartLocalConnectionResponse : CommandResponse
     /// </summary>
     protected override JObject ToJson()
     {
-        JObject obj = base.ToJson();
-        return obj;
+        return base.ToJson();
     }
 }

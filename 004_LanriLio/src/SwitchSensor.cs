@@ -39,8 +39,7 @@ partial class SwitchSensor : Java.Lang.Object, ISensorEventListener {
 
     public static bool IsEnabled(SensorType type)
     {
-        bool a = SensorManager.FromContext(Android.App.Application.Context).GetDefaultSensor(type) != null;
-        return a;
+        return SensorManager.FromContext(Android.App.Application.Context).GetDefaultSensor(type) != null;
     }
 
     #region ISensorEventListner implementation
