@@ -38,7 +38,7 @@ internal abstract class BridgeProtocol : ProtocolBase
     /// </summary>
     protected override async Task UnconfigureAsyncLocked()
     {
-        await StopAsync((ProtocolError)null);
+        await StopAsync(null);
     }
 
     /// <summary>
@@ -47,7 +47,7 @@ internal abstract class BridgeProtocol : ProtocolBase
     /// </summary>
     protected override async Task<ConfigureProtocolResponse> ConfigureAsyncLocked(ConfigureProtocolCommand cmd)
     {
-        await StartAsync((ProtocolState)null);
+        await StartAsync(null);
 
         return new ConfigureProtocolResponse(cmd);
     }

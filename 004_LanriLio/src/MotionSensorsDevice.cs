@@ -248,11 +248,11 @@ internal class MotionSensorsDevice : PanelDevice {
         if (orientationListener != null && orientationListener.Enabled) {
             orientationListener.Enabled = false;
         }
-        if (rotationListener != null && ((SwitchSensor)rotationListener).Enabled) {
-            ((SwitchSensor)rotationListener).Enabled = false;
+        if (rotationListener != null && rotationListener.Enabled) {
+            rotationListener.Enabled = false;
         }
-        if (accelerationSensor != null && ((SwitchSensor)accelerationSensor).Enabled) {
-            ((SwitchSensor)accelerationSensor).Enabled = false;
+        if (accelerationSensor != null && accelerationSensor.Enabled) {
+            accelerationSensor.Enabled = false;
         }
         if (proximitySensor != null && proximitySensor.Enabled) {
             proximitySensor.Enabled = false;
@@ -292,7 +292,7 @@ internal class MotionSensorsDevice : PanelDevice {
                 Tolerance = 10f
             };
             rotationFilter.SamplesReceived += this.OnRotationFiltered;
-            ((SwitchSensor)rotationListener).SensorChanged += this.OnRotationSamples;
+            rotationListener.SensorChanged += this.OnRotationSamples;
         }
         if (LinearAccelerationSensor.IsAvailable()) {
             accelerationSensor = new LinearAccelerationSensor {
@@ -300,7 +300,7 @@ internal class MotionSensorsDevice : PanelDevice {
                 LowerThreshold = 1f
             };
             accelerationSensor.CallbackHandler = handler;
-            ((SwitchSensor)accelerationSensor).SensorChanged += this.OnAccelerationChanged;
+            accelerationSensor.SensorChanged += this.OnAccelerationChanged;
         }
         if (SwitchSensor.IsEnabled(SensorType.Proximity)) {
             proximitySensor = new SwitchSensor(SensorType.Proximity);
@@ -442,7 +442,7 @@ internal class MotionSensorsDevice : PanelDevice {
     }
 
     private JToken GetRotationEnabled() {
-        return ((SwitchSensor)rotationListener).Enabled;
+        return rotationListener.Enabled;
     }
 
     private Task SetRotationEnabled(JToken value) {
@@ -450,7 +450,7 @@ internal class MotionSensorsDevice : PanelDevice {
     }
 
     private void ApplyRotationEnabled(JToken value) {
-        ((SwitchSensor)rotationListener).Enabled = (bool)value;
+        rotationListener.Enabled = (bool)value;
     }
 
     private Task RefreshRotationTolerance() {
@@ -481,7 +481,7 @@ internal class MotionSensorsDevice : PanelDevice {
     }
 
     private JToken GetAccelerationEnabled() {
-        return ((SwitchSensor)accelerationSensor).Enabled;
+        return accelerationSensor.Enabled;
     }
 
     private Task SetAccelerationEnabled(JToken value) {
@@ -489,7 +489,7 @@ internal class MotionSensorsDevice : PanelDevice {
     }
 
     private void ApplyAccelerationEnabled(JToken value) {
-        ((SwitchSensor)accelerationSensor).Enabled = (bool)value;
+        accelerationSensor.Enabled = (bool)value;
     }
 
     private Task RefreshAccelerationThreshold() {

@@ -21,7 +21,7 @@ internal class NullableNumberConverter : JsonConverter
     public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer)
     {
 
-        double? d = value is double doubleValue ? doubleValue : value is float floatValue ? floatValue : (double?) null;
+        double? d = value is double doubleValue ? doubleValue : value is float floatValue ? floatValue : null;
 
         if (d == null || double.IsNaN((double) d) || double.IsInfinity((double) d) || double.IsNegativeInfinity((double) d))
         {
@@ -35,7 +35,7 @@ internal class NullableNumberConverter : JsonConverter
         // used when the value fits in a long.
         if (v == Math.Truncate(v) && v >= long.MinValue && v < long.MaxValue)
         {
-            writer.WriteRawValue(JsonConvert.ToString((long) Convert.ToInt64(v)));
+            writer.WriteRawValue(JsonConvert.ToString(Convert.ToInt64(v)));
         }
         else
         {

@@ -243,7 +243,7 @@ internal sealed class PageListener {
 
         try {
             udpListener = new UdpClient();
-            udpListener.Ttl = (short)4;
+            udpListener.Ttl = 4;
             // ReuseAddress must be set before Bind, so several sockets can share the multicast
             // port with other listeners on the device.
             udpListener.Client.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);

@@ -817,7 +817,7 @@ internal abstract class ProtocolBase {
       // Any failure building or running the batch, including a wrong request type, is returned as
       // an error response instead of thrown.
       response = (InvokeProtocolActionResponse)await ActionBatchRunner.ExecuteActionCommandSetAsync(
-        (CommandBatch)ActionBatchRunner.CreateProtocolActionCommandSet(this, request), request);
+        ActionBatchRunner.CreateProtocolActionCommandSet(this, request), request);
     } catch (Exception err) {
       response = new InvokeProtocolActionResponse(request);
       response.Error = new ConfigurationError(string.Format(ResourceStrings.Lookup(24461), ProtocolId, err), false);

@@ -102,7 +102,7 @@ internal sealed class ProtocolBridge : IProtocolController, IDeviceRegistryClien
         {
             var protocol = protocolPair.Value;
             // A null command is passed because this stop is not answering any client request.
-            tasks.Add(protocol.UnconfigureAsync((UnconfigureProtocolCommand)null));
+            tasks.Add(protocol.UnconfigureAsync(null));
         }
 
         await Task.WhenAll(tasks);

@@ -8,14 +8,14 @@ internal static class RequestBuilder
 		SortedJsonObject request = new SortedJsonObject();
 		// Header holds the request name and device identity, and the endpoint below is added to it
 		// only when one is advertised.
-		JObject header = (JObject)(request[ResourceStrings.Lookup(7080)] = (JToken)new JObject
+		JObject header = (JObject)(request[ResourceStrings.Lookup(7080)] = new JObject
 		{
 			[ResourceStrings.Lookup(11852)] = (JToken)requestName,
 			[ResourceStrings.Lookup(11899)] = (JToken)advertisement.DeviceName,
 			[ResourceStrings.Lookup(11876)] = (JToken)advertisement.ManufacturerName
 		});
-		request[ResourceStrings.Lookup(7127)] = (JToken)new JObject();
-		request[ResourceStrings.Lookup(7104)] = (JToken)new JObject
+		request[ResourceStrings.Lookup(7127)] = new JObject();
+		request[ResourceStrings.Lookup(7104)] = new JObject
 		{
 			[ResourceStrings.Lookup(11886)] = (JToken)advertisement.HardwareId
 		};

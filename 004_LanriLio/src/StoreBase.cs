@@ -133,12 +133,12 @@ internal abstract class StoreBase : DeviceBase
     /// </summary>
     private string GetEntryKey(DescriptorSet set)
     {
-        return string.Concat(((ServiceIdentity)set.Service).Instance, ((ServiceIdentity)set).Instance);
+        return string.Concat(set.Service.Instance, set.Instance);
     }
 
     private Descriptor FindControlDescriptor(DescriptorSet set)
     {
-        return set.Descriptors.FirstOrDefault((Descriptor candidate) => ((ServiceIdentity)candidate).ServiceUuid == Descriptor.Identifier)
+        return set.Descriptors.FirstOrDefault((Descriptor candidate) => candidate.ServiceUuid == Descriptor.Identifier)
             ?? throw new LanriLioException(new NetworkError(string.Format(ResourceStrings.Lookup(37868), set), true));
     }
 
@@ -283,7 +283,7 @@ internal abstract class StoreBase : DeviceBase
         }
         foreach (string item in (IEnumerable)cache.Options.Keys)
         {
-            ChannelSpec spec = (ChannelSpec)cache.Options[(object)item];
+            ChannelSpec spec = (ChannelSpec)cache.Options[item];
             if (spec.Range != null)
             {
                 // The first option in a group records the current offset. Later options with the
@@ -893,10 +893,10 @@ internal abstract class StoreBase : DeviceBase
         List<string> ids = new List<string>();
         foreach (GattService service in (IEnumerable<GattService>)Model.Services)
         {
-            ids.Add(((ServiceIdentity)service).Instance.ToString().ToUpper());
+            ids.Add(service.Instance.ToString().ToUpper());
             foreach (DescriptorSet set in (IEnumerable<DescriptorSet>)service.Characteristics)
             {
-                ids.Add(((ServiceIdentity)set).Instance.ToString().ToUpper());
+                ids.Add(set.Instance.ToString().ToUpper());
             }
         }
         // The instance ids are sorted before hashing, so the SHA-1 identity depends only on the
@@ -918,7 +918,7 @@ internal abstract class StoreBase : DeviceBase
                         Array.Reverse(data, 0, data.Length);
                     }
                     ushort version = BitConverter.ToUInt16(data, 0);
-                    firmware[ResourceStrings.Lookup(38445)] = new JValue((long)version);
+                    firmware[ResourceStrings.Lookup(38445)] = new JValue(version);
                 }
             }
         }
@@ -994,9 +994,9 @@ internal abstract class StoreBase : DeviceBase
                     byte first = data[0];
                     ushort second = BitConverter.ToUInt16(data, 1);
                     ushort third = BitConverter.ToUInt16(data, 3);
-                    product[ResourceStrings.Lookup(38488)] = new JValue((long)first);
-                    product[ResourceStrings.Lookup(38475)] = new JValue((long)second);
-                    product[ResourceStrings.Lookup(38512)] = new JValue((long)third);
+                    product[ResourceStrings.Lookup(38488)] = new JValue(first);
+                    product[ResourceStrings.Lookup(38475)] = new JValue(second);
+                    product[ResourceStrings.Lookup(38512)] = new JValue(third);
                 }
             }
         }
@@ -1088,7 +1088,7 @@ internal abstract class StoreBase : DeviceBase
                 foreach (KeyValuePair<string, int> item in ComputeOffsets(pushCache, null))
                 {
                     string key = item.Key;
-                    ChannelSpec spec = (ChannelSpec)pushCache.Options[(object)key];
+                    ChannelSpec spec = (ChannelSpec)pushCache.Options[key];
                     int offset = item.Value;
                     if (spec.Description != null)
                     {
@@ -1115,7 +1115,7 @@ internal abstract class StoreBase : DeviceBase
                     {
                         continue;
                     }
-                    ChannelSpec spec = (ChannelSpec)pushCache.Options[(object)key];
+                    ChannelSpec spec = (ChannelSpec)pushCache.Options[key];
                     // A value shorter than the layout stops decoding, so a truncated buffer yields
                     // the leading fields only. An offset equal to Length also stops decoding, so
                     // the decoder never gets an empty slice.
@@ -1307,7 +1307,7 @@ internal abstract class StoreBase : DeviceBase
     {
         return new JObject
         {
-            [ResourceStrings.Lookup(5730)] = (JToken)HwId,
+            [ResourceStrings.Lookup(5730)] = HwId,
             [ResourceStrings.Lookup(5360)] = new JValue(HwVersion)
         };
     }

@@ -237,7 +237,7 @@ sealed class WebSocketClient : ClientConnection, IMessageSession
 				}
 				catch
 				{
-					log.Warning(ResourceStrings.Lookup(12335), (object)data);
+					log.Warning(ResourceStrings.Lookup(12335), data);
 					return;
 				}
 
@@ -247,20 +247,20 @@ sealed class WebSocketClient : ClientConnection, IMessageSession
 				{
 					if (IsStarted == true)
 					{
-						await HandleMessageAsync((object)this, new MessageEnvelope(message));
+						await HandleMessageAsync(this, new MessageEnvelope(message));
 					}
 				}
 			}
 		}
 		catch (Exception ex)
 		{
-			log.Error(string.Format(ResourceStrings.Lookup(12361), (object)ex));
+			log.Error(string.Format(ResourceStrings.Lookup(12361), ex));
 		}
 	}
 
 	public override async Task SendMessageAsync(Message message)
 	{
-		var json = ((JToken)message.GetJson()).ToString(Formatting.None);
+		var json = message.GetJson().ToString(Formatting.None);
 
 		using (await sendLock.LockAsync())
 		{
