@@ -85,7 +85,7 @@ namespace LanriLio.Droid
             Clients = new Dictionary<Messenger, LanriLioServiceDeathRecipient>(new ClientComparer());
 
             // Queues the first message (what 0) on the handler thread right after setup.
-            _messenger.Send(global::Android.OS.Message.Obtain(null, 0));
+            _messenger.Send(global::Android.OS.Message.Obtain(null, MessageHandler.MSG_INITIALIZE));
         }
 
         private void CurrentDomainOnUnhandledException(object sender, UnhandledExceptionEventArgs e)
