@@ -95,7 +95,7 @@ internal class MotionSensorsDevice : PanelDevice {
                             },
                             {
                                 ResourceStrings.Lookup(26062), new IntegerPVar {
-                                    Minimum = 2,
+                                    Minimum = OrientationToleranceMinimum,
                                     Access = AccessMode.ReadWrite,
                                     RefreshAsync = () => RefreshOrientationTolerance(),
                                     Set = value => SetOrientationTolerance(value)
@@ -133,7 +133,7 @@ internal class MotionSensorsDevice : PanelDevice {
                             },
                             {
                                 ResourceStrings.Lookup(26062), new IntegerPVar {
-                                    Minimum = 2,
+                                    Minimum = RotationToleranceMinimum,
                                     Access = AccessMode.ReadWrite,
                                     RefreshAsync = () => RefreshRotationTolerance(),
                                     Set = value => SetRotationTolerance(value)
@@ -177,7 +177,7 @@ internal class MotionSensorsDevice : PanelDevice {
                             },
                             {
                                 ResourceStrings.Lookup(25860), new DoublePVar {
-                                    Minimum = 0.0,
+                                    Minimum = ThresholdMinimum,
                                     Access = AccessMode.ReadWrite,
                                     RefreshAsync = () => RefreshAccelerationThreshold(),
                                     Set = value => SetAccelerationThreshold(value)
@@ -185,7 +185,7 @@ internal class MotionSensorsDevice : PanelDevice {
                             },
                             {
                                 ResourceStrings.Lookup(25909), new DoublePVar {
-                                    Minimum = 0.0,
+                                    Minimum = SecondThresholdMinimum,
                                     Access = AccessMode.ReadWrite,
                                     RefreshAsync = () => RefreshAccelerationSecondThreshold(),
                                     Set = value => SetAccelerationSecondThreshold(value)
@@ -274,7 +274,7 @@ internal class MotionSensorsDevice : PanelDevice {
             // samples: 1 for orientation, 3 for rotation. The starting Tolerance of 10 equals
             // OrientationToleranceDefault.
             orientationFilter = new ChangeFilter(1) {
-                Tolerance = 10f
+                Tolerance = OrientationToleranceDefault
             };
             // Raw readings go into the filter through OnOrientationSamples, and only what the
             // filter passes on reaches OnOrientationFiltered. Both subscriptions are needed for
@@ -289,15 +289,15 @@ internal class MotionSensorsDevice : PanelDevice {
             // This filter carries three values, matching samples[0..2] in OnRotationFiltered. Its
             // Tolerance of 10 equals RotationToleranceDefault.
             rotationFilter = new ChangeFilter(3) {
-                Tolerance = 10f
+                Tolerance = RotationToleranceDefault
             };
             rotationFilter.SamplesReceived += this.OnRotationFiltered;
             rotationListener.SensorChanged += this.OnRotationSamples;
         }
         if (LinearAccelerationSensor.IsAvailable()) {
             accelerationSensor = new LinearAccelerationSensor {
-                UpperThreshold = 5f,
-                LowerThreshold = 1f
+                UpperThreshold = ThresholdDefault,
+                LowerThreshold = SecondThresholdDefault
             };
             accelerationSensor.CallbackHandler = handler;
             accelerationSensor.SensorChanged += this.OnAccelerationChanged;
