@@ -168,7 +168,7 @@ sealed class DeviceBridgeProtocol : ProtocolBase {
 
 		// Right now, v3 and v4 have the same implementation, so always
 		// use v3.
-		this.BrowserFactory = new ScanSession();
+		this.BrowserFactory = new LanSessionFactory();
 		await this.StartServicesAsync();
 		return new ConfigureProtocolResponse(cmd);
 	}

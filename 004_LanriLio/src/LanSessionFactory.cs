@@ -2,11 +2,11 @@
 /// All browsers made by one factory share a single multicast holder, which is why acquisition is
 /// keyed by the session instance.
 /// </summary>
-internal class ScanSession : IServiceBrowserFactory
+internal class LanSessionFactory : IServiceBrowserFactory
 {
     private WifiMulticastHolder _multicastHolder;
 
-    public ScanSession() => this._multicastHolder = new WifiMulticastHolder("/books/");
+    public LanSessionFactory() => this._multicastHolder = new WifiMulticastHolder("/books/");
 
     public IServiceBrowser CreateBrowser(string sessionId) => new LanSession(this._multicastHolder, sessionId);
 }
@@ -38,7 +38,7 @@ internal class LanSession : ZeroconfDiscovery
 }
 
 /// <summary>
-/// Creates browsers without a multicast lock, unlike ScanSession.
+/// Creates browsers without a multicast lock, unlike LanSessionFactory.
 /// </summary>
 internal class ZeroconfBrowserFactory : IServiceBrowserFactory
 {
