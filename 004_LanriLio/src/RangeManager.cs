@@ -68,8 +68,7 @@ class RangeManager {
     /// </summary>
     public RegistryDevice.Range? GetRangeToReport(Config config) {
         if( this.isRangeChangeWorthReporting(config) ) {
-            var toReportedValue = this.SignalRange;
-            this.ToReport = toReportedValue;
+            this.ToReport = this.SignalRange;
             this.LastChanged = DateTime.Now;
 
             return this.SignalRange;

@@ -73,8 +73,7 @@ class WebSocketUiConnection : WebSocketBehavior, IUiConnection
 
     public Task DispatchMessageAsync(Message msg)
     {
-        string text = msg.ToString();
-        Send(text);
+        Send(msg.ToString());
         return Task.CompletedTask;
     }
 
