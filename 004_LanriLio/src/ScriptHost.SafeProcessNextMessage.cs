@@ -43,7 +43,7 @@ partial class ScriptHost
                 if (HasCircularReference(i))
                     return duk.SetError(ScriptEngine.ERR_TYPE_ERROR, ResourceStrings.Get(45267));
 
-                jparams[i-2] = DukuktapeCopy(i);
+                jparams[i-2] = DuktapeCopy(i);
             }
 
             SyscallHandler handler = null;
@@ -59,7 +59,7 @@ partial class ScriptHost
             try
             {
                 var rc = handler(null, jparams);
-                DukuktapePut_Copy(rc);
+                DuktapePut_Copy(rc);
                 return 1;
             }
             catch (System.Exception e)
@@ -128,7 +128,7 @@ partial class ScriptHost
                                 {
                                     if (p[i] != null)
                                     {
-                                        DukuktapePut_Copy(p[i]);
+                                        DuktapePut_Copy(p[i]);
                                     }
                                     else
                                     {
@@ -142,7 +142,7 @@ partial class ScriptHost
 
                             if (duk.PCall(p != null ? p.Length : 0, DUK_TARGET_EXEC_TIMEOUT_MS) == 0)
                             {
-                                JToken retToken = DukuktapeCopy(-1);
+                                JToken retToken = DuktapeCopy(-1);
                                 duk.SetTop(saved);
 
                                 tcs.SetResult(retToken);
@@ -238,7 +238,7 @@ partial class ScriptHost
         var jtokens = new JToken[argc];
         for (int i = 0; i < argc; ++i)
         {
-            jtokens[i] = DukuktapeCopy(i);
+            jtokens[i] = DuktapeCopy(i);
         }
 
         try

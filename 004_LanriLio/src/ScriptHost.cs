@@ -294,7 +294,7 @@ internal partial class ScriptHost : IAdapterRuntime, IDisposable
     /// comment tokens whose key is the stack index, saved in the temp store, so they are valid only
     /// while that store exists.
     /// </summary>
-    private JToken DukuktapeCopy(int srcIdx)
+    private JToken DuktapeCopy(int srcIdx)
     {
         int type = duk.GetType(srcIdx);
         if (type == ScriptEngine.TYPE_UNDEFINED)
@@ -352,7 +352,7 @@ internal partial class ScriptHost : IAdapterRuntime, IDisposable
             for (int i = 0, n = duk.GetLength(arr_idx); i < n; ++i)
             {
                 duk.GetPropIndex(arr_idx, i);
-                jarray.Add(DukuktapeCopy(-1));
+                jarray.Add(DuktapeCopy(-1));
                 duk.Pop();
             }
             return jarray;
@@ -382,7 +382,7 @@ internal partial class ScriptHost : IAdapterRuntime, IDisposable
         {
             // [... enum key value]
             string k = duk.GetString(-2);
-            JToken v = DukuktapeCopy(-1);
+            JToken v = DuktapeCopy(-1);
             // Undefined members are dropped, the same as JSON.stringify does with them.
             if (v.Type != JTokenType.Undefined)
             {
@@ -400,7 +400,7 @@ internal partial class ScriptHost : IAdapterRuntime, IDisposable
     /// Pushes exactly one value built from srcToken. For objects and arrays, each member's value is
     /// pushed and then moved into the container, so the net change is one slot.
     /// </summary>
-    private void DukuktapePut_Copy(JToken srcToken)
+    private void DuktapePut_Copy(JToken srcToken)
     {
         switch (srcToken.Type)
         {
@@ -411,7 +411,7 @@ internal partial class ScriptHost : IAdapterRuntime, IDisposable
                 {
                     string key = item.Key;
                     var val = item.Value;
-                    DukuktapePut_Copy(val);
+                    DuktapePut_Copy(val);
                     duk.PutPropString(obj_idx, key);
                 }
                 break;
@@ -421,7 +421,7 @@ internal partial class ScriptHost : IAdapterRuntime, IDisposable
                 int j = 0;
                 foreach (JToken i in ((JArray)srcToken))
                 {
-                    DukuktapePut_Copy(i);
+                    DuktapePut_Copy(i);
                     duk.PutPropIndex(arr_idx, j++);
                 }
                 break;
