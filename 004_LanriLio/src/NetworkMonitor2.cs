@@ -123,12 +123,12 @@ internal abstract class NetworkInterfaceInfo : IComparable
 
         return n1.Name == n2.Name
                && n1.Type == n2.Type
-               && IsEqualsips(n1.Addresses, n2.Addresses)
+               && AddressSetsEqual(n1.Addresses, n2.Addresses)
                && n1.IsActive == n2.IsActive;
     }
 
     // Basically the Linq function SequenceEqual, but ignoring duplicates 
-    static bool IsEqualsips(IEnumerable<AddressEntry> left, IEnumerable<AddressEntry> right)
+    static bool AddressSetsEqual(IEnumerable<AddressEntry> left, IEnumerable<AddressEntry> right)
     {
         // Except uses AddressEntry.Equals and GetHashCode and drops duplicates, so two lists with
         // the same distinct entries compare equal.
