@@ -262,9 +262,9 @@ class OkHttpWebSocket : IWebSocketConnection
 
         // On a synchronous open failure, Reconnecting is raised before ErrorOccurred, matching the
         // order used by the failure and cancellation paths.
-        EventHandler heh1 = this.reconnecting;
-        if (heh1 != null)
-            heh1(this, EventArgs.Empty);
+        EventHandler handler = this.reconnecting;
+        if (handler != null)
+            handler(this, EventArgs.Empty);
         if (this.errorOccurred != null)
             this.errorOccurred(this, new SessionEventArgs(WebSocketCloseCode.AbnormalClosure, "", false));
     }
