@@ -90,7 +90,7 @@ internal class HueBridge
     {
         using (var cts = CancellationTokenSource.CreateLinkedTokenSource(cancellationToken))
         {
-            // A zero timeout, as UdpBridgeFinder passes, sets no time limit.
+            // A zero timeout, as BridgeDiscovery passes, sets no time limit.
             if (timeout > TimeSpan.Zero)
                 cts.CancelAfter(timeout);
             return await httpClient.FetchStringAsync(uri.ToString(), cts.Token);
