@@ -345,14 +345,14 @@ class OkHttpWebSocket : IWebSocketConnection
             if (webSocket == null) { throw new InvalidOperationException("Web socket is closed, yo"); }
             if (type == PayloadKind.Text)
             {
-                if (!webSocket.Send(Square.OkIO.ByteString.Of(data)))
+                if (!webSocket.Send(Encoding.UTF8.GetString(data)))
                 {
                     throw new Exception("Didn't send text message");
                 }
             }
             else if (type == PayloadKind.Binary)
             {
-                if (!webSocket.Send(Encoding.UTF8.GetString(data)))
+                if (!webSocket.Send(Square.OkIO.ByteString.Of(data)))
                 {
                     throw new Exception("Didn't send binary message");
                 }
@@ -405,12 +405,12 @@ class OkHttpWebSocket : IWebSocketConnection
 
     private void OnSocketText(object sender, ListenerAdapter.TextMessageEventArgs args)
     {
-        messageReceived?.Invoke(this, new FrameEventArgs(PayloadKind.Binary, Encoding.UTF8.GetBytes(args.Text)));
+        messageReceived?.Invoke(this, new FrameEventArgs(PayloadKind.Text, Encoding.UTF8.GetBytes(args.Text)));
     }
 
     private void OnSocketBinary(object sender, ListenerAdapter.BinaryMessageEventArgs args)
     {
-        messageReceived?.Invoke(this, new FrameEventArgs(PayloadKind.Text, args.Bytes));
+        messageReceived?.Invoke(this, new FrameEventArgs(PayloadKind.Binary, args.Bytes));
     }
 
     private void OnSocketClosing(object sender, ListenerAdapter.CloseEventArgs args)

@@ -1,3 +1,9 @@
+using System;
+using System.Collections.Generic;
+using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
+using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using LanriLio.Droid;
 using Xunit;
@@ -42,6 +48,32 @@ namespace Talratix.Tests.LanriLio
             {
                 Firebase.Iid.FirebaseInstanceId.Instance.Token = null;
             }
+        }
+
+        /// <summary>
+        /// A session socket over OkHttp sends a text payload as a text frame, and reports the
+        /// edge's text frame as text with its bytes.
+        /// </summary>
+        [Fact]
+        public void OkHttpWebSocketKeepsTextFramesText()
+        {
+            var socket = new OkHttpWebSocket(new Square.OkHttp3.OkHttpClient());
+            var opened = new TaskCompletionSource<object>(TaskCreationOptions.RunContinuationsAsynchronously);
+            var frame = new TaskCompletionSource<FrameEventArgs>(TaskCreationOptions.RunContinuationsAsynchronously);
+            socket.Connected += (s, e) => opened.TrySetResult(null);
+            socket.MessageReceived += (s, e) => frame.TrySetResult(e);
+            socket.Connect(new Uri($"ws://127.0.0.1:{Port}/edge/"), new[] { "access_token", "token-c" }, new Dictionary<string, string>(), CancellationToken.None);
+            Assert.True(opened.Task.Wait(HangGuard), "open socket");
+
+            var sent = new JObject { ["type"] = "hello-edge" }.ToString(Formatting.None);
+            socket.SendAsync(PayloadKind.Text, Encoding.UTF8.GetBytes(sent), CancellationToken.None).Wait(HangGuard);
+            Receive(m => (string)m["type"] == "hello-edge");
+
+            Send("hello-bridge", new JObject());
+            Assert.True(frame.Task.Wait(HangGuard), "frame from the edge");
+            Assert.Equal(PayloadKind.Text, frame.Task.Result.Kind);
+            Assert.Equal("hello-bridge", (string)JObject.Parse(Encoding.UTF8.GetString(frame.Task.Result.Payload))["type"]);
+            socket.Close(WebSocketCloseCode.NormalClosure, "", CancellationToken.None);
         }
     }
 }
