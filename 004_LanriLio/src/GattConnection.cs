@@ -439,11 +439,11 @@ internal class GattConnection : Android.Bluetooth.BluetoothGattCallback
 							this.AbortConnection();
 					}
 					break;
-				// A lost link is handled as forced with notify false, so this path always ends in
-				// Disconnected and does not raise ConnectionChanged.
+				// A lost link is handled as not forced with notify true, so an autoConnect link goes
+				// back to Connecting and a lost Connected link raises ConnectionChanged(false).
 				case Android.Bluetooth.ProfileState.Disconnected:
 					logger.Debug("BluetoothGattを失いました:" + this.Device.Address);
-					await this.DisconnectLockedAsync(true, false);
+					await this.DisconnectLockedAsync(false, true);
 					break;
 			}
 		}), true);

@@ -64,5 +64,51 @@ namespace Talratix.Tests.LanriLio
                 BluetoothAdapter.DefaultAdapter.State = State.Off;
             }
         }
+
+        /// <summary>
+        /// A GATT link made with autoConnect through the configured Bluetooth LE protocol, once its services are
+        /// discovered, reports its loss when the device drops the link and goes back to waiting for it.
+        /// </summary>
+        [Fact]
+        public void LostLinkIsReportedAndAutoConnectWaitsForIt()
+        {
+            BluetoothAdapter.DefaultAdapter.State = State.On;
+            var service = new LanriLioService();
+            service.OnCreate();
+            var hostField = typeof(LanriLioService).GetField("_lanriLio", BindingFlags.NonPublic | BindingFlags.Instance);
+            ServiceHost host = null;
+            for (var clock = Stopwatch.StartNew(); host == null && clock.Elapsed < HangGuard; Thread.Sleep(50))
+                host = (ServiceHost)hostField.GetValue(service);
+            try
+            {
+                var configure = new ConfigureProtocolCommand(new global::LanriLio.Message(2, "edge", "bridge", "configure",
+                    new JObject { ["protocolId"] = global::LanriLio.Bridge.ProtocolIds.BluetoothGatt }));
+                Assert.Null(host.Bridge.RequestExecAsync(configure).Result.Error);
+                var protocols = (ConcurrentDictionary<string, ProtocolBase>)typeof(ProtocolBridge)
+                    .GetField("protocols", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(host.Bridge);
+                var scanner = (BleDeviceScanner)protocols[global::LanriLio.Bridge.ProtocolIds.BluetoothGatt];
+
+                var connection = new GattConnection(new BluetoothDevice("0A:1B:2C:3D:4E:5F") { Type = BluetoothDeviceType.Le }, scanner);
+                var up = new TaskCompletionSource<bool>();
+                var down = new TaskCompletionSource<bool>();
+                connection.ConnectionChanged += (s, connected) => (connected ? up : down).TrySetResult(true);
+                var connect = connection.ConnectAsync(true);
+                Assert.True(connect.Wait(HangGuard) && connect.Result);
+                var gatt = (BluetoothGatt)typeof(GattConnection).GetProperty("Gatt", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(connection);
+
+                connection.OnConnectionStateChange(gatt, GattStatus.Success, ProfileState.Connected);
+                connection.OnServicesDiscovered(gatt, GattStatus.Success);
+                Assert.True(up.Task.Wait(HangGuard));
+
+                connection.OnConnectionStateChange(gatt, GattStatus.Success, ProfileState.Disconnected);
+                Assert.True(down.Task.Wait(HangGuard));
+                Assert.Equal(GattConnection.ConnectionState.Connecting, connection.State);
+            }
+            finally
+            {
+                service.OnDestroy();
+                BluetoothAdapter.DefaultAdapter.State = State.Off;
+            }
+        }
     }
 }
