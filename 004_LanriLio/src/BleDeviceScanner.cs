@@ -1083,7 +1083,7 @@ internal sealed class BleDeviceScanner : ActionProtocol
                     break;
             }
         }
-        else if (stage == ScanStage.FilteredScan)
+        else if (stage == ScanStage.FilteredScan || stage == ScanStage.UnfilteredScan)
         {
             if (!this.Controller.LocalAdapter.StartLeScan(this.LegacyCallback))
                 logger.Warning("LeScan startup failed");
