@@ -45,14 +45,14 @@ internal class GeoLocationSensor : PanelDevice
                             "shutdown",
                             new Command
                             {
-                                ExecAsync = CommandStartTracking
+                                ExecAsync = CommandStopTracking
                             }
                         },
                         {
                             "restart",
                             new Command
                             {
-                                ExecAsync = CommandStopTracking
+                                ExecAsync = CommandStartTracking
                             }
                         }
                     },

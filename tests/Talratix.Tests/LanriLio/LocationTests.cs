@@ -70,6 +70,23 @@ namespace Talratix.Tests.LanriLio
             Assert.Equal(12, (double)location["geoAccuracy"]);
         }
 
+        /// <summary>The location sensor's op panel: shutdown stops the phone's location tracking, restart starts it again.</summary>
+        [Fact]
+        public async Task LocationSensorShutdownStopsTrackingAndRestartStartsIt()
+        {
+            Configure("t1");
+            var protocols = (ConcurrentDictionary<string, ProtocolBase>)typeof(ProtocolBridge).GetField("protocols", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Host.Bridge);
+            var tracker = new LocationService();
+            var sensor = new GeoLocationSensor(tracker, protocols[ProtocolIds.BuiltIn]);
+            await tracker.StartTrackingAsync();
+
+            await sensor.HandlePanelResponse(new ExecPanelCmdCommand("edge", BridgeId) { HwPanelId = "op", CmdName = "shutdown" });
+            Assert.False(tracker.IsTracking);
+            await sensor.HandlePanelResponse(new ExecPanelCmdCommand("edge", BridgeId) { HwPanelId = "op", CmdName = "restart" });
+            Assert.True(tracker.IsTracking);
+            await tracker.StopTrackingAsync();
+        }
+
         /// <summary>
         /// The app device's register-receiver command, for the notification listener's notify action:
         /// a notification posted on the phone reaches the edge as the app device's update, carrying
