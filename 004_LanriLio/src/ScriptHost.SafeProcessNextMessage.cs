@@ -111,7 +111,7 @@ partial class ScriptHost
     public async Task<JToken> InvokeAsync(string functionName, params JToken[] p)
     {
         if (IsReady)
-            throw new LanriLioException(new ResourceLimitFailure(IsRunning ? ResourceLimitFailure.ResourceLimitKind.Memory : ResourceLimitFailure.ResourceLimitKind.Time));
+            throw new LanriLioException(new ResourceLimitFailure(IsRunning ? ResourceLimitFailure.ResourceLimitKind.Time : ResourceLimitFailure.ResourceLimitKind.Memory));
 
         var tcs = new TaskCompletionSource<JToken>(TaskCreationOptions.RunContinuationsAsynchronously);
 
@@ -156,13 +156,13 @@ partial class ScriptHost
                                 if (IsRunning)
                                 {
                                     logmsg = ResourceStrings.Get(45782);
-                                    ex = new LanriLioException(new ResourceLimitFailure(ResourceLimitFailure.ResourceLimitKind.Memory));
+                                    ex = new LanriLioException(new ResourceLimitFailure(ResourceLimitFailure.ResourceLimitKind.Time));
                                 }
                                 else
                                 if (IsPaused)
                                 {
                                     logmsg = ResourceStrings.Get(45770);
-                                    ex = new LanriLioException(new ResourceLimitFailure(ResourceLimitFailure.ResourceLimitKind.Time));
+                                    ex = new LanriLioException(new ResourceLimitFailure(ResourceLimitFailure.ResourceLimitKind.Memory));
                                 }
                                 else
                                 {

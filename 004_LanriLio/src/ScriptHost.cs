@@ -157,13 +157,13 @@ internal partial class ScriptHost : IAdapterRuntime, IDisposable
                             if (IsRunning)
                             {
                                 logmsg = ResourceStrings.Get(45782);
-                                ex = new LanriLioException(new ResourceLimitFailure(ResourceLimitFailure.ResourceLimitKind.Memory));
+                                ex = new LanriLioException(new ResourceLimitFailure(ResourceLimitFailure.ResourceLimitKind.Time));
                             }
                             else
                             if (IsPaused)
                             {
                                 logmsg = ResourceStrings.Get(45770);
-                                ex = new LanriLioException(new ResourceLimitFailure(ResourceLimitFailure.ResourceLimitKind.Time));
+                                ex = new LanriLioException(new ResourceLimitFailure(ResourceLimitFailure.ResourceLimitKind.Memory));
                             }
                             else
                             {

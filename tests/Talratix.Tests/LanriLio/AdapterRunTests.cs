@@ -2,6 +2,7 @@ using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Reflection;
+using System.Threading.Tasks;
 using Android.OS;
 using LanriLio.Droid;
 using LanriLio.UiConnection;
@@ -132,6 +133,20 @@ namespace Talratix.Tests.LanriLio
             FromUi(2950, new JObject { ["varPs"] = new JArray { new JArray("p1", "delayed", 7) } });
 
             Assert.Equal(7, (int)NextToUi(3752)[global::LanriLio.Constants.Requests_SetHwPanelPVarCommand_Fields_Value]);
+        }
+
+        // An adapter session of the running service with a script of its own, as the run command makes one.
+        EdgeClient Session(string name, string script) => new EdgeClient(name, 1, new JObject(), null, null,
+            new JObject { ["system"] = "test." + name }, new JObject(), script, null, null, host.Adapters, Ui, 1);
+
+        [Fact]
+        public async Task ScriptPastItsTimeBudgetFailsOnTheTimeLimit()
+        {
+            var client = Session("Loop", "while (true) {}");
+            var e = await Assert.ThrowsAsync<LanriLioException>(client.StartAsync);
+            Assert.Equal(ResourceLimitFailure.ResourceLimitKind.Time, ((ResourceLimitFailure)e.Error).Kind);
+            await client.StopAsync();
+            client.Dispose();
         }
 
         [Fact]
