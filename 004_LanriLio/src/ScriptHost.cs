@@ -291,7 +291,7 @@ internal partial class ScriptHost : IAdapterRuntime, IDisposable
 
     /// <summary>
     /// Copies the value at srcIdx into a JToken and leaves the stack as it was. Functions become
-    /// comment tokens whose key is the stack index, saved in the temp store, so they are valid only
+    /// comment tokens with a key of their own, saved in the temp store, so they are valid only
     /// while that store exists.
     /// </summary>
     private JToken DuktapeCopy(int srcIdx)
@@ -338,10 +338,11 @@ internal partial class ScriptHost : IAdapterRuntime, IDisposable
 
         if (duk.IsFunction(srcIdx))
         {
-            // Keyed by the index as a string, so the key is only unique among the arguments of a
-            // single syscall.
-            duk.SaveUserCallbackInTempStore(srcIdx, srcIdx.ToString());
-            return JValue.CreateComment(SCRIPTJS_CALLBACK_PREFIX + srcIdx.ToString());
+            // Keyed by a fresh id, not the index: functions nested in an object or array are all
+            // copied at -1 and would share one key.
+            string key = Guid.NewGuid().ToString();
+            duk.SaveUserCallbackInTempStore(srcIdx, key);
+            return JValue.CreateComment(SCRIPTJS_CALLBACK_PREFIX + key);
         }
         if (duk.IsArray(srcIdx))
         {

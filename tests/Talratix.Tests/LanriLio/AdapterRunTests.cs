@@ -150,6 +150,22 @@ namespace Talratix.Tests.LanriLio
         }
 
         [Fact]
+        public async Task FunctionsInOneSyscallArgumentStayApart()
+        {
+            var client = Session("Keep", "syscall('keep', [function () { return 'a'; }, function () { return 'b'; }]);");
+            client.Transport.RegisterSyscall("keep", (self, args) =>
+            {
+                client.Transport.SetVariable("a", args[0][0]);
+                client.Transport.SetVariable("b", args[0][1]);
+                return JValue.CreateUndefined();
+            });
+            await client.StartAsync();
+            Assert.Equal("a", (string)await client.Transport.InvokeAsync("a"));
+            await client.StopAsync();
+            client.Dispose();
+        }
+
+        [Fact]
         public void VariableWithoutReadRightIsNotRead()
         {
             FromUi(3007, new JObject { ["varPs"] = new JArray { new JArray("p1", "secret") } });
