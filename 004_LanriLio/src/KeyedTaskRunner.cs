@@ -24,20 +24,21 @@ internal class KeyedTaskRunner {
         entry = new TaskQueue();
         container.Add(category, entry);
       }
-    }
     
-    entry.Enqueue(exclusive, () => {
-      var task = func();
-      // Removal runs when each task completes; the queue is dropped only if nothing else is
-      // pending, so later work for the key gets a fresh queue.
-      TaskExtensions2.ObserveExceptions(task.ContinueWith(_ => {
-        lock (gate) {
-          if (entry.Count == 0)
-            container.Remove(category);
-        }
-      }), true);
-      return task;
-    });    
+      // Enqueued under the gate that hands the queue out, so it is never dropped between the two.
+      entry.Enqueue(exclusive, () => {
+        var task = func();
+        // Removal runs when the queue next turns idle; it is dropped only if it is still idle and
+        // still the key's queue, so later work for the key gets a fresh queue.
+        TaskExtensions2.ObserveExceptions(entry.WaitUntilIdleAsync().ContinueWith(_ => {
+          lock (gate) {
+            if (entry.WaitUntilIdleAsync().IsCompleted && container.GetValueOrDefault(category) == entry)
+              container.Remove(category);
+          }
+        }), true);
+        return task;
+      });    
+    }
   }
 
   /// <summary>

@@ -65,6 +65,56 @@ namespace Talratix.Tests.LanriLio
             }
         }
 
+        /// <summary>Runs queued tasks only when told, newest first, as a pool thread takes its own queue.</summary>
+        sealed class ManualScheduler : TaskScheduler
+        {
+            readonly System.Collections.Generic.List<Task> queued = new System.Collections.Generic.List<Task>();
+            protected override void QueueTask(Task task) { lock (queued) queued.Add(task); }
+            protected override bool TryExecuteTaskInline(Task task, bool taskWasPreviouslyQueued) => false;
+            protected override System.Collections.Generic.IEnumerable<Task> GetScheduledTasks() { lock (queued) return queued.ToArray(); }
+
+            public void Run(Action action)
+            {
+                Task.Factory.StartNew(action, CancellationToken.None, TaskCreationOptions.None, this);
+                while (true)
+                {
+                    Task next;
+                    lock (queued)
+                    {
+                        if (queued.Count == 0)
+                            return;
+                        next = queued[^1];
+                        queued.RemoveAt(queued.Count - 1);
+                    }
+                    TryExecuteTask(next);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Event requests for one device run one at a time: when the first finishes and the second
+        /// starts, the device's queue is kept, so a third waits for the second.
+        /// </summary>
+        [Fact]
+        public void EventWorkForOneDeviceRunsOneAtATime()
+        {
+            var scheduler = new ManualScheduler();
+            var runner = new KeyedTaskRunner();
+            var first = new TaskCompletionSource();
+            var second = new TaskCompletionSource();
+            bool thirdStarted = false;
+            scheduler.Run(() =>
+            {
+                runner.Execute("uuid-1", false, () => first.Task);
+                runner.Execute("uuid-1", false, () => second.Task);
+            });
+            scheduler.Run(() => first.SetResult());
+            scheduler.Run(() => runner.Execute("uuid-1", false, () => { thirdStarted = true; return Task.CompletedTask; }));
+            Assert.False(thirdStarted);
+            scheduler.Run(() => second.SetResult());
+            Assert.True(thirdStarted);
+        }
+
         /// <summary>
         /// A device the DNS-SD discovery reports is registered with the LAN protocol at medium range;
         /// reported again at the same address with the same identity it stays the same device; lost,
