@@ -355,13 +355,20 @@ class DeviceSyncManager {
     }
 
     async Task ContinueProbeAsync(EdgeConnector device, Task<bool> probe) {
-        if (probe.Result) {
-            await Protocol.RegisterDeviceAsync(device, false);
-            await Protocol.DeviceKey.SetRangeAsync(device, device.DeviceId, RegistryDevice.Range.Medium, null);
-        } else if (device.Online && device.IsEnabled && DateTimeOffset.Now > device.LastSeen.Add(StaleThreshold)) {
-            logger.Info(ResourceStrings.Lookup(32070) + device + ResourceStrings.Lookup(11387) + (DateTimeOffset.Now - device.LastSeen) + ResourceStrings.Lookup(32112));
-            await device.SetReachableAsync(false, null);
-            await Protocol.DeviceKey.SetRangeAsync(device, device.DeviceId, RegistryDevice.Range.Unreachable, null);
+        // A failed probe or registry call is logged here, so the entry is still removed and
+        // StopAsync, which awaits these tasks, does not fail on it.
+        try {
+            if (probe.Result) {
+                await Protocol.RegisterDeviceAsync(device, false);
+                await Protocol.DeviceKey.SetRangeAsync(device, device.DeviceId, RegistryDevice.Range.Medium, null);
+            } else if (device.Online && device.IsEnabled && DateTimeOffset.Now > device.LastSeen.Add(StaleThreshold)) {
+                logger.Info(ResourceStrings.Lookup(32070) + device + ResourceStrings.Lookup(11387) + (DateTimeOffset.Now - device.LastSeen) + ResourceStrings.Lookup(32112));
+                await device.SetReachableAsync(false, null);
+                await Protocol.DeviceKey.SetRangeAsync(device, device.DeviceId, RegistryDevice.Range.Unreachable, null);
+            }
+        }
+        catch (Exception e) {
+            logger.Error("Exception in ContinueProbeAsync: " + e);
         }
         restartScanningTasks.TryRemove(device.DeviceId, out Task removed);
     }

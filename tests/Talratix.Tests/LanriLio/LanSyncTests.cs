@@ -163,5 +163,49 @@ namespace Talratix.Tests.LanriLio
                 service.OnDestroy();
             }
         }
+
+        /// <summary>
+        /// A keep-alive probe of a LAN page that fails leaves no entry behind, so the page is probed
+        /// again in a later scan, and its task completes, so stopping the LAN sync is not failed by it.
+        /// </summary>
+        [Fact]
+        public async Task FailedPageProbeIsClearedAndDoesNotFailStop()
+        {
+            var service = new LanriLioService();
+            service.OnCreate();
+            WaitFor(() => Field<bool>(service, "_isInitialized"));
+            try
+            {
+                var host = Field<ServiceHost>(service, "_lanriLio");
+                Assert.True(host.Router.RouteAsync(ChannelRouter.ChannelType.UpperEdge, new global::LanriLio.Message(2, "edge", "bridge", ResourceStrings.Lookup(7974), new JObject
+                {
+                    ["requestId"] = "b1",
+                    [ResourceStrings.Lookup(6857)] = new JObject { ["bridgeId"] = "bridge-1" },
+                    [ResourceStrings.Lookup(6087)] = new JObject(),
+                })).Wait(HangGuard));
+                Assert.True(host.Bridge.RequestExecAsync(new ConfigureProtocolCommand(new global::LanriLio.Message(2, "edge", "bridge", ConfigureProtocolCommand.ConfigureProtocolCommandName,
+                    new JObject { ["requestId"] = "c1", ["protocolId"] = global::LanriLio.Bridge.ProtocolIds.LAN, ["config"] = new JObject() }))).Wait(HangGuard));
+                var lan = (DeviceBridgeProtocol)Field<ConcurrentDictionary<string, ProtocolBase>>(host.Bridge, "protocols")[global::LanriLio.Bridge.ProtocolIds.LAN];
+                var manager = Field<DeviceSyncManager>(lan, "syncManager");
+                var probes = Field<ConcurrentDictionary<string, Task>>(manager, "restartScanningTasks");
+                var page = new CatalogClient(new System.Net.Http.HttpClient(), "page-1", new Uri("http://127.0.0.1:1/description.xml"), null, null, null, null);
+                var device = new EdgeConnector(lan, page, manager);
+                var continueProbe = typeof(DeviceSyncManager).GetMethod("ContinueProbeAsync", BindingFlags.NonPublic | BindingFlags.Instance);
+
+                var probe = new TaskCompletionSource<bool>();
+                probes.TryAdd(device.DeviceId, probe.Task.ContinueWith(p => (Task)continueProbe.Invoke(manager, new object[] { device, p })).Unwrap());
+                var probed = probes[device.DeviceId];
+                probe.SetException(new System.Net.Http.HttpRequestException("refused"));
+                await Task.WhenAny(probed).WaitAsync(HangGuard);
+
+                Assert.Empty(probes);
+                await manager.StopAsync().WaitAsync(HangGuard);
+                Assert.False(Field<bool>(manager, "isRunning"));
+            }
+            finally
+            {
+                service.OnDestroy();
+            }
+        }
     }
 }
