@@ -221,9 +221,9 @@ namespace Talratix
                 {
                     // Add
                     BridgeProtocolVM.GetClient client = () => AppContext.AsyncClient;
-                    // A new VM starts with IsLocal false and IsActive true; Update sets IsLocal
-                    // and IsActive only on later passes, as IsLocal was assigned before this add.
-                    var pm = new BridgeProtocolVM(client, BridgeName, BridgeOwnerName, kvp.Key, kvp.Value, SupportsRemoteConfig);
+                    // A new VM takes the bridge's IsLocal here, as Update assigned it before this add;
+                    // IsActive starts true and Update sets it after the merge.
+                    var pm = new BridgeProtocolVM(client, BridgeName, BridgeOwnerName, kvp.Key, kvp.Value, SupportsRemoteConfig) { IsLocal = IsLocal };
                     Protocols.Add(pm);
                     if (pm.ShouldShow)
                     {

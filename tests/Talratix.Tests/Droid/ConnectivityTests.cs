@@ -1,3 +1,4 @@
+using System.Linq;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -57,6 +58,15 @@ namespace Talratix.Tests.Droid
             Assert.DoesNotContain("\"Desk Lamp\"", Phone.Run("button -1"));
             Assert.Contains("\"type\":\"unpairDevice\",\"bridge\":\"Phone\",\"hwId\":{\"hue\":2}", Log());
             Assert.Contains("#pairingInstruction1 \"mcdHueInstruction1\"", Phone.Run("tab 1"));
+        }
+
+        [Fact]
+        public void ThePhoneBridgesProtocolsMayBeDisabledFromItsFirstUpdate()
+        {
+            var bridge = new BridgeVM(AppContext.DataModel.GetHomeBridgeList().Single(b => b.Name == "Phone"));
+
+            Assert.All(bridge.Protocols, p => Assert.True(p.IsLocal));
+            Assert.True(bridge.Protocols.Single(p => p.IsHue).AllowEnableDisable);
         }
 
         [Fact]
