@@ -22,24 +22,24 @@ namespace Talratix.Model
         public const string PublishingKey = "publishing";
         public const string QuestionAnsweredKey = "questionAnswered";
 
-        public NotificationSetting AppAlerts { get; }
-        public NotificationSetting AppShared { get; }
-        public NotificationSetting BadgeGranted { get; }
-        public NotificationSetting DeviceAlerts { get; }
-        public NotificationSetting DeviceAccess { get; }
-        public NotificationSetting DeviceOwnership { get; }
-        public NotificationSetting Featured { get; }
-        public NotificationSetting MakerWanted { get; }
-        public NotificationSetting NewApps { get; }
-        public NotificationSetting NewDevices { get; }
-        public NotificationSetting NewMakerWanted { get; }
-        public NotificationSetting NewReview { get; }
-        public NotificationSetting Publishing { get; }
-        public NotificationSetting QuestionAnswered { get; }
+        public NotificationSetting AppAlerts { get; } = new NotificationSetting(new JObject());
+        public NotificationSetting AppShared { get; } = new NotificationSetting(new JObject());
+        public NotificationSetting BadgeGranted { get; } = new NotificationSetting(new JObject());
+        public NotificationSetting DeviceAlerts { get; } = new NotificationSetting(new JObject());
+        public NotificationSetting DeviceAccess { get; } = new NotificationSetting(new JObject());
+        public NotificationSetting DeviceOwnership { get; } = new NotificationSetting(new JObject());
+        public NotificationSetting Featured { get; } = new NotificationSetting(new JObject());
+        public NotificationSetting MakerWanted { get; } = new NotificationSetting(new JObject());
+        public NotificationSetting NewApps { get; } = new NotificationSetting(new JObject());
+        public NotificationSetting NewDevices { get; } = new NotificationSetting(new JObject());
+        public NotificationSetting NewMakerWanted { get; } = new NotificationSetting(new JObject());
+        public NotificationSetting NewReview { get; } = new NotificationSetting(new JObject());
+        public NotificationSetting Publishing { get; } = new NotificationSetting(new JObject());
+        public NotificationSetting QuestionAnswered { get; } = new NotificationSetting(new JObject());
 
         /// <summary>
-        /// A category whose key is missing leaves its property null instead of getting a default
-        /// setting.
+        /// A category whose key is missing keeps its default setting, with both flags on as for a
+        /// missing flag.
         /// </summary>
         public NotificationSettings(JObject json)
         {
@@ -103,8 +103,7 @@ namespace Talratix.Model
         }
 
         /// <summary>
-        /// ToJson calls ToJson on every category, so all fourteen properties must be non-null
-        /// before it is called.
+        /// ToJson writes every category, a missing one with its default setting.
         /// </summary>
         public JObject ToJson()
         {

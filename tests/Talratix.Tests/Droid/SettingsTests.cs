@@ -89,6 +89,18 @@ namespace Talratix.Tests.Droid
         }
 
         [Fact]
+        public void NotificationsSaveAToggleWhenTheCloudLeavesACategoryOut()
+        {
+            ((Newtonsoft.Json.Linq.JObject)Data["Auth/GetNotificationSettings"]).Remove("featured");
+            Phone.Run("tap settings_notifications");
+            Phone.Run("tap cs_toggle 9");
+
+            var saved = Requests("POST /v3/Auth/PutNotificationSettings").Single();
+            Assert.Contains("\"featured\":{\"email\":true,\"mobile\":true}", saved);
+            Assert.Contains("\"newApps\":{\"email\":false", saved);
+        }
+
+        [Fact]
         public void SessionsListTheSessionsAndInvalidateAnotherOne()
         {
             var list = Phone.Run("tap settings_sessions");
