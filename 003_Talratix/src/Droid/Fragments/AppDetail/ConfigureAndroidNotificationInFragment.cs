@@ -102,13 +102,13 @@ namespace Talratix.Droid.Fragments.AppDetail
         {
             if (await InitializeFragmentViewModelAsync(_viewModel, null))
             {
+                // First throws if no row has this id, for example after the row was removed
+                // while the screen was away.
+                _rowVm = _viewModel.Mappings.First(row => row.MappingId == _rowId);
                 // The view may be destroyed while loading runs. In that case nothing is bound, and
                 // the next OnCreateView fills the view.
                 if (View != null)
                 {
-                    // First throws if no row has this id, for example after the row was removed
-                    // while the screen was away.
-                    _rowVm = _viewModel.Mappings.First(row => row.MappingId == _rowId);
                     CreateView(View);
                 }
             }
