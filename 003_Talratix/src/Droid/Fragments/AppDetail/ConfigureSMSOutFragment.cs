@@ -81,9 +81,9 @@ namespace Talratix.Droid.Fragments.AppDetail
         {
             if (await InitializeFragmentViewModelAsync(_viewModel, null))
             {
+                _rowVm = _viewModel.Mappings.First(row => row.MappingId == _rowId);
                 if (View != null)
                 {
-                    _rowVm = _viewModel.Mappings.First(row => row.MappingId == _rowId);
                     CreateView(View);
                 }
             }
