@@ -19,6 +19,16 @@ namespace Talratix.Tests.LanriLio
     {
         static readonly TimeSpan HangGuard = TimeSpan.FromSeconds(30);
 
+        /// <summary>The started service's host, once its start has made it.</summary>
+        static ServiceHost HostOf(LanriLioService service)
+        {
+            var hostField = typeof(LanriLioService).GetField("_lanriLio", BindingFlags.NonPublic | BindingFlags.Instance);
+            ServiceHost host = null;
+            for (var clock = Stopwatch.StartNew(); host == null && clock.Elapsed < HangGuard; Thread.Sleep(50))
+                host = (ServiceHost)hostField.GetValue(service);
+            return host;
+        }
+
         /// <summary>
         /// With the bridge service started as Android starts it and its Bluetooth LE protocol configured,
         /// an advertisement the adapter reports reaches the edge as a range update for the advertiser.
@@ -29,10 +39,7 @@ namespace Talratix.Tests.LanriLio
             BluetoothAdapter.DefaultAdapter.State = State.On;
             var service = new LanriLioService();
             service.OnCreate();
-            var hostField = typeof(LanriLioService).GetField("_lanriLio", BindingFlags.NonPublic | BindingFlags.Instance);
-            ServiceHost host = null;
-            for (var clock = Stopwatch.StartNew(); host == null && clock.Elapsed < HangGuard; Thread.Sleep(50))
-                host = (ServiceHost)hostField.GetValue(service);
+            var host = HostOf(service);
             var edge = new BlockingCollection<global::LanriLio.Message>();
             host.Router.UpperEdgeHandler = m => { edge.Add(m); return Task.CompletedTask; };
             try
@@ -75,10 +82,7 @@ namespace Talratix.Tests.LanriLio
             BluetoothAdapter.DefaultAdapter.State = State.On;
             var service = new LanriLioService();
             service.OnCreate();
-            var hostField = typeof(LanriLioService).GetField("_lanriLio", BindingFlags.NonPublic | BindingFlags.Instance);
-            ServiceHost host = null;
-            for (var clock = Stopwatch.StartNew(); host == null && clock.Elapsed < HangGuard; Thread.Sleep(50))
-                host = (ServiceHost)hostField.GetValue(service);
+            var host = HostOf(service);
             try
             {
                 var configure = new ConfigureProtocolCommand(new global::LanriLio.Message(2, "edge", "bridge", "configure",

@@ -115,6 +115,21 @@ namespace Talratix.Tests.LanriLio
             Assert.True(thirdStarted);
         }
 
+        /// <summary>The running service's LAN protocol, configured as the edge configures it.</summary>
+        DeviceBridgeProtocol ConfigureLan(LanriLioService service)
+        {
+            var host = Field<ServiceHost>(service, "_lanriLio");
+            Assert.True(host.Router.RouteAsync(ChannelRouter.ChannelType.UpperEdge, new global::LanriLio.Message(2, "edge", "bridge", ResourceStrings.Lookup(7974), new JObject
+            {
+                ["requestId"] = "b1",
+                [ResourceStrings.Lookup(6857)] = new JObject { ["bridgeId"] = "bridge-1" },
+                [ResourceStrings.Lookup(6087)] = new JObject(),
+            })).Wait(HangGuard));
+            Assert.True(host.Bridge.RequestExecAsync(new ConfigureProtocolCommand(new global::LanriLio.Message(2, "edge", "bridge", ConfigureProtocolCommand.ConfigureProtocolCommandName,
+                new JObject { ["requestId"] = "c1", ["protocolId"] = global::LanriLio.Bridge.ProtocolIds.LAN, ["config"] = new JObject() }))).Wait(HangGuard));
+            return (DeviceBridgeProtocol)Field<ConcurrentDictionary<string, ProtocolBase>>(host.Bridge, "protocols")[global::LanriLio.Bridge.ProtocolIds.LAN];
+        }
+
         /// <summary>
         /// A device the DNS-SD discovery reports is registered with the LAN protocol at medium range;
         /// reported again at the same address with the same identity it stays the same device; lost,
@@ -128,17 +143,7 @@ namespace Talratix.Tests.LanriLio
             WaitFor(() => Field<bool>(service, "_isInitialized"));
             try
             {
-                var host = Field<ServiceHost>(service, "_lanriLio");
-                Assert.True(host.Router.RouteAsync(ChannelRouter.ChannelType.UpperEdge, new global::LanriLio.Message(2, "edge", "bridge", ResourceStrings.Lookup(7974), new JObject
-                {
-                    ["requestId"] = "b1",
-                    [ResourceStrings.Lookup(6857)] = new JObject { ["bridgeId"] = "bridge-1" },
-                    [ResourceStrings.Lookup(6087)] = new JObject(),
-                })).Wait(HangGuard));
-                var configure = host.Bridge.RequestExecAsync(new ConfigureProtocolCommand(new global::LanriLio.Message(2, "edge", "bridge", ConfigureProtocolCommand.ConfigureProtocolCommandName,
-                    new JObject { ["requestId"] = "c1", ["protocolId"] = global::LanriLio.Bridge.ProtocolIds.LAN, ["config"] = new JObject() })));
-                Assert.True(configure.Wait(HangGuard));
-                var lan = (DeviceBridgeProtocol)Field<ConcurrentDictionary<string, ProtocolBase>>(host.Bridge, "protocols")[global::LanriLio.Bridge.ProtocolIds.LAN];
+                var lan = ConfigureLan(service);
                 var sync = Field<DeviceSync>(lan, "deviceSync");
                 var devices = Field<ConcurrentDictionary<SortedJsonObject, DeviceClient>>(lan, "devicesByHwId");
                 string name = new IPEndPoint(IPAddress.Loopback, 5000).ToString();
@@ -176,16 +181,7 @@ namespace Talratix.Tests.LanriLio
             WaitFor(() => Field<bool>(service, "_isInitialized"));
             try
             {
-                var host = Field<ServiceHost>(service, "_lanriLio");
-                Assert.True(host.Router.RouteAsync(ChannelRouter.ChannelType.UpperEdge, new global::LanriLio.Message(2, "edge", "bridge", ResourceStrings.Lookup(7974), new JObject
-                {
-                    ["requestId"] = "b1",
-                    [ResourceStrings.Lookup(6857)] = new JObject { ["bridgeId"] = "bridge-1" },
-                    [ResourceStrings.Lookup(6087)] = new JObject(),
-                })).Wait(HangGuard));
-                Assert.True(host.Bridge.RequestExecAsync(new ConfigureProtocolCommand(new global::LanriLio.Message(2, "edge", "bridge", ConfigureProtocolCommand.ConfigureProtocolCommandName,
-                    new JObject { ["requestId"] = "c1", ["protocolId"] = global::LanriLio.Bridge.ProtocolIds.LAN, ["config"] = new JObject() }))).Wait(HangGuard));
-                var lan = (DeviceBridgeProtocol)Field<ConcurrentDictionary<string, ProtocolBase>>(host.Bridge, "protocols")[global::LanriLio.Bridge.ProtocolIds.LAN];
+                var lan = ConfigureLan(service);
                 var manager = Field<DeviceSyncManager>(lan, "syncManager");
                 var probes = Field<ConcurrentDictionary<string, Task>>(manager, "restartScanningTasks");
                 var page = new CatalogClient(new System.Net.Http.HttpClient(), "page-1", new Uri("http://127.0.0.1:1/description.xml"), null, null, null, null);
