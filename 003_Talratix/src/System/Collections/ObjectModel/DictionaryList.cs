@@ -208,8 +208,7 @@ internal class DictionaryList<TKey, TValue> : IDictionary<TKey, TValue>, IList<T
 
     public void Add(TValue item)
     {
-        // With no key delegate this stores nothing and raises no error, unlike Insert, which
-        // throws.
+        // Add can only work if we have a default key delegate assigned, as for Insert
         if (defaultKeyDelegate != null)
         {
             TKey newKey = defaultKeyDelegate(item);
@@ -222,6 +221,10 @@ internal class DictionaryList<TKey, TValue> : IDictionary<TKey, TValue>, IList<T
 
             internalDictionary.Add(newKey, item);
             internalList.Add(newKey);
+        }
+        else
+        {
+            throw new InvalidOperationException("Cannot add item without a default key delegate");
         }
     }
 
@@ -359,9 +362,9 @@ internal class DictionaryList<TKey, TValue> : IDictionary<TKey, TValue>, IList<T
 
     public bool Remove(KeyValuePair<TKey, TValue> item)
     {
-        // The list is removed from first so the Remove notice can still look up the value. Because
-        // of short-circuiting, the dictionary is only touched if the key was in the list.
-        return internalList.Remove(item.Key) && internalDictionary.Remove(item);
+        // The list is removed from first so the Remove notice can still look up the value, and only
+        // when the dictionary holds the pair, so a pair with another value leaves both untouched.
+        return internalDictionary.Contains(item) && internalList.Remove(item.Key) && internalDictionary.Remove(item);
     }
 
     public bool Remove(TKey key)
